@@ -1,0 +1,181 @@
+using VelneNo;
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+namespace PriraLia
+{
+    public class MB502 : MomBase
+    {
+        public string UserDef { get; set; }
+        public char FuncCode { get; set; }
+        public string BrokerID { get; set; }
+        public string Account { get; set; }
+        public string Department { get; set; }
+        public string SubAcc { get; set; }
+        public string Exchange { get; set; }
+        public string OrgSeqNo { get; set; }
+        public string FcmOrderNo { get; set; }
+        public string TradeDate { get; set; }
+        public char BS { get; set; }
+        public string Commodity { get; set; }
+        public string ComYM { get; set; }
+        public decimal StrikePri { get; set; }
+        public char CP { get; set; }
+        public int DealQty { get; set; }
+        public decimal DealPrice { get; set; }
+        public char OpenClose { get; set; }
+        public char DayTrade { get; set; }
+        public string Sales { get; set; }
+        public string Keyin { get; set; }
+        public string OrderDate { get; set; }
+        public string OrderTime { get; set; }
+        public string OrderNo { get; set; }
+        public string DealCnt { get; set; }
+        public string SysID { get; set; }
+
+        private readonly ushort LEN = 119;
+        private readonly ushort DT = 502;
+
+        public MB502(byte[] src)
+        {
+            this.dataType = DT;
+            this.length = LEN;
+
+            int startingIdx = 19;
+
+            UserDef = new String(ASCIIEncoder.GetString(src, startingIdx, 12).Trim().ToCharArray());
+            startingIdx += 12;
+            FuncCode = (char)src[startingIdx];
+            startingIdx += 1;
+            BrokerID = new String(ASCIIEncoder.GetString(src, startingIdx, 3).Trim().ToCharArray());
+            startingIdx += 3;
+            Account = new String(ASCIIEncoder.GetString(src, startingIdx, 7).Trim().ToCharArray());
+            startingIdx += 7;
+            Department = new String(ASCIIEncoder.GetString(src, startingIdx, 4).Trim().ToCharArray());
+            startingIdx += 4;
+            SubAcc = new String(ASCIIEncoder.GetString(src, startingIdx, 7).Trim().ToCharArray());
+            startingIdx += 7;
+            Exchange = new String(ASCIIEncoder.GetString(src, startingIdx, 8).Trim().ToCharArray());
+            startingIdx += 8;
+            OrgSeqNo = new String(ASCIIEncoder.GetString(src, startingIdx, 8).Trim().ToCharArray());
+            startingIdx += 8;
+            FcmOrderNo = new String(ASCIIEncoder.GetString(src, startingIdx, 20).Trim().ToCharArray());
+            startingIdx += 20;
+            TradeDate = new String(ASCIIEncoder.GetString(src, startingIdx, 8).Trim().ToCharArray());
+            startingIdx += 8;
+            BS = (char)src[startingIdx];
+            startingIdx += 1;
+            Commodity = new String(ASCIIEncoder.GetString(src, startingIdx, 7).Trim().ToCharArray());
+            startingIdx += 7;
+            ComYM = new String(ASCIIEncoder.GetString(src, startingIdx, 6).Trim().ToCharArray());
+            startingIdx += 6;
+            StrikePri = (decimal.Parse(new String(ASCIIEncoder.GetString(src, startingIdx, 13).Trim().ToCharArray())) / 1000000);
+            startingIdx += 13;
+            CP = (char)src[startingIdx];
+            startingIdx += 1;
+            DealQty = int.Parse(new String(ASCIIEncoder.GetString(src, startingIdx, 4).Trim().ToCharArray()));
+            startingIdx += 4;
+            DealPrice = (decimal.Parse(new String(ASCIIEncoder.GetString(src, startingIdx, 13).Trim().ToCharArray())) / 1000000);
+            startingIdx += 13;
+            OpenClose = (char)src[startingIdx];
+            startingIdx += 1;
+            DayTrade = (char)src[startingIdx];
+            startingIdx += 1;
+            Sales = new String(ASCIIEncoder.GetString(src, startingIdx, 5).Trim().ToCharArray());
+            startingIdx += 5;
+            Keyin = new String(ASCIIEncoder.GetString(src, startingIdx, 5).Trim().ToCharArray());
+            startingIdx += 5;
+            OrderDate = new String(ASCIIEncoder.GetString(src, startingIdx, 8).Trim().ToCharArray());
+            startingIdx += 8;
+            OrderTime = new String(ASCIIEncoder.GetString(src, startingIdx, 9).Trim().ToCharArray());
+            startingIdx += 9;
+            OrderNo = new String(ASCIIEncoder.GetString(src, startingIdx, 10).Trim().ToCharArray());
+            startingIdx += 10;
+            DealCnt = new String(ASCIIEncoder.GetString(src, startingIdx, 10).Trim().ToCharArray());
+            startingIdx += 10;
+            SysID = new String(ASCIIEncoder.GetString(src, startingIdx, 3).Trim().ToCharArray());
+            startingIdx += 3;
+
+            this.length = (ushort)startingIdx;
+        }
+
+        public override string toLog()
+        {
+            StringBuilder sb = new StringBuilder();
+
+            sb.Append(this.dataType).Append('|').Append(UserDef).Append('|').Append(FuncCode).Append('|').Append(BrokerID).Append('|').Append(Account).Append('|').Append(Department).Append('|').Append(SubAcc).
+                Append('|').Append(Exchange).Append('|').Append(OrgSeqNo).Append('|').Append(FcmOrderNo).Append('|').Append(TradeDate).Append('|').Append(BS).Append('|').Append(Commodity).Append('|').Append(ComYM).Append('|').Append(StrikePri).
+                Append('|').Append(CP).Append('|').Append(DealQty).Append('|').Append(DealPrice).Append('|').Append(OpenClose).Append('|').Append(DayTrade).Append('|').Append(Sales).Append('|').Append(Keyin).Append('|').Append(OrderDate).
+                Append('|').Append(OrderTime).Append('|').Append(OrderNo).Append('|').Append(DealCnt).Append('|').Append(SysID);
+
+            return sb.ToString();
+        }
+
+        public override string ToString()
+        {
+            return toLog();
+        }
+
+        public override byte[] toBytes()
+        {
+            MemoryStream MS = new MemoryStream();
+            BinaryWriter BW = new BinaryWriter(MS);
+            byte[] rByte = null;
+
+            try
+            {
+                BW.Write(STX);
+                BW.Write(BitConverter.GetBytes(DT), 0, 2);
+
+                /* Topic */
+                string strTopic = "FFReport.Sv";
+                BW.Write(strTopic);
+                for (int i = strTopic.Length; i < TOPIC_LEN; i++) BW.Write(0);
+                
+
+                BW.Write(0);
+                BW.Write(BitConverter.GetBytes(this.length), 0, 2);
+
+                BW.Write(ASCIIEncoder.GetBytes(UserDef.PadRight(12, ' ')));
+                BW.Write(FuncCode);
+                BW.Write(ASCIIEncoder.GetBytes(BrokerID.PadRight(3, ' ')));
+                BW.Write(ASCIIEncoder.GetBytes(Account.PadRight(7, ' ')));
+                BW.Write(ASCIIEncoder.GetBytes(Department.PadRight(4, ' ')));
+                BW.Write(ASCIIEncoder.GetBytes(SubAcc.PadRight(7, ' ')));
+                BW.Write(ASCIIEncoder.GetBytes(Exchange.PadRight(8, ' ')));
+                BW.Write(ASCIIEncoder.GetBytes(OrgSeqNo.PadRight(8, ' ')));
+                BW.Write(ASCIIEncoder.GetBytes(FcmOrderNo.PadRight(20, ' ')));
+                BW.Write(ASCIIEncoder.GetBytes(TradeDate.PadRight(8, ' ')));
+                BW.Write(BS);
+                BW.Write(ASCIIEncoder.GetBytes(Commodity.PadRight(7, ' ')));
+                BW.Write(ASCIIEncoder.GetBytes(ComYM.PadRight(6, ' ')));
+                BW.Write(ASCIIEncoder.GetBytes(StrikePri.ToString().Replace(".", string.Empty).PadRight(13, ' ')));
+                BW.Write(CP);
+                BW.Write(ASCIIEncoder.GetBytes(DealQty.ToString().PadRight(4, ' ')));
+                BW.Write(ASCIIEncoder.GetBytes(DealPrice.ToString().Replace(".", string.Empty).PadRight(13, ' ')));
+                BW.Write(OpenClose);
+                BW.Write(DayTrade);
+                BW.Write(ASCIIEncoder.GetBytes(Sales.PadRight(5, ' ')));
+                BW.Write(ASCIIEncoder.GetBytes(Keyin.PadRight(5, ' ')));
+                BW.Write(ASCIIEncoder.GetBytes(OrderDate.PadRight(8, ' ')));
+                BW.Write(ASCIIEncoder.GetBytes(OrderTime.PadRight(9, ' ')));
+                BW.Write(ASCIIEncoder.GetBytes(OrderNo.PadRight(10, ' ')));
+                BW.Write(ASCIIEncoder.GetBytes(DealCnt.PadRight(10, ' ')));
+                BW.Write(ASCIIEncoder.GetBytes(SysID.PadRight(3, ' ')));
+
+                BW.Write(ETX);
+
+                rByte = MS.ToArray();
+            }
+            finally
+            {
+                BW.Close();
+                MS.Close();
+            }
+
+            return rByte;
+        }
+    }
+}

@@ -1,0 +1,154 @@
+using System;
+using System.Linq;
+using System.Text;
+namespace PriraLia
+{
+    public class MB241 : VelneNo.MomBase
+    {
+        #region Private Members
+        #endregion
+
+        #region Public Members
+        public string UserDef { get; set; }
+        public char Fcode { get; set; }
+        public string OrderNo { get; set; }
+        public string BranchID { get; set; }
+        public string AcNo { get; set; }
+        public string SubAcNo { get; set; }
+        public string SeqNo { get; set; }
+        public string RTime { get; set; }
+        public char Omkt { get; set; }
+        public string Symbol { get; set; }
+        public char BSCode { get; set; }
+        public char TimeInForce { get; set; }
+        public char OffSet { get; set; }
+        public string TDate { get; set; }
+        public char PriceFlag { get; set; }
+        public string Price { get; set; }
+        public string Channel { get; set; }
+        public string BeforeQty { get; set; }
+        public string AfterQty { get; set; }
+        public string OrgWebID { get; set; }
+        public string OrgReqID { get; set; }
+        public string PreOrderSeqNo { get; set; }
+        public char SysID { get; set; }
+        public string ErrCode { get; set; }
+        public string ErrLength { get; set; }
+        public string ErrMsg { get; set; }
+        #endregion
+        #region Private Members
+        private readonly ushort LEN = 119;
+        private readonly ushort DT = 241;
+        #endregion
+        #region Constructors
+        public MB241(Byte[] src)
+        {
+            base.dataType = DT;
+            base.length = LEN;
+
+            Int32 _begin = 19;
+            //12 自定义
+            this.UserDef = ASCIIEncoder.GetString(src, _begin, 12).Trim(); _begin += 12;
+            //1 , "F"
+            this.Fcode = (Char)src[_begin]; _begin += 1;
+            //5 单号
+            this.OrderNo = ASCIIEncoder.GetString(src, _begin, 5).Trim(); _begin += 5;
+            //3 分公司
+            this.BranchID = ASCIIEncoder.GetString(src, _begin, 3).Trim(); _begin += 3;
+            //7 账号
+            this.AcNo = ASCIIEncoder.GetString(src, _begin, 7).Trim(); _begin += 7;
+            //7 子账
+            this.SubAcNo = ASCIIEncoder.GetString(src, _begin, 7).Trim(); _begin += 7;
+            //8 单序
+            this.SeqNo = ASCIIEncoder.GetString(src, _begin, 8).Trim(); _begin += 8;
+            //9 时间
+            this.RTime = ASCIIEncoder.GetString(src, _begin, 9).Trim(); _begin += 9;
+            //1 市场
+            this.Omkt = (Char)src[_begin]; _begin += 1;
+            //20 商品
+            this.Symbol = ASCIIEncoder.GetString(src, _begin, 20).Trim(); _begin += 20;
+            //1 买卖
+            this.BSCode = (Char)src[_begin]; _begin += 1;
+            //1 时效 T包当日有效G不定日期有效
+            this.TimeInForce = (Char)src[_begin]; _begin += 1;
+            //1 开平
+            this.OffSet = (Char)src[_begin]; _begin += 1;
+            //8 交易日期
+            this.TDate = ASCIIEncoder.GetString(src, _begin, 8).Trim(); _begin += 8;
+            //1 下单价格类别
+            this.PriceFlag = (Char)src[_begin]; _begin += 1;
+            //10 下单价
+            this.Price = ASCIIEncoder.GetString(src, _begin, 10).Trim(); _begin += 10;
+            //5 通道
+            this.Channel = ASCIIEncoder.GetString(src, _begin, 5).Trim(); _begin += 5;
+            //5 修改前数量
+            this.BeforeQty = ASCIIEncoder.GetString(src, _begin, 5).Trim(); _begin += 5;
+            //5 修改后数量
+            this.AfterQty = ASCIIEncoder.GetString(src, _begin, 5).Trim(); _begin += 5;
+            //3 原委托BranchID
+            this.OrgWebID = ASCIIEncoder.GetString(src, _begin, 3).Trim(); _begin += 3;
+            //8 原委托请求识别码
+            this.OrgReqID = ASCIIEncoder.GetString(src, _begin, 8).Trim(); _begin += 8;
+            //8 预约审核批次号
+            this.PreOrderSeqNo = ASCIIEncoder.GetString(src, _begin, 8).Trim(); _begin += 8;
+            //1 委託方式
+            this.SysID = (Char)src[_begin]; _begin += 1;
+            //7 Err Code
+            this.ErrCode = ASCIIEncoder.GetString(src, _begin, 7).Trim(); _begin += 7;
+            //4 Err Msg Length
+            this.ErrLength = ASCIIEncoder.GetString(src, _begin, 4).Trim(); _begin += 4;
+            Int32 tmp_ErrMsgLen = Convert.ToInt32(ErrLength);
+            //rest is Err Msg
+            this.ErrMsg = UTF8Encoder.GetString(src, _begin, tmp_ErrMsgLen).Trim(); _begin += tmp_ErrMsgLen;
+            this.length = (ushort)_begin;
+        }
+        #endregion
+
+        #region toString
+        public override string toLog()
+        {
+            StringBuilder sb = new StringBuilder();
+            sb
+                .Append(this.dataType).Append('|')
+                .Append(this.UserDef).Append('|')
+                .Append(this.Fcode).Append('|')
+                .Append(this.OrderNo).Append('|')
+                .Append(this.BranchID).Append('|')
+                .Append(this.AcNo).Append('|')
+                .Append(this.SubAcNo).Append('|')
+                .Append(this.SeqNo).Append('|')
+                .Append(this.RTime).Append('|')
+                .Append(this.Omkt).Append('|')
+                .Append(this.Symbol).Append('|')
+                .Append(this.BSCode).Append('|')
+                .Append(this.TimeInForce).Append('|')
+                .Append(this.OffSet).Append('|')
+                .Append(this.TDate).Append('|')
+                .Append(this.PriceFlag).Append('|')
+                .Append(this.Price).Append('|')
+                .Append(this.Channel).Append('|')
+                .Append(this.BeforeQty).Append('|')
+                .Append(this.AfterQty).Append('|')
+                .Append(this.OrgWebID).Append('|')
+                .Append(this.OrgReqID).Append('|')
+                .Append(this.PreOrderSeqNo).Append('|')
+                .Append(this.SysID).Append('|')
+                .Append(this.ErrCode).Append('|')
+                .Append(this.ErrLength).Append('|')
+                .Append(this.ErrMsg)
+                ;
+            return sb.ToString();
+        }
+
+        public override string ToString()
+        {
+            return this.toLog();
+        }
+        #endregion
+
+        public override byte[] toBytes()
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

@@ -1,0 +1,164 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.IO;
+
+using VelneNo;
+
+namespace PriraLia
+{
+    public class MB253 : VelneNo.MomBase
+    {
+        private const string _topic = "CAS.Sv";
+        public string Topic { get { return _topic; } }
+        public ushort User_no { get; set; }
+        public byte[] IP { get; set; } = new byte[4];
+        public string Source { get; set; }
+        public string ID { get; set; }
+        public string Branch_id { get; set; }//卷商代码
+        public string Account { get; set; }//Content 之账户别
+        public char ApplySource { get; set; }
+        public string Cert_no { get; set; }
+        public ushort SendDT { get; set; }
+        public string SendTopic { get; set; }
+        public string Keep { get; set; }//keep 256
+        private const string _catype = "P1";//C-P 与C-A数据格式相同，C表示正式环境，P表示预发布环境，A表示授权环境，(仅针对DCI使用，C-P与C-A的数据格式是一样的)
+        public string CAType { get { return _catype; } }
+        public Int32 PlantxtLen { get; set; }
+        public string Plantxt { get; set; }//length follow length
+        public Int32 SignedDataLen { get; set; }
+        public string SignedData { get; set; }//length follow length
+        private readonly ushort LEN = 140;
+        private readonly ushort DT = 253;
+        #region Constructors
+        internal MB253()
+        {
+            base.dataType = DT;
+            base.length = LEN;
+
+        }
+
+        public MB253(Byte[] src)
+        {
+            base.dataType = DT;
+            base.length = LEN;
+
+            Int32 _begin = 19;
+            //2
+            this.User_no = BitConverter.ToUInt16(src, _begin);_begin += 2;
+            //4
+            IP[0] = src[_begin]; _begin += 1;
+            IP[1] = src[_begin]; _begin += 1;
+            IP[2] = src[_begin]; _begin += 1;
+            IP[3] = src[_begin]; _begin += 1;
+            //3
+            this.Source = ASCIIEncoder.GetString(src, _begin, 3).Trim();_begin += 3;
+            //12
+            this.ID = ASCIIEncoder.GetString(src, _begin, 12).Trim();_begin += 12;
+            //256
+            this.Cert_no = ASCIIEncoder.GetString(src, _begin, 256).Trim();_begin += 256;
+            //2
+            this.DT = BitConverter.ToUInt16(src, _begin); _begin += 2;
+            //2
+            this.PlantxtLen = BitConverter.ToUInt16(src, _begin);
+            _begin += 2;
+            this.Plantxt = ASCIIEncoder.GetString(src, _begin, PlantxtLen).Trim();
+            _begin += PlantxtLen;
+            this.SignedDataLen = BitConverter.ToUInt16(src, _begin);
+            _begin += 2;
+            this.SignedData = ASCIIEncoder.GetString(src, _begin, SignedDataLen).Trim();
+            _begin += SignedDataLen;
+            this.length = (ushort)_begin;
+        }
+        #endregion
+
+        #region toString
+        public override string toLog()
+        {
+            StringBuilder sb = new StringBuilder();
+
+            sb.Append(dataType).Append('|');
+            sb.Append(User_no).Append('|').Append(IP[0]).Append('.').Append(IP[1]).Append('.').Append(IP[2]).Append('.').Append(IP[3]).Append('|');
+            sb.Append(Source).Append('|').Append(ID).Append('|');
+            sb.Append(Branch_id).Append('|');
+            sb.Append(Account).Append('|');
+            sb.Append(ApplySource).Append('|');
+            sb.Append(Cert_no).Append('|').Append(DT).Append('|');
+            sb.Append(Topic).Append('|');
+            sb.Append(Keep).Append('|');
+            sb.Append(CAType).Append('|');
+            sb.Append(PlantxtLen).Append('|');
+            sb.Append(Plantxt).Append('|');
+            sb.Append(SignedDataLen).Append('|');
+            sb.Append(SignedData).Append('|');
+
+            return sb.ToString();
+        }
+
+        public override string ToString()
+        {
+            return this.toLog();
+        }
+        #endregion
+
+        #region toBytes
+        public override byte[] toBytes()
+        {
+            //===Variables===
+            System.IO.MemoryStream _ms = new System.IO.MemoryStream();
+            System.IO.BinaryWriter _bw = new System.IO.BinaryWriter(_ms);
+
+            Byte[] _result_array = null;
+            try
+            {
+                //===Plaintext===
+                #region Payload
+                Byte[] plantxt_byte = ASCIIEncoder.GetBytes(Plantxt);
+                PlantxtLen = (UInt16)plantxt_byte.Length;
+                Byte[] signeddata_byte = ASCIIEncoder.GetBytes(SignedData);
+                SignedDataLen = (UInt16)signeddata_byte.Length;
+                _bw.Write(BitConverter.GetBytes(User_no), 0, 2);
+                _bw.Write(IP);
+                _bw.Write(ASCIIEncoder.GetBytes(Source.PadRight(3, ' ')));
+                _bw.Write(ASCIIEncoder.GetBytes(ID.PadRight(12, ' ')));
+                _bw.Write(ASCIIEncoder.GetBytes(Branch_id.PadRight(7, ' ')));
+                _bw.Write(ASCIIEncoder.GetBytes(Account.PadRight(7, ' ')));
+                _bw.Write(ApplySource);
+                if (Cert_no == null)
+                {
+                    _bw.Write(ASCIIEncoder.GetBytes("".PadRight(256, ' ')));
+                }
+                else
+                {
+                    _bw.Write(ASCIIEncoder.GetBytes(Cert_no.PadRight(256, ' ')));
+                }
+                _bw.Write(BitConverter.GetBytes(SendDT), 0, 2);
+                _bw.Write(ASCIIEncoder.GetBytes(SendTopic.PadRight(128, ' ')));
+                if (string.IsNullOrWhiteSpace(Keep))
+                    _bw.Write(ASCIIEncoder.GetBytes("".PadRight(256, ' ')));
+                else
+                    _bw.Write(ASCIIEncoder.GetBytes(Keep.PadRight(256, ' ')));
+                if (string.IsNullOrWhiteSpace(CAType))
+                    _bw.Write(ASCIIEncoder.GetBytes("".PadRight(2, ' ')));
+                else
+                    _bw.Write(ASCIIEncoder.GetBytes(CAType.PadRight(2, ' ')));
+
+                _bw.Write(BitConverter.GetBytes((UInt16)PlantxtLen), 0, 2);
+                _bw.Write(plantxt_byte);
+                _bw.Write(BitConverter.GetBytes((UInt16)SignedDataLen), 0, 2);
+                _bw.Write(signeddata_byte);
+                #endregion
+
+                _result_array = _ms.ToArray();
+            }
+            finally
+            {
+                _bw.Close();
+                _ms.Close();
+            }
+
+            return _result_array;
+        }
+        #endregion
+    }
+}

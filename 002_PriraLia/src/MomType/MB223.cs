@@ -1,0 +1,225 @@
+using VelneNo;
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+namespace PriraLia
+{
+    public class MB223 : MomBase
+    {
+        #region Field
+        private const string _topic = "FModify.Sv";
+        public string Topic => _topic;
+        private readonly UInt16 LEN = 1;
+        private readonly UInt16 DT = 223;
+        public readonly UInt16 PlainTextLen = 71;
+        #endregion Field
+
+        #region Properties
+        public UInt16 UserNo { get; set; }
+        public Byte[] IP { get; set; } = new byte[4];
+        public String Source { get; set; }
+        public String ID { get; set; }
+        public String CertNo { get; set; }
+        public String Userdef { get; set; }
+        public String Branch_id { get; set; }
+        public String Acno { get; set; }
+        public String TradeDate1 { get; set; }
+        public String OrderNo1 { get; set; }
+        public String MatchSeq1 { get; set; }
+        public String OrderNoSeq1 { get; set; }
+        public String TradeDate2 { get; set; }
+        public String OrderNo2 { get; set; }
+        public String MatchSeq2 { get; set; }
+        public String OrderNoSeq2 { get; set; }
+        public Char ComType { get; set; }
+        public String ComID { get; set; }
+        public String ComYM { get; set; }
+        public String StrikePrice { get; set; }
+        public Char CPType { get; set; }
+        public String ApplyQty { get; set; }
+        public Char CAFlag { get; set; }
+        public Int32 PlantxtBase64Len { get; set; }
+        public String PlantxtBase64 { get; set; }
+        public Int32 SignedDataLen { get; set; }
+        public String SignedData { get; set; }
+        #endregion Properties
+
+        #region Constructor
+        public MB223()
+        {
+            dataType = DT;
+            length = LEN;
+        }
+
+        #endregion Constructor
+
+        #region Methods
+
+        #region converter
+        public override byte[] toBytes()
+        {
+            byte[] PlantxtBase64 = ASCIIEncoder.GetBytes(PlaintextBase64ToString());
+            PlantxtBase64Len = (ushort)PlantxtBase64.Length;
+            byte[] SignedDataBase64 = ASCIIEncoder.GetBytes(SignedData);
+            SignedDataLen = (ushort)SignedDataBase64.Length;
+            MemoryStream ms = new MemoryStream();
+            BinaryWriter bw = new BinaryWriter(ms);
+            byte[] buf = null;
+            try
+            {
+                bw.Write(BitConverter.GetBytes(UserNo), 0, 2);
+                bw.Write(IP);
+                bw.Write(ASCIIEncoder.GetBytes(Source.PadRight(3, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(ID.PadRight(12, ' ')));
+                if (CertNo == null)
+                    bw.Write(ASCIIEncoder.GetBytes(new string(' ', 50)));
+                else
+                    bw.Write(ASCIIEncoder.GetBytes(CertNo.PadRight(50, ' ')));
+                bw.Write(BitConverter.GetBytes(DT), 0, 2);
+                bw.Write(BitConverter.GetBytes(PlainTextLen), 0, 2);
+                bw.Write(ASCIIEncoder.GetBytes(Userdef.PadRight(12, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(Branch_id.PadRight(7, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(Acno.PadRight(7, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(TradeDate1.PadRight(10, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(OrderNo1.ToString().PadRight(8, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(MatchSeq1.PadRight(10, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(OrderNoSeq1.PadRight(3, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(TradeDate2.PadRight(10, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(OrderNo2.ToString().PadRight(8, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(MatchSeq2.PadRight(10, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(OrderNoSeq2.PadRight(3, ' ')));
+                bw.Write(ComType);
+                bw.Write(ASCIIEncoder.GetBytes(ComID.PadRight(7, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(ComYM.PadRight(6, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(StrikePrice.PadLeft(9, '0')));
+                bw.Write(CPType);
+                bw.Write(ASCIIEncoder.GetBytes(ApplyQty.PadLeft(3, '0')));
+                bw.Write(CAFlag);
+                bw.Write(ASCIIEncoder.GetBytes("".PadRight(25, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(PlantxtBase64Len.ToString().PadRight(4, ' ')));
+                bw.Write(PlantxtBase64);
+                bw.Write(ASCIIEncoder.GetBytes(SignedDataLen.ToString().PadRight(4, ' ')));
+                bw.Write(SignedDataBase64);
+
+                buf = ms.ToArray();
+            }
+            finally
+            {
+                bw.Close();
+                ms.Close();
+            }
+
+            return buf;
+        }
+        public override string toLog()
+        {
+            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            sb.Append(dataType).Append('|');
+            sb.Append(UserNo).Append('|');
+            sb.Append(IP[0]).Append('.').Append(IP[1]).Append('.').Append(IP[2]).Append('.').Append(IP[3]).Append('|');
+            sb.Append(Source).Append('|');
+            sb.Append(ID).Append('|');
+            sb.Append(CertNo).Append('|');
+            sb.Append(dataType).Append('|');
+            sb.Append(PlainTextLen).Append('|');
+            sb.Append(Branch_id).Append('|');
+            sb.Append(Acno).Append('|');
+            sb.Append(TradeDate1).Append('|');
+            sb.Append(OrderNo1).Append('|');
+            sb.Append(MatchSeq1).Append('|');
+            sb.Append(OrderNoSeq1).Append('|');
+            sb.Append(TradeDate2).Append('|');
+            sb.Append(OrderNo2).Append('|');
+            sb.Append(MatchSeq2).Append('|');
+            sb.Append(OrderNoSeq2).Append('|');
+            sb.Append(ComType).Append('|');
+            sb.Append(ComID).Append('|');
+            sb.Append(ComYM).Append('|');
+            sb.Append(StrikePrice).Append('|');
+            sb.Append(CPType).Append('|');
+            sb.Append(ApplyQty).Append('|');
+            sb.Append(CAFlag).Append('|');
+            sb.Append(PlantxtBase64).Append('|');
+            sb.Append(SignedData).Append('|');
+            return sb.ToString();
+        }
+
+        public override string ToString()
+        {
+            return toLog();
+        }
+        public string PlaintextToString()
+        {
+            MemoryStream ms = new MemoryStream();
+            BinaryWriter bw = new BinaryWriter(ms);
+            string returnstr;
+            try
+            {
+                bw.Write(ASCIIEncoder.GetBytes(Branch_id.PadRight(7, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(Acno.PadRight(7, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(TradeDate1.PadRight(10, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(OrderNo1.ToString().PadRight(8, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(MatchSeq1.PadRight(10, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(OrderNoSeq1.PadRight(3, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(TradeDate2.PadRight(10, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(OrderNo2.ToString().PadRight(8, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(MatchSeq2.PadRight(10, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(OrderNoSeq2.PadRight(3, ' ')));
+                bw.Write(ComType);
+                bw.Write(ASCIIEncoder.GetBytes(ComID.PadRight(7, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(ComYM.PadRight(6, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(StrikePrice.PadLeft(9, '0')));
+                bw.Write(CPType);
+                bw.Write(ASCIIEncoder.GetBytes(ApplyQty.PadRight(3, ' ')));
+                bw.Write(CAFlag);
+                bw.Write(ASCIIEncoder.GetBytes("".PadRight(25, ' ')));
+                returnstr = ASCIIEncoder.GetString(ms.ToArray());
+            }
+            finally
+            {
+                bw.Close();
+                ms.Close();
+            }
+            return returnstr;
+        }
+        public string PlaintextBase64ToString()
+        {
+            MemoryStream ms = new MemoryStream();
+            BinaryWriter bw = new BinaryWriter(ms);
+            string returnstr;
+            try
+            {
+                bw.Write(ASCIIEncoder.GetBytes(Branch_id.PadRight(7, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(Acno.PadRight(7, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(TradeDate1.PadRight(10, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(OrderNo1.ToString().PadRight(8, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(MatchSeq1.PadRight(10, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(OrderNoSeq1.PadRight(3, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(TradeDate2.PadRight(10, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(OrderNo2.ToString().PadRight(8, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(MatchSeq2.PadRight(10, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(OrderNoSeq2.PadRight(3, ' ')));
+                bw.Write(ComType);
+                bw.Write(ASCIIEncoder.GetBytes(ComID.PadRight(7, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(ComYM.PadRight(6, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(StrikePrice.PadLeft(9, '0')));
+                bw.Write(CPType);
+                bw.Write(ASCIIEncoder.GetBytes(ApplyQty.PadRight(3, ' ')));
+                bw.Write(CAFlag);
+                bw.Write(ASCIIEncoder.GetBytes("".PadRight(25, ' ')));
+                returnstr = System.Convert.ToBase64String(ms.ToArray());
+            }
+            finally
+            {
+                bw.Close();
+                ms.Close();
+            }
+            return returnstr;
+        }
+        #endregion converter
+
+        #endregion Methods
+    }
+}

@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using System.Text;
+
+namespace PriraLia
+{
+    public class MB420 : VelneNo.MomBase 
+    {
+        public string topic { get; set; }
+        public ushort UserNo { get; set; }
+        public string BranchCode { get; set; }//分公司-3
+        public string Account { get; set; }//帳號-7
+        public string SubAccount { get; set; }//子帳號-7
+        public string DateStart { get; set; }//開始日期-8
+        public string DateEnd { get; set; }//結束日期-8
+        public string UserDef { get; set; }
+
+        private readonly ushort LEN  = 13;
+        private readonly ushort DT = 420;
+
+        public MB420()
+        {
+            topic = "SFinancial.Sv";
+            this.dataType = DT;
+            this.length = LEN;
+        }
+
+        public MB420(byte[] src)
+        {
+            this.dataType = DT;
+            this.length = LEN;
+
+            int ei = 19;
+            this.UserNo = BitConverter.ToUInt16(src, ei); ei += 2;
+            this.BranchCode = ASCIIEncoder.GetString(src, ei, 4).Trim(); ei += 4;
+            this.Account = ASCIIEncoder.GetString(src, ei, 7).Trim(); ei += 7;
+            this.SubAccount = ASCIIEncoder.GetString(src, ei, 7).Trim(); ei += 7;
+            this.DateStart = ASCIIEncoder.GetString(src, ei, 8).Trim(); ei += 8;
+            this.DateEnd = ASCIIEncoder.GetString(src, ei, 8).Trim(); ei += 8;
+            this.UserDef = ASCIIEncoder.GetString(src, ei, 12).Trim(); ei += 12;
+        }
+        public override string toLog()
+        {
+            StringBuilder slog = new StringBuilder();
+
+            slog.Append(dataType).Append('|').Append(UserNo).Append('|').Append(BranchCode).Append('|').Append(Account).Append('|').Append(SubAccount).Append('|').Append(DateStart).Append('|').Append(DateEnd).Append('|').Append(UserDef);
+
+            return slog.ToString();
+        }
+
+        public override string ToString()
+        {
+            return this.toLog();
+        }
+
+        public override byte[] toBytes()
+        {
+            MemoryStream ms = new MemoryStream();
+            BinaryWriter bw = new BinaryWriter(ms);
+            byte[] bEmpty = null;
+            try
+            {
+
+                bw.Write(BitConverter.GetBytes(UserNo), 0, 2);
+
+                bw.Write(ASCIIEncoder.GetBytes(BranchCode.PadRight(4, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(Account.PadRight(7, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(SubAccount.PadRight(7, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(DateStart.PadRight(8, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(DateEnd.PadRight(8, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(UserDef.PadRight(12, ' ')));
+
+                bEmpty = ms.ToArray();
+            }
+            finally
+            {
+                bw.Close();
+                ms.Close();
+                bw = null;
+                ms = null;
+            }
+            return bEmpty;
+        }
+
+
+    }
+}

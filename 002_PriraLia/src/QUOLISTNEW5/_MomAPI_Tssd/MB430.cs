@@ -1,0 +1,114 @@
+namespace PriraLia
+{
+    using VelneNo;
+    using System;
+    using System.IO;
+    using System.Text;
+
+    public class MB430 : MomBase
+    {
+        private readonly ushort DT = 430;
+        private readonly ushort LEN = 13;
+
+        public MB430()
+        {
+          this.topic = "SFinancial.Sv";
+          base.dataType = this.DT;
+          base.length = this.LEN;
+        }
+
+        public MB430(byte[] src)
+        {
+          base.dataType = this.DT;
+          base.length = this.LEN;
+          int offset = 19;
+          this.UserNo = BitConverter.ToUInt16(src, offset);
+          offset += 2;
+          this.BranchCode = ASCIIEncoder.GetString(src, offset, 4).Trim();
+          offset += 4;
+          this.Account = ASCIIEncoder.GetString(src, offset, 7).Trim();
+          offset += 7;
+          this.SubAccount = ASCIIEncoder.GetString(src, offset, 7).Trim();
+          offset += 7;
+          this.TradeDate = ASCIIEncoder.GetString(src, offset, 8).Trim();
+          offset += 8;
+          this.OrderNo = ASCIIEncoder.GetString(src, offset, 10).Trim();
+          offset += 10;
+          this.Symbol = ASCIIEncoder.GetString(src, offset, 6).Trim();
+          offset += 6;
+          this.CostPrice = ASCIIEncoder.GetString(src, offset, 10).Trim();
+          offset += 10;
+          this.UserDef = ASCIIEncoder.GetString(src, offset, 12).Trim();
+          offset += 12;
+        }
+
+        public override byte[] toBytes()
+        {
+            byte[] buffer;
+            MemoryStream stream = new MemoryStream();
+            BinaryWriter writer = new BinaryWriter(stream);
+            try
+            {
+                writer.Write(BitConverter.GetBytes(this.UserNo), 0, 2);
+                writer.Write(ASCIIEncoder.GetBytes(this.BranchCode.PadRight(4)));
+                writer.Write(ASCIIEncoder.GetBytes(this.Account.PadRight(7)));
+                writer.Write(ASCIIEncoder.GetBytes(this.SubAccount.PadRight(7)));
+                writer.Write(ASCIIEncoder.GetBytes(this.TradeDate.PadRight(8)));
+                writer.Write(ASCIIEncoder.GetBytes(this.OrderNo.PadRight(10)));
+                writer.Write(ASCIIEncoder.GetBytes(this.Symbol.PadRight(6)));
+                writer.Write(ASCIIEncoder.GetBytes(this.CostPrice.PadRight(10)));
+                writer.Write(ASCIIEncoder.GetBytes(this.UserDef.PadRight(12)));
+                buffer = stream.ToArray();
+            }
+            finally
+            {
+                writer.Close();
+                stream.Close();
+                writer = null;
+                stream = null;
+            }
+            return buffer;
+        }
+
+        public override string toLog()
+        {
+            StringBuilder builder = new StringBuilder();
+            builder.Append(base.dataType).Append('|');
+            builder.Append(((int)this.UserNo)).Append('|');
+            builder.Append(this.BranchCode).Append('|');
+            builder.Append(this.Account).Append('|');
+            builder.Append(this.SubAccount).Append('|');
+            builder.Append(this.TradeDate).Append('|');
+            builder.Append(this.OrderNo).Append('|');
+            builder.Append(this.Symbol).Append('|');
+            builder.Append(this.CostPrice).Append('|');
+            builder.Append(this.UserDef);
+            return builder.ToString();
+        }
+
+        public override string ToString()
+        {
+            return this.toLog();
+        }
+
+        public string Account { get; set; }
+
+        public string BranchCode { get; set; }
+
+        public string CostPrice { get; set; }
+
+        public string OrderNo { get; set; }
+
+        public string Symbol { get; set; }
+
+        public string SubAccount { get; set; }
+
+        public string topic { get; set; }
+
+        public string TradeDate { get; set; }
+
+        public ushort UserNo { get; set; }
+
+        public string UserDef { get; set; }
+    }
+}

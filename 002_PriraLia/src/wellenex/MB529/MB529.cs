@@ -1,0 +1,361 @@
+using System;
+using System.IO;
+using System.Text;
+
+using VelneNo;
+
+namespace PriraLia
+{
+    public class MB529 : MomBase
+    {
+        private readonly ushort LEN = 233;
+
+        private readonly ushort DT = 529;
+
+        public readonly string topic = "Smart.Sv";
+
+        public byte[] IP { get; set; } = new byte[4];
+
+        public ushort UserNo { get; set; }
+
+        public string Source { get; set; }
+
+        public string ID { get; set; }
+
+        public string CertNo { get; set; }
+
+        public ushort PlaintextLen = 2;
+
+        public string Plaintext { get; set; }
+
+        public char Fcode { get; set; }
+
+        public string BranchID { get; set; }
+
+        public string AccountNo { get; set; }
+
+        /// <summary>
+        /// 使用專版時才需放入
+        /// </summary>
+        public string Department { get; set; }
+
+        public string SubAccountNo { get; set; }
+
+        public string Exchange { get; set; }
+
+        public char BS { get; set; }
+
+        public char BS2 { get; set; }
+
+        public string Commodity { get; set; }
+
+        public string CommodityYM { get; set; }
+
+        public string CommodityYM2 { get; set; } = "";
+
+        public string StrikePrice { get; set; }
+
+        public char CP { get; set; }
+
+        public string Qty { get; set; }
+
+        public string StrategyPrice { get; set; }
+
+        public string Qty2 { get; set; }
+
+        public string StrategyPrice2 { get; set; }
+
+        public char PriceType { get; set; }
+
+        public char PriceType2 { get; set; }
+
+        public char TimeInForce { get; set; }
+
+        public char OpenClose { get; set; }
+
+        public char DayTrade { get; set; }
+
+        public string OrderDate { get; private set; }
+
+        public string OrderTime { get; private set; }
+
+        public string SeriesNo { get; set; }
+
+        public char TriggerType { get; set; }
+
+        public char TriggerType2 { get; set; }
+
+        public char TriggerKind { get; set; }
+
+        /// <summary>
+        /// 單位=跳
+        /// </summary>
+        public string TriggerTicks { get; set; }
+
+        private readonly string _temp = string.Empty;
+
+        public string UserDefine { get; set; }
+
+        public ushort SignatureLen { get; set; }
+
+        public string Signature { get; set; }
+
+        public MB529()
+        {
+            this.dataType = DT;
+            this.length = LEN;
+            this.Department = string.Empty;
+            this.SeriesNo = DateTime.Now.ToString("HHmmssff");
+        }
+
+        public override string toLog()
+        {
+            DateTime time = DateTime.Now;
+            OrderDate = time.ToString("yyyyMMdd");
+            OrderTime = time.ToString("HHmmssfff");
+
+            var sb = new StringBuilder();
+            sb.Append(this.dataType).Append('|').Append(UserDefine).Append('|')
+            .Append(UserNo).Append('|')
+            .Append(IP[0]).Append('.').Append(IP[1]).Append('.').Append(IP[2]).Append('.').Append(IP[3])
+            .Append('|').Append(Source).Append('|').Append(ID).Append('|')
+            .Append(CertNo).Append('|').Append(PlaintextLen).Append('|')
+            .Append(Fcode).Append('|')
+            .Append(BranchID).Append('|').Append(AccountNo).Append('|').Append(Department).Append('|').Append(SubAccountNo).Append('|')
+            .Append(Exchange).Append('|')
+            .Append(BS).Append('|').Append(BS2).Append('|').Append(Commodity).Append('|').Append(CommodityYM).Append('|').Append(CommodityYM2).Append('|')
+            .Append(StrikePrice).Append('|').Append(CP).Append('|').Append(Qty).Append('|').Append(StrategyPrice).Append('|').Append(Qty2).Append('|').Append(StrategyPrice2).Append('|')
+            .Append(PriceType).Append('|').Append(PriceType2).Append('|')
+            .Append(TimeInForce).Append('|').Append(OpenClose).Append('|').Append(DayTrade).Append('|').Append(OrderDate).Append('|').Append(OrderTime).Append('|')
+            .Append(SeriesNo).Append('|')
+            .Append(TriggerType).Append('|').Append(TriggerType2).Append('|').Append(TriggerKind).Append('|')
+            .Append(TriggerTicks).Append('|')
+            .Append(UserDefine).Append('|')
+            .Append(SignatureLen).Append('|').Append(Signature);
+
+            return sb.ToString();
+        }
+
+        public override string ToString()
+        {
+            return toLog();
+        }
+
+        /// <param name="integerLength">整數部位預設長度</param>
+        /// <param name="decimalLength">小數部位預設長度</param>
+        static private string GetPrice(string oldPrice, int integerLength = 7, int decimalLength = 6)
+        {
+            decimal newPrice;
+            if (!decimal.TryParse(oldPrice, out newPrice))
+                return "0".PadLeft(integerLength + decimalLength, '0');
+            oldPrice = newPrice.ToString();
+
+            string[] returnPrice = string.IsNullOrWhiteSpace(oldPrice) ? string.Empty.Split('.') : oldPrice.Split('.');
+
+            if (returnPrice.Length == 0)
+            {
+                return "0".PadLeft(integerLength + decimalLength, '0');
+            }
+            else if (returnPrice[0].Length > integerLength)
+            {
+                return "0".PadLeft(integerLength + decimalLength, '0');
+            }
+            else if (returnPrice.Length == 1)
+            {
+                if (newPrice < 0)
+                    return string.Format("{0}{1}", returnPrice[0].PadLeft(integerLength, ' '), string.Empty.PadRight(decimalLength, '0'));
+                else
+                    return string.Format("{0}{1}", returnPrice[0].PadLeft(integerLength, '0'), string.Empty.PadRight(decimalLength, '0'));
+            }
+            else if (returnPrice[1].Length > decimalLength)
+            {
+                return "0".PadLeft(integerLength + decimalLength, '0');
+            }
+            else
+            {
+                if (newPrice < 0)
+                    return string.Format("{0}{1}", returnPrice[0].PadLeft(integerLength, ' '), returnPrice[1].PadRight(decimalLength, '0'));
+                else
+                    return string.Format("{0}{1}", returnPrice[0].PadLeft(integerLength, '0'), returnPrice[1].PadRight(decimalLength, '0'));
+            }
+        }
+
+        public override byte[] toBytes()
+        {
+            DateTime time = DateTime.Now;
+            OrderDate = time.ToString("yyyyMMdd");
+            OrderTime = time.ToString("HHmmssfff");
+
+            var ms = new MemoryStream();
+            var br = new BinaryWriter(ms);
+            byte[] bData = null;
+
+            try
+            {
+                byte[] plaintextArray = ASCIIEncoder.GetBytes(this.Plaintext);
+                PlaintextLen = (ushort)plaintextArray.Length;
+                byte[] signatureArray = ASCIIEncoder.GetBytes(this.Signature);
+                SignatureLen = (ushort)signatureArray.Length;
+
+                br.Write(BitConverter.GetBytes(UserNo), 0, 2);
+                br.Write(IP);
+                br.Write(ASCIIEncoder.GetBytes(Source.PadRight(3, ' ')));
+                br.Write(ASCIIEncoder.GetBytes(ID.PadRight(12, ' ')));
+                if (string.IsNullOrWhiteSpace(CertNo))
+                    CertNo = "NoCert";
+                br.Write(ASCIIEncoder.GetBytes(CertNo.PadRight(32, ' ')));
+                br.Write(BitConverter.GetBytes(this.dataType), 0, 2);
+                br.Write(BitConverter.GetBytes(PlaintextLen), 0, 2);
+                br.Write(Fcode);
+                br.Write(ASCIIEncoder.GetBytes(BranchID.PadRight(3, ' ')));
+                br.Write(ASCIIEncoder.GetBytes(AccountNo.PadRight(7, ' ')));
+                br.Write(ASCIIEncoder.GetBytes(Department.PadRight(4, ' ')));
+                br.Write(ASCIIEncoder.GetBytes(SubAccountNo.PadRight(7, ' ')));
+                br.Write(ASCIIEncoder.GetBytes(Exchange.PadRight(8, ' ')));
+                br.Write(BS);
+
+                if (BS2 == default(char))
+                    br.Write(ASCIIEncoder.GetBytes(new string(' ', 1)));
+                else
+                    br.Write(BS2);
+                br.Write(ASCIIEncoder.GetBytes(Commodity.PadRight(7, ' ')));
+                br.Write(ASCIIEncoder.GetBytes(CommodityYM.PadRight(6, ' ')));
+                br.Write(ASCIIEncoder.GetBytes(CommodityYM2.PadRight(6, ' ')));
+                br.Write(ASCIIEncoder.GetBytes(GetPrice(StrikePrice, 7, 6)));
+                br.Write(CP);
+                br.Write(ASCIIEncoder.GetBytes(Qty.PadLeft(4, '0')));
+                br.Write(ASCIIEncoder.GetBytes(GetPrice(StrategyPrice, 7, 6)));
+
+                if (!string.IsNullOrWhiteSpace(Qty2))
+                    br.Write(ASCIIEncoder.GetBytes(Qty2.PadLeft(4, '0')));
+                else
+                    br.Write(ASCIIEncoder.GetBytes(new string(' ', 4)));
+
+                br.Write(ASCIIEncoder.GetBytes(GetPrice(StrategyPrice2, 7, 6)));
+                br.Write(PriceType);
+
+                if (PriceType2 == default(char))
+                    br.Write(ASCIIEncoder.GetBytes(new string(' ', 1)));
+                else
+                    br.Write(PriceType2);
+                br.Write(TimeInForce);
+                br.Write(OpenClose);
+                br.Write(DayTrade);
+                br.Write(ASCIIEncoder.GetBytes(OrderDate.PadRight(8, ' ')));
+                br.Write(ASCIIEncoder.GetBytes(OrderTime.PadRight(9, ' ')));
+                br.Write(ASCIIEncoder.GetBytes(SeriesNo.PadRight(10, ' ')));
+                br.Write(TriggerType);
+
+                if (TriggerType2 == default(char))
+                    br.Write(ASCIIEncoder.GetBytes(new string(' ', 1)));
+                else
+                    br.Write(TriggerType2);
+
+                if (TriggerKind == default(char))
+                    br.Write(ASCIIEncoder.GetBytes(new string(' ', 1)));
+                else
+                    br.Write(TriggerKind);
+
+                if (!string.IsNullOrWhiteSpace(TriggerTicks))
+                    br.Write(ASCIIEncoder.GetBytes(TriggerTicks.PadLeft(4, ' ')));
+                else
+                    br.Write(ASCIIEncoder.GetBytes(new string(' ', 4)));
+                br.Write(ASCIIEncoder.GetBytes(_temp.PadRight(8, ' ')));
+                br.Write(ASCIIEncoder.GetBytes(UserDefine.PadRight(12, ' ')));
+
+                br.Write(BitConverter.GetBytes(SignatureLen), 0, 2);
+                br.Write(ASCIIEncoder.GetBytes(Signature.PadRight(Convert.ToInt32(SignatureLen), ' ')));
+
+                bData = ms.ToArray();
+            }
+            finally
+            {
+                br.Close();
+                ms.Close();
+            }
+
+            return bData;
+        }
+
+        public string PlaintextToString()
+        {
+            DateTime time = DateTime.Now;
+            OrderDate = time.ToString("yyyyMMdd");
+            OrderTime = time.ToString("HHmmssfff");
+
+            var ms = new MemoryStream();
+            var br = new BinaryWriter(ms);
+            string returnPlaintext;
+
+            try
+            {
+                br.Write(Fcode);
+                br.Write(ASCIIEncoder.GetBytes(BranchID.PadRight(3, ' ')));
+                br.Write(ASCIIEncoder.GetBytes(AccountNo.PadRight(7, ' ')));
+                br.Write(ASCIIEncoder.GetBytes(Department.PadRight(4, ' ')));
+                br.Write(ASCIIEncoder.GetBytes(SubAccountNo.PadRight(7, ' ')));
+                br.Write(ASCIIEncoder.GetBytes(Exchange.PadRight(8, ' ')));
+                br.Write(BS);
+
+                if (BS2 == default(char))
+                    br.Write(ASCIIEncoder.GetBytes(new string(' ', 1)));
+                else
+                    br.Write(BS2);
+                br.Write(ASCIIEncoder.GetBytes(Commodity.PadRight(7, ' ')));
+                br.Write(ASCIIEncoder.GetBytes(CommodityYM.PadRight(6, ' ')));
+                br.Write(ASCIIEncoder.GetBytes(CommodityYM2.PadRight(6, ' ')));
+                br.Write(ASCIIEncoder.GetBytes(GetPrice(StrikePrice, 7, 6)));
+                br.Write(CP);
+                br.Write(ASCIIEncoder.GetBytes(Qty.PadLeft(4, '0')));
+                br.Write(ASCIIEncoder.GetBytes(GetPrice(StrategyPrice, 7, 6)));
+
+                if (!string.IsNullOrWhiteSpace(Qty2))
+                    br.Write(ASCIIEncoder.GetBytes(Qty2.PadLeft(4, '0')));
+                else
+                    br.Write(ASCIIEncoder.GetBytes(new string(' ', 4)));
+
+                br.Write(ASCIIEncoder.GetBytes(GetPrice(StrategyPrice2, 7, 6)));
+                br.Write(PriceType);
+
+                if (PriceType2 == default(char))
+                    br.Write(ASCIIEncoder.GetBytes(new string(' ', 1)));
+                else
+                    br.Write(PriceType2);
+                br.Write(TimeInForce);
+                br.Write(OpenClose);
+                br.Write(DayTrade);
+                br.Write(ASCIIEncoder.GetBytes(OrderDate.PadRight(8, ' ')));
+                br.Write(ASCIIEncoder.GetBytes(OrderTime.PadRight(9, ' ')));
+                br.Write(ASCIIEncoder.GetBytes(SeriesNo.PadRight(10, ' ')));
+                br.Write(TriggerType);
+
+                if (TriggerType2 == default(char))
+                    br.Write(ASCIIEncoder.GetBytes(new string(' ', 1)));
+                else
+                    br.Write(TriggerType2);
+
+                if (TriggerKind == default(char))
+                    br.Write(ASCIIEncoder.GetBytes(new string(' ', 1)));
+                else
+                    br.Write(TriggerKind);
+
+                if (!string.IsNullOrWhiteSpace(TriggerTicks))
+                    br.Write(ASCIIEncoder.GetBytes(TriggerTicks.PadLeft(4, ' ')));
+                else
+                    br.Write(ASCIIEncoder.GetBytes(new string(' ', 4)));
+                br.Write(ASCIIEncoder.GetBytes(_temp.PadRight(8, ' ')));
+                br.Write(ASCIIEncoder.GetBytes(UserDefine.PadRight(12, ' ')));
+
+                returnPlaintext = ASCIIEncoder.GetString(ms.ToArray());
+                this.Plaintext = returnPlaintext;
+            }
+            finally
+            {
+                br.Close();
+                ms.Close();
+            }
+
+            return returnPlaintext;
+        }
+    }
+}
