@@ -26,25 +26,34 @@ namespace VelneNo
   public enum STOCK_GROUP
   {
     TSE = 1,       //上市
-    OTC = 2        //上櫃
+    OTC = 2,        //上櫃
+    STOCK_GROUP_TSE = TSE, STOCK_GROUP_OTC = OTC
   }
   public enum STOCK_ORDER_GROUP
   {
-    TSE = 'T', OTC = 'C', EMER = 'E'
+    TSE = 'T', OTC = 'C', EMER = 'E',
+    TSE_N = TSE
   }
   public enum RECOVER_TYPE
   {
     COVER_TYPE_ALL = 0,                 //全部回補
-    CONVER_TYPE_DEAL_REPORT = 1         //成交回報回補
+    CONVER_TYPE_DEAL_REPORT = 1,         //成交回報回補
+    Recover = COVER_TYPE_ALL,
+    MORNING = 2                         //早盤回補
   }
   public enum RECOVER_STATUS
   {
     RECOVER_STATUS_BEGIN = 0,           //回補開始
-    RECOVER_STATUS_END = 1              //回補結束
+    RECOVER_STATUS_END = 1,              //回補結束
+    START = RECOVER_STATUS_BEGIN,
+    COMPLETE = RECOVER_STATUS_END
   }
   public enum MARKET
   {
-    STOCK = 'S', FUTURES = 'F', OPTION = 'O', ALL = 'A', EMER = 'R'
+    STOCK = 'S', FUTURES = 'F', OPTION = 'O', ALL = 'A', EMER = 'R',
+    FUT = FUTURES, OPT = OPTION, STK = STOCK,
+    MARKET_FUT = FUTURES, MARKET_OPT = OPTION,
+    MARKET_TSE = 'T', MARKET_OTC = 'C', PSK = 'K', PFT = 'P'
   }
   public enum RISK_TYPE
   {
@@ -93,7 +102,19 @@ namespace VelneNo
     MT_RETRIEVE_EMER_LOADING = 29,  // 取得興櫃股票匯入
     MT_RETRIEVE_EMER_DONE = 30,     // 取得興櫃股票完成
     MT_RETRIEVE_STK_ODD_LOADING = 31,// 取得零股股票匯入
-    MT_RETRIEVE_STK_ODD_DONE = 32   // 取得零股股票完成
+    MT_RETRIEVE_STK_ODD_DONE = 32,   // 取得零股股票完成
+    ERROR = MT_ERROR, SYSTEM = MT_ERROR, LOG_PROMPT_ERROR = MT_ERROR, TYPE_ERROR = MT_ERROR, NORMAL_DLG = MT_ERROR,
+    DEBUG = MT_DEBUG, LOG_OK = MT_DEBUG,
+    HEARTBEAT = MT_HEART_BEAT,
+    CONNECT_SUCCESS = MT_CONNECT_READY,
+    CONNECT_FAIL = MT_CONNECT_FAIL,
+    LOGIN_SUCCESS = MT_LOGIN_OK,
+    TWOWAY_RUO_LOGIN_SUCCESS = MT_EXTRA_LOGIN_OK,
+    TWOWAY_RUO_LOGIN_ERROR = MT_EXTRA_LOGIN_TWOWAY_FAIL,
+    WARNING = 40,                   // 警告訊息
+    TYPE_INFO = 41,                 // 一般訊息
+    TYPE_PRODUCT_OK = 42,           // 期權商品檔載入成功
+    TYPE_STOCK_PROD_OK = 43         // 證券商品檔載入成功
   }
 
   public enum DATA_TYPE
@@ -161,7 +182,8 @@ namespace VelneNo
     NEW = 'I',
     CH_QTY = 'M',
     CH_PRICE = 'R',
-    CANCEL = 'C'
+    CANCEL = 'C',
+    New = NEW
   }
 
   public enum FUNCTION_STOCK
@@ -170,6 +192,7 @@ namespace VelneNo
     CH_QTY = 'M',     //改量
     CANCEL = 'C',     //刪單
     CH_Price = 'P',   //改價
+    F_NEW = NEW
   }
 
   public enum POSITION_EFFECT
@@ -191,7 +214,8 @@ namespace VelneNo
   {
     MARKET_PRICE = 'M',
     LIMIT_PRICE = 'L',
-    R_PRICE = 'P'
+    R_PRICE = 'P',
+    LIMIT = LIMIT_PRICE, MARKET = MARKET_PRICE
   }
   public enum PRICEFLAG_STOCK
   {
@@ -200,6 +224,12 @@ namespace VelneNo
     DOWN_LIMIT_PRICE = 'D', //跌停價
     MARKET_PRICE = 'M',   //市價
     REFERENCE_PRICE = 'E',//參考價
+    LIMIT = LIMIT_PRICE,
+    STOCK_PRICE_TYP_LMT = LIMIT_PRICE,
+    STOCK_PRICE_TYP_MKT = MARKET_PRICE,
+    STOCK_PRICE_TYP_OWN = 'O',   //委託價
+    STOCK_PRICE_TYP_STAGE = 'S', //暫不送出
+    STOCK_PRICE_TYP_HOLD = 'H'   //暫不送出
   }
 
   public enum SIDE
@@ -219,7 +249,8 @@ namespace VelneNo
     SHORT_SALE = '4',           // 融券賣出
     NORMAL_STOCK_LENDING_SALE = '5', // 現股借券賣出
     SHORT_LENDING_SALE = '6',   // 融券借券賣出
-    OFFSET_SALE = 'X'           // 沖消
+    OFFSET_SALE = 'X',           // 沖消
+    ROD = NORMAL
   }
 
   public enum STOCK_TRADE_SEGMENT
@@ -227,7 +258,8 @@ namespace VelneNo
     NORMAL = 'N',         //盤中整股
     AFTER_MARKET = 'F',   //盤後定價
     ODD_LOT = 'L',        //盤中零股
-    NormalOdd = 'D'       // 新制 : 整股與零股
+    NormalOdd = 'D',       // 新制 : 整股與零股
+    INTRA_DAY = NORMAL
   }
 
   public enum STOCK_QUERY_FIELD
@@ -236,7 +268,8 @@ namespace VelneNo
     STOCK_CODE,   //股票代號
     STOCK_NO,     //股票編號
     STOCK_NAME,   //股票名稱
-    STOCK_KIND    //證券別
+    STOCK_KIND,    //證券別
+    NO_ARGUMENT = NONE, STOCK_NUMBER = STOCK_NO, INDUSTRY_NAME = STOCK_KIND
   }
 
   public enum ORDER_RETURN_CODE
@@ -254,7 +287,25 @@ namespace VelneNo
     PRICE_OR_QUANTITY_ERROR = -10,
     SEQ_LENGTH_ERROR = -11,
     UNABLE_MODIFT_OR_DELETE = -12,
-    ORDER_DATE_ERROR = -13
+    ORDER_DATE_ERROR = -13,
+    ORDER_SUCCESS = SUCCESS, NO_ERROR = SUCCESS, RESULT_CHK_OK = SUCCESS,
+    CK002 = -2, CK003 = -3, CK004 = -4, CK005 = -5, CK006 = -6, CK007 = -7,
+    CK008 = -8, CK009 = -9, CK010 = -10, CK011 = -11, CK012 = -12,
+    RESULT_FAID_NO_ACCOUNT = ACCOUNT_NOT_FOUND_ERROR, ORDER_ERR_NO_SUBACCT = ACCOUNT_NOT_FOUND_ERROR,
+    TRADE_CLOSED = ACCOUNT_NOT_FOUND_ERROR, TRADE_UNSUPPORTED = ACCOUNT_NOT_FOUND_ERROR,
+    RESULT_FAID_INVALID_SYMBOL = SYMBOL_LENGTH_ERROR, ORDER_ERR_PRODUCT = SYMBOL_LENGTH_ERROR,
+    SYSTEM_COMMODITY_ERROR = SYMBOL_LENGTH_ERROR,
+    RESULT_FAID_PRICE_ERROR = PRICE_ZERO_ERROR,
+    RESULT_FAID_QTY_INVALID = PRICE_OR_QUANTITY_ERROR,
+    RESULT_FAID_SEQUENCE_ERROR = SEQ_LENGTH_ERROR,
+    RESULT_FAID_ORDERNO_ERROR = ORDERNO_EMPTY_ERROR,
+    RESULT_FAID_ORDERNO_NOT_ALLOWED = ORDERNO_NOT_EMPTY_ERROR,
+    RESULT_FAID_DATE_ERR = ORDER_DATE_ERROR, SYSTEM_TIRMINATE_DATE_ERR = ORDER_DATE_ERROR,
+    RESULT_FAID_OTHER_ERROR = UNKNOWN_ERROR,
+    RESULT_FAID_TRADE_RESTRICTED = NO_SPEEDY_AUTHORIZE, RC_ERR_NO_PRIVILIGE = NO_SPEEDY_AUTHORIZE,
+    ORDER_ERR_INTPUT = -14,         //輸入格式錯誤
+    SYSTEM_TRADETYPE_ERROR = -15,   //委託別錯誤
+    CIP_USER_ID_ERROR = -16         //自訂成本錯誤
   }
 
   public delegate void OnRcvData_EventHandler(object sender, UInt16 dataType, byte[] body);

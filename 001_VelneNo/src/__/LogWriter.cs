@@ -22,6 +22,7 @@ namespace VelneNo
             _file_stream.Seek(0, SeekOrigin.End);
             _WriterThread = new Thread(new ThreadStart(DoWork));
             _WriterThread.Name = "_WriterThread";
+            _WriterThread.IsBackground = true;
             _WriterThread.Start();
         }
 

@@ -13,6 +13,9 @@ namespace VelneNo
         protected UInt16 length { get; set; }
 
         protected readonly UInt16 TOPIC_LEN = 16;	//資料代碼長度
+        protected readonly char breakChar = '|';	//分隔字元
+        protected readonly int momBodyStart = 19;	//訊息本體起始位置
+        protected readonly char NULL = '\0';
 
         protected System.Text.ASCIIEncoding ASCIIEncoder = new ASCIIEncoding();
         protected System.Text.UTF8Encoding UTF8Encoder = new UTF8Encoding();
@@ -21,7 +24,7 @@ namespace VelneNo
         protected readonly decimal StkPriceDecimal = 10000m;   //StkPriceDecimal
 
 
-        public abstract byte[] toBytes();
+        public virtual byte[] toBytes() { return null; }
         public abstract string toLog();
         public void Dispose() { GC.SuppressFinalize(this); }
 

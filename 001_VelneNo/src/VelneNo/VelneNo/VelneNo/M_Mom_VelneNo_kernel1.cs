@@ -89,7 +89,7 @@ namespace VelneNo
             LoginDT = UTF8Encoder.GetString(src, index, 20).Trim("\0".ToArray());
             index += 20;
 
-            Array.Copy(temp, 0, src, index, 30);
+            Array.Copy(src, index, temp, 0, 30);
             index += 30;
 
             acc_count = BitConverter.ToUInt16(src, index);

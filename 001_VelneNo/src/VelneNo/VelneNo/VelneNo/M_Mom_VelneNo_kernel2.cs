@@ -97,7 +97,7 @@ namespace VelneNo
             app_version = BitConverter.ToInt32(src, index);
             index += 4;
 
-            Array.Copy(temp, 0, src, index, 6);
+            Array.Copy(src, index, temp, 0, 6);
         }
         #endregion
 

@@ -68,7 +68,7 @@ namespace VelneNo
             OrderNo = UTF8Encoder.GetString(src, index, 2).Trim("\0".ToArray()).Trim();
             index += 2;
 
-            Array.Copy(temp, 0, src, index, 5);
+            Array.Copy(src, index, temp, 0, 5);
             index += 5;
 
             length = (ushort)index;

@@ -1,7 +1,7 @@
 namespace VelneNo
 { 
-    #region class AEAccount
-    public class AEAccount
+    #region class Account
+    public class Account
     {
         public char account_type;
 
@@ -37,11 +37,19 @@ namespace VelneNo
 
         public byte[] temp;
 
-        public string sub_topic;
+        public string Sub_topic;
+
+        public string Sub_topic_inbound;
 
         public string login_id;
 
         public char is_ST;
+
+        public char AC_CREDITION;
+
+        public char AUTHORIZED;
+
+        public string Birthday;
 
         public bool is_first = false;
         public string ca_cert_no = null;
