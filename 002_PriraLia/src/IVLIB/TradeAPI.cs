@@ -1,3 +1,4 @@
+using PKG = VelneNo;
 namespace PriraLia
 {
     using System;

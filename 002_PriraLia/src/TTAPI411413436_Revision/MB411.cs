@@ -191,7 +191,7 @@ namespace PriraLia
             byte[] raw = null;
             try
             {
-                bw.Write(MomBase.STX);
+                bw.Write(STX);
                 bw.Write(BitConverter.GetBytes(DT), 0, 2);
                 bw.Write("SFinancial.Sv");
                 for (int x = 10; x < TOPIC_LEN; x++) bw.Write((byte)0);
@@ -232,7 +232,7 @@ namespace PriraLia
                     bw.Write(ASCIIEncoder.GetBytes(Items[x].MatchQtyDEOddS.PadRight(6, ' ')));
                     bw.Write(ASCIIEncoder.GetBytes(Items[x].LaveDepositOdd.PadRight(6, ' ')));
                 }
-                bw.Write(MomBase.ETX);
+                bw.Write(ETX);
                 raw = ms.ToArray();
             }
             finally

@@ -1229,6 +1229,32 @@ namespace PriraLia
                     }
                     #endregion ===== 433 證券資券配額回覆 =====
                     break;
+                case 411: // 證券即時庫存查詢回應
+                    #region ===== 411 證券即時庫存查詢回應 =====
+
+                    try
+                    {
+                        code = Utils.get_code(body);
+                        if (code == 0)
+                        {
+                            MB411 mb411 = new MB411(body);
+                            Log("[T]即時庫存查詢成功(證):" + mb411.Rows.ToString() + "筆");
+
+                            if (OnTradeAPIRcvData != null)
+                                OnTradeAPIRcvData(this, mb411);
+                        }
+                        else
+                        {
+                            MBError err = new MBError(dataType, body);
+                            LogAndPrompt("[T4006]即時庫存查詢錯誤:" + err.msg, MESSAGE_TYPE.ERROR);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        LogAndPrompt("[T4014]即時庫存查詢資料讀取錯誤(證):" + ex.Message, MESSAGE_TYPE.ERROR);
+                    }
+                    #endregion ===== 411 證券即時庫存查詢回應 =====
+                    break;
                 case 413: // 證券對帳單查詢回應(含 Detail)
                     #region ===== 413 證券對帳單查詢回應(證)(含 Detail) =====
 

@@ -413,6 +413,35 @@ namespace PriraLia
             }
         }
 
+        private void ProcessStpRemitService(ushort dataType, byte[] body)
+        {
+            try
+            {
+                switch (dataType)
+                {
+                    #region MB701
+                    case 701:
+                        MB701 mb701 = new MB701(body);
+                        OnTradeAPIRcvData?.Invoke(this, mb701);
+                        Log("[T]收到查詢回覆MB701 : " + mb701.toLog());
+                        break;
+                    #endregion
+                    #region MB703
+                    case 703:
+                        MB703 mb703 = new MB703(body);
+                        OnTradeAPIRcvData?.Invoke(this, mb703);
+                        Log("[T]收到查詢回覆MB703 : " + mb703.toLog());
+                        break;
+                    #endregion
+                }
+            }
+            catch (Exception e)
+            {
+                LogAndPrompt(
+                    $"[T]ProcessStpRemitService [MB {dataType}] Exception: {e.Message}", MESSAGE_TYPE.ERROR);
+            }
+        }
+
         private void ProcessGtdService(ushort dataType, byte[] body)
         {
             try

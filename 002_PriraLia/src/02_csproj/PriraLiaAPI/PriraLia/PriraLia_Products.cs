@@ -15,6 +15,16 @@ namespace PriraLia
     public partial class TradeAPI : MomClient
     {
 
+        /// <summary>
+        /// 下載商品檔 (版本檔與各商品壓縮檔), 完成後載入
+        /// </summary>
+        /// <param name="url">商品檔下載網址 (以 '/' 結尾)</param>
+        /// <param name="force">不比對版本, 一律下載</param>
+        public void RetrieveProducts(string url, bool force)
+        {
+            downloadAllProducts(url, force);
+        }
+
         private async void downloadAllProducts(string urlBase, bool bForce = false)
         {
             if (stockProdFileDownloading)
