@@ -1,0 +1,11 @@
+// Stand-in for the broker's trading server, used for development and tests.
+namespace TradeServer
+{
+    /// <summary>The one place where the services are registered: add one line per service.</summary>
+    public static class Services
+    {
+        public static void RegisterAll(Server server)
+        {
+        }
+    }
+}
