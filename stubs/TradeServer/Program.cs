@@ -27,7 +27,7 @@ namespace TradeServer
 
             using (Server server = new Server(port, heartbeat))
             {
-                Services.RegisterAll(server);
+                Services.RegisterAll(server, Store.Load(Store.DefaultUsersFile));
                 server.Start();
                 Console.WriteLine("TradeServer listening on 127.0.0.1:" + server.Port);
 

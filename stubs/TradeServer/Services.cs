@@ -4,8 +4,9 @@ namespace TradeServer
     /// <summary>The one place where the services are registered: add one line per service.</summary>
     public static class Services
     {
-        public static void RegisterAll(Server server)
+        public static void RegisterAll(Server server, Store store)
         {
+            new LoginService(store).Register(server);
         }
     }
 }

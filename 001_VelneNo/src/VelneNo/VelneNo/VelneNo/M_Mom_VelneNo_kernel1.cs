@@ -165,7 +165,7 @@ namespace VelneNo
                     index += 8;
 
                     a.temp = new byte[50];
-                    Array.Copy(a.temp, 0, src, index, 50);
+                    Array.Copy(src, index, a.temp, 0, 50);
                     index += 50;
 
                     a.login_id = id.Trim();

@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Concurrent;
+using PriraLia;
+using TradeServer;
+using VelneNo;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    /// <summary>The stand-in server with all its services in-process, and a TradeAPI whose events are queued.</summary>
+    internal sealed class TradeHarness : IDisposable
+    {
+        public const string UserId = "A123456789";
+        public const string Password = "1234";
+
+        private readonly BlockingCollection<(MESSAGE_TYPE Type, string Msg)> _statuses =
+            new BlockingCollection<(MESSAGE_TYPE, string)>();
+        private readonly BlockingCollection<MomBase> _data = new BlockingCollection<MomBase>();
+        private readonly BlockingCollection<(string Account, RECOVER_STATUS Status)> _recover =
+            new BlockingCollection<(string, RECOVER_STATUS)>();
+
+        public TradeHarness()
+        {
+            Store = Store.Load(Store.DefaultUsersFile);
+            Server = new Server(0, 0);
+            Services.RegisterAll(Server, Store);
+            Server.Start();
+            Api = NewApi();
+        }
+
+        public Store Store { get; }
+
+        public Server Server { get; }
+
+        public TradeAPI Api { get; }
+
+        /// <summary>A TradeAPI with logging off whose events go to this harness.</summary>
+        public TradeAPI NewApi()
+        {
+            var api = new TradeAPI { LogFile = "" };
+            api.OnTradeAPIStatus += (sender, type, msg) => _statuses.Add((type, msg));
+            api.OnTradeAPIRcvData += (sender, data) => _data.Add(data);
+            api.OnTradeAPIRecoverStatus += (sender, broker, account, status) => _recover.Add((broker + account, status));
+            return api;
+        }
+
+        public void Connect(TradeAPI api = null)
+        {
+            Assert.Equal(0, (api ?? Api).Connect("127.0.0.1", Server.Port));
+            WaitStatus(MESSAGE_TYPE.CONNECT_SUCCESS);
+        }
+
+        public void Login()
+        {
+            Connect();
+            Api.LoginTrade(UserId, Password, "", "");
+            WaitStatus(MESSAGE_TYPE.LOGIN_SUCCESS);
+        }
+
+        /// <summary>Waits for the status, skipping others; returns its text.</summary>
+        public string WaitStatus(MESSAGE_TYPE type)
+        {
+            return Wait(_statuses, s => s.Type == type, type.ToString()).Msg;
+        }
+
+        /// <summary>Waits for the next message of type T, skipping others.</summary>
+        public T WaitData<T>() where T : MomBase
+        {
+            return (T)Wait(_data, d => d is T, typeof(T).Name);
+        }
+
+        public RECOVER_STATUS WaitRecover()
+        {
+            return Wait(_recover, r => true, "recover status").Status;
+        }
+
+        public void Dispose()
+        {
+            Api.Disconnect();
+            Server.Dispose();
+        }
+
+        private static T Wait<T>(BlockingCollection<T> queue, Func<T, bool> match, string what)
+        {
+            DateTime end = DateTime.UtcNow + TimeSpan.FromSeconds(5);
+            while (true)
+            {
+                TimeSpan left = end - DateTime.UtcNow;
+                if (!queue.TryTake(out T item, left > TimeSpan.Zero ? left : TimeSpan.Zero))
+                    throw new TimeoutException("no " + what);
+                if (match(item)) return item;
+            }
+        }
+    }
+}
