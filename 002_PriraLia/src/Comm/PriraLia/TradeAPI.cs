@@ -204,6 +204,7 @@ namespace PriraLia
 
                     if (!isDup)
                     {
+                        extra_accounts.Add(retMB125);
                         #region part3 insert account
                         if (retMB125.login_type == 'C')
                         {
