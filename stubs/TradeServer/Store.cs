@@ -23,7 +23,7 @@ namespace TradeServer
             public char Type;               // 'F' futures/options, 'S' stock
             public string Branch, Company, Account, SubAccount;
             public char Foreign;            // 'Y' foreign futures
-            public char Kind;               // 'D' department account
+            public char Kind;               // 'M' main, 'D' department, 'S' sub account
             public char VIP;                // 'Y' VIP (WLT) account
             public User Owner;
 
@@ -44,6 +44,8 @@ namespace TradeServer
             public int FilledQty;
             public int CancelledQty;
             public char PriceFlag, TimeInForce, Offset, OrderType;
+            public char Market, Section;    // futures/options omkt ('F', 'O') or stock market ('T', 'C'); stock segment
+            public string Exchange = "", Month = ""; public decimal Strike; public char CallPut;  // foreign futures (Symbol = commodity)
             public string UserDef = "";
             public DateTime Time;
         }
