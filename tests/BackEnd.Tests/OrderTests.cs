@@ -1,0 +1,261 @@
+using System;
+using System.Linq;
+using System.Threading;
+using PriraLia;
+using TradeServer;
+using VelneNo;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    /// <summary>Orders, their reports, subscriptions and report recovery, through TradeAPI against the stand-in.</summary>
+    public class OrderTests
+    {
+        private const string FutTopic = "F020000123", FFTopic = "F0200000777", StkTopic = "0000001";
+
+        private static ORDER_RETURN_CODE Futures(TradeHarness h, FUNCTION fn, PRICEFLAG flag, decimal price, ushort qty,
+            string orderNo = "", POSITION_EFFECT pf = POSITION_EFFECT.OPEN, string symbol = "TXFL6", string account = "0000123")
+        {
+            return h.Api.Order(fn, MARKET.FUTURES, "fut1", "F02", account, "", symbol, "", SIDE.BUY, flag, price,
+                TIME_IN_FORCE.ROD, qty, pf, orderNo, SysID.API, MarketType.Future, "", "");
+        }
+
+        private static ORDER_RETURN_CODE Stock(TradeHarness h, FUNCTION_STOCK fn, decimal price, int qty,
+            string orderNo = "", string seqNo = "", string symbol = "2330", string account = "0012345")
+        {
+            return h.Api.Order_Stock(fn, STOCK_ORDER_GROUP.TSE, "stk1", "9A00", account, "0000001", symbol, "",
+                SIDE.SELL, PRICEFLAG_STOCK.LIMIT, price, STOCK_TRADE_SEGMENT.NORMAL, qty, STOCK_ORDER_TYPE.NORMAL,
+                orderNo, seqNo, "20261210", TIME_IN_FORCE.ROD);
+        }
+
+        private static MB500 ForeignOrder(TradeHarness h)
+        {
+            return new MB500
+            {
+                UserNo = h.Api.UserNo, IP = h.Api.IP, Source = "API", ID = TradeHarness.UserId, Fcode = 'O',
+                BranchID = "F02", AccountNo = "0000123", Department = "F020", SubAccountNo = "0000777",
+                Exchange = "CME", BS = 'S', Commodity = "ES", CommodityYM = "202612", StrikePrice = "0", CP = ' ',
+                Qty = "3", Price = "6012.25", StopPrice = "0", PriceType = '1', TimeInForce = 'R', OpenClose = 'O',
+                DayTrade = 'N', UserDefine = "ff1"
+            };
+        }
+
+        [Fact]
+        public void FuturesOrder_GivesOrderAndDealReportOnAccountTopic()
+        {
+            using (var h = new TradeHarness())
+            {
+                h.Login();
+                Assert.Equal(0, h.Api.SubAccount(FutTopic));
+
+                Assert.Equal(ORDER_RETURN_CODE.ORDER_SUCCESS, Futures(h, FUNCTION.NEW, PRICEFLAG.LIMIT, 19050m, 2));
+
+                MB201 order = h.WaitData<MB201>();
+                Assert.Equal(("TXFL6", 'B', "19050", "2", "", "fut1"), (order.symbol, order.bscode, order.price, order.qty_after, order.err_code, order.user_def));
+                Assert.Equal(5, order.order_no.Length);
+                MB202 deal = h.WaitData<MB202>();
+                Assert.Equal((order.order_no, "TXFL6", 'B', "19050", "2", "0"), (deal.order_no, deal.symbol, deal.bscode, deal.deal_price, deal.qty_deal, deal.qty_leave));
+            }
+        }
+
+        [Fact]
+        public void StockOrder_GivesOrderAndDealReportOnAccountTopic()
+        {
+            using (var h = new TradeHarness())
+            {
+                h.Login();
+                Assert.Equal(0, h.Api.SubAccount(StkTopic));
+
+                Assert.Equal(ORDER_RETURN_CODE.ORDER_SUCCESS, Stock(h, FUNCTION_STOCK.NEW, 612.5m, 2000));
+
+                MB401 order = h.WaitData<MB401>();
+                Assert.Equal(("2330", 'S', "612.5", "2000", "", "stk1"), (order.Symbol, order.BS, order.Price, order.QtyAfter, order.ErrorCode, order.UserDef));
+                MB402 deal = h.WaitData<MB402>();
+                Assert.Equal((order.OrderNo, "2330", 'S', 612.5m, "2000"), (deal.OrderNo, deal.Symbol, deal.BS, decimal.Parse(deal.DealPrice), deal.DealQty));
+            }
+        }
+
+        [Fact]
+        public void ForeignFuturesOrder_SentWithPublish_GivesOrderAndDealReportOnAccountTopic()
+        {
+            using (var h = new TradeHarness())
+            {
+                h.Login();
+                Assert.Equal(0, h.Api.SubAccount(FFTopic));
+                MB500 mb500 = ForeignOrder(h);
+
+                Assert.Equal(0, h.Api.Publish(mb500.topic, mb500.dataType, mb500.toBytes()));
+
+                MB501 order = h.WaitData<MB501>();
+                Assert.Equal(("ES", "202612", 'S', 6012.25m, 3, "", "ff1"), (order.Commodity, order.ComYM, order.BS, order.Price, order.Qty, order.ErrCode, order.UserDef));
+                MB502 deal = h.WaitData<MB502>();
+                Assert.Equal((order.OrderNo, "ES", 'S', 6012.25m, 3), (deal.OrderNo, deal.Commodity, deal.BS, deal.DealPrice, deal.DealQty));
+            }
+        }
+
+        [Fact]
+        public void GtdOrder_AndCloudTrigger_AreTakenAndHeldOpen()
+        {
+            using (var h = new TradeHarness())
+            {
+                h.Login();
+
+                Assert.Equal(ORDER_RETURN_CODE.ORDER_SUCCESS, h.Api.Order_GTD(ForeignOrder(h), "20261211", "20261231"));
+                MB602 gtd = h.WaitData<MB602>();
+                Assert.Equal((0, "ff1", "F02", "0000123"), ((int)gtd.Code, gtd.UserDef, gtd.BrokerId, gtd.Account));
+
+                MB529 trigger = new MB529
+                {
+                    UserNo = h.Api.UserNo, IP = h.Api.IP, Source = "API", ID = TradeHarness.UserId, Fcode = 'O',
+                    BranchID = "F02", AccountNo = "0000123", Department = "F020", SubAccountNo = "0000777", Exchange = "CME",
+                    BS = 'B', Commodity = "NQ", CommodityYM = "202612", StrikePrice = "0", CP = ' ', Qty = "1",
+                    StrategyPrice = "21000", StrategyPrice2 = "0", PriceType = '1', TimeInForce = 'R', OpenClose = 'O',
+                    DayTrade = 'N', TriggerType = '1', UserDefine = "trg1", Plaintext = "", Signature = ""
+                };
+                Assert.Equal(0, h.Api.Publish(trigger.topic, trigger.dataType, trigger.toBytes()));
+                MB530 taken = h.WaitData<MB530>();
+                Assert.Equal((0, "trg1", "F02", "0000123"), ((int)taken.Code, taken.UserDef, taken.BranchID, taken.Account));
+
+                lock (h.Store)
+                {
+                    Assert.Equal(new[] { ("ES", 6012.25m, 3), ("NQ", 21000m, 1) }, h.Store.Orders.Select(o => (o.Symbol, o.Price, o.Qty)));
+                    Assert.Empty(h.Store.Deals);
+                }
+            }
+        }
+
+        [Fact]
+        public void Cancel_OfOpenOrderIsReported_OfFilledCancelledOrUnknownOrderIsRefused()
+        {
+            using (var h = new TradeHarness())
+            {
+                h.Login();
+                Assert.Equal(0, h.Api.SubAccount(FutTopic));
+                Futures(h, FUNCTION.NEW, PRICEFLAG.LIMIT, 19050m, 1);
+                string filled = h.WaitData<MB201>().order_no;
+                h.WaitData<MB202>();
+                Futures(h, FUNCTION.NEW, PRICEFLAG.MARKET, 0m, 2);
+                string open = h.WaitData<MB201>().order_no;
+
+                Futures(h, FUNCTION.CANCEL, PRICEFLAG.MARKET, 0m, 0, open);
+                MB201 cancelled = h.WaitData<MB201>();
+                Assert.Equal(('C', open, "2", "0", ""), (cancelled.fcode, cancelled.order_no, cancelled.qty_before, cancelled.qty_after, cancelled.err_code));
+
+                foreach (var (orderNo, code, msg) in new[] { (filled, "10003", OrderService.NothingOpen),
+                    (open, "10003", OrderService.NothingOpen), ("99999", "10002", OrderService.NoOrder) })
+                {
+                    Assert.Equal(ORDER_RETURN_CODE.ORDER_SUCCESS, Futures(h, FUNCTION.CANCEL, PRICEFLAG.MARKET, 0m, 0, orderNo));
+                    MB201 refused = h.WaitData<MB201>();
+                    Assert.Equal((orderNo, code, msg), (refused.order_no, refused.err_code, refused.err_msg));
+                }
+            }
+        }
+
+        [Fact]
+        public void Recovery_GivesStart_ReplayedOrdersAndDeals_Complete()
+        {
+            using (var h = new TradeHarness())
+            {
+                h.Login();
+                Futures(h, FUNCTION.NEW, PRICEFLAG.LIMIT, 19050m, 2);
+                Stock(h, FUNCTION_STOCK.NEW, 612.5m, 2000);
+                MB500 mb500 = ForeignOrder(h);
+                h.Api.Publish(mb500.topic, mb500.dataType, mb500.toBytes());
+                Assert.True(SpinWait.SpinUntil(() => { lock (h.Store) return h.Store.Deals.Count == 3; }, 5000));
+
+                Assert.Equal(0, h.Api.RecoverReport(RECOVER_TYPE.Recover));
+                Assert.Equal(RECOVER_STATUS.START, h.WaitRecover());
+                MB285 order = h.WaitData<MB285>();
+                Assert.Equal(("TXFL6", 'B', "19050", "2", "2"), (order.Symbol, order.BSCode, order.Price, order.BeforeQty, order.AfterQty));
+                MB212 deal = h.WaitData<MB212>();
+                Assert.Equal((order.OrderNo, "19050", "2"), (deal.OrderNo, deal.DealPrice, deal.DealQty));
+                Assert.Equal(RECOVER_STATUS.COMPLETE, h.WaitRecover());
+                Assert.Equal(RECOVER_STATUS.START, h.WaitRecover());     // the foreign futures account: no futures orders
+                Assert.Equal(RECOVER_STATUS.COMPLETE, h.WaitRecover());
+
+                Assert.Equal(0, h.Api.RecoverReportForFF(RECOVER_TYPE.Recover));
+                Assert.Equal(RECOVER_STATUS.START, h.WaitRecover());
+                MB501 ff = h.WaitData<MB501>();
+                Assert.Equal(("ES", 3, 3), (ff.Commodity, ff.OrgQty, ff.SumDealQty));
+                Assert.Equal(6012.25m, h.WaitData<MB502>().DealPrice);
+                Assert.Equal(RECOVER_STATUS.COMPLETE, h.WaitRecover());
+
+                Assert.Equal(0, h.Api.RecoverReportForS(RECOVER_TYPE.Recover, h.Api.accounts["9A0000123450000001"]));
+                Assert.Equal(RECOVER_STATUS.START, h.WaitRecover());
+                MB405 stock = h.WaitData<MB405>();
+                Assert.Equal(("2330", "2000"), (stock.Symbol, stock.QtyAfter));
+                Assert.Equal("2000", h.WaitData<MB406>().DealQty);
+                Assert.Equal(RECOVER_STATUS.COMPLETE, h.WaitRecover());
+            }
+        }
+
+        [Fact]
+        public void SubAccountAndUnsubscribe_ChangeSubscribeItems_AutoSubReportSubscribesAccountTopics()
+        {
+            using (var h = new TradeHarness())
+            {
+                h.Api.AutoSubReport = true;
+                h.Login();
+                Session session = h.Server.Sessions.Single();
+                Assert.True(SpinWait.SpinUntil(() => new[] { FutTopic, FFTopic, "0000777", StkTopic }.All(session.IsSubscribed), 5000));
+                Assert.Equal("", h.Api.GetSubscribeItem(0));
+
+                Assert.Equal(0, h.Api.SubAccount(FutTopic));
+                Assert.Equal(0, h.Api.SubAccount(StkTopic));
+                Assert.Equal(new[] { FutTopic, StkTopic, "" }, new[] { 0, 1, 2 }.Select(h.Api.GetSubscribeItem));
+
+                Assert.Equal(0, h.Api.Unsubscribe(FutTopic));
+                Assert.Equal(new[] { StkTopic, "" }, new[] { 0, 1 }.Select(h.Api.GetSubscribeItem));
+                Assert.True(SpinWait.SpinUntil(() => !session.IsSubscribed(FutTopic), 5000));
+                Assert.True(session.IsSubscribed(StkTopic));
+            }
+        }
+
+        [Fact]
+        public void FuturesOrderChecks_ReturnTheirCodesWithoutSending()
+        {
+            using (var h = new TradeHarness())
+            {
+                h.Login();
+                Assert.Equal(0, h.Api.SubAccount(FutTopic));
+                Futures(h, FUNCTION.NEW, PRICEFLAG.LIMIT, 19050m, 1, pf: (POSITION_EFFECT)'3');
+                string toOffset = h.WaitData<MB201>().order_no;
+                h.WaitData<MB202>();     // the 201 has been handled: its order number waits to be offset
+
+                Assert.Equal(ORDER_RETURN_CODE.CK004, Futures(h, FUNCTION.NEW, PRICEFLAG.LIMIT, 19050m, 1, account: "9999999"));
+                Assert.Equal(ORDER_RETURN_CODE.CK002, Futures(h, FUNCTION.NEW, PRICEFLAG.LIMIT, 19050m, 1, symbol: "TXF"));
+                Assert.Equal(ORDER_RETURN_CODE.CK003, Futures(h, FUNCTION.NEW, PRICEFLAG.LIMIT, 0m, 1));
+                Assert.Equal(ORDER_RETURN_CODE.CK009, Futures(h, FUNCTION.NEW, PRICEFLAG.LIMIT, 19050m, 1, "00001"));
+                Assert.Equal(ORDER_RETURN_CODE.CK010, Futures(h, FUNCTION.NEW, PRICEFLAG.LIMIT, 19050m, 0));
+                Assert.Equal(ORDER_RETURN_CODE.CK007, Futures(h, FUNCTION.CH_QTY, PRICEFLAG.LIMIT, 19050m, 1, ""));
+                Assert.Equal(ORDER_RETURN_CODE.CK012, Futures(h, FUNCTION.CANCEL, PRICEFLAG.LIMIT, 19050m, 1, toOffset));
+
+                Futures(h, FUNCTION.NEW, PRICEFLAG.LIMIT, 19000m, 1);
+                Assert.Equal("19000", h.WaitData<MB201>().price);
+                lock (h.Store) Assert.Equal(2, h.Store.Orders.Count);
+            }
+        }
+
+        [Fact]
+        public void StockOrderChecks_ReturnTheirCodesWithoutSending()
+        {
+            using (var h = new TradeHarness())
+            {
+                h.Login();
+                Assert.Equal(0, h.Api.SubAccount(StkTopic));
+
+                Assert.Equal(ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT, Stock(h, FUNCTION_STOCK.NEW, 600m, 1000, account: "9999999"));
+                Assert.Equal(ORDER_RETURN_CODE.RESULT_FAID_INVALID_SYMBOL, Stock(h, FUNCTION_STOCK.NEW, 600m, 1000, symbol: "23"));
+                Assert.Equal(ORDER_RETURN_CODE.RESULT_FAID_PRICE_ERROR, Stock(h, FUNCTION_STOCK.NEW, 0m, 1000));
+                Assert.Equal(ORDER_RETURN_CODE.RESULT_FAID_ORDERNO_NOT_ALLOWED, Stock(h, FUNCTION_STOCK.NEW, 600m, 1000, "00001"));
+                Assert.Equal(ORDER_RETURN_CODE.RESULT_FAID_QTY_INVALID, Stock(h, FUNCTION_STOCK.NEW, 600m, 0));
+                Assert.Equal(ORDER_RETURN_CODE.RESULT_FAID_SEQUENCE_ERROR, Stock(h, FUNCTION_STOCK.CH_QTY, 600m, 1000, "00001"));
+                Assert.Equal(ORDER_RETURN_CODE.RESULT_FAID_ORDERNO_ERROR, Stock(h, FUNCTION_STOCK.CH_QTY, 600m, 1000, "", "0000000001"));
+
+                Stock(h, FUNCTION_STOCK.NEW, 600m, 1000);
+                Assert.Equal("600", h.WaitData<MB401>().Price);
+                lock (h.Store) Assert.Single(h.Store.Orders);
+            }
+        }
+    }
+}
