@@ -118,13 +118,13 @@ namespace TradeServer
         /// <summary>601: a GTD order, held open until its dates come; 602 tells the sender it is taken.</summary>
         private void Gtd(Session session, ushort dataType, byte[] body)
         {
-            if (dataType == 601) Acknowledge(session, 602, ReadForeign(body, dataType, out char fcode, out string no));
+            if (dataType == 601) Acknowledge(session, 602, ReadForeign(body, dataType, out _, out _));
         }
 
         /// <summary>529: a cloud trigger order, held open until it triggers; 530 tells the sender it is taken.</summary>
         private void Smart(Session session, ushort dataType, byte[] body)
         {
-            if (dataType == 529) Acknowledge(session, 530, ReadForeign(body, dataType, out char fcode, out string no));
+            if (dataType == 529) Acknowledge(session, 530, ReadForeign(body, dataType, out _, out _));
         }
 
         /// <summary>Reads a foreign futures order (500), GTD order (601) or cloud trigger order (529).</summary>
@@ -154,7 +154,7 @@ namespace TradeServer
         /// <summary>Holds a GTD or trigger order (not filled) and answers code, user def, branch, account, error.</summary>
         private void Acknowledge(Session session, ushort replyType, Store.OrderRec req)
         {
-            string refusal = Apply(req, ' ', "", "D10", out Store.OrderRec order, out int before);
+            string refusal = Apply(req, ' ', "", "D10", out _, out _);
             byte[] text = System.Text.Encoding.UTF8.GetBytes(refusal ?? "");
             session.Send(LoginService.UserTopic(session.UserNo), replyType, new BodyWriter()
                 .U16(refusal == null ? 0 : 1).Ascii(req.UserDef, 12).Ascii(req.Account.Branch, 3).Ascii(req.Account.Account, 7)
