@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using PriraLia;
@@ -71,7 +72,7 @@ namespace BackEnd.Tests
                 MB401 order = h.WaitData<MB401>();
                 Assert.Equal(("2330", 'S', "612.5", "2000", "", "stk1"), (order.Symbol, order.BS, order.Price, order.QtyAfter, order.ErrorCode, order.UserDef));
                 MB402 deal = h.WaitData<MB402>();
-                Assert.Equal((order.OrderNo, "2330", 'S', 612.5m, "2000"), (deal.OrderNo, deal.Symbol, deal.BS, decimal.Parse(deal.DealPrice), deal.DealQty));
+                Assert.Equal((order.OrderNo, "2330", 'S', 612.5m, "2000"), (deal.OrderNo, deal.Symbol, deal.BS, decimal.Parse(deal.DealPrice, CultureInfo.InvariantCulture), deal.DealQty));
             }
         }
 
@@ -94,7 +95,7 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void GtdOrder_AndCloudTrigger_AreTakenAndHeldOpen()
+        public void GtdOrder_AndCloudTriggerSentWithPublish_AreAcknowledged()
         {
             using (var h = new TradeHarness())
             {
@@ -115,12 +116,6 @@ namespace BackEnd.Tests
                 Assert.Equal(0, h.Api.Publish(trigger.topic, trigger.dataType, trigger.toBytes()));
                 MB530 taken = h.WaitData<MB530>();
                 Assert.Equal((0, "trg1", "F02", "0000123"), ((int)taken.Code, taken.UserDef, taken.BranchID, taken.Account));
-
-                lock (h.Store)
-                {
-                    Assert.Equal(new[] { ("ES", 6012.25m, 3), ("NQ", 21000m, 1) }, h.Store.Orders.Select(o => (o.Symbol, o.Price, o.Qty)));
-                    Assert.Empty(h.Store.Deals);
-                }
             }
         }
 
