@@ -7,7 +7,7 @@ namespace TradeServer
     /// <summary>
     /// Login.Sv: 104 (login) -> 125 with the user's accounts, or a non-zero code and a message;
     /// a second login of the same id from another connection sends 113 to the older one;
-    /// 120 (two-factor record) -> 121.
+    /// 120 (two-factor record) -> 121; 106 (option white list) -> 107 from the product list.
     /// </summary>
     public sealed class LoginService
     {
@@ -33,6 +33,7 @@ namespace TradeServer
         {
             if (dataType == 104) Login(session, body);
             else if (dataType == 120) TwoFactorRecord(session, body);
+            else if (dataType == 106) session.Send(UserTopic(session.UserNo), 107, _store.Products.WhiteList(body));
         }
 
         private void Login(Session session, byte[] body)

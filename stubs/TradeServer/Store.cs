@@ -60,6 +60,7 @@ namespace TradeServer
         public readonly List<User> Users = new List<User>();
         public readonly List<OrderRec> Orders = new List<OrderRec>();
         public readonly List<DealRec> Deals = new List<DealRec>();
+        public readonly ProductList Products = ProductList.Load(ProductList.DefaultFile);
         private int _lastNo;
 
         /// <summary>Reads users and accounts from a file in the format of data/users.txt.</summary>

@@ -34,6 +34,18 @@ namespace BackEnd.Tests
 
         public TradeAPI Api { get; }
 
+        /// <summary>The product-file web service (started on first use); its base URL is Products.BaseUrl.</summary>
+        public ProductWebService Products
+        {
+            get
+            {
+                if (_products == null) { _products = new ProductWebService(Store.Products); _products.Start(0); }
+                return _products;
+            }
+        }
+
+        private ProductWebService _products;
+
         /// <summary>A TradeAPI with logging off whose events go to this harness.</summary>
         public TradeAPI NewApi()
         {
@@ -78,6 +90,7 @@ namespace BackEnd.Tests
         {
             Api.Disconnect();
             Server.Dispose();
+            _products?.Dispose();
         }
 
         private static T Wait<T>(BlockingCollection<T> queue, Func<T, bool> match, string what)

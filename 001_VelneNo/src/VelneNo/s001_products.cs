@@ -442,6 +442,7 @@ namespace VelneNo
         {
             try
             {
+                warrant_map_idx.Clear();
                 foreach (var line in File.ReadLines(fn))
                 {
                     var cols = line.Split(',');

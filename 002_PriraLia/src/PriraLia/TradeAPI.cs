@@ -103,10 +103,51 @@ namespace PriraLia
         /// <param name="stkprc2">2nd 5碼履約價格</param>
         /// <param name="cp2">2nd Call/Put, 請填C/P</param>
         /// <param name="side2">2nd Buy/Sell, 請填B/S</param>
-        /// <returns>雙邊選擇權組合商品名稱</returns>
+        /// <returns>雙邊選擇權組合商品名稱 (第1腳在前, 下單買賣別同第1腳), 若失敗則為錯誤訊息</returns>
         public string GenOptDoubleSymbol(string symbol, string comym, string stkprc, string cp, string side, string comym2, string stkprc2, string cp2, string side2)
         {
-            return "";
+            string symname = checkOption(symbol, comym, stkprc, cp);
+            if (symname == "")
+                symname = checkOption(symbol, comym2, stkprc2, cp2);
+            if (symname != "")
+                return symname;
+            if ((side != "B" && side != "S") || (side2 != "B" && side2 != "S"))
+                return "請輸入 B/S";
+
+            stkprc = stkprc.PadLeft(5, '0');
+            stkprc2 = stkprc2.PadLeft(5, '0');
+            string ym1 = optYMCode(comym, cp);
+            string ym2 = optYMCode(comym2, cp2);
+            if (cp == cp2)
+            {
+                if (side == side2)
+                    return "同買權(賣權)組合限一買一賣! (" + side + "," + side2 + ")";
+                if (comym == comym2 && stkprc != stkprc2)               // 價格價差
+                    return string.Format("{0}{1}/{2}{3}", symbol, stkprc, stkprc2, ym1);
+                if (comym != comym2 && stkprc == stkprc2)               // 時間價差
+                    return string.Format("{0}{1}{2}/{3}", symbol, stkprc, ym1, ym2);
+                return "價差組合限同月份不同履約價或同履約價不同月份! (" + comym + "," + stkprc + "," + comym2 + "," + stkprc2 + ")";
+            }
+            if (comym != comym2)
+                return "買權賣權組合限用於相同月份! (" + comym + "," + comym2 + ")";
+            if (side == side2)
+            {
+                if (stkprc == stkprc2)                                  // 跨式
+                    return string.Format("{0}{1}{2}:{3}", symbol, stkprc, ym1, ym2);
+                return string.Format("{0}{1}{2}:{3}{4}", symbol, stkprc, ym1, stkprc2, ym2);   // 勒式
+            }
+            if (stkprc != stkprc2)
+                return "轉換/逆轉組合限相同履約價! (" + stkprc + "," + stkprc2 + ")";
+            return string.Format("{0}{1}{2}-{3}", symbol, stkprc, ym1, ym2);    // 轉換/逆轉
+        }
+
+        /// <summary>
+        /// 選擇權月份代碼: 買權 A-L, 賣權 M-X, 加年份末碼
+        /// </summary>
+        private string optYMCode(string comym, string cp)
+        {
+            int ym = Convert.ToInt32(comym);
+            return string.Format("{0}{1}", Convert.ToChar(ym % 100 + (cp == "P" ? 0x4c : 0x40)), ym / 100 % 10);
         }
 
         public List<PT01802> GetProductDetailList(string comidname)
@@ -124,11 +165,11 @@ namespace PriraLia
                         PT01802 pt1802 = new PT01802();
                         pt1802.ComId = pData.ProdID;
                         pt1802.ComType = 'F';
-                        pt1802.FallPrice = Convert.ToDecimal(pData.DownLimitPriceMax);
+                        pt1802.FallPrice = new decimal(pData.DownLimitPriceMax, 0, 0, false, (byte)pData.DecimalLocate);
                         pt1802.Hot = pData.IsHot;
                         pt1802.IsFrom1802PKG = true;                     
                         pt1802.PriceDecimal = pData.DecimalLocate;
-                        pt1802.RisePrice = Convert.ToDecimal(pData.UpLimitPriceMax);
+                        pt1802.RisePrice = new decimal(pData.UpLimitPriceMax, 0, 0, false, (byte)pData.DecimalLocate);
                         pt1802.StkPriceDecimal = pData.StrikePriceDecimalLocate;
 
                         for (int di = 0; di < pData.DownLimitLevels.Length; di++)
@@ -159,11 +200,11 @@ namespace PriraLia
                             PT01802 pt1802 = new PT01802();
                             pt1802.ComId = pData.ProdID;
                             pt1802.ComType = 'O';
-                            pt1802.FallPrice = Convert.ToDecimal(pData.DownLimitPriceMax);
+                            pt1802.FallPrice = new decimal(pData.DownLimitPriceMax, 0, 0, false, (byte)pData.DecimalLocate);
                             pt1802.Hot = pData.IsHot;
                             pt1802.IsFrom1802PKG = true;                         
                             pt1802.PriceDecimal = pData.DecimalLocate;
-                            pt1802.RisePrice = Convert.ToDecimal(pData.UpLimitPriceMax);
+                            pt1802.RisePrice = new decimal(pData.UpLimitPriceMax, 0, 0, false, (byte)pData.DecimalLocate);
                             pt1802.StkPriceDecimal = pData.StrikePriceDecimalLocate;
 
                             for (int di = 0; di < pData.DownLimitLevels.Length; di++)

@@ -105,7 +105,7 @@ namespace PriraLia
 
                 bw.Write(this.ip);
 
-                bw.Write(this.queryType);
+                bw.Write(ASCIIEncoder.GetBytes(queryType.PadRight(2, ' ')));
                 bw.Write(temp);
                 result = ms.ToArray();
             }

@@ -785,7 +785,7 @@ namespace PriraLia
                 s_Id = symbol.Substring(3);
             else
                 s_Id = symbol;
-            int k_ind = fut_products.FindKind(symbol);
+            int k_ind = fut_products.FindKind(s_Id);
             if (k_ind >= 0)
             {
                 PRODUCT_KIND_DETAIL kind = fut_products.ProductKindDetail(k_ind);
@@ -816,7 +816,7 @@ namespace PriraLia
             }
             else
             {
-                k_ind = opt_products.FindKind(symbol);
+                k_ind = opt_products.FindKind(s_Id);
                 if (k_ind >= 0)
                 {
                     PRODUCT_KIND_DETAIL kind = opt_products.ProductKindDetail(k_ind);
