@@ -6,8 +6,8 @@ using VelneNo;
 namespace Example
 {
     /// <summary>
-    /// 範例: 連線、登入、列出帳號、下一筆期貨單並印出回報、斷線
-    /// mono Example.exe host port id password
+    /// 範例: 連線、登入、列出帳號、(下載商品檔並查詢)、下一筆期貨單並印出回報、斷線
+    /// mono Example.exe host port id password [productFileDownloadURL]
     /// </summary>
     public static class Program
     {
@@ -15,13 +15,14 @@ namespace Example
         {
             if (args.Length < 4)
             {
-                Console.Error.WriteLine("usage: mono Example.exe host port id password");
+                Console.Error.WriteLine("usage: mono Example.exe host port id password [productFileDownloadURL]");
                 return 2;
             }
 
             AutoResetEvent connected = new AutoResetEvent(false);
             AutoResetEvent loggedIn = new AutoResetEvent(false);
             AutoResetEvent dealt = new AutoResetEvent(false);
+            AutoResetEvent productsLoaded = new AutoResetEvent(false);
 
             TradeAPI api = new TradeAPI { AutoSubReport = true };
             api.OnTradeAPIStatus += (sender, status, msg) =>
@@ -29,6 +30,7 @@ namespace Example
                 Console.WriteLine("[status] " + status + " " + msg);
                 if (status == MESSAGE_TYPE.CONNECT_SUCCESS) connected.Set();
                 if (status == MESSAGE_TYPE.LOGIN_SUCCESS) loggedIn.Set();
+                if (status == MESSAGE_TYPE.TYPE_PRODUCT_OK && msg.Contains("盤後")) productsLoaded.Set();
             };
             api.OnTradeAPIRcvData += (sender, data) =>
             {
@@ -37,6 +39,13 @@ namespace Example
             };
             api.OnTradeAPIRecoverStatus += (sender, brokerId, account, status) =>
                 Console.WriteLine("[recover] " + brokerId + account + " " + status);
+
+            // 給了商品檔下載網址時, 登入後自動下載並載入商品檔 (存於 ProductFolder)
+            if (args.Length > 4)
+            {
+                api.productFileDownloadURL = args[4];
+                api.AutoRetrieveProductInfo = true;
+            }
 
             if (api.Connect(args[0], int.Parse(args[1])) != 0 || !connected.WaitOne(5000))
                 return 1;
@@ -53,6 +62,16 @@ namespace Example
                 Console.WriteLine("[account] " + acc.account_type + " " + acc.branch_code + " " + acc.account_id + " " + acc.subaccount_id + " topic:" + acc.Sub_topic);
                 if (futures == null && acc.account_type == 'F' && acc.is_foreign != 'Y')
                     futures = acc;
+            }
+
+            if (args.Length > 4 && productsLoaded.WaitOne(5000))
+            {
+                Console.WriteLine("[products] futures:" + api.ProductCount(MARKET.FUTURES) + " options:" + api.ProductCount(MARKET.OPTION) + " stocks:" + api.StockProductCount());
+                foreach (string hot in api.GetHotProducts(MARKET.FUTURES))
+                    Console.WriteLine("[hot] " + hot);
+                PRODUCT_STOCK_DETAIL stock = api.StockProductDetail("2330");
+                if (stock != null)
+                    Console.WriteLine("[stock] " + stock.prod_id + " " + stock.prod_name + " " + stock.reference_price);
             }
 
             if (futures != null)
