@@ -71,7 +71,7 @@ namespace TradeServer
                     Port = p;
                     break;
                 }
-                catch (HttpListenerException) when (port == 0 && tries < 5)
+                catch (Exception) when (port == 0 && tries < 5)
                 {
                     listener.Close();
                 }

@@ -225,13 +225,13 @@ namespace BackEnd.Tests
             Assert.Equal("月份資料錯誤!(202613)", api.GenFutSymbol("TXF", "202612", "202613"));
             Assert.StartsWith("請輸入3碼商品", api.GenFutSymbol("TX", "202612", "202701"));
             Assert.StartsWith("期貨價差商品限用於不同月份", api.GenFutSymbol("TXF", "202612", "202612"));
-            Assert.NotEqual("", api.GenFutSymbol("TXF", "20261A", "202701"));
+            Assert.DoesNotContain("TXF", api.GenFutSymbol("TXF", "20261A", "202701"));
 
             Assert.Equal("TXO23000L6", api.GenOptSymbol("TXO", "202612", "23000", "C"));
             Assert.Equal("TXO09500X6", api.GenOptSymbol("TXO", "202612", "9500", "P"));
             Assert.StartsWith("請輸入3碼商品", api.GenOptSymbol("TXOO", "202612", "23000", "C"));
             Assert.Equal("履約價溢位!(100000)", api.GenOptSymbol("TXO", "202612", "100000", "C"));
-            Assert.NotEqual("", api.GenOptSymbol("TXO", "202612", "23k", "C"));
+            Assert.DoesNotContain("TXO", api.GenOptSymbol("TXO", "202612", "23k", "C"));
             Assert.Equal("請輸入 C/P", api.GenOptSymbol("TXO", "202612", "23000", "X"));
 
             Assert.Equal("TXO23000/23100L6", api.GenOptDoubleSymbol("TXO", "202612", "23000", "C", "B", "202612", "23100", "C", "S"));
