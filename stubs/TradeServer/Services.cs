@@ -7,6 +7,9 @@ namespace TradeServer
         public static void RegisterAll(Server server, Store store)
         {
             new LoginService(store).Register(server);
+            new StockQueryService(store, Reference.Load(Reference.DefaultFile)).Register(server);
+            new NoticeService(Reference.Load(Reference.DefaultFile)).Register(server);
+            new MoneyService(store).Register(server);
         }
     }
 }
