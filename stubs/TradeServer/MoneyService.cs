@@ -11,8 +11,8 @@ namespace TradeServer
     /// Money.Sv (261-271 -> 262-272): withdrawal (267) and currency conversion (269) applications kept in a
     /// ledger, the queries answer from it; the free margin is what the account's deals brought in less what
     /// they paid (price x qty) and less the withdrawals.
-    /// Remit.Sv (700 -> 701, 702 -> 703): stock transfers against the inventory of the account's stock deals
-    /// (lots x 1000 shares), the transfers out taken off.
+    /// Remit.Sv (700 -> 701, 702 -> 703): stock transfers against the inventory (shares) of the account's
+    /// stock deals, the transfers in added and out taken off.
     /// VWap.Sv (340 -> 341, 342 -> 343): the account's deal days and deal quantities of a contract,
     /// one row per packet as the client gathers them.
     /// An unknown account gets code 1 and a message.
@@ -216,7 +216,7 @@ namespace TradeServer
             Dictionary<string, decimal> inv;
             lock (_store)
                 inv = _store.Deals.Where(d => d.Order.DataType == 400 && d.Order.Account.Key == a.Key).GroupBy(d => d.Order.Symbol)
-                    .ToDictionary(g => g.Key, g => g.Sum(d => (d.Order.Side == 'B' ? 1 : -1) * d.Qty * 1000m));
+                    .ToDictionary(g => g.Key, g => g.Sum(d => (d.Order.Side == 'B' ? 1 : -1) * (decimal)d.Qty));
             lock (_transfers)
                 foreach (var t in _transfers.Where(t => t.Item1 == a.Key))
                     inv[t.Item2] = (inv.TryGetValue(t.Item2, out decimal q) ? q : 0) + t.Item3;

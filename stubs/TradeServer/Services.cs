@@ -10,6 +10,8 @@ namespace TradeServer
             new StockQueryService(store, Reference.Load(Reference.DefaultFile)).Register(server);
             new NoticeService(Reference.Load(Reference.DefaultFile)).Register(server);
             new MoneyService(store).Register(server);
+            new OrderService(store).Register(server);
+            new ReportService(store).Register(server);
         }
     }
 }

@@ -11,12 +11,11 @@ namespace TradeServer
     /// statements and P&amp;L, computed from the stock orders (dataType 400) and deals the store holds
     /// for the account; 418 and 436 answer from data/reference.txt. One packet per reply, as the
     /// client's dispatch takes them; an unknown account gets code 1 and a message.
-    /// Amounts: price x lots x 1000 shares; fee 0.1425%, tax 0.3% on sells (rounded down);
+    /// Quantities in shares, amounts price x shares; fee 0.1425%, tax 0.3% on sells (rounded down);
     /// order types '0' cash, '3' margin purchase (credit 60%), '4' short sale (margin 90%).
     /// </summary>
     public sealed class StockQueryService
     {
-        private const int LotShares = 1000;
         private readonly Store _store;
         private readonly Reference _ref;
 
@@ -155,7 +154,7 @@ namespace TradeServer
             return b;
         }
 
-        private static decimal Amt(decimal price, int qty) { return price * qty * LotShares; }
+        private static decimal Amt(decimal price, int qty) { return price * qty; }
         private static decimal Fee(decimal amt) { return Math.Floor(amt * 0.001425m); }
         private static decimal Tax(decimal amt) { return Math.Floor(amt * 0.003m); }
         private static string Day(DateTime t) { return t.ToString("yyyyMMdd"); }
@@ -181,7 +180,7 @@ namespace TradeServer
             lock (_store) return _store.Deals.Where(d => d.Order.Symbol == symbol).Select(d => d.Price).LastOrDefault();
         }
 
-        /// <summary>Ordered and matched lots of one symbol, kind and side.</summary>
+        /// <summary>Ordered and matched shares of one symbol, kind and side.</summary>
         private static int[] Qty(Book b, string symbol, char kind, char side)
         {
             var orders = b.Orders.Where(o => o.Symbol == symbol && Kind(o) == kind && o.Side == side).ToList();
@@ -197,7 +196,7 @@ namespace TradeServer
                 .Ascii(a.Branch, 4).Ascii(a.Account, 7).Ascii(a.SubAccount, subWidth);
         }
 
-        // 411: per symbol, cash / margin / short lots ordered and matched, and what is left
+        // 411: per symbol, cash / margin / short shares ordered and matched, and what is left
         private static byte[] Inventory(Book b, Store.AccountInfo a, string userDef)
         {
             var symbols = Symbols(b).ToList();
@@ -236,7 +235,7 @@ namespace TradeServer
             return w.ToArray();
         }
 
-        // 417: per symbol, balances and ordered / matched lots by kind
+        // 417: per symbol, balances and ordered / matched shares by kind
         private static byte[] Position(Book b, Store.AccountInfo a, string userDef)
         {
             var symbols = Symbols(b).ToList();
@@ -347,7 +346,7 @@ namespace TradeServer
                 allCost += cost;
                 rows.Ascii(first.Order.Symbol, 6).Utf8("", 30);
                 if (!bySymbol) rows.Ascii(Day(first.Time), 8);
-                rows.Ascii(TypeCode(first.Order).ToString(), 2).Ascii(N(Math.Round(amt / qty / LotShares, 2)), 10)
+                rows.Ascii(TypeCode(first.Order).ToString(), 2).Ascii(N(Math.Round(amt / qty, 2)), 10)
                     .Ascii((qty - todayQty).ToString(), 10).Ascii(todayQty.ToString(), 10).Ascii(qty.ToString(), 10)
                     .Ascii(N(mkt), 10).Ascii(N(value), 10).Ascii(N(fee), 6).Ascii(N(value - cost), 10).Ascii(Ratio(value - cost, cost), 7)
                     .Ascii(N(cost), 10).Ascii("0", 10).Ascii("0", 6).Ascii("0", 10);
@@ -358,7 +357,7 @@ namespace TradeServer
                 .Raw(rows.ToArray()).ToArray();
         }
 
-        // 433: margin lots bought and short lots sold of the symbol, day-trade lots bought today
+        // 433: margin shares bought and short shares sold of the symbol, day-trade shares bought today
         private static byte[] Quota(Book b, Store.AccountInfo a, string symbol, string userDef, string today)
         {
             int cr = Qty(b, symbol, 'C', 'B')[1], db = Qty(b, symbol, 'D', 'S')[1];
@@ -392,7 +391,7 @@ namespace TradeServer
                 if (credit) { crLoan += loan; crValue += value; crQty += qty; }
                 else { dbHeld += margin + amt; dbValue += value; dbQty += qty; }
                 rows.Ascii(Day(d.Time), 8).Ascii(d.Order.Symbol, 6).Char(credit ? 'C' : 'D').Ascii(qty.ToString(), 10)
-                    .Ascii(N(quote), 10).Ascii(N(Math.Round(amt / qty / LotShares, 2)), 10)
+                    .Ascii(N(quote), 10).Ascii(N(Math.Round(amt / qty, 2)), 10)
                     .Ascii(N(credit ? amt - loan : 0), 16).Ascii(N(loan), 16).Ascii(N(margin), 16).Ascii(N(credit ? 0 : amt), 16)
                     .Ascii("0", 16).Ascii("0", 16).Ascii(N(value), 16).Ascii("0", 10).Ascii("0", 16).Ascii(rate.ToString("0.00"), 10);
             }

@@ -13,31 +13,21 @@ namespace BackEnd.Tests
         private const string Br = "9A00", Ac = "0012345", Sub = "0000001";
         private static readonly int Today = int.Parse(DateTime.Now.ToString("yyyyMMdd"));
 
-        /// <summary>Places a stock order (filled at once at its price) and waits for its deal report.</summary>
-        private static void Stock(TradeHarness h, SIDE side, string symbol, decimal price, int qty,
+        /// <summary>Places a stock order (filled at once at its price), waits for its deal report, gives its number.</summary>
+        private static string Stock(TradeHarness h, SIDE side, string symbol, decimal price, int qty,
             STOCK_ORDER_TYPE type = STOCK_ORDER_TYPE.NORMAL)
         {
-            var a = h.Store.FindAccount(Br, Ac, Sub);
-            var o = new Store.OrderRec { Account = a, DataType = 400, OrderNo = "S" + h.Store.NextNo().ToString("0000"), Symbol = symbol,
-                Side = side == SIDE.BUY ? 'B' : 'S', Price = price, FilledQty = qty, OrderType = (char)type, PriceFlag = '2',
-                TimeInForce = '0', Time = DateTime.Now };
-            lock (h.Store)
-            {
-                h.Store.Orders.Add(o);
-                h.Store.Deals.Add(new Store.DealRec { Order = o, DealNo = "D" + h.Store.NextNo(), Price = price, Qty = qty, Time = DateTime.Now });
-            }
+            Assert.Equal(ORDER_RETURN_CODE.ORDER_SUCCESS, h.Api.Order_Stock(FUNCTION_STOCK.NEW, STOCK_ORDER_GROUP.TSE, "stk1", Br, Ac, Sub,
+                symbol, "", side, PRICEFLAG_STOCK.LIMIT, price, STOCK_TRADE_SEGMENT.NORMAL, qty, type, "", "", Today.ToString(), TIME_IN_FORCE.ROD));
+            return h.WaitData<MB402>().OrderNo;
         }
 
-        /// <summary>Places a futures order on F02 0000123 (filled at once at its price).</summary>
+        /// <summary>Places a futures order on F02 0000123 (filled at once at its price) and waits for its deal report.</summary>
         private static void Futures(TradeHarness h, SIDE side, decimal price, ushort qty)
         {
-            var o = new Store.OrderRec { Account = h.Store.FindAccount("F02", "0000123", ""), DataType = 200, OrderNo = "F" + h.Store.NextNo(),
-                Symbol = "TXFL6", Side = side == SIDE.BUY ? 'B' : 'S', Price = price, FilledQty = qty, Time = DateTime.Now };
-            lock (h.Store)
-            {
-                h.Store.Orders.Add(o);
-                h.Store.Deals.Add(new Store.DealRec { Order = o, DealNo = "D" + h.Store.NextNo(), Price = price, Qty = qty, Time = DateTime.Now });
-            }
+            Assert.Equal(ORDER_RETURN_CODE.ORDER_SUCCESS, h.Api.Order(FUNCTION.NEW, MARKET.FUTURES, "fut1", "F02", "0000123", "", "TXFL6", "",
+                side, PRICEFLAG.LIMIT, price, TIME_IN_FORCE.ROD, qty, POSITION_EFFECT.OPEN, "", SysID.API, MarketType.Future, "", ""));
+            h.WaitData<MB202>();
         }
 
         private static MB702 Inventory(TradeHarness h, string account)
@@ -51,14 +41,16 @@ namespace BackEnd.Tests
                 OutAccount = Ac, InAccount = "", Symbol = "2330", Quantity = shares, UserDef = "t1" };
         }
 
-        /// <summary>Buys 3 lots of 2330 at 500 and 2 at 510, sells 1 at 520, buys 2 lots of 2317 at 100 on margin.</summary>
-        private static void PlaceStockOrders(TradeHarness h)
+        /// <summary>Buys 3000 shares of 2330 at 500 and 2000 at 510, sells 1000 at 520, buys 2000 of 2317 at 100 on margin.</summary>
+        private static string PlaceStockOrders(TradeHarness h)
         {
             h.Login();
-            Stock(h, SIDE.BUY, "2330", 500m, 3);
-            Stock(h, SIDE.BUY, "2330", 510m, 2);
-            Stock(h, SIDE.SELL, "2330", 520m, 1);
-            Stock(h, SIDE.BUY, "2317", 100m, 2, STOCK_ORDER_TYPE.MARGIN_PURCHASE);
+            Assert.Equal(0, h.Api.SubAccount(Sub));
+            string first = Stock(h, SIDE.BUY, "2330", 500m, 3000);
+            Stock(h, SIDE.BUY, "2330", 510m, 2000);
+            Stock(h, SIDE.SELL, "2330", 520m, 1000);
+            Stock(h, SIDE.BUY, "2317", 100m, 2000, STOCK_ORDER_TYPE.MARGIN_PURCHASE);
+            return first;
         }
 
         [Fact]
@@ -66,14 +58,14 @@ namespace BackEnd.Tests
         {
             using (var h = new TradeHarness())
             {
-                PlaceStockOrders(h);
+                string orderNo = PlaceStockOrders(h);
 
                 Assert.Equal(ORDER_RETURN_CODE.ORDER_SUCCESS, h.Api.RetrievePositionStock(Br, Ac, Sub, "q411"));
                 MB411 inv = h.WaitData<MB411>();
                 Assert.Equal("q411", inv.UserDef);
                 var tsmc = inv.Items.Single(i => i.Symbol == "2330");
-                Assert.Equal(new[] { "5", "5", "1", "1", "4" }, new[] { tsmc.ORDQtyDEB, tsmc.MatchQtyDEB, tsmc.ORDQtyDES, tsmc.MatchQtyDES, tsmc.LaveDeposit });
-                Assert.Equal("2", inv.Items.Single(i => i.Symbol == "2317").LaveCredit);
+                Assert.Equal(new[] { "5000", "5000", "1000", "1000", "4000" }, new[] { tsmc.ORDQtyDEB, tsmc.MatchQtyDEB, tsmc.ORDQtyDES, tsmc.MatchQtyDES, tsmc.LaveDeposit });
+                Assert.Equal("2000", inv.Items.Single(i => i.Symbol == "2317").LaveCredit);
 
                 h.Api.RetrieveBalanceStock(Br, Ac, Sub);
                 MB413 bal = h.WaitData<MB413>();
@@ -82,25 +74,24 @@ namespace BackEnd.Tests
 
                 h.Api.RetrieveMB416(Br, Ac, Sub);
                 MB417 pos = h.WaitData<MB417>();
-                Assert.Equal(4, pos.Items.Single(i => i.Symbol == "2330").NorBalQty);
-                Assert.Equal(2, pos.Items.Single(i => i.Symbol == "2317").CrBalQty);
+                Assert.Equal(4000, pos.Items.Single(i => i.Symbol == "2330").NorBalQty);
+                Assert.Equal(2000, pos.Items.Single(i => i.Symbol == "2317").CrBalQty);
 
                 h.Api.RetrieveMB426(Br, Ac, Sub, "2330", 'A');
                 MB427 lots = h.WaitData<MB427>();
-                Assert.Equal(new[] { "2", "2" }, lots.Items.Select(i => i.AQTY));
+                Assert.Equal(new[] { "2000", "2000" }, lots.Items.Select(i => i.AQTY));
                 Assert.Equal(new[] { "500", "510" }, lots.Items.Select(i => i.DealPrice));
                 Assert.Equal("2080000", lots.AllValue);
 
                 h.Api.RetrieveMB428(Br, Ac, Sub, "", 'A');
                 MB429 sum = h.WaitData<MB429>();
-                Assert.Equal(new[] { "2330:4", "2317:2" }, sum.Items.Select(i => i.Symbol + ":" + i.AQTY));
+                Assert.Equal(new[] { "2330:4000", "2317:2000" }, sum.Items.Select(i => i.Symbol + ":" + i.AQTY));
 
-                string orderNo = h.Store.Orders[0].OrderNo;
                 h.Api.RetrieveMB430(Br, Ac, Sub, Today.ToString(), orderNo, "2330", 495m, "q430");
                 Assert.Equal(0, h.WaitData<MB431>().Code);
 
                 h.Api.RetrieveMB432(Br, Ac, Sub, "2317");
-                Assert.Equal("2", h.WaitData<MB433>().CrQty);
+                Assert.Equal("2000", h.WaitData<MB433>().CrQty);
 
                 h.Api.RetrieveMB434(Br, Ac, Sub, "", "A", "D");
                 MB435 keep = h.WaitData<MB435>();
@@ -128,7 +119,7 @@ namespace BackEnd.Tests
 
                 h.Api.RetrieveMB422(Br, Ac, Sub, Today, Today, "2330", '2');
                 MB423 st = h.WaitData<MB423>();
-                Assert.Equal(1, st.Items.Single().DealQty);
+                Assert.Equal(1000, st.Items.Single().DealQty);
                 Assert.Equal("517699", st.NetAmtToT);
 
                 h.Api.RetrieveMB424(Br, Ac, Sub, Today, Today, "", 'A');
@@ -138,7 +129,7 @@ namespace BackEnd.Tests
 
                 h.Api.RetrieveMB450(Br, Ac, Sub, Today, Today, "2330", ' ', ' ', ' ', ' ', ' ');
                 MB451 orders = h.WaitData<MB451>();
-                Assert.Equal(new[] { 3, 2, 1 }, orders.Item.Select(i => i.DealQty));
+                Assert.Equal(new[] { 3000, 2000, 1000 }, orders.Item.Select(i => i.DealQty));
 
                 h.Api.RetrieveMB452(Br, Ac, Sub, Today, Today, "", ' ', ' ', ' ');
                 MB453 deals = h.WaitData<MB453>();
@@ -179,6 +170,7 @@ namespace BackEnd.Tests
             using (var h = new TradeHarness())
             {
                 PlaceStockOrders(h);
+                Assert.Equal(0, h.Api.SubAccount("F020000123"));
                 Futures(h, SIDE.BUY, 19000m, 2);
                 Futures(h, SIDE.SELL, 19100m, 1);
 
