@@ -1,6 +1,7 @@
 // Stand-in for the broker's trading server, used for development and tests.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using static TradeServer.Lookup;
 
@@ -158,7 +159,7 @@ namespace TradeServer
         private static decimal Fee(decimal amt) { return Math.Floor(amt * 0.001425m); }
         private static decimal Tax(decimal amt) { return Math.Floor(amt * 0.003m); }
         private static string Day(DateTime t) { return t.ToString("yyyyMMdd"); }
-        private static string Ratio(decimal part, decimal whole) { return whole == 0 ? "0" : (part * 100 / whole).ToString("0.00"); }
+        private static string Ratio(decimal part, decimal whole) { return whole == 0 ? "0" : (part * 100 / whole).ToString("0.00", CultureInfo.InvariantCulture); }
 
         /// <summary>What a deal pays (-) or brings (+) once fee and tax are taken.</summary>
         private static decimal Net(Store.DealRec d)
@@ -393,10 +394,10 @@ namespace TradeServer
                 rows.Ascii(Day(d.Time), 8).Ascii(d.Order.Symbol, 6).Char(credit ? 'C' : 'D').Ascii(qty.ToString(), 10)
                     .Ascii(N(quote), 10).Ascii(N(Math.Round(amt / qty, 2)), 10)
                     .Ascii(N(credit ? amt - loan : 0), 16).Ascii(N(loan), 16).Ascii(N(margin), 16).Ascii(N(credit ? 0 : amt), 16)
-                    .Ascii("0", 16).Ascii("0", 16).Ascii(N(value), 16).Ascii("0", 10).Ascii("0", 16).Ascii(rate.ToString("0.00"), 10);
+                    .Ascii("0", 16).Ascii("0", 16).Ascii(N(value), 16).Ascii("0", 10).Ascii("0", 16).Ascii(rate.ToString("0.00", CultureInfo.InvariantCulture), 10);
             }
             decimal owed = crLoan + dbValue;
-            return Head(groups.Count, a, 7).Ascii(owed == 0 ? "0" : ((crValue + dbHeld) * 100 / owed).ToString("0.00"), 10)
+            return Head(groups.Count, a, 7).Ascii(owed == 0 ? "0" : ((crValue + dbHeld) * 100 / owed).ToString("0.00", CultureInfo.InvariantCulture), 10)
                 .Ascii(N(crLoan), 16).Ascii(N(dbHeld), 16).Ascii(crQty.ToString(), 10).Ascii(dbQty.ToString(), 10)
                 .Ascii(N(crValue), 16).Ascii(N(dbValue), 16).Ascii(userDef, 12).Raw(rows.ToArray()).ToArray();
         }

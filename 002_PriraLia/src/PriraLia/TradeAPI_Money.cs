@@ -53,11 +53,6 @@ namespace PriraLia
         /// <param name="endDate">結束日期(yyyyMMdd)</param>
         public ORDER_RETURN_CODE RetrieveMB265(string brokerId, string account, string startDate, string endDate, string user_def = "")
         {
-            if (startDate.Length != 8 || endDate.Length != 8)
-            {
-                LogAndPrompt(String.Format("[T]入出金明細查詢: 日期格式錯誤({0})({1})", startDate, endDate), MESSAGE_TYPE.ERROR);
-                return ORDER_RETURN_CODE.SYSTEM_TIRMINATE_DATE_ERR;
-            }
             Account acc = null;
             if (accounts.TryGetValue(brokerId.Trim() + account.Trim(), out acc))
             {
@@ -80,11 +75,6 @@ namespace PriraLia
         /// <param name="applyType">1: 一般申請; 2: 當月結</param>
         public ORDER_RETURN_CODE RetrieveMB267(string brokerId, string account, string currency, decimal amount, string bankMark, string bankAccount, string withdrawDate, char applyType, char functionType, string cancelSeq = "", string user_def = "")
         {
-            if (amount <= 0 || Math.Round(amount * 100).ToString().Length > 14)
-            {
-                LogAndPrompt(String.Format("[T]出金申請: 金額格式錯誤({0})", amount), MESSAGE_TYPE.ERROR);
-                return ORDER_RETURN_CODE.RESULT_FAID_QTY_INVALID;
-            }
             Account acc = null;
             if (accounts.TryGetValue(brokerId.Trim() + account.Trim(), out acc))
             {
@@ -130,11 +120,6 @@ namespace PriraLia
         /// <param name="code">0=單向出(台幣轉外幣) ,1=單向入(外幣轉台幣)</param>
         public ORDER_RETURN_CODE RetrieveMB269(string brokerId, string account, decimal amount, char code, string user_def = "")
         {
-            if (amount <= 0 || Math.Round(amount * 100).ToString().Length > 14)
-            {
-                LogAndPrompt(String.Format("[T]換匯申請: 金額格式錯誤({0})", amount), MESSAGE_TYPE.ERROR);
-                return ORDER_RETURN_CODE.RESULT_FAID_QTY_INVALID;
-            }
             Account acc = null;
             if (accounts.TryGetValue(brokerId.Trim() + account.Trim(), out acc))
             {
