@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using PriraLia;
-using TradeServer;
 using VelneNo;
 using Xunit;
 
