@@ -176,31 +176,29 @@ namespace PriraLia
 
         #region VWAP (VWap.Sv)
         /// <summary>
-        /// VWAP工作基準日查詢 (MB340 -> MB341): 送出並登記多包查詢, 回覆收齊後才通知
+        /// VWAP工作基準日查詢 (MB340 -> MB341): 登記多包查詢並送出, 回覆收齊後才通知
         /// </summary>
         public ORDER_RETURN_CODE RetrieveMB340(MB340 mbData)
         {
             mbData.User_no = this.UserNo;
             byte[] bRetrieve = mbData.toBytes();
-            if (Publish(mbData.Topic, mbData.dataType, bRetrieve) == 0)
-            {
-                AddMultiPacketQuery(mbData.dataType, mbData.user_def);
-            }
+            // 先登記再送出: 回覆可能在 Publish 返回前到達
+            AddMultiPacketQuery(mbData.dataType, mbData.user_def);
+            Publish(mbData.Topic, mbData.dataType, bRetrieve);
             Log("[T]VWAP工作基準日查詢:" + mbData.toLog());
             return ORDER_RETURN_CODE.NO_ERROR;
         }
 
         /// <summary>
-        /// VWAP區段商品口數查詢 (MB342 -> MB343): 送出並登記多包查詢, 回覆收齊後才通知
+        /// VWAP區段商品口數查詢 (MB342 -> MB343): 登記多包查詢並送出, 回覆收齊後才通知
         /// </summary>
         public ORDER_RETURN_CODE RetrieveMB342(MB342 mbData)
         {
             mbData.User_no = this.UserNo;
             byte[] bRetrieve = mbData.toBytes();
-            if (Publish(mbData.Topic, mbData.dataType, bRetrieve) == 0)
-            {
-                AddMultiPacketQuery(mbData.dataType, mbData.User_def);
-            }
+            // 先登記再送出: 回覆可能在 Publish 返回前到達
+            AddMultiPacketQuery(mbData.dataType, mbData.User_def);
+            Publish(mbData.Topic, mbData.dataType, bRetrieve);
             Log("[T]VWAP區段商品口數查詢:" + mbData.toLog());
             return ORDER_RETURN_CODE.NO_ERROR;
         }
