@@ -11,6 +11,7 @@ namespace TradeServer
     /// when it has one; a change of quantity ('M'), of price ('R', 'P') or a cancel ('C') changes the account's
     /// open order of that number and is reported the same way. A request for another user's or an unknown account,
     /// an unknown order or one with nothing open is refused to the sender with a code and a message.
+    /// The queries on Gtd.Sv (603, 605) and Smart.Sv (531) go to GtdQueries.
     /// </summary>
     public sealed class OrderService
     {
@@ -119,12 +120,14 @@ namespace TradeServer
         private void Gtd(Session session, ushort dataType, byte[] body)
         {
             if (dataType == 601) Acknowledge(session, 602, ReadForeign(body, dataType, out _, out _));
+            else GtdQueries.Gtd(_store, session, dataType, body);
         }
 
         /// <summary>529: a cloud trigger order, held open until it triggers; 530 tells the sender it is taken.</summary>
         private void Smart(Session session, ushort dataType, byte[] body)
         {
             if (dataType == 529) Acknowledge(session, 530, ReadForeign(body, dataType, out _, out _));
+            else GtdQueries.Smart(_store, session, dataType, body);
         }
 
         /// <summary>Reads a foreign futures order (500), GTD order (601) or cloud trigger order (529).</summary>
@@ -135,6 +138,7 @@ namespace TradeServer
             fcode = r.Char();
             string branch = r.Ascii(3), account = r.Ascii(7), department = r.Ascii(4), sub = r.Ascii(7);
             Store.OrderRec req = NewRec(dataType, id, branch, account, sub, department);
+            req.Request = body;
             req.Exchange = r.Ascii(8);
             req.Side = r.Skip(dataType == 500 ? 8 : dataType == 601 ? 1 : 0).Char();
             req.Symbol = r.Skip(dataType == 529 ? 1 : 0).Ascii(7);

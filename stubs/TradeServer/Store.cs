@@ -47,6 +47,7 @@ namespace TradeServer
             public char Market, Section;    // futures/options omkt ('F', 'O') or stock market ('T', 'C'); stock segment
             public string Exchange = "", Month = ""; public decimal Strike; public char CallPut;  // foreign futures (Symbol = commodity)
             public string UserDef = "";
+            public byte[] Request;          // the request body as sent (foreign futures, GTD, trigger)
             public DateTime Time;
         }
 
