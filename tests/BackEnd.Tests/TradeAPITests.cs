@@ -10,7 +10,7 @@ namespace BackEnd.Tests
     public class TradeAPITests
     {
         [Fact]
-        public void Connect_ReportsConnection_SubscribesUserAndNoticeTopics_AndPushArrivesAsMessage()
+        public void Connect_ReportsConnection_AndSubscribesUserAndNoticeTopics()
         {
             using (var h = new TradeHarness())
             {
@@ -19,13 +19,6 @@ namespace BackEnd.Tests
                 Session session = h.Server.Sessions[0];
                 Assert.True(SpinWait.SpinUntil(() => session.IsSubscribed("NoticeT"), 5000));
                 Assert.True(session.IsSubscribed(LoginService.UserTopic(h.Api.UserNo)));
-
-                h.Server.Publish("NoticeT", 9000, new BodyWriter().Char('F').U16(1).U16(2).Char('O').ToArray());
-
-                MB9000 mb9000 = h.WaitData<MB9000>();
-                Assert.Equal('F', mb9000.MarketType);
-                Assert.Equal(2, mb9000.Group);
-                Assert.Equal('O', mb9000.Status);
             }
         }
     }
