@@ -64,8 +64,8 @@ namespace PriraLia
                 writer.Write(ASCIIEncoder.GetBytes(account.PadRight(7, ' ')));
                 writer.Write(ASCIIEncoder.GetBytes(subaccount.PadRight(7, ' ')));
                 writer.Write(function);
-                writer.Write(startdate.PadLeft(8, ' '));
-                writer.Write(enddate.PadLeft(8, ' '));
+                writer.Write(ASCIIEncoder.GetBytes(startdate.PadLeft(8, ' ')));
+                writer.Write(ASCIIEncoder.GetBytes(enddate.PadLeft(8, ' ')));
                 writer.Write(ASCIIEncoder.GetBytes(user_def.PadRight(12, ' ')));
 
                 data = stream.ToArray();
