@@ -7,6 +7,8 @@ namespace TradeServer
         public static void RegisterAll(Server server, Store store)
         {
             new LoginService(store).Register(server);
+            new FuturesQueryService(store).Register(server);
+            new OptionApplyService(store).Register(server);
         }
     }
 }
