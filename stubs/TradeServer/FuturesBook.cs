@@ -17,8 +17,8 @@ namespace TradeServer
 
         public char ComType { get { return IsOption ? '1' : '0'; } }
 
-        /// <summary>Value of one point of one contract.</summary>
-        public int Multiplier { get { return IsOption || ComId == "MXF" ? 50 : 200; } }
+        /// <summary>Value of one point of one contract: 200 for TXF, 50 for options, MXF and foreign contracts.</summary>
+        public int Multiplier = 200;
 
         /// <summary>
         /// Domestic symbols: futures "TXFF5" (commodity, month letter A-L, last digit of the year),
@@ -28,13 +28,16 @@ namespace TradeServer
         public static Contract Of(Store.OrderRec o)
         {
             string s = o.Symbol ?? "";
+            bool cp = o.CallPut == 'C' || o.CallPut == 'P';
+            if (o.DataType == 500)
+                return new Contract { ComId = s, ComYM = o.Month, Strike = o.Strike, CP = cp ? o.CallPut : ' ', IsOption = cp, Multiplier = 50 };
             if (s.Length == 5 && char.IsLetter(s[3]) && char.IsDigit(s[4]))
-                return new Contract { ComId = s.Substring(0, 3), ComYM = YearMonth(s[4], s[3] - 'A') };
+                return new Contract { ComId = s.Substring(0, 3), ComYM = YearMonth(s[4], s[3] - 'A'), Multiplier = s.StartsWith("MXF") ? 50 : 200 };
             decimal strike;
             if (s.Length == 10 && decimal.TryParse(s.Substring(3, 5), out strike) && char.IsLetter(s[8]) && char.IsDigit(s[9]))
             {
                 bool call = s[8] < 'M';
-                return new Contract { ComId = s.Substring(0, 3), ComYM = YearMonth(s[9], (s[8] - 'A') % 12), Strike = strike, CP = call ? 'C' : 'P', IsOption = true };
+                return new Contract { ComId = s.Substring(0, 3), ComYM = YearMonth(s[9], (s[8] - 'A') % 12), Strike = strike, CP = call ? 'C' : 'P', IsOption = true, Multiplier = 50 };
             }
             return new Contract { ComId = s, ComYM = DateTime.Now.ToString("yyyyMM") };
         }
@@ -56,7 +59,6 @@ namespace TradeServer
         /// <summary>Opening balance of each account: the stand-in holds no deposits.</summary>
         public const decimal Deposit = 1000000m;
         public const decimal FeePerLot = 50m;
-        public const string Currency = "TWD";
 
         public sealed class Lot
         {
@@ -86,6 +88,7 @@ namespace TradeServer
         }
 
         public readonly Store.AccountInfo Account;
+        public readonly string Currency;
         public readonly List<Store.OrderRec> Orders;
         public readonly List<Store.DealRec> Deals;
         public readonly List<Lot> Open = new List<Lot>();
@@ -94,6 +97,7 @@ namespace TradeServer
         public FuturesBook(Store store, Store.AccountInfo account)
         {
             Account = account;
+            Currency = account.Foreign == 'Y' ? "USD" : "TWD";
             Dictionary<string, decimal> last = new Dictionary<string, decimal>();
             lock (store)
             {
@@ -147,7 +151,7 @@ namespace TradeServer
 
         private static string Key(Store.OrderRec o)
         {
-            return o.Symbol;
+            return o.Symbol + "|" + o.Month + "|" + o.Strike + "|" + o.CallPut;
         }
     }
 

@@ -14,6 +14,7 @@ namespace TradeServer
     public sealed class FuturesQueryService
     {
         public const ushort NoAccount = 2001;
+        private const string Twd = "TWD";
         private readonly Store _store;
 
         public FuturesQueryService(Store store)
@@ -66,7 +67,7 @@ namespace TradeServer
                     .Ascii(l.Order.OrderNo, 6, '\0').Ascii(l.Deal.Time.ToString("yyyyMMdd"), 8)
                     .Ascii(l.Order.Symbol, 20, '\0').Char(l.Order.Side).Char(l.Contract.ComType).Char(l.Contract.CP)
                     .Ascii(Fields.Zero((long)(l.Contract.Strike * 10), 13), 13).Ascii(l.Contract.ComYM, 6)
-                    .Ascii(Fields.Zero(l.Qty, 5), 5).Ascii(FuturesBook.Currency, 3)
+                    .Ascii(Fields.Zero(l.Qty, 5), 5).Ascii(book.Currency, 3)
                     .Ascii(Fields.Num(l.Deal.Price), 10, '\0').Ascii(Fields.Num(l.FloatProfit), 14, '\0')
                     .Ascii(Fields.Num(l.InitialMargin), 13, '\0').Ascii(Fields.Num(l.MaintenanceMargin), 13, '\0')
                     .Ascii(Fields.Num(l.InitialMargin), 13, '\0').ToArray()).ToList();
@@ -81,7 +82,7 @@ namespace TradeServer
                     Fields.Num(book.FloatProfit), Fields.Num(book.Equity), "0", Fields.Num(book.RiskIndex), "0", Fields.Num(book.Realized)
                 };
                 BodyWriter w = new BodyWriter().U16(0).U16(1).Ascii(userDef, 12)
-                    .Ascii(a.Branch, 4).Ascii(a.Account, 7).Ascii(a.SubAccount, 7).Ascii(FuturesBook.Currency, 3);
+                    .Ascii(a.Branch, 4).Ascii(a.Account, 7).Ascii(a.SubAccount, 7).Ascii(book.Currency, 3);
                 foreach (string m in money) w.Ascii(m, 14);
                 Fields.Send(session, reply, w);
             }
@@ -89,7 +90,7 @@ namespace TradeServer
             {
                 List<byte[]> rows = Sums(book.Open).Select(g => new BodyWriter()
                     .Ascii(a.Branch, 4).Ascii(a.Account, 7).Ascii(a.SubAccount, 7).Ascii(g.First().Order.Symbol, 20)
-                    .Ascii(g.Sum(l => l.Qty).ToString(), 5).Char(g.First().Order.Side).Ascii(FuturesBook.Currency, 3)
+                    .Ascii(g.Sum(l => l.Qty).ToString(), 5).Char(g.First().Order.Side).Ascii(book.Currency, 3)
                     .Char(g.First().Contract.ComType).Ascii(Fields.Num(Average(g)), 10).Ascii(Fields.Num(g.Sum(l => l.FloatProfit)), 14)
                     .Ascii(Fields.Num(g.First().MarketPrice), 10).Ascii(Fields.Num(g.First().MarketPrice), 10).ToArray()).ToList();
                 Fields.Send(session, reply, Fields.All(new BodyWriter().U16(0).U16(rows.Count).U16(1).U16(1).Ascii(userDef, 12), rows));
@@ -219,7 +220,7 @@ namespace TradeServer
 
         private static BodyWriter MarginRow(BodyWriter w, Store.AccountInfo a, FuturesBook b)
         {
-            w.Ascii(a.Branch, 7, '\0').Ascii(a.Account, 7, '\0').Ascii("", 3, '\0').Ascii(Trader(a), 6, '\0').Ascii(FuturesBook.Currency, 3);
+            w.Ascii(a.Branch, 7, '\0').Ascii(a.Account, 7, '\0').Ascii("", 3, '\0').Ascii(Trader(a), 6, '\0').Ascii(b.Currency, 3);
             // Balance LCTDAB Fee DwAmt OSPRTLOS BMktVal SMktVal Premium OPremiumAmt TPremium Equity IAmt MAmt CloseAmt DayTradeAmt
             // Ordexcess FloatProfit ActMarketValue MarginCall AddMargin RiskIdx Offset PRTLOS BeQuity EPRTLOS Tax
             decimal[] values = { b.Balance, b.Available, b.Fee, FuturesBook.Deposit, b.FloatProfit, b.LongValue, b.ShortValue, b.Equity,
@@ -244,7 +245,7 @@ namespace TradeServer
                 .Ascii(a.Branch, 7, '\0').Ascii(a.Account, 7, '\0').Ascii("", 3, '\0').Ascii(Trader(a), 6, '\0')
                 .Ascii(c.ComId, 7, '\0').Ascii(c.ComId, 7, '\0').Char(side).Char(c.ComType).Char(c.CP)
                 .Ascii(Fields.Implied(c.Strike, 6, 13), 13).Ascii(c.ComYM, 6).Ascii(Fields.Zero(qty, 5), 5)
-                .Ascii(FuturesBook.Currency, 3).Ascii(Fields.Implied(price, 6, 14), 14).Ascii(Fields.Implied(profit, 2, 14), 14)
+                .Ascii(Twd, 3).Ascii(Fields.Implied(price, 6, 14), 14).Ascii(Fields.Implied(profit, 2, 14), 14)
                 .Ascii(Fields.Implied(marketPrice, 6, 13), 13)
                 .Raw(new byte[7 + 3 + 13 + 6 + 5 + 3 + 14 + 14 + 13]).Char('\0').Ascii("", 29, '\0').ToArray();
         }
@@ -257,7 +258,7 @@ namespace TradeServer
                 .Ascii(a.Branch, 7, '\0').Ascii(a.Account, 7, '\0').Ascii("", 3, '\0').Ascii(Trader(a), 6, '\0')
                 .Ascii(l.Order.OrderNo, 6, '\0').Ascii(l.Deal.Time.ToString("yyyyMMdd"), 8).Ascii(c.ComId, 7, '\0')
                 .Char(l.Order.Side).Char(c.ComType).Char(c.CP).Ascii(Fields.Implied(c.Strike, 6, 13), 13).Ascii(c.ComYM, 6)
-                .Ascii(Fields.Zero(l.Qty, 5), 5).Ascii(FuturesBook.Currency, 3).Ascii(Fields.Implied(l.Deal.Price, 6, 14), 14)
+                .Ascii(Fields.Zero(l.Qty, 5), 5).Ascii(Twd, 3).Ascii(Fields.Implied(l.Deal.Price, 6, 14), 14)
                 .Ascii(Fields.Implied(l.FloatProfit, 2, 14), 14).Ascii(Fields.Implied(l.InitialMargin, 2, 13), 13)
                 .Ascii(Fields.Implied(l.MaintenanceMargin, 2, 13), 13).Ascii(Fields.Num(l.InitialMargin), 13, '\0')
                 .Ascii(l.Deal.DealNo, 10, '\0').Ascii(Fields.Implied(l.MarketPrice, 6, 13), 13).Ascii("001", 3)
@@ -274,7 +275,7 @@ namespace TradeServer
                 .Ascii("0001", 4).Ascii(close.Order.OrderNo, 6, '\0').Ascii(close.Time.ToString("yyyyMMdd"), 8)
                 .Ascii(c.ComId, 7, '\0').Char(close.Order.Side).Char(c.ComType).Char(c.CP)
                 .Ascii(Fields.Implied(c.Strike, 6, 13), 13).Ascii(c.ComYM, 6).Ascii(Fields.Zero(covers.Sum(x => x.Qty), 5), 5)
-                .Ascii(FuturesBook.Currency, 3).Ascii(Fields.Implied(close.Price, 6, 14), 14)
+                .Ascii(Twd, 3).Ascii(Fields.Implied(close.Price, 6, 14), 14)
                 .Ascii(Fields.Implied(fee, 2, 9), 9).Ascii(Fields.Implied(0, 2, 9), 9)
                 .Ascii(Fields.Implied(covers.Sum(x => x.Profit), 2, 14), 14).Ascii(Fields.Implied(covers.Sum(x => x.Profit) - fee, 2, 14), 14)
                 .Ascii("", 10).Char(c.IsOption ? 'O' : 'F').Ascii(close.DealNo, 10, '\0').Ascii("001", 3).U16(covers.Count);
@@ -297,7 +298,7 @@ namespace TradeServer
                 .Ascii(Fields.Implied(c.Strike, 6, 13), 13).Char(c.CP).Ascii(Fields.Zero(l.Qty, 5), 5)
                 .Ascii(Fields.Num(l.MarketPrice), 13, '\0').Ascii(Fields.Num(l.MarketPrice), 13, '\0')
                 .Ascii(Fields.Num(l.FloatProfit), 14, '\0').Ascii(Fields.Num(l.InitialMargin), 13, '\0')
-                .Ascii(Fields.Num(l.MaintenanceMargin), 13, '\0').Ascii(FuturesBook.Currency, 3).Ascii(Fields.Num(l.Deal.Price), 14, '\0');
+                .Ascii(Fields.Num(l.MaintenanceMargin), 13, '\0').Ascii(Twd, 3).Ascii(Fields.Num(l.Deal.Price), 14, '\0');
             // no second leg
             w.Raw(new byte[6 + 10 + 3 + 8 + 1 + 1 + 7 + 40 + 6 + 13 + 1]).Ascii("00000", 5).Raw(new byte[13 + 13 + 14 + 13 + 13 + 3 + 14]);
             decimal value = l.MarketPrice * l.Qty * c.Multiplier;
@@ -336,7 +337,7 @@ namespace TradeServer
                  .Ascii(Fields.Implied(k.Strike, 6, 13), 13).Char(k.CP).Ascii(k.ComId, 7, '\0')
                  .Ascii(Fields.Zero(c.Qty, 5), 5).Ascii(Fields.Zero(c.Qty, 5), 5)
                  .Ascii(Fields.Num(c.Open.Price), 14, '\0').Ascii(Fields.Num(c.Close.Price), 14, '\0')
-                 .Ascii(Fields.Num(c.Profit), 14, '\0').Ascii(FuturesBook.Currency, 3)
+                 .Ascii(Fields.Num(c.Profit), 14, '\0').Ascii(book.Currency, 3)
                  .Ascii(Fields.Num(feeOpen), 9, '\0').Ascii("0", 9, '\0').Char('U').Char('U').Char(k.ComType).Char(k.ComType).Char(' ')
                  .Ascii(Fields.Num(c.Profit - 2 * feeOpen), 14, '\0').Ascii(Fields.Num(feeOpen), 9, '\0').Ascii("0", 9, '\0')
                  .Utf8(c.Open.Order.Symbol, 40, '\0').Utf8(c.Close.Order.Symbol, 40, '\0');

@@ -11,6 +11,7 @@ namespace TradeServer
             new ReportService(store).Register(server);
             new FuturesQueryService(store).Register(server);
             new OptionApplyService(store).Register(server);
+            new ForeignQueryService(store).Register(server);
         }
     }
 }
