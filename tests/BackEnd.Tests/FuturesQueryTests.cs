@@ -17,11 +17,11 @@ namespace BackEnd.Tests
         {
             using (var h = new TradeHarness())
             {
-                h.Login();
-                string first = Place(h, "TXFF6", 'B', 2, 18000m);
-                Place(h, "TXFF6", 'B', 1, 18100m);
+                Login(h);
+                string first = Place(h, "TXFF6", SIDE.BUY, 2, 18000m);
+                Place(h, "TXFF6", SIDE.BUY, 1, 18100m);
 
-                Assert.Equal(ORDER_RETURN_CODE.NO_ERROR, h.Api.RetrieveOrders(Broker, Account, "", "Q330", '0'));
+                Assert.Equal(ORDER_RETURN_CODE.NO_ERROR, h.Api.RetrieveOrders(Broker, Account, "", "Q330", '0', Today, Today));
                 Assert.Equal(ORDER_RETURN_CODE.RESULT_CHK_OK, h.Api.RetrieveFMargin(Broker, Account, "", "Q328"));
                 Assert.Equal(ORDER_RETURN_CODE.RESULT_CHK_OK, h.Api.RetrieveFVIPMargin(Broker, Account, "", "Q320"));
 
@@ -47,10 +47,10 @@ namespace BackEnd.Tests
         {
             using (var h = new TradeHarness())
             {
-                h.Login();
-                string fut = Place(h, "TXFF6", 'B', 3, 18000m);
-                Place(h, "TXFF6", 'S', 1, 18050m);
-                string opt = Place(h, "TXO18000F6", 'S', 2, 120m);
+                Login(h);
+                string fut = Place(h, "TXFF6", SIDE.BUY, 3, 18000m);
+                Place(h, "TXFF6", SIDE.SELL, 1, 18050m);
+                string opt = Place(h, "TXO18000F6", SIDE.SELL, 2, 120m);
 
                 h.Api.RetrievePositionDetail(Broker, Account, "", "Q303");
                 h.Api.RetrievePositionDetailEx(Broker, Account, "");
@@ -81,9 +81,9 @@ namespace BackEnd.Tests
         {
             using (var h = new TradeHarness())
             {
-                h.Login();
-                string open = Place(h, "TXFF6", 'B', 2, 18000m);
-                string close = Place(h, "TXFF6", 'S', 1, 18050m);
+                Login(h);
+                string open = Place(h, "TXFF6", SIDE.BUY, 2, 18000m);
+                string close = Place(h, "TXFF6", SIDE.SELL, 1, 18050m);
                 int today = int.Parse(DateTime.Now.ToString("yyyyMMdd"));
 
                 h.Api.RetrieveCoverDetail(Broker, Account, "", 'T', "", "", "", "Q305");
@@ -111,9 +111,9 @@ namespace BackEnd.Tests
         {
             using (var h = new TradeHarness())
             {
-                h.Login();
-                string call = Place(h, "TXO18000F6", 'B', 2, 120m);
-                string put = Place(h, "TXO18000R6", 'S', 2, 90m);
+                Login(h);
+                string call = Place(h, "TXO18000F6", SIDE.BUY, 2, 120m);
+                string put = Place(h, "TXO18000R6", SIDE.SELL, 2, 90m);
                 string date = DateTime.Now.ToString("yyyyMMdd");
 
                 h.Api.OptionSeparate(Broker, Account, "", 'O', '0', '0', "Q336");
@@ -134,6 +134,46 @@ namespace BackEnd.Tests
                 MB227 net = Next<MB227>(h);
                 Assert.Equal((0, "A5"), ((int)net.ErrorCode, net.UserDef));
                 Assert.Contains("TXO 202606 C 18000 B", net.ErrorMsg);
+            }
+        }
+
+        [Fact]
+        public void ForeignFutures_EquityPositionsCoversAndOrders_FollowThePlacedOrders()
+        {
+            using (var h = new TradeHarness())
+            {
+                Login(h);
+                string o1 = PlaceForeign(h, 'B', 2, "6000.25");
+                string o2 = PlaceForeign(h, 'B', 1, "6005.25");
+                string o3 = PlaceForeign(h, 'S', 1, "6010.25");
+                int today = int.Parse(Today);
+
+                h.Api.RetrieveFFMargin(Broker, Account, "0000777", "", "Q511");
+                h.Api.RetrieveFFPositionSumEx(Broker, Account, "0000777", "CME");
+                h.Api.RetrieveFFPositionDetailEx(Broker, Account, "0000777", "CME");
+                h.Api.RetrieveFFCoverDetailEx(Broker, Account, "0000777", "CME", today, today);
+                h.Api.RetrieveOutFutureOrderHis(Broker, Account, "0000777", "", 'T', "", "", '0', "Q519");
+                h.Api.RetrieveOutFutureDetail(Broker, Account, "0000777", "", Today, o1, "", "Q521");
+
+                // ES: 50 a point; o3 offsets one lot of o1, the other lots float at the last price, 6010.25
+                MB511item equity = Next<MB511>(h).item.Single();
+                Assert.Equal(("USD", "750.00", "1000300.00"), (equity.CURRENCY, equity.FloatProfit, equity.BALANCE));
+
+                MB513item sum = Next<MB513>(h).item.Single();
+                Assert.Equal(("ES", "202612", 'B', 2, 6002.75m, 750m), (sum.ComID, sum.ComYM, sum.BS, sum.Qty, sum.DealPrice, sum.PRTLOS));
+
+                Assert.Equal(new[] { (o1.Substring(2), 1, 6000.25m), (o2.Substring(2), 1, 6005.25m) },
+                    Next<MB515>(h).item.Select(i => (i.OrderNo, i.Qty, i.DealPrice)));
+
+                MB517item cover = Next<MB517>(h).item.Single();
+                Assert.Equal((o3.Substring(2), o1.Substring(2), 1, 6010.25m, 6000.25m, 500m),
+                    (cover.OrdNo, cover.OSOrderNo, cover.Qty, cover.Price, cover.OSPrice, cover.PRTLOS));
+
+                Assert.Equal(new[] { (o1, 'B', 2, 6000.25m), (o2, 'B', 1, 6005.25m), (o3, 'S', 1, 6010.25m) },
+                    Next<MB519>(h).DetailList.Select(d => (d.OrderNo, d.BS, d.SumDealQty, d.Price)));
+
+                Mb521Item deal = Next<MB521>(h).Item.Single();
+                Assert.Equal((o1, "ES", 2, 6000.25m), (deal.OrderNo, deal.Commodity, deal.Qty, deal.DealPrice));
             }
         }
 
@@ -173,16 +213,39 @@ namespace BackEnd.Tests
             return Assert.IsType<T>(h.WaitData<MomBase>());
         }
 
-        private static string Place(TradeHarness h, string symbol, char side, int qty, decimal price)
+        private static readonly string Today = DateTime.Now.ToString("yyyyMMdd");
+
+        /// <summary>Logs in and subscribes the futures and foreign futures topics, for the deal reports.</summary>
+        private static void Login(TradeHarness h)
         {
-            var a = h.Store.FindAccount(Broker, Account, "");
-            var o = new Store.OrderRec { Account = a, DataType = 200, OrderNo = h.Store.NextNo().ToString("D5"), Symbol = symbol, Side = side, Price = price, FilledQty = qty, PriceFlag = '2', TimeInForce = 'R', Offset = ' ', Time = DateTime.Now };
-            lock (h.Store)
+            h.Login();
+            Assert.Equal(0, h.Api.SubAccount("F020000123"));
+            Assert.Equal(0, h.Api.SubAccount("F0200000777"));
+        }
+
+        /// <summary>A futures or option order, filled at its price; returns its number from the deal report.</summary>
+        private static string Place(TradeHarness h, string symbol, SIDE side, ushort qty, decimal price)
+        {
+            bool option = symbol.Length == 10;
+            Assert.Equal(ORDER_RETURN_CODE.ORDER_SUCCESS, h.Api.Order(FUNCTION.NEW, option ? MARKET.OPTION : MARKET.FUTURES, "q",
+                Broker, Account, "", symbol, "", side, PRICEFLAG.LIMIT, price, TIME_IN_FORCE.ROD, qty, POSITION_EFFECT.AUTO, "",
+                SysID.API, option ? MarketType.SingleOption : MarketType.Future, "", ""));
+            return h.WaitData<MB202>().order_no;
+        }
+
+        /// <summary>A foreign futures order (ES on CME), filled at its price; returns its number.</summary>
+        private static string PlaceForeign(TradeHarness h, char side, int qty, string price)
+        {
+            var mb = new MB500
             {
-                h.Store.Orders.Add(o);
-                h.Store.Deals.Add(new Store.DealRec { Order = o, DealNo = h.Store.NextNo().ToString("D8"), Price = price, Qty = qty, Time = DateTime.Now });
-            }
-            return o.OrderNo;
+                UserNo = h.Api.UserNo, IP = h.Api.IP, Source = "API", ID = TradeHarness.UserId, Fcode = 'O',
+                BranchID = Broker, AccountNo = Account, Department = "F020", SubAccountNo = "0000777",
+                Exchange = "CME", BS = side, Commodity = "ES", CommodityYM = "202612", StrikePrice = "0", CP = ' ',
+                Qty = qty.ToString(), Price = price, StopPrice = "0", PriceType = '1', TimeInForce = 'R', OpenClose = 'O',
+                DayTrade = 'N', UserDefine = "ff"
+            };
+            Assert.Equal(0, h.Api.Publish(mb.topic, mb.dataType, mb.toBytes()));
+            return h.WaitData<MB502>().OrderNo;
         }
     }
 }
