@@ -1,6 +1,5 @@
 // Stand-in for the broker's trading server, used for development and tests.
 using System.Linq;
-using System.Text;
 
 namespace TradeServer
 {

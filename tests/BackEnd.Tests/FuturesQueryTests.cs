@@ -184,6 +184,10 @@ namespace BackEnd.Tests
             {
                 h.Login();
 
+                // nothing open: the empty reply comes in one packet, and is delivered
+                h.Api.RetrievePositionDetailEx(Broker, Account, "");
+                Assert.Equal(0, Next<MB312>(h).Rows);
+
                 // an account the server does not hold: its code and message reach the status event
                 var req = new MB327 { User_no = h.Api.UserNo, Branch_code = Broker, Account = "9999999", User_def = "Q" };
                 h.Api.Publish(req.Topic, req.dataType, req.toBytes());
