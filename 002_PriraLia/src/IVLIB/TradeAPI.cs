@@ -567,7 +567,7 @@ namespace PriraLia
 
                 var data = subRequest.toBytes();
 
-                sbyte rc = Publish(subRequest.Topic, subRequest.dataType, data);
+                sbyte rc = 0; // 先登記多包查詢再送出: 回覆可能早於登記
 
 
                 if (rc == 0)
@@ -585,6 +585,8 @@ namespace PriraLia
                         MultiPacketContents.Add(mpr.UserDef, mpr);
                     }
                 }
+                if (Publish(subRequest.Topic, subRequest.dataType, data) != 0)
+                    lock (MultiPacketContents) MultiPacketContents.Remove(subRequest.User_def);
 
                 Log("[T]客戶拆解組合查詢:" + subRequest.toLog());
             }
@@ -858,7 +860,7 @@ namespace PriraLia
 
                 var data = req.toBytes();
 
-                sbyte rc = Publish(req.Topic, req.dataType, data);
+                sbyte rc = 0; // 先登記多包查詢再送出: 回覆可能早於登記
 
                 if (rc == 0)
                 {
@@ -875,6 +877,8 @@ namespace PriraLia
                         MultiPacketContents.Add(mpr.UserDef, mpr);
                     }
                 }
+                if (Publish(req.Topic, req.dataType, data) != 0)
+                    lock (MultiPacketContents) MultiPacketContents.Remove(req.User_def);
 
                 Log("[T]客戶部位明細查詢(多包回覆)(M):" + req.toLog());
             }
@@ -920,7 +924,7 @@ namespace PriraLia
 
                 var data = req.toBytes();
 
-                sbyte rc = Publish(req.Topic, req.dataType, data);
+                sbyte rc = 0; // 先登記多包查詢再送出: 回覆可能早於登記
 
                 if (rc == 0)
                 {
@@ -937,6 +941,8 @@ namespace PriraLia
                         MultiPacketContents.Add(mpr.UserDef, mpr);
                     }
                 }
+                if (Publish(req.Topic, req.dataType, data) != 0)
+                    lock (MultiPacketContents) MultiPacketContents.Remove(req.User_def);
 
                 Log("[T]客戶部位明細查詢-單式分包(M):" + req.toLog());
             }
@@ -987,7 +993,7 @@ namespace PriraLia
 
                 var data = req.toBytes();
 
-                sbyte rc = Publish(req.topic, req.dataType, data);
+                sbyte rc = 0; // 先登記多包查詢再送出: 回覆可能早於登記
 
                 if (rc == 0)
                 {
@@ -1004,6 +1010,8 @@ namespace PriraLia
                         MultiPacketContents.Add(mpr.UserDef, mpr);
                     }
                 }
+                if (Publish(req.topic, req.dataType, data) != 0)
+                    lock (MultiPacketContents) MultiPacketContents.Remove(req.UserDef);
 
                 Log("[T]外期部位明細查詢(M):" + req.toLog());
             }
@@ -1048,7 +1056,7 @@ namespace PriraLia
 
                 var data = subRequest.toBytes();
 
-                sbyte rc = Publish(subRequest.Topic, subRequest.dataType, data);
+                sbyte rc = 0; // 先登記多包查詢再送出: 回覆可能早於登記
 
                 if (rc == 0)
                 {
@@ -1065,6 +1073,8 @@ namespace PriraLia
                         MultiPacketContents.Add(mpr.UserDef, mpr);
                     }
                 }
+                if (Publish(subRequest.Topic, subRequest.dataType, data) != 0)
+                    lock (MultiPacketContents) MultiPacketContents.Remove(subRequest.User_def);
 
                 Log("[T]未平倉彙總查詢(M):" + subRequest.toLog());
             }

@@ -190,7 +190,7 @@ namespace PriraLia
                     byte[] message;
                     message = mb.toBytes();
                                        
-                    sbyte success = this.Publish(mb.Topic, mb.dataType, message);
+                    sbyte success = 0; // 先登記多包查詢再送出: 回覆可能早於登記
                     if (success == 0)
                     {
                         MultiPacketQueryResult packet = new MultiPacketQueryResult();
@@ -205,6 +205,8 @@ namespace PriraLia
                             this.MultiPacketContents.Add(packet.UserDef, packet);
                         }
                     }
+                    if (this.Publish(mb.Topic, mb.dataType, message) != 0)
+                        lock (this.MultiPacketContents) this.MultiPacketContents.Remove(mb.User_def);
                     this.Log("[T]平倉228彙總查詢(M):" + mb.toLog());
                     return ORDER_RETURN_CODE.ORDER_SUCCESS;
                 }
@@ -223,7 +225,7 @@ namespace PriraLia
                     byte[] message;
                     message = mb.toBytes();
 
-                    sbyte success = this.Publish(mb.Topic, mb.dataType, message);
+                    sbyte success = 0; // 先登記多包查詢再送出: 回覆可能早於登記
                     if (success == 0)
                     {
                         MultiPacketQueryResult packet = new MultiPacketQueryResult();
@@ -239,6 +241,8 @@ namespace PriraLia
                             this.MultiPacketContents.Add(packet.UserDef, packet);
                         }
                     }
+                    if (this.Publish(mb.Topic, mb.dataType, message) != 0)
+                        lock (this.MultiPacketContents) this.MultiPacketContents.Remove(mb.User_def);
                     this.Log("[T]平倉313明細查詢(M):" + mb.toLog());
 
                     return ORDER_RETURN_CODE.ORDER_SUCCESS;
@@ -281,7 +285,7 @@ namespace PriraLia
                 byte[] message;
                 message = mb.toBytes();
 
-                sbyte success = this.Publish(mb.Topic, mb.dataType, message);
+                sbyte success = 0; // 先登記多包查詢再送出: 回覆可能早於登記
                 if (success == 0)
                 {
                     MultiPacketQueryResult packet = new MultiPacketQueryResult();
@@ -297,6 +301,8 @@ namespace PriraLia
                         this.MultiPacketContents.Add(packet.UserDef, packet);
                     }
                 }
+                if (this.Publish(mb.Topic, mb.dataType, message) != 0)
+                    lock (this.MultiPacketContents) this.MultiPacketContents.Remove(mb.UserDef);
 
                 this.Log("[T]客戶歷史平倉明細查詢(M):" + mb.toLog());
                 return ORDER_RETURN_CODE.ORDER_SUCCESS;
@@ -338,7 +344,7 @@ namespace PriraLia
                 byte[] message;
                 message = mb.toBytes();
 
-                sbyte success = this.Publish(mb.topic, mb.dataType, message);
+                sbyte success = 0; // 先登記多包查詢再送出: 回覆可能早於登記
 
                 if (success == 0)
                 {
@@ -355,6 +361,8 @@ namespace PriraLia
                         this.MultiPacketContents.Add(packet.UserDef, packet);
                     }
                 }
+                if (this.Publish(mb.topic, mb.dataType, message) != 0)
+                    lock (this.MultiPacketContents) this.MultiPacketContents.Remove(mb.UserDef);
 
                 this.Log("[T]外期平倉明細查詢(M):" + mb.toLog());
 
@@ -410,9 +418,10 @@ namespace PriraLia
             byte[] message;
             message = mb.toBytes();
 
-            if (this.Publish(mb.Topic, mb.dataType, message) == 0)
+            this.AddMultiPacketQuery(mb.dataType, mb.UserDef); // 先登記多包查詢再送出: 回覆可能早於登記
+            if (this.Publish(mb.Topic, mb.dataType, message) != 0)
             {
-                this.AddMultiPacketQuery(mb.dataType, mb.UserDef);
+                lock (this.MultiPacketContents) this.MultiPacketContents.Remove(mb.UserDef);
             }
 
             this.Log("[T]外期交易紀錄彙總查詢:" + mb.toLog());

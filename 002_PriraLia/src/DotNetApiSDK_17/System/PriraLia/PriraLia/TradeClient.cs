@@ -790,9 +790,10 @@ namespace PriraLia
                 mbData.subaccount = acc.subaccount_id;
                 mbData.user_def = userdef;
                 byte[] bRetrieve = mbData.toBytes();
-                if (Publish(mbData.topic, mbData.dataType, bRetrieve) == 0)
+                AddMultiPacketQuery(mbData.dataType, mbData.user_def); // 先登記多包查詢再送出: 回覆可能早於登記
+                if (Publish(mbData.topic, mbData.dataType, bRetrieve) != 0)
                 {
-                    AddMultiPacketQuery(mbData.dataType, mbData.user_def);
+                    lock (MultiPacketContents) MultiPacketContents.Remove(mbData.user_def);
                 }
                 Log(mbData.toLog());
                 return ORDER_RETURN_CODE.NO_ERROR;
