@@ -29,7 +29,7 @@ namespace TradeServer
         {
             string s = o.Symbol ?? "";
             bool cp = o.CallPut == 'C' || o.CallPut == 'P';
-            if (o.DataType == 500)
+            if (o.Account.Foreign == 'Y')
                 return new Contract { ComId = s, ComYM = o.Month, Strike = o.Strike, CP = cp ? o.CallPut : ' ', IsOption = cp, Multiplier = 50 };
             if (s.Length == 5 && char.IsLetter(s[3]) && char.IsDigit(s[4]))
                 return new Contract { ComId = s.Substring(0, 3), ComYM = YearMonth(s[4], s[3] - 'A'), Multiplier = s.StartsWith("MXF") ? 50 : 200 };

@@ -162,6 +162,7 @@ namespace BackEnd.Tests
                 MB513item sum = Next<MB513>(h).item.Single();
                 Assert.Equal(("ES", "202612", 'B', 2, 6002.75m, 750m), (sum.ComID, sum.ComYM, sum.BS, sum.Qty, sum.DealPrice, sum.PRTLOS));
 
+                // 515 and 517 hold the last 8 digits of the 10-digit order numbers
                 Assert.Equal(new[] { (o1.Substring(2), 1, 6000.25m), (o2.Substring(2), 1, 6005.25m) },
                     Next<MB515>(h).item.Select(i => (i.OrderNo, i.Qty, i.DealPrice)));
 
