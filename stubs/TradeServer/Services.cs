@@ -12,6 +12,9 @@ namespace TradeServer
             new MoneyService(store).Register(server);
             new OrderService(store).Register(server);
             new ReportService(store).Register(server);
+            new FuturesQueryService(store).Register(server);
+            new OptionApplyService(store).Register(server);
+            new ForeignQueryService(store).Register(server);
         }
     }
 }
