@@ -215,7 +215,10 @@ namespace BackEnd.Tests
         /// <summary>The next message, which must be a T: replies come in the order asked.</summary>
         private static T Next<T>(TradeHarness h) where T : MomBase
         {
-            return Assert.IsType<T>(h.WaitData<MomBase>());
+            MomBase data;
+            do data = h.WaitData<MomBase>();
+            while (data is MB9000 || data is MB114);   // NoticeT pushes on connect
+            return Assert.IsType<T>(data);
         }
 
         private static readonly string Today = DateTime.Now.ToString("yyyyMMdd");

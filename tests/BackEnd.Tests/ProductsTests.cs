@@ -165,7 +165,8 @@ namespace BackEnd.Tests
 
                     Assert.StartsWith("[提示][取得證券商品特徵]", h.WaitStatus(MESSAGE_TYPE.ERROR));
                     Assert.StartsWith("[Q2103]證券商品檔下載失敗", h.WaitStatus(MESSAGE_TYPE.ERROR));
-                    Assert.False(File.Exists(Path.Combine(folder, "CFTseOtcPrd.zip")));
+                    // the zip is deleted just after the status is raised
+                    Assert.True(SpinWait.SpinUntil(() => !File.Exists(Path.Combine(folder, "CFTseOtcPrd.zip")), 5000));
                     Assert.False(File.Exists(Path.Combine(folder, "CyvemexProductDataVersion.txt")));
                     Assert.Equal(-6, h.Api.LoadAllLocalProducts().Item1);
                 }
