@@ -103,6 +103,13 @@ namespace BackEnd.Tests
                     Assert.Equal((close, 'S', 1, 18050m, 10000m), (x.OrdNo, x.BS, (int)x.Qty, x.Deal_Price, x.PRTLOS));
                     Assert.Equal((open, 1, 18000m), (x.offsetting_details[0].OrdNo, x.offsetting_details[0].PoQty, x.offsetting_details[0].PoPrice));
                 }
+
+                // a second cover: the history comes in two packets, joined and still marked 326
+                string close2 = Place(h, "TXFF6", SIDE.SELL, 1, 18100m);
+                h.Api.RetrieveCoverDetailHistoryEx(Broker, Account, "", today, today);
+                MB314 history = Next<MB314>(h);
+                Assert.Equal(326, history.dataType);
+                Assert.Equal(new[] { close, close2 }, history.cover_details.Select(x => x.OrdNo));
             }
         }
 
@@ -175,6 +182,12 @@ namespace BackEnd.Tests
 
                 Mb521Item deal = Next<MB521>(h).Item.Single();
                 Assert.Equal((o1, "ES", 2, 6000.25m), (deal.OrderNo, deal.Commodity, deal.Qty, deal.DealPrice));
+
+                // a call of the same commodity and month is summed in its own row
+                PlaceForeign(h, 'B', 1, "310.5", 'C', "6000");
+                h.Api.RetrieveFFPositionSumEx(Broker, Account, "0000777", "CME");
+                Assert.Equal(new[] { ('0', ' ', 2, 6002.75m), ('1', 'C', 1, 310.5m) },
+                    Next<MB513>(h).item.Select(i => (i.ComType, i.CP, i.Qty, i.DealPrice)));
             }
         }
 
@@ -241,14 +254,14 @@ namespace BackEnd.Tests
             return h.WaitData<MB202>().order_no;
         }
 
-        /// <summary>A foreign futures order (ES on CME), filled at its price; returns its number.</summary>
-        private static string PlaceForeign(TradeHarness h, char side, int qty, string price)
+        /// <summary>A foreign futures or option order (ES on CME), filled at its price; returns its number.</summary>
+        private static string PlaceForeign(TradeHarness h, char side, int qty, string price, char cp = ' ', string strike = "0")
         {
             var mb = new MB500
             {
                 UserNo = h.Api.UserNo, IP = h.Api.IP, Source = "API", ID = TradeHarness.UserId, Fcode = 'O',
                 BranchID = Broker, AccountNo = Account, Department = "F020", SubAccountNo = "0000777",
-                Exchange = "CME", BS = side, Commodity = "ES", CommodityYM = "202612", StrikePrice = "0", CP = ' ',
+                Exchange = "CME", BS = side, Commodity = "ES", CommodityYM = "202612", StrikePrice = strike, CP = cp,
                 Qty = qty.ToString(), Price = price, StopPrice = "0", PriceType = '1', TimeInForce = 'R', OpenClose = 'O',
                 DayTrade = 'N', UserDefine = "ff"
             };

@@ -1,4 +1,3 @@
-using PKG = VelneNo;
 namespace PriraLia
 {
     using System;

@@ -872,7 +872,7 @@ namespace PriraLia
                                     var mp = MultiPacketContents[mb314.User_def];
                                     if (mb314.Now_cnt == 1)
                                     {
-                                        mp.MBdata = new MB314(body);
+                                        mp.MBdata = mb314;
                                         mp.CurrentNo = 1;
                                         mp.TotalNo = ((MB314)mp.MBdata).Total_cnt;
                                         mp.UpdateTick = QueueUpdateTick;
