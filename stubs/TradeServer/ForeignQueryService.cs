@@ -64,7 +64,7 @@ namespace TradeServer
             }
             else if (dataType == 512) // one packet
             {
-                List<byte[]> rows = lots.GroupBy(l => l.Order.Exchange + l.Order.Symbol + l.Order.Month + l.Order.Side + l.Contract.ComType + l.Contract.CP + l.Contract.Strike).Select(g =>
+                List<byte[]> rows = lots.GroupBy(l => l.Order.Exchange + FuturesBook.Key(l.Order) + l.Order.Side).Select(g =>
                 {
                     FuturesBook.Lot l = g.First();
                     return Head(a, l.Order, book).Char(l.Contract.ComType).Char(l.Order.Side).Ascii(l.Contract.ComId, 7).Ascii(l.Contract.ComYM, 6)

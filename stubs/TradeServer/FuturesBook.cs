@@ -149,7 +149,7 @@ namespace TradeServer
                 && (string.IsNullOrWhiteSpace(end) || string.CompareOrdinal(day, end.Trim()) <= 0);
         }
 
-        private static string Key(Store.OrderRec o)
+        internal static string Key(Store.OrderRec o)
         {
             return o.Symbol + "|" + o.Month + "|" + o.Strike + "|" + o.CallPut;
         }
