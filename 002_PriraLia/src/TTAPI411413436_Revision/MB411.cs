@@ -134,6 +134,7 @@ namespace PriraLia
                 Items[x].LaveDepositOdd = ASCIIEncoder.GetString(src, index, 6).Trim();
                 index += 6;
             }
+            length = (ushort)(index - 19);   // 實際內容長度
 
         }
 
@@ -193,8 +194,8 @@ namespace PriraLia
             {
                 bw.Write(STX);
                 bw.Write(BitConverter.GetBytes(DT), 0, 2);
-                bw.Write("SFinancial.Sv");
-                for (int x = 10; x < TOPIC_LEN; x++) bw.Write((byte)0);
+                bw.Write(ASCIIEncoder.GetBytes("SFinancial.Sv"));
+                for (int x = 13; x < TOPIC_LEN; x++) bw.Write((byte)0);
                 bw.Write((byte)0); // 保留位置
                 bw.Write(BitConverter.GetBytes(length), 0, 2);
                 bw.Write(BitConverter.GetBytes(Code), 0, 2);

@@ -106,6 +106,7 @@ namespace PriraLia
                 Items[x].NetPayAmt = ASCIIEncoder.GetString(src, index, 10).Trim();
                 index += 10;
             }
+            length = (ushort)(index - 19);   // 實際內容長度
 
         }
 
@@ -158,8 +159,8 @@ namespace PriraLia
             {
                 bw.Write(STX);
                 bw.Write(BitConverter.GetBytes(DT), 0, 2);
-                bw.Write("SFinancial.Sv");
-                for ( int x = 10; x < TOPIC_LEN; x++) bw.Write((byte)0);
+                bw.Write(ASCIIEncoder.GetBytes("SFinancial.Sv"));
+                for ( int x = 13; x < TOPIC_LEN; x++) bw.Write((byte)0);
                 bw.Write((byte)0); // 保留位置
                 bw.Write(BitConverter.GetBytes(length), 0, 2);
                 bw.Write(BitConverter.GetBytes(Code), 0, 2);

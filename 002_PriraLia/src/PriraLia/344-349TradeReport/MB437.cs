@@ -44,6 +44,7 @@ namespace PriraLia
                 Items[i].MultWarn = ASCIIEncoder.GetString(src, p, 13).Trim();
                 p += 13;
             }
+            length = (UInt16)(p - 19);
         }
         public UInt16 Code { get; set; }
 
@@ -92,8 +93,8 @@ namespace PriraLia
             {
                 bw.Write(STX);
                 bw.Write(BitConverter.GetBytes(this.DT), 0, 2);
-                bw.Write("SFinancial.Sv");
-                for (int i = 10; i < TOPIC_LEN; i++)
+                bw.Write(ASCIIEncoder.GetBytes("SFinancial.Sv"));
+                for (int i = 13; i < TOPIC_LEN; i++)
                     bw.Write((byte)0);
                 bw.Write((byte)0);
                 bw.Write(BitConverter.GetBytes(length), 0, 2);
@@ -106,7 +107,7 @@ namespace PriraLia
                 for (int i = 0; i < this.Rows; i++)
                 {
                     bw.Write(ASCIIEncoder.GetBytes(this.Items[i].Symbol.PadRight(6, ' ')));
-                    bw.Write(ASCIIEncoder.GetBytes(this.Items[i].SymbolName.PadRight(30, ' ')));
+                    bw.Write(UTF8Encoder.GetBytes(this.Items[i].SymbolName.PadRight(30, ' ')), 0, 30);
                     bw.Write(ASCIIEncoder.GetBytes(this.Items[i].SingleWarn.PadRight(13, ' ')));
                     bw.Write(ASCIIEncoder.GetBytes(this.Items[i].MultWarn.PadRight(13, ' ')));
                 }

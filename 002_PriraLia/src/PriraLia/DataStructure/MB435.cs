@@ -99,6 +99,7 @@ namespace PriraLia
                 Items[i].MarginCallAmt = ASCIIEncoder.GetString(src, offset, 16).Trim(); offset += 16;
                 Items[i].KeepRate = ASCIIEncoder.GetString(src, offset, 10).Trim(); offset += 10;
             }
+            this.length = (ushort)(offset - 19);
         }
 
         public override string toLog()
@@ -156,11 +157,11 @@ namespace PriraLia
             {
                 bw.Write(STX);
                 bw.Write(BitConverter.GetBytes(DT), 0, 2);
-                bw.Write("SFinancial.Sv");
+                bw.Write(ASCIIEncoder.GetBytes("SFinancial.Sv"));
 
-                for (int j = 10; j < TOPIC_LEN; j++) bw.Write(0);
+                for (int j = 13; j < TOPIC_LEN; j++) bw.Write((byte)0);
 
-                bw.Write(0);
+                bw.Write((byte)0);
                 bw.Write(BitConverter.GetBytes(base.length), 0, 2);
                 bw.Write(BitConverter.GetBytes(Code), 0, 2);
                 bw.Write(BitConverter.GetBytes(Rows), 0, 2);
