@@ -77,6 +77,19 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void StockOrderBytes_WithoutSubAccount_PlaintextLengthCountsThePlaintext()
+        {
+            MB400 mb = new MB400 { Source = "API", ID = TradeHarness.UserId, FunctionCode = 'N', BranchID = "9A00", AccountNo = "0012345",
+                SubAccountNo = "", OrderMarket = 'T', Section = '0', OrderType = '0', Symbol = "2330", BS = 'S', Price = "612.5",
+                PriceType = '2', Qty = "2000", SalesNo = "", UserDef = "stk1", OrderDate = "20261210", TimeInForce = 'R' };
+
+            byte[] body = mb.toBytes();
+            Assert.Equal(body.Length - 57, BitConverter.ToUInt16(body, 55));
+            Assert.Equal(mb.PlaintextToString(), System.Text.Encoding.ASCII.GetString(body, 57, body.Length - 57));
+            Assert.Equal(body.Length, mb.ToBytesWithSignature().Length);
+        }
+
+        [Fact]
         public void ForeignFuturesOrder_SentWithPublish_GivesOrderAndDealReportOnAccountTopic()
         {
             using (var h = new TradeHarness())

@@ -14,7 +14,7 @@ namespace PriraLia
         public string ID { get; set; }
         public string CertNo { get; set; }
         public ushort DataType { get; set; }
-        public ushort PlaintextLen { get; } = 63;
+        public ushort PlaintextLen { get; } = 99;
         public char FunctionCode { get; set; }
         public string BranchID { get; set; }
         public string AccountNo { get; set; }
@@ -103,7 +103,7 @@ namespace PriraLia
                 sw.Write(FunctionCode);
                 sw.Write(ASCIIEncoder.GetBytes(BranchID.PadRight(4, ' ')));
                 sw.Write(ASCIIEncoder.GetBytes(AccountNo.PadRight(7, ' ')));
-                string tmpStr = SubAccountNo.Substring(0, 7);
+                string tmpStr = SubAccountNo.PadRight(7, ' ').Substring(0, 7);
                 sw.Write(ASCIIEncoder.GetBytes(tmpStr.PadRight(7, ' ')));
                 sw.Write(OrderMarket);
                 if(null != OrderNo)
@@ -171,7 +171,7 @@ namespace PriraLia
                 sw.Write(FunctionCode);
                 sw.Write(ASCIIEncoder.GetBytes(BranchID.PadRight(4, ' ')));
                 sw.Write(ASCIIEncoder.GetBytes(AccountNo.PadRight(7, ' ')));
-                string tmpStr = SubAccountNo.Substring(0, 7);
+                string tmpStr = SubAccountNo.PadRight(7, ' ').Substring(0, 7);
                 sw.Write(ASCIIEncoder.GetBytes(tmpStr.PadRight(7, ' ')));
                 sw.Write(OrderMarket);
                 if (null != OrderNo)
@@ -223,7 +223,7 @@ namespace PriraLia
                 sw.Write(FunctionCode);
                 sw.Write(ASCIIEncoder.GetBytes(BranchID.PadRight(4, ' ')));
                 sw.Write(ASCIIEncoder.GetBytes(AccountNo.PadRight(7, ' ')));
-                string tmpStr = SubAccountNo.Substring(0, 7);
+                string tmpStr = SubAccountNo.PadRight(7, ' ').Substring(0, 7);
                 sw.Write(ASCIIEncoder.GetBytes(tmpStr.PadRight(7, ' ')));
                 sw.Write(OrderMarket);
                 if (null != OrderNo)

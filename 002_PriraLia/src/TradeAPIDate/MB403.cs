@@ -17,7 +17,7 @@ namespace PriraLia
         public string account { get; set; }
 
         #region private變數
-        private readonly ushort LEN = 13;
+        private readonly ushort LEN = 14;
         private readonly ushort DT = 403;
         #endregion
         public MB403()

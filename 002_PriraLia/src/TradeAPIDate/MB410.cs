@@ -18,7 +18,7 @@ namespace PriraLia
         public string UserDef { get; set; }
 
         #region private變數
-        private readonly ushort LEN = 13;
+        private readonly ushort LEN = 30;
         private readonly ushort DT = 410;
         #endregion
         public MB410()
