@@ -146,7 +146,10 @@ namespace BackEnd.Tests
                 MB9000 status = h.WaitData<MB9000>();
                 Assert.Equal('S', status.MarketType);
                 Assert.Equal(DateTime.Now.TimeOfDay >= TimeSpan.FromHours(9) && DateTime.Now.TimeOfDay < new TimeSpan(13, 30, 0) ? 'O' : 'C', status.Status);
-                Assert.Equal("主機將於今日15:00重新啟動", h.WaitData<MB114>().content);
+                MB114 hostNotice = h.WaitData<MB114>();
+                Assert.Equal("主機將於今日15:00重新啟動", hostNotice.content);
+                // toBytes keeps the content's 35 bytes: type, length, content
+                Assert.Equal(1 + 2 + 35, hostNotice.toBytes().Length);
                 h.Api.LoginTrade(TradeHarness.UserId, TradeHarness.Password, "", "");
                 h.WaitStatus(MESSAGE_TYPE.LOGIN_SUCCESS);
 
@@ -160,6 +163,8 @@ namespace BackEnd.Tests
                 Assert.Equal(0, h.Api.RetrieveNotice("20240101", "20240228"));
                 MB103 notices = h.WaitData<MB103>();
                 Assert.Equal("系統將於週六進行例行維護", notices.notices.Single().content);
+                // code, rows, then type, kind, time, length and the content's 36 bytes
+                Assert.Equal(2 + 2 + 1 + 1 + 14 + 2 + 36, notices.toBytes().Length);
             }
         }
 

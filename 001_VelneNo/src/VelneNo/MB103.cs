@@ -75,7 +75,7 @@ namespace VelneNo
           wr.Write(m.kind);
           wr.Write(ASCIIEncoder.GetBytes(m.post_time.PadRight(14, ' ')));
           wr.Write(BitConverter.GetBytes(m.content_len), 0, 2);
-          wr.Write(UTF8Encoder.GetBytes(m.content.PadRight(m.content_len, ' ')));
+          wr.Write(UTF8Encoder.GetBytes(m.content.PadRight(m.content_len, ' ')), 0, m.content_len);
         }
         r = ms.ToArray();
       }

@@ -42,7 +42,7 @@ namespace VelneNo
       {
         wr.Write(type);
         wr.Write(BitConverter.GetBytes(content_len), 0, 2);
-        wr.Write(UTF8Encoder.GetBytes(content.PadRight(content_len, ' ')));
+        wr.Write(UTF8Encoder.GetBytes(content.PadRight(content_len, ' ')), 0, content_len);
         r = ms.ToArray();
       }
       finally
