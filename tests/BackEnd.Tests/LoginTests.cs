@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using PriraLia;
+using TradeServer;
 using VelneNo;
 using Xunit;
 
@@ -24,6 +25,47 @@ namespace BackEnd.Tests
                 Assert.Equal("0000001", h.Api.accounts["9A0000123450000001"].Sub_topic);
                 Assert.Equal("19800101", h.Api.accounts["F020000123"].Birthday);
             }
+        }
+
+        [Fact]
+        public void LoginReplies_ToBytes_WriteTheLayoutTheyParse()
+        {
+            byte[] src = null;
+            using (var h = new TradeHarness())
+            {
+                h.Api.OnRcvData += (sender, dataType, body) => { if (dataType == 125) src = body; };
+                h.Login();
+                Assert.True(SpinWait.SpinUntil(() => src != null, 5000));
+            }
+
+            // The stand-in's 125 (the name 王小明 takes 9 of its 21 bytes); 123 has the same layout.
+            MB125 mb125 = new MB125(src), again = new MB125(Src(mb125.toBytes()));
+            Assert.Equal(src.Length + 4, mb125.toBytes().Length);
+            Assert.Equal(src.Length + 4, new MB123(src).toBytes().Length);
+            Assert.Equal(new object[] { "王小明", '1', 'Y', mb125.LoginDT, "19800101" },
+                new object[] { again.name.Trim(), again.server_flag, again.accessVWAP, again.LoginDT.Trim(), again.accounts.Last().Birthday });
+
+            byte[] frame101 = Frame.Build(101, "Login.Sv", new BodyWriter().U16(0).Ascii("A123456789", 12, '\0').Utf8("王小明", 21, '\0')
+                .U16(255).Char('A').Char('1').Char('Y').Char('Y').Raw(new byte[17]).U16(1)
+                .Char('F').Ascii("F02", 4).Ascii("F0201", 5).Ascii("0000123", 7).Ascii("", 7).Ascii("", 5)
+                .Ascii("N1YNYNNN", 8).Char('M').Char('N').Raw(new byte[11]).ToArray());
+            MB101 mb101 = new MB101(Src(frame101));
+            MB101 again101 = new MB101(Src(mb101.toBytes()));
+            Assert.Equal(frame101.Length, mb101.toBytes().Length);
+            Assert.Equal(new object[] { "王小明", 'Y', 'M', 'N' },
+                new object[] { again101.name.Trim(), again101.accessDDE, again101.accounts[0].actKind, again101.accounts[0].is_ST });
+
+            byte[] frame105 = Frame.Build(105, "Login.Sv", new BodyWriter().U16(0).Ascii("A123456789", 12, '\0').Utf8("王小明", 21, '\0')
+                .Char('1').Char('A').Ascii("07", 2).Raw(new byte[5]).ToArray());
+            MB105 mb105 = new MB105(Src(frame105));
+            Assert.Equal(frame105.Length, mb105.toBytes().Length);
+            Assert.Equal("07", new MB105(Src(mb105.toBytes())).OrderNo);
+        }
+
+        /// <summary>A frame as the parsers get it: STX and dataType stripped.</summary>
+        private static byte[] Src(byte[] frame)
+        {
+            return frame.Skip(3).ToArray();
         }
 
         [Fact]
@@ -68,7 +110,10 @@ namespace BackEnd.Tests
                     SpinWait.SpinUntil(() => other.Status == CONNECTION_STATUS.CS_CONNECTED, 5000);
                     other.LoginTrade(TradeHarness.UserId, TradeHarness.Password, "", "");
 
-                    h.WaitData<MB113>();
+                    MB113 mb113 = h.WaitData<MB113>();
+                    // its text 帳號於他處登入 is 21 bytes: toBytes keeps that width
+                    Assert.Equal(3 + 19 + 5 + 2 + 21 + 1, mb113.toBytes().Length);
+                    Assert.Equal("帳號於他處登入", new MB113(Src(mb113.toBytes())).err_msg);
                     h.WaitStatus(MESSAGE_TYPE.CONNECT_FAIL);
                     Assert.False(h.Api.LoginOK);
                     Assert.Equal(CONNECTION_STATUS.CS_DISCONNECTED, h.Api.Status);

@@ -50,7 +50,7 @@ namespace VelneNo {
         /// </summary>
         public Account[] accounts = null;
         readonly ushort DT = 101;
-        public byte[] temp = new byte[18];
+        public byte[] temp = new byte[17];
         
         public MB101(byte[] src) {
             dataType = DT;
@@ -181,9 +181,12 @@ namespace VelneNo {
                 bw.Write(BitConverter.GetBytes(length), 0, 2);
                 bw.Write(code);
                 bw.Write(ASCIIEncoder.GetBytes(id.PadRight(12, ' ')));
-                bw.Write(UTF8Encoder.GetBytes(name.PadRight(21, ' ')));
+                bw.Write(UTF8Encoder.GetBytes(name.PadRight(21, ' ')), 0, 21);
                 bw.Write(qnum);
                 bw.Write(login_type);
+                bw.Write(server_flag);
+                bw.Write(can_use_chart);
+                bw.Write(accessDDE);
                 bw.Write(temp);
                 bw.Write(acc_count);
                 for (int i = 0; i < acc_count; i++) {
@@ -203,6 +206,8 @@ namespace VelneNo {
                     bw.Write(acc.is_speed_act);
                     bw.Write(acc.is_MIT);
                     bw.Write(acc.is_WLT);
+                    bw.Write(acc.actKind);
+                    bw.Write(acc.is_ST);
                     bw.Write(acc.temp);
                 }
                 

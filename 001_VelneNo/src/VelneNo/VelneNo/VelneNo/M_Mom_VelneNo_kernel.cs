@@ -42,7 +42,7 @@ namespace VelneNo
         public string LoginDT { get; set; }
 
         /// <summary> 保留,付0值 </summary>
-        public byte[] temp { get; set; } = new byte[50];
+        public byte[] temp { get; set; } = new byte[30];
 
         /// <summary> 帳號筆數</summary>
         public ushort acc_count { get; set; }
@@ -247,12 +247,12 @@ namespace VelneNo
 
                 bw.Write(BitConverter.GetBytes(this.DT), 0, 2);
 
-                bw.Write("Login.Sv");
+                bw.Write(ASCIIEncoder.GetBytes("Login.Sv"));
 
                 for (int i = 8; i < TOPIC_LEN; i++)
-                    bw.Write(0);
+                    bw.Write((byte)0);
 
-                bw.Write(0);
+                bw.Write((byte)0);
 
                 bw.Write(BitConverter.GetBytes(length), 0, 2);
 
@@ -260,11 +260,21 @@ namespace VelneNo
 
                 bw.Write(ASCIIEncoder.GetBytes(id.PadRight(12, ' ')));
 
-                bw.Write(UTF8Encoder.GetBytes(name.PadRight(21, ' ')));
+                bw.Write(UTF8Encoder.GetBytes(name.PadRight(21, ' ')), 0, 21);
 
                 bw.Write(qnum);
 
                 bw.Write(login_type);
+
+                bw.Write(server_flag);
+
+                bw.Write(can_use_chart);
+
+                bw.Write(accessDDE);
+
+                bw.Write(accessVWAP);
+
+                bw.Write(UTF8Encoder.GetBytes(LoginDT.PadRight(20, ' ')), 0, 20);
 
                 bw.Write(temp);
 

@@ -112,21 +112,21 @@ namespace VelneNo
 
                 bw.Write(BitConverter.GetBytes(this.DT), 0, 2);
 
-                bw.Write("Login.Sv");
+                bw.Write(ASCIIEncoder.GetBytes("Login.Sv"));
 
                 for (int i = 8; i < TOPIC_LEN; i++)
-                    bw.Write(0);
+                    bw.Write((byte)0);
 
-                bw.Write(0);
+                bw.Write((byte)0);
 
                 bw.Write(BitConverter.GetBytes(length), 0, 2);
                 bw.Write(this.code);
                 bw.Write(ASCIIEncoder.GetBytes(this.id.PadRight(12, ' ')));
-                bw.Write(UTF8Encoder.GetBytes(this.name.PadRight(21, ' ')));
+                bw.Write(UTF8Encoder.GetBytes(this.name.PadRight(21, ' ')), 0, 21);
                 bw.Write(this.server_flag);
                 bw.Write(this.kind);
 
-                bw.Write(this.OrderNo);
+                bw.Write(UTF8Encoder.GetBytes(this.OrderNo.PadRight(2, ' ')), 0, 2);
                 bw.Write(this.temp);
                 bw.Write(ETX);
 

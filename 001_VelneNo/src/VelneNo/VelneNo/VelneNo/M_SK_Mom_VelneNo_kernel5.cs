@@ -78,12 +78,12 @@ namespace VelneNo
 
                 bw.Write(BitConverter.GetBytes(this.DT), 0, 2);
 
-                bw.Write("UN01234");
+                bw.Write(ASCIIEncoder.GetBytes("UN01234"));
 
                 for (int i = 7; i < TOPIC_LEN; i++)
-                    bw.Write(0);
+                    bw.Write((byte)0);
 
-                bw.Write(0);
+                bw.Write((byte)0);
 
                 bw.Write(BitConverter.GetBytes(length), 0, 2);
 
@@ -91,7 +91,7 @@ namespace VelneNo
 
                 bw.Write(BitConverter.GetBytes(this.err_length), 0, 2);
 
-                bw.Write(UTF8Encoder.GetBytes(this.err_msg.PadRight(err_length, ' ')));
+                bw.Write(UTF8Encoder.GetBytes(this.err_msg.PadRight(err_length, ' ')), 0, err_length);
 
                 bw.Write(ETX);
 
