@@ -1,5 +1,6 @@
 using VelneNo;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -103,11 +104,11 @@ namespace PriraLia
         static string getPrice(string oldPrice, int integerLength = 7, int decimalLength = 6)
         {
             decimal value;
-            if (!decimal.TryParse(oldPrice, out value))
+            if (!decimal.TryParse(oldPrice, NumberStyles.Number, CultureInfo.InvariantCulture, out value))
             {
                 return "0".PadLeft(integerLength + decimalLength, '0');
             }
-            oldPrice = value.ToString();
+            oldPrice = value.ToString(CultureInfo.InvariantCulture);
             string[] t = (string.IsNullOrWhiteSpace(oldPrice) ? String.Empty : oldPrice).Split('.');
             if (t.Length == 0)
             {

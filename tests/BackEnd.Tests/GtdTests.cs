@@ -27,7 +27,7 @@ namespace BackEnd.Tests
                 Qty = o.Qty.ToString(), Price = o.Price.ToString(CultureInfo.InvariantCulture), StopPrice = "0",
                 PriceType = '1', TimeInForce = 'R', OpenClose = 'O', DayTrade = 'N', UserDefine = "gtd"
             };
-            Assert.Equal(ORDER_RETURN_CODE.ORDER_SUCCESS, h.Api.Order_GTD(order, "20261211", "20261231"));
+            Assert.Equal(ORDER_RETURN_CODE.ORDER_SUCCESS, TradeHarness.InCulture("de-DE", () => h.Api.Order_GTD(order, "20261211", "20261231")));
             Assert.Equal(0, h.WaitData<MB602>().Code);
         }
 
@@ -96,7 +96,7 @@ namespace BackEnd.Tests
                         TimeInForce = 'R', OpenClose = 'O', DayTrade = 'N', TriggerType = '1', UserDefine = "trg",
                         Plaintext = "", Signature = ""
                     };
-                    Assert.Equal(0, h.Api.Publish(trigger.topic, trigger.dataType, trigger.toBytes()));
+                    Assert.Equal(0, h.Api.Publish(trigger.topic, trigger.dataType, TradeHarness.InCulture("de-DE", trigger.toBytes)));
                     Assert.Equal(0, h.WaitData<MB530>().Code);
                 }
 

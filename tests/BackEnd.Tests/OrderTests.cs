@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using PriraLia;
 using TradeServer;
@@ -85,12 +86,26 @@ namespace BackEnd.Tests
                 Assert.Equal(0, h.Api.SubAccount(FFTopic));
                 MB500 mb500 = ForeignOrder(h);
 
-                Assert.Equal(0, h.Api.Publish(mb500.topic, mb500.dataType, mb500.toBytes()));
+                Assert.Equal(0, h.Api.Publish(mb500.topic, mb500.dataType, TradeHarness.InCulture("de-DE", mb500.toBytes)));
 
                 MB501 order = h.WaitData<MB501>();
                 Assert.Equal(("ES", "202612", 'S', 6012.25m, 3, "", "ff1"), (order.Commodity, order.ComYM, order.BS, order.Price, order.Qty, order.ErrCode, order.UserDef));
                 MB502 deal = h.WaitData<MB502>();
                 Assert.Equal((order.OrderNo, "ES", 'S', 6012.25m, 3), (deal.OrderNo, deal.Commodity, deal.BS, deal.DealPrice, deal.DealQty));
+
+                mb500.AccountNo = "9999999";
+                h.Api.Publish(mb500.topic, mb500.dataType, mb500.toBytes());
+                MB501 refused = h.WaitData<MB501>();
+                Assert.Equal(OrderService.NoAccount, refused.Msg);
+
+                // the reports' toBytes give whole frames that parse back the same
+                foreach ((MomBase report, Func<byte[], MomBase> parse) in new (MomBase, Func<byte[], MomBase>)[] {
+                    (order, b => new MB501(b)), (refused, b => new MB501(b)), (deal, b => new MB502(b)) })
+                {
+                    byte[] frame = report.toBytes();
+                    Assert.Equal(frame.Length - 23, BitConverter.ToUInt16(frame, 20));
+                    Assert.Equal(report.toLog(), parse(frame.Skip(3).ToArray()).toLog());
+                }
             }
         }
 
@@ -116,6 +131,11 @@ namespace BackEnd.Tests
                 Assert.Equal(0, h.Api.Publish(trigger.topic, trigger.dataType, trigger.toBytes()));
                 MB530 taken = h.WaitData<MB530>();
                 Assert.Equal((0, "trg1", "F02", "0000123"), ((int)taken.Code, taken.UserDef, taken.BranchID, taken.Account));
+
+                // a signed trigger is sent with the date and time of its plaintext
+                string plaintext = trigger.PlaintextToString();
+                Thread.Sleep(20);
+                Assert.Equal(plaintext, Encoding.ASCII.GetString(trigger.toBytes(), 57, plaintext.Length));
             }
         }
 

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
+using System.Threading;
 using PriraLia;
 using TradeServer;
 using VelneNo;
@@ -84,6 +86,15 @@ namespace BackEnd.Tests
         public RECOVER_STATUS WaitRecover()
         {
             return Wait(_recover, r => true, "recover status").Status;
+        }
+
+        /// <summary>Runs f with this thread's current culture set to the named one (de-DE: a comma decimal separator).</summary>
+        public static T InCulture<T>(string name, Func<T> f)
+        {
+            CultureInfo saved = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo(name);
+            try { return f(); }
+            finally { Thread.CurrentThread.CurrentCulture = saved; }
         }
 
         public void Dispose()

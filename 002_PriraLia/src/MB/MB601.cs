@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using VelneNo;
@@ -7,7 +8,7 @@ namespace PriraLia {
     class MB601: MomBase {
         private readonly UInt16 LEN = 209;
         private readonly UInt16 DT = 601;
-        public readonly UInt16 PlaintextLen = 141;
+        public readonly UInt16 PlaintextLen = 148;
         public string Topic { get; private set; }
         public UInt16 UserNo { get; private set; }
         public byte[] IP { get; private set; }
@@ -119,10 +120,10 @@ namespace PriraLia {
         }
         private static string GetPrice(string oldPrice, int integerLength = 7, int decimalLength = 6) {
             decimal priceDecimal;
-            if (!decimal.TryParse(oldPrice, out priceDecimal)) {
+            if (!decimal.TryParse(oldPrice, NumberStyles.Number, CultureInfo.InvariantCulture, out priceDecimal)) {
                 return "0".PadLeft(integerLength + decimalLength, '0');
             }
-            oldPrice = priceDecimal.ToString();
+            oldPrice = priceDecimal.ToString(CultureInfo.InvariantCulture);
             string[] priceSplit = string.IsNullOrWhiteSpace(oldPrice) ? string.Empty.Split('.') : oldPrice.Split('.');
             if (priceSplit.Length == 0) {
                 return "0".PadLeft(integerLength + decimalLength, '0');

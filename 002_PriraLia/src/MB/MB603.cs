@@ -5,7 +5,7 @@ using VelneNo;
 
 namespace PriraLia {
     public class MB603: MomBase {
-        private readonly UInt16 LEN = 53;
+        private readonly UInt16 LEN = 52;
         private readonly UInt16 DT = 603;
         public string Topic { get; private set; }
         internal UInt16 UserNo { get; set; }

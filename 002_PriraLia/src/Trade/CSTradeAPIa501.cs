@@ -54,7 +54,7 @@ namespace PriraLia
             int MsgLen = Convert.ToInt32(this.MsgLen);
             this.Msg = UTF8Encoder.GetString(src, pt, MsgLen).Trim(); pt += MsgLen;
 
-            this.length = (ushort)pt;
+            this.length = (ushort)(pt - momBodyStart);
         }
         #region every app could read from
         public string UserDef { get; set; }
@@ -195,11 +195,11 @@ namespace PriraLia
                 //CMD	Int16	2
                 bw.Write(BitConverter.GetBytes(DT), 0, 2);
                 //topic, FFReport.Sv
-                bw.Write("FFReport.Sv");
+                bw.Write(ASCIIEncoder.GetBytes("FFReport.Sv"));
                 for (int ix = "FFReport.Sv".Length; ix < TOPIC_LEN; ix++)
-                    bw.Write((int)0);
+                    bw.Write((byte)0);
                 //Guarantee 固定長度
-                bw.Write((int)0);
+                bw.Write((byte)0);
                 //length
                 bw.Write(BitConverter.GetBytes(this.length), 0, 2);
 
@@ -217,11 +217,11 @@ namespace PriraLia
                 bw.Write(ASCIIEncoder.GetBytes(Commodity.PadRight(7, ' ')));
                 bw.Write(ASCIIEncoder.GetBytes(ComYM.PadRight(6, ' ')));
                 bw.Write(ASCIIEncoder.GetBytes(ComYM2.PadRight(6, ' ')));
-                bw.Write(ASCIIEncoder.GetBytes(StrikePri.ToString().Replace(".", string.Empty).PadRight(13, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes((StrikePri * 1000000M).ToString("0000000000000;-000000000000")));
                 bw.Write(CP);
                 bw.Write(ASCIIEncoder.GetBytes(Qty.ToString().PadRight(4, ' ')));
-                bw.Write(ASCIIEncoder.GetBytes(Price.ToString().Replace(".", string.Empty).PadRight(13, ' ')));
-                bw.Write(ASCIIEncoder.GetBytes(StopPri.ToString().Replace(".", string.Empty).PadRight(13, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes((Price * 1000000M).ToString("0000000000000;-000000000000")));
+                bw.Write(ASCIIEncoder.GetBytes((StopPri * 1000000M).ToString("0000000000000;-000000000000")));
                 bw.Write(PriType);
                 bw.Write(TimeInForce);
                 bw.Write(OpenClose);
@@ -239,7 +239,10 @@ namespace PriraLia
                 bw.Write(ASCIIEncoder.GetBytes(ErrCode.PadRight(5, ' ')));
                 bw.Write(ASCIIEncoder.GetBytes(MsgLen.PadRight(3, ' ')));
                 msgLength = Convert.ToInt32(this.MsgLen);
-                bw.Write(ASCIIEncoder.GetBytes(Msg.PadRight(msgLength, ' ')));
+                byte[] msgBytes = UTF8Encoder.GetBytes(Msg);
+                bw.Write(msgBytes);
+                for (int ix = msgBytes.Length; ix < msgLength; ix++)
+                    bw.Write((byte)' ');
                 //ETX
                 bw.Write(ETX);
                 

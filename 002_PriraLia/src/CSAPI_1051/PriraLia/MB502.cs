@@ -98,7 +98,7 @@ namespace PriraLia
             SysID = new String(ASCIIEncoder.GetString(src, startingIdx, 3).Trim().ToCharArray());
             startingIdx += 3;
 
-            this.length = (ushort)startingIdx;
+            this.length = (ushort)(startingIdx - momBodyStart);
         }
 
         public override string toLog()
@@ -131,11 +131,11 @@ namespace PriraLia
 
                 /* Topic */
                 string strTopic = "FFReport.Sv";
-                BW.Write(strTopic);
-                for (int i = strTopic.Length; i < TOPIC_LEN; i++) BW.Write(0);
+                BW.Write(ASCIIEncoder.GetBytes(strTopic));
+                for (int i = strTopic.Length; i < TOPIC_LEN; i++) BW.Write((byte)0);
                 
 
-                BW.Write(0);
+                BW.Write((byte)0);
                 BW.Write(BitConverter.GetBytes(this.length), 0, 2);
 
                 BW.Write(ASCIIEncoder.GetBytes(UserDef.PadRight(12, ' ')));
@@ -151,10 +151,10 @@ namespace PriraLia
                 BW.Write(BS);
                 BW.Write(ASCIIEncoder.GetBytes(Commodity.PadRight(7, ' ')));
                 BW.Write(ASCIIEncoder.GetBytes(ComYM.PadRight(6, ' ')));
-                BW.Write(ASCIIEncoder.GetBytes(StrikePri.ToString().Replace(".", string.Empty).PadRight(13, ' ')));
+                BW.Write(ASCIIEncoder.GetBytes((StrikePri * 1000000).ToString("0000000000000;-000000000000")));
                 BW.Write(CP);
                 BW.Write(ASCIIEncoder.GetBytes(DealQty.ToString().PadRight(4, ' ')));
-                BW.Write(ASCIIEncoder.GetBytes(DealPrice.ToString().Replace(".", string.Empty).PadRight(13, ' ')));
+                BW.Write(ASCIIEncoder.GetBytes((DealPrice * 1000000).ToString("0000000000000;-000000000000")));
                 BW.Write(OpenClose);
                 BW.Write(DayTrade);
                 BW.Write(ASCIIEncoder.GetBytes(Sales.PadRight(5, ' ')));

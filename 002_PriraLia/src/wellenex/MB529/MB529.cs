@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -146,9 +147,9 @@ namespace PriraLia
         static private string GetPrice(string oldPrice, int integerLength = 7, int decimalLength = 6)
         {
             decimal newPrice;
-            if (!decimal.TryParse(oldPrice, out newPrice))
+            if (!decimal.TryParse(oldPrice, NumberStyles.Number, CultureInfo.InvariantCulture, out newPrice))
                 return "0".PadLeft(integerLength + decimalLength, '0');
-            oldPrice = newPrice.ToString();
+            oldPrice = newPrice.ToString(CultureInfo.InvariantCulture);
 
             string[] returnPrice = string.IsNullOrWhiteSpace(oldPrice) ? string.Empty.Split('.') : oldPrice.Split('.');
 
@@ -182,9 +183,13 @@ namespace PriraLia
 
         public override byte[] toBytes()
         {
-            DateTime time = DateTime.Now;
-            OrderDate = time.ToString("yyyyMMdd");
-            OrderTime = time.ToString("HHmmssfff");
+            // 已產生明文(供簽章)時沿用明文的委託日期時間
+            if (string.IsNullOrEmpty(Plaintext) || OrderDate == null)
+            {
+                DateTime time = DateTime.Now;
+                OrderDate = time.ToString("yyyyMMdd");
+                OrderTime = time.ToString("HHmmssfff");
+            }
 
             var ms = new MemoryStream();
             var br = new BinaryWriter(ms);
