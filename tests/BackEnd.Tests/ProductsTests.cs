@@ -212,6 +212,11 @@ namespace BackEnd.Tests
                 Assert.Equal("01", reply.QueryType);
                 Assert.Equal(h.Store.Products.Kinds.Where(k => k.Market == 'O').Select(k => k.Id), reply.item.Select(i => i.ComID));
                 Assert.All(reply.item, i => Assert.Equal(TradeHarness.UserId, i.Id));
+
+                // the 106 request parses back (query type included) to the same bytes
+                var request = new MB106(h.Api.VersionRec) { user_no = h.Api.UserNo, id = TradeHarness.UserId, channel = "API", queryType = "01" };
+                byte[] body = request.toBytes();
+                Assert.Equal(body, new MB106(new byte[19].Concat(body).ToArray()).toBytes());
             }
         }
 

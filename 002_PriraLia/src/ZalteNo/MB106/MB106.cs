@@ -65,6 +65,9 @@ namespace PriraLia
             ip[3] = src[e];
             e++;
 
+            queryType = ASCIIEncoder.GetString(src, e, 2).Trim("\0".ToArray());
+            e += 2;
+
             Array.Copy(src, e, temp, 0, 5);
 
         }
