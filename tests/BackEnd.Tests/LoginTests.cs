@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using PriraLia;
 using VelneNo;
 using Xunit;
@@ -10,6 +11,16 @@ namespace BackEnd.Tests
 {
     public class LoginTests
     {
+        /// <summary>The login dialog confirmed (OK) without showing it.</summary>
+        private sealed class ConfirmedLoginForm : CSAPILoginForm
+        {
+            public void Confirm()
+            {
+                DialogResult = DialogResult.OK;
+                OnFormClosed(new FormClosedEventArgs(CloseReason.UserClosing));
+            }
+        }
+
         [Fact]
         public void Login_RightPassword_GivesAccountsWithTopics()
         {
@@ -45,6 +56,10 @@ namespace BackEnd.Tests
             using (var h = new TradeHarness())
             {
                 h.Login();
+                h.Api.LoginTrade("B234567890", "9999", "", "");
+                Assert.Contains("密碼錯誤", h.WaitStatus(MESSAGE_TYPE.TWOWAY_RUO_LOGIN_ERROR));
+                Assert.True(h.Api.LoginOK);
+
                 h.Api.LoginTrade("B234567890", "5678", "", "");
                 h.WaitStatus(MESSAGE_TYPE.TWOWAY_RUO_LOGIN_SUCCESS);
                 Assert.Equal("F030000456", h.Api.accounts["F030000456"].Sub_topic);
@@ -94,6 +109,18 @@ namespace BackEnd.Tests
                     Assert.Equal(-2, h.Api.ShowLogin(true));
 
                     File.WriteAllLines(file, new[] { TradeHarness.UserId, TradeHarness.Password });
+                    Assert.Equal(-2, h.Api.ShowLogin(true));     // a password kept in plain text is not taken
+
+                    using (var dlg = new ConfirmedLoginForm())
+                    {
+                        dlg.pMTBoxLoginID.Text = TradeHarness.UserId;
+                        dlg.pMTBoxPassword.Text = TradeHarness.Password;
+                        dlg.pCBoxRemember.Checked = true;
+                        dlg.Confirm();
+                    }
+                    string[] saved = File.ReadAllLines(file);
+                    Assert.Equal(TradeHarness.UserId, saved[0]);
+                    Assert.NotEqual(TradeHarness.Password, saved[1]);
                     Assert.Equal(0, h.Api.ShowLogin(true));
                     h.WaitStatus(MESSAGE_TYPE.LOGIN_SUCCESS);
                 }

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using System.Windows.Forms;
 
 namespace PriraLia
@@ -9,7 +11,7 @@ namespace PriraLia
     /// </summary>
     public class CSAPILoginForm : Form
     {
-        /// <summary>記憶登入的存檔路徑 (第一行帳號, 第二行密碼)</summary>
+        /// <summary>記憶登入的存檔路徑 (第一行帳號, 第二行以目前使用者 DPAPI 加密的密碼, Base64)</summary>
         public static string RememberFile { get; set; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CSAPILogin.dat");
 
         public TextBox pMTBoxLoginID = new TextBox();
@@ -51,7 +53,7 @@ namespace PriraLia
                 if (lines.Length >= 2)
                 {
                     pMTBoxLoginID.Text = lines[0];
-                    pMTBoxPassword.Text = lines[1];
+                    pMTBoxPassword.Text = Unprotect(lines[1]);
                     pCBoxRemember.Checked = true;
                 }
             }
@@ -63,9 +65,27 @@ namespace PriraLia
             if (DialogResult != DialogResult.OK)
                 return;
             if (pCBoxRemember.Checked)
-                File.WriteAllLines(RememberFile, new[] { pMTBoxLoginID.Text.Trim(), pMTBoxPassword.Text });
+                File.WriteAllLines(RememberFile, new[] { pMTBoxLoginID.Text.Trim(), Protect(pMTBoxPassword.Text) });
             else if (File.Exists(RememberFile))
                 File.Delete(RememberFile);
+        }
+
+        private static string Protect(string password)
+        {
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
+        }
+
+        /// <summary>無法解密 (舊的明文存檔或他人的存檔) 時視為未記憶密碼</summary>
+        private static string Unprotect(string saved)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(saved), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception ex) when (ex is FormatException || ex is CryptographicException)
+            {
+                return "";
+            }
         }
     }
 }

@@ -313,7 +313,7 @@ namespace PriraLia
                 else
                 {
                     MBError mbError = new MBError(123, body);
-                    _loginOK = false;
+                    _extraloginOK = false;
                     LogAndPrompt("[T1103]多帳號登入錯誤:" + mbError.msg, MESSAGE_TYPE.TWOWAY_RUO_LOGIN_ERROR);
                 }
             }
