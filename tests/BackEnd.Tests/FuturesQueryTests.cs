@@ -77,6 +77,34 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void PositionRows_BlankFuturesStrikeAndSpreadsIntoNextYear_AreRead()
+        {
+            // a futures row of 303 may leave its strike blank
+            MB303 d303 = new MB303(TradeHarness.Frame(new BodyWriter().U16(0).U16(1).Ascii("Q", 12).Ascii("F02", 4).Ascii(Account, 7).Ascii("", 7)
+                .Ascii("00001", 6).Ascii(Today, 8).Ascii("TXFF6", 20).Char('B').Char('0').Char(' ').Ascii("", 13)
+                .Ascii("202606", 6).Ascii("2", 5).Ascii("TWD", 3).Ascii("18000", 10).Ascii("", 14 + 13 * 3)));
+            Assert.Equal(("TXFF6", 0m, 2), (d303.position_details.Single().com_id, d303.position_details[0].strike_price, d303.position_details[0].qty));
+
+            // two legs of TXO 18000, December 2026 and January 2027: each leg keeps its own year
+            BodyWriter sum = new BodyWriter().U16(0).U16(1).U16(1).U16(1).Ascii("S", 12).Ascii("F02", 7).Ascii(Account, 7).Ascii("", 9).Ascii("TXO", 7);
+            foreach (string ym in new[] { "202612", "202701" })
+                sum.Ascii("TXO", 7).Char('B').Char('2').Char('C').Ascii("0018000000000", 13).Ascii(ym, 6).Ascii("00001", 5).Ascii("TWD", 3).Ascii("", 41);
+            Assert.Equal("TXO18000L6/A7", new MB316(TradeHarness.Frame(sum.Char('1').Ascii("", 29))).position_sums.Single().Com_id);
+
+            // the same spread and a straddle into January, as option application rows
+            BodyWriter apply = new BodyWriter().U16(0).Char('O').Char('0').Char('0').Ascii("2", 6).Ascii("1", 4).Ascii("1", 4).Ascii("A", 12);
+            foreach (var (cp2, type) in new[] { ('C', '1'), ('P', '2') })
+            {
+                apply.Ascii("F02", 7).Ascii(Account, 7).Ascii("", 9);
+                foreach (var (cp, ym) in new[] { ('C', "202612"), (cp2, "202701") })
+                    apply.Ascii("", 27).Char('B').Char('2').Ascii("TXO", 7).Ascii("", 40).Ascii(ym, 6).Ascii("0018000000000", 13).Char(cp)
+                        .Ascii("00001", 5).Ascii("", 83);
+                apply.Char('0').Char(type).Ascii("", 16 + 26 + 28);
+            }
+            Assert.Equal(new[] { "TXO18000L6/A7", "TXO18000L6:M7" }, new MB336(TradeHarness.Frame(apply)).PositionDetails.Select(p => p.ComID));
+        }
+
+        [Fact]
         public void FuturesCover_Details_PairTheOffsettingDeals()
         {
             using (var h = new TradeHarness())

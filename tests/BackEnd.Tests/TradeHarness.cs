@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Linq;
 using PriraLia;
 using TradeServer;
 using VelneNo;
@@ -79,6 +80,12 @@ namespace BackEnd.Tests
         public T WaitData<T>() where T : MomBase
         {
             return (T)Wait(_data, d => d is T, typeof(T).Name);
+        }
+
+        /// <summary>A reply as the parsers take it: topic, reserved byte and length (left zero), then the body.</summary>
+        public static byte[] Frame(BodyWriter body)
+        {
+            return new byte[19].Concat(body.ToArray()).ToArray();
         }
 
         public RECOVER_STATUS WaitRecover()

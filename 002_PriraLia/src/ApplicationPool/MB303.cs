@@ -64,7 +64,8 @@ namespace PriraLia
                     startIndex++;
                     string i1 = ASCIIEncoder.GetString(src, startIndex, 13).Trim(Convert.ToChar("\0"));
                     startIndex += 13;
-                    item.strike_price = Convert.ToDecimal(i1.Trim()) / 10;
+                    decimal.TryParse(i1, out item.strike_price);
+                    item.strike_price /= 10;
                     item.com_ym = ASCIIEncoder.GetString(src, startIndex, 6).Trim(Convert.ToChar("\0"));
                     startIndex += 6;
                     string i2 = ASCIIEncoder.GetString(src, startIndex, 5).Trim(Convert.ToChar("\0"));

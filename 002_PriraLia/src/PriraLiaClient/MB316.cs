@@ -280,8 +280,9 @@ namespace PriraLia
                     {
                         String month2 = positionSum.ComYM2.Substring(4, 2);
                         String exp2 = positionSum.CP2 == 'C' ? A_L[Convert.ToInt32(month2) - 1].ToString() : M_X[Convert.ToInt32(month2) - 1].ToString(); ;
+                        String wk2 = positionSum.ComYM2.Substring(3, 1);
                         showcom_id = showcom_id + positionSum.StrikePrice1 + exp1 + wk1
-                        + "/" + exp2 + wk1;
+                        + "/" + exp2 + wk2;
                     }
                     else
                     {
@@ -292,19 +293,21 @@ namespace PriraLia
                 case '2':
                     String month3 = positionSum.ComYM2.Substring(4, 2);
                     String exp3 = positionSum.CP2 == 'C' ? A_L[Convert.ToInt32(month3) - 1].ToString() : M_X[Convert.ToInt32(month3) - 1].ToString(); ;
+                    String wk3 = positionSum.ComYM2.Substring(3, 1);
                     if (positionSum.StrikePrice1 == positionSum.StrikePrice2)
                     {
-                        showcom_id = showcom_id + positionSum.StrikePrice1 + exp1 + wk1 + ":" + exp3 + wk1;
+                        showcom_id = showcom_id + positionSum.StrikePrice1 + exp1 + wk1 + ":" + exp3 + wk3;
                     }
                     else
                     {
-                        showcom_id = showcom_id + positionSum.StrikePrice1 + exp1 + wk1 + ":" + positionSum.StrikePrice2 + exp3 + wk1;
+                        showcom_id = showcom_id + positionSum.StrikePrice1 + exp1 + wk1 + ":" + positionSum.StrikePrice2 + exp3 + wk3;
                     }
                     break;
                 case '3':
                     String month4 = positionSum.ComYM2.Substring(4, 2);
                     String exp4 = positionSum.CP2 == 'C' ? A_L[Convert.ToInt32(month4) - 1].ToString() : M_X[Convert.ToInt32(month4) - 1].ToString(); ;
-                    showcom_id = showcom_id + positionSum.StrikePrice1 + exp1 + wk1 + "-" + exp4 + wk1;
+                    String wk4 = positionSum.ComYM2.Substring(3, 1);
+                    showcom_id = showcom_id + positionSum.StrikePrice1 + exp1 + wk1 + "-" + exp4 + wk4;
                     break;
             }
 

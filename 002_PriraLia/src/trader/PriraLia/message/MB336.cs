@@ -366,7 +366,8 @@ namespace PriraLia
                     {
                         string realMonthIndex2 = positionSum.ComYM2.Substring(4, 2);
                         string realMonth2 = positionSum.CP2 == 'C' ? calls[(Convert.ToInt32(realMonthIndex2) - 1)].ToString() : puts[(Convert.ToInt32(realMonthIndex2) - 1)].ToString();
-                        symbol = symbol + (VelneNo.VelneNoLib.StrToDecimal(positionSum.StrikePrice, 6)).ToString("#0") + realMonth + Year + "/" + realMonth2 + Year;
+                        string Year2 = positionSum.ComYM2.Substring(3, 1);
+                        symbol = symbol + (VelneNo.VelneNoLib.StrToDecimal(positionSum.StrikePrice, 6)).ToString("#0") + realMonth + Year + "/" + realMonth2 + Year2;
                     }
                     else
                     {
@@ -376,21 +377,23 @@ namespace PriraLia
                 case '2':
                     string realMonthIndex2a = positionSum.ComYM2.Substring(4, 2);
                     string realMonth2a = positionSum.CP2 == 'C' ? calls[(Convert.ToInt32(realMonthIndex2a) - 1)].ToString() : puts[(Convert.ToInt32(realMonthIndex2a) - 1)].ToString();
+                    string Year2a = positionSum.ComYM2.Substring(3, 1);
 
                     if (positionSum.StrikePrice == positionSum.StrikePrice2)
                     {
-                        symbol = symbol + (VelneNo.VelneNoLib.StrToDecimal(positionSum.StrikePrice, 6)).ToString("#0") + realMonth + Year + ":" + realMonth2a + Year;
+                        symbol = symbol + (VelneNo.VelneNoLib.StrToDecimal(positionSum.StrikePrice, 6)).ToString("#0") + realMonth + Year + ":" + realMonth2a + Year2a;
                     }
                     else
                     {
-                        symbol = symbol + (VelneNo.VelneNoLib.StrToDecimal(positionSum.StrikePrice, 6)).ToString("#0") + realMonth + Year + ":" + (VelneNo.VelneNoLib.StrToDecimal(positionSum.StrikePrice2, 6)).ToString("#0") + realMonth2a + Year;
+                        symbol = symbol + (VelneNo.VelneNoLib.StrToDecimal(positionSum.StrikePrice, 6)).ToString("#0") + realMonth + Year + ":" + (VelneNo.VelneNoLib.StrToDecimal(positionSum.StrikePrice2, 6)).ToString("#0") + realMonth2a + Year2a;
                     }
                     break;
                 case '3':
                     string realMonthIndex2b = positionSum.ComYM2.Substring(4, 2);
                     string realMonth2b = positionSum.CP2 == 'C' ? calls[(Convert.ToInt32(realMonthIndex2b) - 1)].ToString() : puts[(Convert.ToInt32(realMonthIndex2b) - 1)].ToString();
+                    string Year2b = positionSum.ComYM2.Substring(3, 1);
 
-                    symbol = symbol + (VelneNo.VelneNoLib.StrToDecimal(positionSum.StrikePrice, 6)).ToString("#0") + realMonth + Year + "-" + realMonth2b + Year;
+                    symbol = symbol + (VelneNo.VelneNoLib.StrToDecimal(positionSum.StrikePrice, 6)).ToString("#0") + realMonth + Year + "-" + realMonth2b + Year2b;
                     break;
             }
             #endregion
