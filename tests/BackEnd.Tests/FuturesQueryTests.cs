@@ -234,6 +234,10 @@ namespace BackEnd.Tests
                 var req = new MB327 { User_no = h.Api.UserNo, Branch_code = Broker, Account = "9999999", User_def = "Q" };
                 h.Api.Publish(req.Topic, req.dataType, req.toBytes());
                 Assert.Contains("查無帳號:9999999", h.WaitStatus(MESSAGE_TYPE.ERROR));
+                // a cover history query with only some fields set is still sent
+                var history = new MB325 { UserNo = h.Api.UserNo, BranchCode = Broker, Account = "9999998" };
+                h.Api.Publish(history.Topic, history.dataType, history.toBytes());
+                Assert.Contains("查無帳號:9999998", h.WaitStatus(MESSAGE_TYPE.ERROR));
 
                 // an account not logged in: the code comes back at once and nothing is sent
                 Assert.Equal(ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT, h.Api.RetrieveFMargin("F03", "0000456", ""));

@@ -42,6 +42,13 @@ namespace PriraLia
             Topic = "FutFinaCN.Sv";
             dataType = DT;
             length = LEN;
+            BranchCode = string.Empty;
+            Account = string.Empty;
+            CustGroup = string.Empty;
+            TraderNo = string.Empty;
+            DateStart = string.Empty;
+            DateEnd = string.Empty;
+            UserDef = string.Empty;
         }
 
         public MB325(byte[] src) : base()
