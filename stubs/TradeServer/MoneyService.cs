@@ -258,7 +258,7 @@ namespace TradeServer
             byte[] text = Encoding.UTF8.GetBytes(message);
             Send(session, 701, new BodyWriter().U16(message == "" ? 0 : 1).Ascii(channel, 5).Ascii(userDef, 7)
                 .Ascii(Guid.NewGuid().ToString(), 36).Ascii(message == "" ? "00" : "99", 2).Ascii(DateTime.Now.ToString("yyyyMMdd"), 8)
-                .Ascii(DateTime.Now.ToString("HHmmssfff"), 9).Ascii(DateTime.Now.ToString("yyyyMMdd"), 8)
+                .Ascii(DateTime.Now.ToString("yyyyMMddHH"), 10).Ascii(DateTime.Now.ToString("yyyyMMdd"), 8)
                 .Ascii(text.Length.ToString(), 2).Raw(text));
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using PriraLia;
+using TradeServer;
 using VelneNo;
 using Xunit;
 
@@ -197,7 +198,7 @@ namespace BackEnd.Tests
                 Assert.Equal(new[] { "2330:4000", "2317:2000" }, h.WaitData<MB703>().Items.Select(i => i.Symbol + ":" + i.AvailableInventory));
                 h.Api.Publish("Remit.Sv", 700, TransferOut(5000).toBytes());
                 MB701 refused = h.WaitData<MB701>();
-                Assert.Equal(new object[] { (ushort)1, "庫存不足" }, new object[] { refused.Code, refused.Message });
+                Assert.Equal(new object[] { (ushort)1, "庫存不足", Today.ToString() }, new object[] { refused.Code, refused.Message, refused.TradeDate });
                 h.Api.Publish("Remit.Sv", 700, TransferOut(1000).toBytes());
                 Assert.Equal(0, h.WaitData<MB701>().Code);
                 h.Api.Publish("Remit.Sv", 702, Inventory(h, Ac).toBytes());
@@ -211,6 +212,22 @@ namespace BackEnd.Tests
                     EndMatchTime = "", Contract = "TXFL6", Contract2 = "", User_def = "v2", Qtype = "1" });
                 Assert.Equal(new[] { "2", "1" }, h.WaitData<MB343>().DetailList.Select(d => d.Qty));
             }
+        }
+
+        [Fact]
+        public void MoneyReports_OfTwoRecords_KeepBoth()
+        {
+            BodyWriter Head() => new BodyWriter().U16(0).Ascii(Today.ToString(), 8).Ascii("090000", 6).Ascii("F02", 7).Ascii("0000123", 7)
+                .Ascii("2", 7).Ascii("r", 12);
+            BodyWriter withdrawals = Head(), conversions = Head();
+            foreach (string seq in new[] { "001", "002" })
+            {
+                withdrawals.Ascii(seq, 3).Ascii("090000", 6).Ascii("0000", 4).Ascii("150050", 14).Char('Y').Ascii("", 25)
+                    .Utf8("出金申請已受理", 98, '\0').Ascii(seq, 6).Ascii("", 6).Char('1');
+                conversions.Ascii("090000", 6).Ascii("0000", 4).Char('Y').Ascii("", 25).Utf8("換匯" + seq, 98, '\0');
+            }
+            Assert.Equal(new[] { "001", "002" }, new MB268(TradeHarness.Frame(withdrawals)).withdrawlist.Select(w => w.WithdrawApplySeq));
+            Assert.Equal(new[] { "換匯001", "換匯002" }, new MB270(TradeHarness.Frame(conversions)).currencyconvertlist.Select(c => c.Remark));
         }
 
         [Fact]

@@ -70,8 +70,9 @@ namespace PriraLia
 
             int rc;
             if (int.TryParse(this.RecordCount, out rc) && rc > 0)
-            {
                 this.withdrawlist = new List<WithdrawDetail>();
+            for (int i = 0; i < rc; i++)
+            {
                 WithdrawDetail wd = new WithdrawDetail();
                 wd.WithdrawSeq = ASCIIEncoder.GetString(src, offset, 3).Trim(NULL).Trim();
                 offset += 3;

@@ -69,7 +69,8 @@ namespace PriraLia
             this.UserDef = ASCIIEncoder.GetString(src, offset, 12).Trim();
             offset += 12;
             int rc;
-            if (int.TryParse(this.RecordCount, out rc) && rc > 0)
+            int.TryParse(this.RecordCount, out rc);
+            for (int i = 0; i < rc; i++)
             {
                 CurrencyConvert cc = new CurrencyConvert();
                 cc.ChangeTime = ASCIIEncoder.GetString(src, offset, 6).Trim(NULL);

@@ -35,7 +35,7 @@ namespace PriraLia
         /// </summary>
         public string UserDef { get; private set; }
 
-        private readonly UInt16 LEN = 30;
+        private readonly UInt16 LEN = 28;
 
         private readonly UInt16 DT = 271;  // DataType
 

@@ -76,7 +76,7 @@ namespace PriraLia
             RequestUid = UTF8Encoder.GetString(src, index, 36).Trim(); index = index + 36;
             Status = UTF8Encoder.GetString(src, index, 2).Trim(); index = index + 2;
             OrderDate = UTF8Encoder.GetString(src, index, 8).Trim(); index = index + 8;
-            LastModify = UTF8Encoder.GetString(src, index, 9).Trim(); index = index + 9;
+            LastModify = UTF8Encoder.GetString(src, index, 10).Trim(); index = index + 10;
             TradeDate = UTF8Encoder.GetString(src, index, 8).Trim(); index = index + 8;
             UInt16.TryParse(UTF8Encoder.GetString(src, index, 2).Trim(), out UInt16 messageLength);
             MessageLength = messageLength; index = index + 2;
