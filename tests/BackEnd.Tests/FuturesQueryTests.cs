@@ -254,6 +254,12 @@ namespace BackEnd.Tests
                 MB222 refused = Next<MB222>(h);
                 Assert.Equal(('1', "A9"), (refused.ErrorCode, refused.UserDef));
                 Assert.Contains("查無部位", refused.ErrorMsg);
+
+                // disconnected: nothing can be sent, and the caller is told so
+                h.Api.Disconnect();
+                Assert.Equal(ORDER_RETURN_CODE.UNKNOWN_ERROR, h.Api.RetrieveOrders(Broker, Account, "", "Q", '0'));
+                Assert.Equal(ORDER_RETURN_CODE.UNKNOWN_ERROR, h.Api.RetrieveFFPositionSumEx(Broker, Account, "0000777", "CME"));
+                Assert.Equal(ORDER_RETURN_CODE.UNKNOWN_ERROR, h.Api.OptConstituteAll(Broker, Account, "A"));
             }
         }
 

@@ -55,7 +55,7 @@ namespace PriraLia
                 }
 
                 this.LogAndPrompt("[T]VIP部位彙總查詢(M):" + mb.toLog(), MESSAGE_TYPE.DEBUG);
-                return ORDER_RETURN_CODE.ORDER_SUCCESS;
+                return success == 0 ? ORDER_RETURN_CODE.ORDER_SUCCESS : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
@@ -114,7 +114,7 @@ namespace PriraLia
 
                 this.Log("[T]外期部位彙總查詢(M):" + mb.toLog());
 
-                return ORDER_RETURN_CODE.ORDER_SUCCESS;
+                return success == 0 ? ORDER_RETURN_CODE.ORDER_SUCCESS : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
@@ -156,7 +156,7 @@ namespace PriraLia
 
                 this.Log("[T]客戶平倉明細查詢:" + mb.toLog());
 
-                return ORDER_RETURN_CODE.ORDER_SUCCESS;
+                return success == 0 ? ORDER_RETURN_CODE.ORDER_SUCCESS : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
@@ -205,10 +205,11 @@ namespace PriraLia
                             this.MultiPacketContents.Add(packet.UserDef, packet);
                         }
                     }
-                    if (this.Publish(mb.Topic, mb.dataType, message) != 0)
+                    success = this.Publish(mb.Topic, mb.dataType, message);
+                    if (success != 0)
                         lock (this.MultiPacketContents) this.MultiPacketContents.Remove(mb.User_def);
                     this.Log("[T]平倉228彙總查詢(M):" + mb.toLog());
-                    return ORDER_RETURN_CODE.ORDER_SUCCESS;
+                    return success == 0 ? ORDER_RETURN_CODE.ORDER_SUCCESS : ORDER_RETURN_CODE.UNKNOWN_ERROR;
                 }
                 else
                 {
@@ -241,11 +242,12 @@ namespace PriraLia
                             this.MultiPacketContents.Add(packet.UserDef, packet);
                         }
                     }
-                    if (this.Publish(mb.Topic, mb.dataType, message) != 0)
+                    success = this.Publish(mb.Topic, mb.dataType, message);
+                    if (success != 0)
                         lock (this.MultiPacketContents) this.MultiPacketContents.Remove(mb.User_def);
                     this.Log("[T]平倉313明細查詢(M):" + mb.toLog());
 
-                    return ORDER_RETURN_CODE.ORDER_SUCCESS;
+                    return success == 0 ? ORDER_RETURN_CODE.ORDER_SUCCESS : ORDER_RETURN_CODE.UNKNOWN_ERROR;
                 }
             }
             else
@@ -301,11 +303,12 @@ namespace PriraLia
                         this.MultiPacketContents.Add(packet.UserDef, packet);
                     }
                 }
-                if (this.Publish(mb.Topic, mb.dataType, message) != 0)
+                success = this.Publish(mb.Topic, mb.dataType, message);
+                if (success != 0)
                     lock (this.MultiPacketContents) this.MultiPacketContents.Remove(mb.UserDef);
 
                 this.Log("[T]客戶歷史平倉明細查詢(M):" + mb.toLog());
-                return ORDER_RETURN_CODE.ORDER_SUCCESS;
+                return success == 0 ? ORDER_RETURN_CODE.ORDER_SUCCESS : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
@@ -361,12 +364,13 @@ namespace PriraLia
                         this.MultiPacketContents.Add(packet.UserDef, packet);
                     }
                 }
-                if (this.Publish(mb.topic, mb.dataType, message) != 0)
+                success = this.Publish(mb.topic, mb.dataType, message);
+                if (success != 0)
                     lock (this.MultiPacketContents) this.MultiPacketContents.Remove(mb.UserDef);
 
                 this.Log("[T]外期平倉明細查詢(M):" + mb.toLog());
 
-                return ORDER_RETURN_CODE.ORDER_SUCCESS;
+                return success == 0 ? ORDER_RETURN_CODE.ORDER_SUCCESS : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
@@ -419,14 +423,15 @@ namespace PriraLia
             message = mb.toBytes();
 
             this.AddMultiPacketQuery(mb.dataType, mb.UserDef); // 先登記多包查詢再送出: 回覆可能早於登記
-            if (this.Publish(mb.Topic, mb.dataType, message) != 0)
+            sbyte success = this.Publish(mb.Topic, mb.dataType, message);
+            if (success != 0)
             {
                 lock (this.MultiPacketContents) this.MultiPacketContents.Remove(mb.UserDef);
             }
 
             this.Log("[T]外期交易紀錄彙總查詢:" + mb.toLog());
 
-            return ORDER_RETURN_CODE.ORDER_SUCCESS;
+            return success == 0 ? ORDER_RETURN_CODE.ORDER_SUCCESS : ORDER_RETURN_CODE.UNKNOWN_ERROR;
         }
 
 
@@ -465,11 +470,11 @@ namespace PriraLia
             byte[] message;
             message = mb.toBytes();
 
-            this.Publish(mb.Topic, mb.dataType, message);
+            sbyte success = this.Publish(mb.Topic, mb.dataType, message);
 
             this.Log("[T]外期交易紀錄明細查詢:" + mb.toLog());
 
-            return ORDER_RETURN_CODE.ORDER_SUCCESS;
+            return success == 0 ? ORDER_RETURN_CODE.ORDER_SUCCESS : ORDER_RETURN_CODE.UNKNOWN_ERROR;
         }
 
         #endregion
@@ -653,11 +658,11 @@ namespace PriraLia
                 byte[] message;
                 message = mb.toBytes();
 
-                this.Publish(mb.topic, mb.dataType, message);
+                sbyte success = this.Publish(mb.topic, mb.dataType, message);
 
                 this.Log("[T]即時庫存查詢:" + mb.toLog());
 
-                return ORDER_RETURN_CODE.ORDER_SUCCESS;
+                return success == 0 ? ORDER_RETURN_CODE.ORDER_SUCCESS : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
@@ -683,11 +688,11 @@ namespace PriraLia
                 byte[] message;
                 message = mb.toBytes();
 
-                this.Publish(mb.topic, mb.dataType, message);
+                sbyte success = this.Publish(mb.topic, mb.dataType, message);
 
                 this.Log("[T]對帳單查詢:" + mb.toLog());
 
-                return ORDER_RETURN_CODE.ORDER_SUCCESS;
+                return success == 0 ? ORDER_RETURN_CODE.ORDER_SUCCESS : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
@@ -713,11 +718,11 @@ namespace PriraLia
                 byte[] message;
                 message = mb.toBytes();
 
-                this.Publish(mb.topic, mb.dataType, message);
+                sbyte success = this.Publish(mb.topic, mb.dataType, message);
 
                 this.Log("[T]證券庫存查詢:" + mb.toLog());
 
-                return ORDER_RETURN_CODE.ORDER_SUCCESS;
+                return success == 0 ? ORDER_RETURN_CODE.ORDER_SUCCESS : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
@@ -740,11 +745,11 @@ namespace PriraLia
                 byte[] message;
                 message = mb.toBytes();
 
-                this.Publish(mb.topic, mb.dataType, message);
+                sbyte success = this.Publish(mb.topic, mb.dataType, message);
 
                 this.Log("[T]證券全額交割股查詢:" + mb.toLog());
 
-                return ORDER_RETURN_CODE.ORDER_SUCCESS;
+                return success == 0 ? ORDER_RETURN_CODE.ORDER_SUCCESS : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
@@ -779,11 +784,11 @@ namespace PriraLia
                 byte[] message;
                 message = mb.toBytes();
 
-                this.Publish(mb.topic, mb.dataType, message);
+                sbyte success = this.Publish(mb.topic, mb.dataType, message);
 
                 this.Log("[T]證券歷史淨收付查詢:" + mb.toLog());
 
-                return ORDER_RETURN_CODE.ORDER_SUCCESS;
+                return success == 0 ? ORDER_RETURN_CODE.ORDER_SUCCESS : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
@@ -837,11 +842,11 @@ namespace PriraLia
                 byte[] message;
                 message = mb.toBytes();
 
-                this.Publish(mb.topic, mb.dataType, message);
+                sbyte success = this.Publish(mb.topic, mb.dataType, message);
 
                 this.Log("[T]證券對帳單查詢:" + mb.toLog());
 
-                return ORDER_RETURN_CODE.ORDER_SUCCESS;
+                return success == 0 ? ORDER_RETURN_CODE.ORDER_SUCCESS : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
@@ -897,11 +902,11 @@ namespace PriraLia
                 byte[] message;
                 message = mb.toBytes();
 
-                this.Publish(mb.topic, mb.dataType, message);
+                sbyte success = this.Publish(mb.topic, mb.dataType, message);
 
                 this.Log("[T]證券已實現損益查詢:" + mb.toLog());
 
-                return ORDER_RETURN_CODE.ORDER_SUCCESS;
+                return success == 0 ? ORDER_RETURN_CODE.ORDER_SUCCESS : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {

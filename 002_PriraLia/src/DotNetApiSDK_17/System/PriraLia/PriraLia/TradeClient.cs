@@ -52,9 +52,9 @@ namespace PriraLia
                 mbData.OrderType = orderType;
                 mbData.UserDef = user_def;
                 byte[] bRetrieve = mbData.toBytes();
-                Publish(mbData.topic, mbData.dataType, bRetrieve);
+                sbyte res = Publish(mbData.topic, mbData.dataType, bRetrieve);
                 Log("[T]證券即時庫存明細損益試算查詢:" + mbData.toLog());
-                return ORDER_RETURN_CODE.NO_ERROR;
+                return res == 0 ? ORDER_RETURN_CODE.NO_ERROR : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
@@ -106,9 +106,9 @@ namespace PriraLia
                 mbData.OrderType = orderType;
                 mbData.UserDef = user_def;
                 byte[] bRetrieve = mbData.toBytes();
-                Publish(mbData.topic, mbData.dataType, bRetrieve);
+                sbyte res = Publish(mbData.topic, mbData.dataType, bRetrieve);
                 Log("[T]證券即時庫存彙總損益試算查詢:" + mbData.toLog());
-                return ORDER_RETURN_CODE.NO_ERROR;
+                return res == 0 ? ORDER_RETURN_CODE.NO_ERROR : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
@@ -168,9 +168,9 @@ namespace PriraLia
                 mbData.CostPrice = costPrice.ToString().Trim();
                 mbData.UserDef = user_def;
                 byte[] bRetrieve = mbData.toBytes();
-                Publish(mbData.topic, mbData.dataType, bRetrieve);
+                sbyte res = Publish(mbData.topic, mbData.dataType, bRetrieve);
                 Log("[T]證券自訂成本設定:" + mbData.toLog());
-                return ORDER_RETURN_CODE.NO_ERROR;
+                return res == 0 ? ORDER_RETURN_CODE.NO_ERROR : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
@@ -206,9 +206,9 @@ namespace PriraLia
                 mbData.Symbol = symbol.Trim();
                 mbData.UserDef = user_def;
                 byte[] bRetrieve = mbData.toBytes();
-                Publish(mbData.topic, mbData.dataType, bRetrieve);
+                sbyte res = Publish(mbData.topic, mbData.dataType, bRetrieve);
                 Log("[T]證券資券配額查詢:" + mbData.toLog());
-                return ORDER_RETURN_CODE.NO_ERROR;
+                return res == 0 ? ORDER_RETURN_CODE.NO_ERROR : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
@@ -259,9 +259,9 @@ namespace PriraLia
                 mbData.DataType = DataType;
                 mbData.UserDef = user_def;
                 byte[] bRetrieve = mbData.toBytes();
-                Publish(mbData.Topic, mbData.dataType, bRetrieve);
+                sbyte res = Publish(mbData.Topic, mbData.dataType, bRetrieve);
                 Log("[T]證券維持率查詢:" + mbData.toLog());
-                return ORDER_RETURN_CODE.NO_ERROR;
+                return res == 0 ? ORDER_RETURN_CODE.NO_ERROR : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
@@ -281,9 +281,9 @@ namespace PriraLia
             mbData.UserNo = this.UserNo;
             mbData.UserDef = user_def;
             byte[] bRetrieve = mbData.toBytes();
-            Publish(mbData.topic, mbData.dataType, bRetrieve);
+            sbyte res = Publish(mbData.topic, mbData.dataType, bRetrieve);
             Log("[T]證券警示股票查詢:" + mbData.toLog());
-            return ORDER_RETURN_CODE.NO_ERROR;
+            return res == 0 ? ORDER_RETURN_CODE.NO_ERROR : ORDER_RETURN_CODE.UNKNOWN_ERROR;
         }
         #endregion
         #region MB438 每日交割金額提示查詢電文
@@ -307,9 +307,9 @@ namespace PriraLia
                 mbData.SubAccount = subaccount.Trim();
                 mbData.UserDef = user_def;
                 byte[] bRetrieve = mbData.toBytes();
-                Publish(mbData.Topic, mbData.dataType, bRetrieve);
+                sbyte res = Publish(mbData.Topic, mbData.dataType, bRetrieve);
                 Log("[T]證券每日交割金額提示查詢:" + mbData.toLog());
-                return ORDER_RETURN_CODE.NO_ERROR;
+                return res == 0 ? ORDER_RETURN_CODE.NO_ERROR : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
@@ -352,9 +352,9 @@ namespace PriraLia
                 mbData.UserDef = user_def;
                 mbData.UserNo = this.UserNo;
                 byte[] bRetrieve = mbData.toBytes();
-                Publish(mbData.Topic, mbData.dataType, bRetrieve);
+                sbyte res = Publish(mbData.Topic, mbData.dataType, bRetrieve);
                 Log("[T]證券歷史委託查詢:" + mbData.toLog());
-                return ORDER_RETURN_CODE.NO_ERROR;
+                return res == 0 ? ORDER_RETURN_CODE.NO_ERROR : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
@@ -394,9 +394,9 @@ namespace PriraLia
                 mbData.UserDef = user_def;
                 mbData.UserNo = this.UserNo;
                 byte[] bRetrieve = mbData.toBytes();
-                Publish(mbData.Topic, mbData.dataType, bRetrieve);
+                sbyte res = Publish(mbData.Topic, mbData.dataType, bRetrieve);
                 Log("[T]證券歷史成交查詢:" + mbData.toLog());
-                return ORDER_RETURN_CODE.NO_ERROR;
+                return res == 0 ? ORDER_RETURN_CODE.NO_ERROR : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
@@ -410,7 +410,7 @@ namespace PriraLia
         /// </summary>
         /// <param name="startDate">開始日期(yyyyMMdd)</param>
         /// <param name="endDate">結束日期(yyyyMMdd)</param>
-        /// <returns>0:成功 -9:參數錯誤</returns>
+        /// <returns>0:成功 -9:參數錯誤 -1:網路不通</returns>
         public int RetrieveNotice(string startDate, string endDate, char type = ' ', char kind = ' ')
         {
             MB102 notice = new MB102();
@@ -440,9 +440,9 @@ namespace PriraLia
             }
             MomBase mbData = notice;
             byte[] bRetrieve = mbData.toBytes();
-            Publish("Notice.Sv", mbData.dataType, bRetrieve);
+            sbyte res = Publish("Notice.Sv", mbData.dataType, bRetrieve);
             Log("[T]公告查詢送出：" + mbData.toLog());
-            return 0;
+            return res;
         }
         #endregion
         #region MB220 選擇權組合/拆解申請
@@ -493,7 +493,7 @@ namespace PriraLia
                 byte[] bOrder = mbData.toBytes();
                 sbyte res = Publish(mbData.Topic, mbData.dataType, bOrder);
                 Log(String.Format("res:{0} log:{1}", res, mbData.toLog()));
-                return ORDER_RETURN_CODE.NO_ERROR;
+                return res == 0 ? ORDER_RETURN_CODE.NO_ERROR : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
@@ -565,7 +565,7 @@ namespace PriraLia
                 byte[] bOrder = mbData.toBytes();
                 sbyte res = Publish(mbData.Topic, mbData.dataType, bOrder);
                 Log(String.Format("res:{0} log:{1}", res, mbData.toLog()));
-                return ORDER_RETURN_CODE.NO_ERROR;
+                return res == 0 ? ORDER_RETURN_CODE.NO_ERROR : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
@@ -624,7 +624,7 @@ namespace PriraLia
                 byte[] bOrder = mbData.toBytes();
                 sbyte res = Publish(mbData.Topic, mbData.dataType, bOrder);
                 Log(String.Format("res:{0} log:{1}", res, mbData.toLog()));
-                return ORDER_RETURN_CODE.NO_ERROR;
+                return res == 0 ? ORDER_RETURN_CODE.NO_ERROR : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
@@ -701,7 +701,7 @@ namespace PriraLia
                 byte[] bOrder = mbData.toBytes();
                 sbyte res = Publish(mbData.Topic, mbData.dataType, bOrder);
                 Log(String.Format("res:{0} log:{1}", res, mbData.toLog()));
-                return ORDER_RETURN_CODE.NO_ERROR;
+                return res == 0 ? ORDER_RETURN_CODE.NO_ERROR : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
@@ -759,7 +759,7 @@ namespace PriraLia
                 byte[] bOrder = mbData.toBytes();
                 sbyte res = Publish(mbData.Topic, mbData.dataType, bOrder);
                 Log(String.Format("res:{0} log:{1}", res, mbData.toLog()));
-                return ORDER_RETURN_CODE.NO_ERROR;
+                return res == 0 ? ORDER_RETURN_CODE.NO_ERROR : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
@@ -791,12 +791,13 @@ namespace PriraLia
                 mbData.user_def = userdef;
                 byte[] bRetrieve = mbData.toBytes();
                 AddMultiPacketQuery(mbData.dataType, mbData.user_def); // 先登記多包查詢再送出: 回覆可能早於登記
-                if (Publish(mbData.topic, mbData.dataType, bRetrieve) != 0)
+                sbyte res = Publish(mbData.topic, mbData.dataType, bRetrieve);
+                if (res != 0)
                 {
                     lock (MultiPacketContents) MultiPacketContents.Remove(mbData.user_def);
                 }
                 Log(mbData.toLog());
-                return ORDER_RETURN_CODE.NO_ERROR;
+                return res == 0 ? ORDER_RETURN_CODE.NO_ERROR : ORDER_RETURN_CODE.UNKNOWN_ERROR;
             }
             else
             {
