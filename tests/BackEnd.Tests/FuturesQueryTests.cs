@@ -77,6 +77,34 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void PositionRows_BlankFuturesStrikeAndSpreadsIntoNextYear_AreRead()
+        {
+            // a futures row of 303 may leave its strike blank
+            MB303 d303 = new MB303(TradeHarness.Frame(new BodyWriter().U16(0).U16(1).Ascii("Q", 12).Ascii("F02", 4).Ascii(Account, 7).Ascii("", 7)
+                .Ascii("00001", 6).Ascii(Today, 8).Ascii("TXFF6", 20).Char('B').Char('0').Char(' ').Ascii("", 13)
+                .Ascii("202606", 6).Ascii("2", 5).Ascii("TWD", 3).Ascii("18000", 10).Ascii("", 14 + 13 * 3)));
+            Assert.Equal(("TXFF6", 0m, 2), (d303.position_details.Single().com_id, d303.position_details[0].strike_price, d303.position_details[0].qty));
+
+            // two legs of TXO 18000, December 2026 and January 2027: each leg keeps its own year
+            BodyWriter sum = new BodyWriter().U16(0).U16(1).U16(1).U16(1).Ascii("S", 12).Ascii("F02", 7).Ascii(Account, 7).Ascii("", 9).Ascii("TXO", 7);
+            foreach (string ym in new[] { "202612", "202701" })
+                sum.Ascii("TXO", 7).Char('B').Char('2').Char('C').Ascii("0018000000000", 13).Ascii(ym, 6).Ascii("00001", 5).Ascii("TWD", 3).Ascii("", 41);
+            Assert.Equal("TXO18000L6/A7", new MB316(TradeHarness.Frame(sum.Char('1').Ascii("", 29))).position_sums.Single().Com_id);
+
+            // the same spread and a straddle into January, as option application rows
+            BodyWriter apply = new BodyWriter().U16(0).Char('O').Char('0').Char('0').Ascii("2", 6).Ascii("1", 4).Ascii("1", 4).Ascii("A", 12);
+            foreach (var (cp2, type) in new[] { ('C', '1'), ('P', '2') })
+            {
+                apply.Ascii("F02", 7).Ascii(Account, 7).Ascii("", 9);
+                foreach (var (cp, ym) in new[] { ('C', "202612"), (cp2, "202701") })
+                    apply.Ascii("", 27).Char('B').Char('2').Ascii("TXO", 7).Ascii("", 40).Ascii(ym, 6).Ascii("0018000000000", 13).Char(cp)
+                        .Ascii("00001", 5).Ascii("", 83);
+                apply.Char('0').Char(type).Ascii("", 16 + 26 + 28);
+            }
+            Assert.Equal(new[] { "TXO18000L6/A7", "TXO18000L6:M7" }, new MB336(TradeHarness.Frame(apply)).PositionDetails.Select(p => p.ComID));
+        }
+
+        [Fact]
         public void FuturesCover_Details_PairTheOffsettingDeals()
         {
             using (var h = new TradeHarness())
@@ -206,6 +234,10 @@ namespace BackEnd.Tests
                 var req = new MB327 { User_no = h.Api.UserNo, Branch_code = Broker, Account = "9999999", User_def = "Q" };
                 h.Api.Publish(req.Topic, req.dataType, req.toBytes());
                 Assert.Contains("查無帳號:9999999", h.WaitStatus(MESSAGE_TYPE.ERROR));
+                // a cover history query with only some fields set is still sent
+                var history = new MB325 { UserNo = h.Api.UserNo, BranchCode = Broker, Account = "9999998" };
+                h.Api.Publish(history.Topic, history.dataType, history.toBytes());
+                Assert.Contains("查無帳號:9999998", h.WaitStatus(MESSAGE_TYPE.ERROR));
 
                 // an account not logged in: the code comes back at once and nothing is sent
                 Assert.Equal(ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT, h.Api.RetrieveFMargin("F03", "0000456", ""));
@@ -222,6 +254,12 @@ namespace BackEnd.Tests
                 MB222 refused = Next<MB222>(h);
                 Assert.Equal(('1', "A9"), (refused.ErrorCode, refused.UserDef));
                 Assert.Contains("查無部位", refused.ErrorMsg);
+
+                // disconnected: nothing can be sent, and the caller is told so
+                h.Api.Disconnect();
+                Assert.Equal(ORDER_RETURN_CODE.UNKNOWN_ERROR, h.Api.RetrieveOrders(Broker, Account, "", "Q", '0'));
+                Assert.Equal(ORDER_RETURN_CODE.UNKNOWN_ERROR, h.Api.RetrieveFFPositionSumEx(Broker, Account, "0000777", "CME"));
+                Assert.Equal(ORDER_RETURN_CODE.UNKNOWN_ERROR, h.Api.OptConstituteAll(Broker, Account, "A"));
             }
         }
 
