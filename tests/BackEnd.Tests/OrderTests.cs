@@ -60,6 +60,27 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void FuturesReports_ToBytes_GiveFramesThatReadBackAsSent()
+        {
+            var o = new Store.OrderRec { Account = new Store.AccountInfo { Branch = "F02", Account = "0000123", SubAccount = "" },
+                OrderNo = "00001", Symbol = "TXFL6", Side = 'B', Price = 19050m, Qty = 1, FilledQty = 1, PriceFlag = 'L',
+                TimeInForce = 'R', Offset = '0', Market = 'F', UserDef = "fut1", Time = DateTime.Now };
+            var d = new Store.DealRec { Order = o, DealNo = "00000001", Price = 19050m, Qty = 1, Time = o.Time };
+            byte[] order = Reports.FuturesOrder(o, 'I', 1, 0, false, "E0001", "委託失敗");
+            byte[] deal = Reports.FuturesDeal(d, false), deal2 = Reports.FuturesDeal(d, true);
+            Func<byte[], byte[]> src = body => new byte[19].Concat(body).ToArray();
+
+            foreach (var (body, msg) in new (byte[], MomBase)[] { (order, new MB201(src(order))), (order, new MB205(src(order))),
+                (deal, new MB202(src(deal))), (deal, new MB206(src(deal))), (deal2, new MB208(src(deal2))), (deal2, new MB212(src(deal2))) })
+            {
+                byte[] frame = msg.toBytes();
+                Assert.True(Frame.Read(new System.IO.MemoryStream(frame), out ushort dataType, out string topic, out byte[] read), msg.GetType().Name);
+                Assert.Equal((msg.dataType, "FReport.Sv"), (dataType, topic));
+                Assert.Equal(body, read);
+            }
+        }
+
+        [Fact]
         public void StockOrder_GivesOrderAndDealReportOnAccountTopic()
         {
             using (var h = new TradeHarness())

@@ -8,7 +8,7 @@ namespace PriraLia
 {
     public class MB208 : MomBase
     {
-        private readonly ushort LEN = 120;
+        private readonly ushort LEN = 140;
         private readonly ushort DT = 208;
 
         public string UserDef { get; set; }
@@ -110,12 +110,12 @@ namespace PriraLia
             {
                 w.Write(STX);
                 w.Write(BitConverter.GetBytes(DT), 0, 2);
-                w.Write("FReport.Sv");
+                w.Write(ASCIIEncoder.GetBytes("FReport.Sv"));
 
                 for (int i = 10; i < TOPIC_LEN; i++)
-                    w.Write(0);
+                    w.Write((byte)0);
 
-                w.Write(0);
+                w.Write((byte)0);
                 w.Write(BitConverter.GetBytes(length), 0, 2);
                 w.Write(ASCIIEncoder.GetBytes(UserDef.PadRight(12, ' ')));
                 w.Write(FCode);

@@ -7,7 +7,7 @@ namespace PriraLia
 {
     public class MB212 : MomBase
     {
-        private readonly ushort LEN = 120;
+        private readonly ushort LEN = 140;
         private readonly ushort DT = 212;
 
         public string UserDef { get; set; }
@@ -107,12 +107,12 @@ namespace PriraLia
             {
                 writer.Write(STX);
                 writer.Write(BitConverter.GetBytes(DT), 0, 2);
-                writer.Write("FReport.Sv");
+                writer.Write(ASCIIEncoder.GetBytes("FReport.Sv"));
 
                 for (int idx = 10; idx < TOPIC_LEN; idx++)
-                    writer.Write(0);
+                    writer.Write((byte)0);
 
-                writer.Write(0);
+                writer.Write((byte)0);
                 writer.Write(BitConverter.GetBytes(length), 0, 2);
                 writer.Write(ASCIIEncoder.GetBytes(UserDef.PadRight(12, ' ')));
                 writer.Write(FCode);

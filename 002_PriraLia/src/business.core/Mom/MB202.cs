@@ -120,7 +120,7 @@ namespace PriraLia
             {
                 bw.Write(STX);
                 bw.Write(BitConverter.GetBytes(DT), 0, 2);
-                bw.Write("FReport.Sv");
+                bw.Write(ASCIIEncoder.GetBytes("FReport.Sv"));
                 for (int i = 10; i < TOPIC_LEN; i++)
                     bw.Write((byte)0x00);
                 bw.Write((byte)0x00);

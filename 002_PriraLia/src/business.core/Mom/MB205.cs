@@ -85,7 +85,7 @@ namespace PriraLia
             err_msg = UTF8Encoder.GetString(src, index, _len).Trim();
             index += _len;
 
-            this.length = (UInt16)index;
+            this.length = (UInt16)(index - 19);
         }
 
         public override string toLog()
@@ -132,7 +132,7 @@ namespace PriraLia
             {
                 bw.Write(STX);
                 bw.Write(BitConverter.GetBytes(DT), 0, 2);
-                bw.Write("FReport.Sv");
+                bw.Write(ASCIIEncoder.GetBytes("FReport.Sv"));
                 for (int i = 10; i < TOPIC_LEN; i++)
                     bw.Write((byte)0x00);
                 bw.Write((byte)0x00);
@@ -159,7 +159,7 @@ namespace PriraLia
                 bw.Write(ASCIIEncoder.GetBytes((err_code).PadRight(5, ' ')));
                 bw.Write(ASCIIEncoder.GetBytes((err_length).PadRight(4, ' ')));
                 int _len = Convert.ToInt32(err_length);
-                bw.Write(ASCIIEncoder.GetBytes((err_msg).PadRight(_len, ' ')));
+                bw.Write(UTF8Encoder.GetBytes((err_msg).PadRight(_len, ' ')), 0, _len);
                 bw.Write(ETX);
                 bytes = ms.ToArray();
             }

@@ -120,7 +120,7 @@ namespace PriraLia
             {
                 bw.Write(STX);
                 bw.Write(BitConverter.GetBytes(DT), 0, 2);
-                bw.Write("FReport.Sv");
+                bw.Write(ASCIIEncoder.GetBytes("FReport.Sv"));
                 for (int i = 10; i < TOPIC_LEN; i++)
                     bw.Write((byte)0x00);
                 bw.Write((byte)0x00);
@@ -130,7 +130,7 @@ namespace PriraLia
                 bw.Write(ASCIIEncoder.GetBytes((order_no).PadRight(5, ' ')));
                 bw.Write(ASCIIEncoder.GetBytes((branch_id).PadRight(3, ' ')));
                 bw.Write(ASCIIEncoder.GetBytes((acno).PadLeft(7, '0')));
-                bw.Write(ASCIIEncoder.GetBytes((sub_acno).PadLeft(7, '0')));
+                bw.Write(ASCIIEncoder.GetBytes((sub_acno).PadRight(7, ' ')));
                 bw.Write(ASCIIEncoder.GetBytes((ord_seq_no).PadRight(8, ' ')));
                 bw.Write(ASCIIEncoder.GetBytes((mtime).PadRight(9, ' ')));
                 bw.Write(ASCIIEncoder.GetBytes((market_no).PadRight(10, ' ')));
