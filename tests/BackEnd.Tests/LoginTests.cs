@@ -53,6 +53,8 @@ namespace BackEnd.Tests
             MB125 mb125 = new MB125(src), again = new MB125(Src(mb125.toBytes()));
             Assert.Equal(src.Length + 4, mb125.toBytes().Length);
             Assert.Equal(src.Length + 4, new MB123(src).toBytes().Length);
+            // the length field counts the body alone, as in the frame received
+            Assert.Equal(BitConverter.ToUInt16(src, 17), BitConverter.ToUInt16(mb125.toBytes(), 20));
             Assert.Equal(new object[] { "王小明", '1', 'Y', mb125.LoginDT, "19800101" },
                 new object[] { again.name.Trim(), again.server_flag, again.accessVWAP, again.LoginDT.Trim(), again.accounts.Last().Birthday });
 
@@ -63,6 +65,7 @@ namespace BackEnd.Tests
             MB101 mb101 = new MB101(Src(frame101));
             MB101 again101 = new MB101(Src(mb101.toBytes()));
             Assert.Equal(frame101.Length, mb101.toBytes().Length);
+            Assert.Equal(BitConverter.ToUInt16(frame101, 20), BitConverter.ToUInt16(mb101.toBytes(), 20));
             Assert.Equal(new object[] { "王小明", 'Y', 'M', 'N' },
                 new object[] { again101.name.Trim(), again101.accessDDE, again101.accounts[0].actKind, again101.accounts[0].is_ST });
 
@@ -70,6 +73,7 @@ namespace BackEnd.Tests
                 .Char('1').Char('A').Ascii("07", 2).Raw(new byte[5]).ToArray());
             MB105 mb105 = new MB105(Src(frame105));
             Assert.Equal(frame105.Length, mb105.toBytes().Length);
+            Assert.Equal(BitConverter.ToUInt16(frame105, 20), BitConverter.ToUInt16(mb105.toBytes(), 20));
             Assert.Equal("07", new MB105(Src(mb105.toBytes())).OrderNo);
         }
 
@@ -128,6 +132,7 @@ namespace BackEnd.Tests
                     MB113 mb113 = h.WaitData<MB113>();
                     // its text 帳號於他處登入 is 21 bytes: toBytes keeps that width
                     Assert.Equal(3 + 19 + 5 + 2 + 21 + 1, mb113.toBytes().Length);
+                    Assert.Equal(5 + 2 + 21, BitConverter.ToUInt16(mb113.toBytes(), 20));
                     Assert.Equal("帳號於他處登入", new MB113(Src(mb113.toBytes())).err_msg);
                     h.WaitStatus(MESSAGE_TYPE.CONNECT_FAIL);
                     Assert.False(h.Api.LoginOK);

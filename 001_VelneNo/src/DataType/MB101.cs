@@ -135,7 +135,7 @@ namespace VelneNo {
             } else {
                 accounts = new Account[0];
             }
-            length = (ushort)pos;
+            length = (ushort)(pos - 19);
         }
 
         /// <summary>

@@ -176,7 +176,7 @@ namespace VelneNo
             else
                 accounts = new Account[0];
 
-            length = (ushort)index;
+            length = (ushort)(index - 19);
         }
         #endregion
 

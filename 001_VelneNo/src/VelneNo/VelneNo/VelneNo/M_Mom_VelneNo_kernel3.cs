@@ -71,7 +71,7 @@ namespace VelneNo
             Array.Copy(src, index, temp, 0, 5);
             index += 5;
 
-            length = (ushort)index;
+            length = (ushort)(index - 19);
         }
         #endregion
         #region toLog

@@ -40,7 +40,7 @@ namespace VelneNo
             err_msg = UTF8Encoder.GetString(src, index, err_length).Trim("\0".ToArray());
             index += err_length;
 
-            length = (ushort)index;
+            length = (ushort)(index - 19);
         }
         #endregion
 
