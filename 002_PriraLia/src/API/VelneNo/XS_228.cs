@@ -23,7 +23,7 @@ namespace PriraLia
         public string TraderNo { get; set; }
         public string User_def { get; set; }
 
-        private readonly UInt16 LEN = 38;
+        private readonly UInt16 LEN = 37;
 
         readonly UInt16 DT = 228;
 
