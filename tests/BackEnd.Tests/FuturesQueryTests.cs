@@ -142,6 +142,17 @@ namespace BackEnd.Tests
                 Assert.Equal((0, "A5"), ((int)net.ErrorCode, net.UserDef));
                 Assert.Contains("TXO 202606 C 18000 B", net.ErrorMsg);
             }
+
+            // the signed plaintext of a cover application holds the quantity as the body does
+            var cover = new MB223
+            {
+                Source = "API", ID = TradeHarness.UserId, Userdef = "A4", Branch_id = Broker, Acno = Account, TradeDate1 = "", OrderNo1 = "1",
+                MatchSeq1 = "", OrderNoSeq1 = "", TradeDate2 = "", OrderNo2 = "", MatchSeq2 = "", OrderNoSeq2 = "", ComID = "TXO",
+                ComYM = "202606", StrikePrice = "18000", ApplyQty = "1", SignedData = ""
+            };
+            byte[] plain = Convert.FromBase64String(cover.PlaintextBase64ToString());
+            Assert.Equal(plain, cover.toBytes().Skip(2 + 4 + 3 + 12 + 50 + 2 + 2 + 12).Take(plain.Length));
+            Assert.Equal(plain, System.Text.Encoding.ASCII.GetBytes(cover.PlaintextToString()));
         }
 
         [Fact]

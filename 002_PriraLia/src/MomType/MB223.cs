@@ -172,7 +172,7 @@ namespace PriraLia
                 bw.Write(ASCIIEncoder.GetBytes(ComYM.PadRight(6, ' ')));
                 bw.Write(ASCIIEncoder.GetBytes(StrikePrice.PadLeft(9, '0')));
                 bw.Write(CPType);
-                bw.Write(ASCIIEncoder.GetBytes(ApplyQty.PadRight(3, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(ApplyQty.PadLeft(3, '0')));
                 bw.Write(CAFlag);
                 bw.Write(ASCIIEncoder.GetBytes("".PadRight(25, ' ')));
                 returnstr = ASCIIEncoder.GetString(ms.ToArray());
@@ -206,7 +206,7 @@ namespace PriraLia
                 bw.Write(ASCIIEncoder.GetBytes(ComYM.PadRight(6, ' ')));
                 bw.Write(ASCIIEncoder.GetBytes(StrikePrice.PadLeft(9, '0')));
                 bw.Write(CPType);
-                bw.Write(ASCIIEncoder.GetBytes(ApplyQty.PadRight(3, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(ApplyQty.PadLeft(3, '0')));
                 bw.Write(CAFlag);
                 bw.Write(ASCIIEncoder.GetBytes("".PadRight(25, ' ')));
                 returnstr = System.Convert.ToBase64String(ms.ToArray());
