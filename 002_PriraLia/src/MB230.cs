@@ -20,7 +20,7 @@ namespace PriraLia
         public string Source { get; set; }
         public string ID { get; set; }
         public string CertNo { get; set; }
-        public readonly ushort plaintextLen = 87;
+        public readonly ushort plaintextLen = 92;
         #endregion
         #region Plaintext
         public string OrderMod { get; set; }
@@ -48,7 +48,7 @@ namespace PriraLia
 
         #region Private Members
         private ushort DT = 230;
-        private readonly ushort LEN = 144;
+        private readonly ushort LEN = 149;
         #endregion
 
         #region Constructors
@@ -118,6 +118,12 @@ namespace PriraLia
             this.TimeInForce = (Char)src[_begin]; _begin += 1;
             //1
             this.OffSet = (Char)src[_begin]; _begin += 1;
+            //3
+            this.OrgWebID = ASCIIEncoder.GetString(src, _begin, 3).Trim();_begin += 3;
+            //1
+            this.MarketType = (Char)src[_begin]; _begin += 1;
+            //1
+            this.SysID = (Char)src[_begin]; _begin += 1;
             //12
             this.UserDef = ASCIIEncoder.GetString(src, _begin, 12).Trim();_begin += 12;
         }
@@ -254,14 +260,14 @@ namespace PriraLia
                 #region Plaintext
                 _bw.Write(ASCIIEncoder.GetBytes(OrderMod.PadRight(3, ' ')));
                 _bw.Write(Fcode);
-                _bw.Write(ASCIIEncoder.GetBytes(OrderNo.PadRight(5, ' ')));
+                _bw.Write(ASCIIEncoder.GetBytes((OrderNo ?? "").PadRight(5, ' ')));
                 _bw.Write(ASCIIEncoder.GetBytes(BranchID.PadRight(3, ' ')));
                 _bw.Write(ASCIIEncoder.GetBytes(AcNo.PadRight(7, ' ')));
                 _bw.Write(AcNoFlag);
                 _bw.Write(ASCIIEncoder.GetBytes(SubAcNo.PadRight(7, ' ')));
                 _bw.Write(Omkt);
                 _bw.Write(ASCIIEncoder.GetBytes(Symbol.PadRight(20, ' ')));
-                _bw.Write(ASCIIEncoder.GetBytes(SeqNo.PadLeft(8, ' ')));
+                _bw.Write(ASCIIEncoder.GetBytes((SeqNo ?? "").PadLeft(8, ' ')));
                 _bw.Write(BScode);
                 _bw.Write(ASCIIEncoder.GetBytes(Qty.PadLeft(5, ' ')));
                 _bw.Write(PriceFlag);
@@ -300,14 +306,14 @@ namespace PriraLia
                 #region Plaintext
                 _bw.Write(ASCIIEncoder.GetBytes(OrderMod.PadRight(3, ' ')));
                 _bw.Write(Fcode);
-                _bw.Write(ASCIIEncoder.GetBytes(OrderNo.PadRight(5, ' ')));
+                _bw.Write(ASCIIEncoder.GetBytes((OrderNo ?? "").PadRight(5, ' ')));
                 _bw.Write(ASCIIEncoder.GetBytes(BranchID.PadRight(3, ' ')));
                 _bw.Write(ASCIIEncoder.GetBytes(AcNo.PadRight(7, ' ')));
                 _bw.Write(AcNoFlag);
                 _bw.Write(ASCIIEncoder.GetBytes(SubAcNo.PadRight(7, ' ')));
                 _bw.Write(Omkt);
                 _bw.Write(ASCIIEncoder.GetBytes(Symbol.PadRight(20, ' ')));
-                _bw.Write(ASCIIEncoder.GetBytes(SeqNo.PadLeft(8, ' ')));
+                _bw.Write(ASCIIEncoder.GetBytes((SeqNo ?? "").PadLeft(8, ' ')));
                 _bw.Write(BScode);
                 _bw.Write(ASCIIEncoder.GetBytes(Qty.PadLeft(5, ' ')));
                 _bw.Write(PriceFlag);
@@ -315,7 +321,7 @@ namespace PriraLia
                 _bw.Write(TimeInForce);
                 _bw.Write(OffSet);
 
-                _bw.Write(ASCIIEncoder.GetBytes(OrgWebID.PadRight(3, ' ')));
+                _bw.Write(ASCIIEncoder.GetBytes((OrgWebID ?? "").PadRight(3, ' ')));
 
 
                 _bw.Write(MarketType);
