@@ -29,7 +29,7 @@ namespace PriraLia
         public string LeaveQty { get; set; }
         public string DealPrice1 { get; set; }
         public string DealPrice2 { get; set; }
-        private readonly ushort LEN = 120;
+        private readonly ushort LEN = 140;
         private readonly ushort DT = 242;
         public MB242(Byte[] src)
         {
@@ -136,11 +136,11 @@ namespace PriraLia
                 #region non-plaintext
                 _bw.Write(STX);
                 _bw.Write(BitConverter.GetBytes(DT), 0, 2);
-                _bw.Write("FReport.Sv");
+                _bw.Write(ASCIIEncoder.GetBytes("FReport.Sv"));
                 //10 is the num of "FReport.Sv"
                 for (Int32 i = 10; i < TOPIC_LEN; ++i)
-                    _bw.Write(0);
-                _bw.Write(0);
+                    _bw.Write((byte)0);
+                _bw.Write((byte)0);
                 _bw.Write(BitConverter.GetBytes(length), 0, 2);
                 #endregion
                 #region plaintextAll
