@@ -227,14 +227,14 @@ namespace PriraLia
             {
                 w.Write(ASCIIEncoder.GetBytes(order_mod.PadRight(3, ' ')));
                 w.Write(fcode);
-                w.Write(ASCIIEncoder.GetBytes(order_no.PadRight(5, ' ')));
+                w.Write(ASCIIEncoder.GetBytes((order_no ?? "").PadRight(5, ' ')));
                 w.Write(ASCIIEncoder.GetBytes(branch_id.PadRight(3, ' ')));
                 w.Write(ASCIIEncoder.GetBytes(acno.PadRight(7, ' ')));
                 w.Write(acno_flag);
                 w.Write(ASCIIEncoder.GetBytes(sub_acno.PadRight(7, ' ')));
                 w.Write(omkt);
                 w.Write(ASCIIEncoder.GetBytes(symbol.PadRight(20, ' ')));
-                w.Write(ASCIIEncoder.GetBytes(seq_no.PadLeft(8, ' ')));
+                w.Write(ASCIIEncoder.GetBytes((seq_no ?? "").PadLeft(8, ' ')));
                 w.Write(bscode);
                 w.Write(ASCIIEncoder.GetBytes(qty.PadLeft(5, ' ')));
 
