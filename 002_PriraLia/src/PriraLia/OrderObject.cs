@@ -236,7 +236,6 @@ namespace PriraLia
             orderNo = "";
             priceFlag = PRICEFLAG.LIMIT;
             offSet = POSITION_EFFECT.OPEN;
-            priceFlag = PRICEFLAG.MARKET;
             timeInForce = TIME_IN_FORCE.ROD;
         }
 
