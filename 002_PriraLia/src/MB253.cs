@@ -55,10 +55,22 @@ namespace PriraLia
             this.Source = ASCIIEncoder.GetString(src, _begin, 3).Trim();_begin += 3;
             //12
             this.ID = ASCIIEncoder.GetString(src, _begin, 12).Trim();_begin += 12;
+            //7
+            this.Branch_id = ASCIIEncoder.GetString(src, _begin, 7).Trim();_begin += 7;
+            //7
+            this.Account = ASCIIEncoder.GetString(src, _begin, 7).Trim();_begin += 7;
+            //1
+            this.ApplySource = (Char)src[_begin]; _begin += 1;
             //256
             this.Cert_no = ASCIIEncoder.GetString(src, _begin, 256).Trim();_begin += 256;
             //2
-            this.DT = BitConverter.ToUInt16(src, _begin); _begin += 2;
+            this.SendDT = BitConverter.ToUInt16(src, _begin); _begin += 2;
+            //128
+            this.SendTopic = ASCIIEncoder.GetString(src, _begin, 128).Trim();_begin += 128;
+            //256
+            this.Keep = ASCIIEncoder.GetString(src, _begin, 256).Trim();_begin += 256;
+            //2 CAType
+            _begin += 2;
             //2
             this.PlantxtLen = BitConverter.ToUInt16(src, _begin);
             _begin += 2;
@@ -83,8 +95,8 @@ namespace PriraLia
             sb.Append(Branch_id).Append('|');
             sb.Append(Account).Append('|');
             sb.Append(ApplySource).Append('|');
-            sb.Append(Cert_no).Append('|').Append(DT).Append('|');
-            sb.Append(Topic).Append('|');
+            sb.Append(Cert_no).Append('|').Append(SendDT).Append('|');
+            sb.Append(SendTopic).Append('|');
             sb.Append(Keep).Append('|');
             sb.Append(CAType).Append('|');
             sb.Append(PlantxtLen).Append('|');

@@ -60,6 +60,47 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void FuturesOrderObject_WithWebId_IsALimitOrder_ItsMessagesReadBackAsWritten()
+        {
+            using (var h = new TradeHarness())
+            {
+                h.Login();
+                Assert.Equal(0, h.Api.SubAccount(FutTopic));
+                var o = new OrderObject(h.Api.accounts[FutTopic])
+                {
+                    orderMode = "", funCode = FUNCTION.NEW, market = MARKET.FUTURES, symbol = "TXFL6", side = SIDE.BUY,
+                    qty = 2, price = 19050m, userDef = "web1", sysID = SysID.API, markeyType = MarketType.Future, OrgWebID = "W01"
+                };
+
+                Assert.Equal(ORDER_RETURN_CODE.ORDER_SUCCESS, h.Api.Order(o));
+                MB241 order = h.WaitData<MB241>();
+                Assert.Equal(('L', "19050", "web1"), (order.PriceFlag, order.Price, order.UserDef));
+                MB242 deal = h.WaitData<MB242>();
+                byte[] frame = deal.toBytes();
+                Assert.Equal((1 + 2 + 16 + 1 + 2 + 140 + 1, 140), (frame.Length, (int)BitConverter.ToUInt16(frame, 20)));
+                MB242 again = new MB242(frame.Skip(3).ToArray());
+                Assert.Equal((deal.OrderNo, "TXFL6", "19050", "2", "0"), (again.OrderNo, again.Symbol, again.DealPrice, again.DealQty, again.LeaveQty));
+
+                MB230 sent = new MB230(new byte[19].Concat(o.mb230.toBytes()).ToArray());
+                Assert.Equal(("W01", 'S', "web1"), (sent.OrgWebID, sent.SysID, sent.UserDef));
+            }
+
+            // plaintext of an order whose order number, sequence number and web id were never set
+            var mb230 = new MB230 { OrderMod = "", BranchID = "F02", AcNo = "0000123", SubAcNo = "", Symbol = "TXFL6", Qty = "1", Price = "19050", UserDef = "" };
+            Assert.Equal(mb230.plaintextLen, Convert.FromBase64String(mb230.PlaintextBase64ToString()).Length);
+            Assert.Equal(mb230.plaintextLen, mb230.PlaintextToString().Length);
+            var mb200 = new MB200 { order_mod = "", branch_id = "F02", acno = "0000123", sub_acno = "", symbol = "TXFL6", qty = "1", price = "19050", user_def = "" };
+            Assert.Equal(mb200.plaintext_len, mb200.PlaintextToString().Length);
+
+            // the signing request reads back as written
+            var mb253 = (MB253)Activator.CreateInstance(typeof(MB253), true);
+            mb253.Source = "API"; mb253.ID = TradeHarness.UserId; mb253.Branch_id = "F02"; mb253.Account = "0000123"; mb253.ApplySource = '1';
+            mb253.SendDT = 230; mb253.SendTopic = "FOrder.Sv"; mb253.Plantxt = "text"; mb253.SignedData = "signed";
+            MB253 read = new MB253(new byte[19].Concat(mb253.toBytes()).ToArray());
+            Assert.Equal(((ushort)230, "FOrder.Sv", "F02", "0000123", "text", "signed"), (read.SendDT, read.SendTopic, read.Branch_id, read.Account, read.Plantxt, read.SignedData));
+        }
+
+        [Fact]
         public void StockOrder_GivesOrderAndDealReportOnAccountTopic()
         {
             using (var h = new TradeHarness())
