@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using VelneNo;
 using Xunit;
@@ -73,6 +74,51 @@ namespace BackEnd.Tests
             {
                 File.Delete(good);
                 File.Delete(bad);
+            }
+        }
+
+        // 16 digits (date, count), then 166-byte records (before packet version 9) or 167-byte ones (with CTGCD).
+        private static byte[] StockRecord(string stockId, bool withCtgcd, char isWarrant)
+        {
+            int more = withCtgcd ? 1 : 0;
+            byte[] r = new byte[166 + more];
+            r[6] = (byte)(withCtgcd ? 9 : 8);
+            Encoding.ASCII.GetBytes(stockId.PadRight(6)).CopyTo(r, 11);
+            for (int i = 0; i < 3; i++)
+                BitConverter.GetBytes(1000000L).CopyTo(r, 63 + more + i * 8);
+            r[97 + more] = (byte)isWarrant;
+            return r;
+        }
+
+        [Fact]
+        public void LoadFromDataFile_NightSessionKindsAndProducts_StockFileFormats()
+        {
+            // day: TXF, MXF, CDF; night: TXF again, BBB without products, EEE with a new product
+            string day = WriteFile(Encoding.ASCII.GetBytes("3\n3\n0\n"), KindRecord("TXF", "臺股期貨", 200), KindRecord("MXF", "小型臺指", 50),
+                KindRecord("CDF", "台積電期貨", 2000), ProductRecord("TXFA5", 2300000, 20250115), ProductRecord("MXFA5", 2300000, 20250115),
+                ProductRecord("CDFA5", 10000, 20250115));
+            string night = WriteFile(Encoding.ASCII.GetBytes("3\n2\n0\n"), KindRecord("TXF", "臺股期貨", 200), KindRecord("BBB", "無商品", 1),
+                KindRecord("EEE", "新商品", 10), ProductRecord("TXFA5", 2310000, 20250115), ProductRecord("EEEA5", 500, 20250115));
+            string oldStocks = WriteFile(Encoding.ASCII.GetBytes("2025010100000001"), StockRecord("2330", false, 'N'));
+            string newStocks = WriteFile(Encoding.ASCII.GetBytes("2025010100000001"), StockRecord("030001", true, 'Y'));
+            try
+            {
+                var products = new FOProducts();
+                Assert.Equal(0, products.LoadFromDataFile(day));
+                Assert.Equal(0, products.LoadFromDataFile_NightSession(night));
+                Assert.Equal(4, products.KindCount);
+                Assert.Equal(-1, products.FindKind("BBB"));
+                Assert.Equal("EEE", products.ProductDetail("EEEA5").KindID);
+
+                var stocks = new STKProducts();
+                Assert.Equal(0, stocks.LoadFromDataFile(oldStocks, STOCK_GROUP.TSE));
+                Assert.Equal(0, stocks.LoadFromDataFile(newStocks, STOCK_GROUP.OTC));
+                Assert.Equal(new[] { "030001" }, stocks.ListAllStock().Select(s => s.Split('|')[0]));
+                Assert.Equal(new[] { "2330", "030001" }, stocks.ListAllStock(false).Select(s => s.Split('|')[0]));
+            }
+            finally
+            {
+                foreach (string file in new[] { day, night, oldStocks, newStocks }) File.Delete(file);
             }
         }
     }

@@ -473,7 +473,7 @@ namespace VelneNo
                 }
                 fd.Close();
                 fd = null;
-                for (i = n1 - 1; i >= 0; i--)
+                for (i = _kinds.Count - 1; i >= 0; i--)
                 { // 刪除沒有的.
                     if (_kinds[i].ProductCnt == 0)
                         _kinds.RemoveAt(i);
@@ -486,7 +486,7 @@ namespace VelneNo
                     _kinds[i].Index = i;
                 }
 
-                for (i = 0; i < n2; i++)
+                for (i = 0; i < _products.Count; i++)
                 {
                     var l = _products[i];
                     String kindId = l.ProdID.Substring(0, 3);
@@ -506,7 +506,7 @@ namespace VelneNo
             }
             catch
             {
-                fd.Close();
+                if (fd != null) fd.Close();
                 return -9;
             }
 

@@ -138,16 +138,17 @@ namespace VelneNo
                     TotalCount = TotalCount * 10 + head[i] - '0';
                 //
                 size -= 16;
-                if (size - TotalCount * s001_Len != 0)      // check 12.1.1 version
+                int RecordLen = s001_Len;
+                if (size - TotalCount * RecordLen != 0)      // check 12.1.1 version
                 {
-                    s001_Len = s001_Len_old;
-                    if (size - TotalCount * s001_Len != 0)      // check old version
+                    RecordLen = s001_Len_old;
+                    if (size - TotalCount * RecordLen != 0)      // check old version
                     {
                         fs.Close(); fs = null; br = null;
                         return -2;
                     }
                 }
-                size -= TotalCount * s001_Len;
+                size -= TotalCount * RecordLen;
 
                 if (verifyOnly)
                 {
@@ -167,7 +168,7 @@ namespace VelneNo
 
                 for (int i = 0; i < TotalCount; i++)
                 {
-                    byte[] packet = br.ReadBytes(s001_Len);
+                    byte[] packet = br.ReadBytes(RecordLen);
                     int offset = 0;
                     //
                     PUSH_s001 ele = new PUSH_s001();
@@ -246,7 +247,7 @@ namespace VelneNo
             {
                 if (warrantOnly && s.is_warrant == 'Y')
                     res.Add(s.stock_id + "|" + s.stock_name + "|" + s.CTGCD + "|" + s.is_warrant + "|" + s.target_id);
-                else
+                else if (!warrantOnly)
                     res.Add(s.stock_id + "|" + s.stock_name + "|" + s.CTGCD + "|" + s.is_warrant + "|" + s.target_id);
             }
             return res;
