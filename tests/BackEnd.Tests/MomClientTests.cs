@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -21,6 +22,35 @@ namespace BackEnd.Tests
                 Assert.NotEqual(0, h.Client.UserNo);
                 Assert.Equal(h.Server.Sessions.Single().UserNo, h.Client.UserNo);
             }
+        }
+
+        [Fact]
+        public void LogWriter_TerminateRightAfterAdd_WritesTheQueuedLine()
+        {
+            // twenty writers: the writer thread wakes after Terminate in some of them
+            string[] files = Enumerable.Range(0, 20).Select(i => Path.GetTempFileName()).ToArray();
+            try
+            {
+                foreach (string file in files)
+                {
+                    var writer = new LogWriter(file);
+                    writer.Add("first");
+                    writer.Terminate();
+                }
+                foreach (string file in files)
+                    Assert.True(SpinWait.SpinUntil(() => ReadShared(file).EndsWith("] first" + Environment.NewLine), 2000));
+            }
+            finally
+            {
+                foreach (string file in files) File.Delete(file);
+            }
+        }
+
+        private static string ReadShared(string file)
+        {
+            using (var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var reader = new StreamReader(stream))
+                return reader.ReadToEnd();
         }
 
         [Fact]

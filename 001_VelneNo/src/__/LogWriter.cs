@@ -43,7 +43,7 @@ namespace VelneNo
 
         public void DoWork()
         {
-            while (!_terminated)
+            while (true)
             {
                 lock (Q1)
                 {
@@ -55,6 +55,7 @@ namespace VelneNo
                         _file_stream.Flush();
                     }
                 }
+                if (_terminated) break;
                 try { triger.WaitOne(); }
                 catch { Q1.Clear(); _terminated = true; }
             }
