@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
+using ICSharpCode.SharpZipLib.Zip;
 using PriraLia;
 using TradeServer;
 using VelneNo;
@@ -169,6 +171,40 @@ namespace BackEnd.Tests
                     Assert.True(SpinWait.SpinUntil(() => !File.Exists(Path.Combine(folder, "CFTseOtcPrd.zip")), 5000));
                     Assert.False(File.Exists(Path.Combine(folder, "CyvemexProductDataVersion.txt")));
                     Assert.Equal(-6, h.Api.LoadAllLocalProducts().Item1);
+                }
+                finally
+                {
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+
+        [Fact]
+        public async Task WebUtils_DownloadErrorStatusFails_UnZipMakesFolders()
+        {
+            string folder = NewFolder();
+            Directory.CreateDirectory(folder);
+            using (var h = new TradeHarness())
+            {
+                try
+                {
+                    string saved = Path.Combine(folder, "version.txt");
+                    await WebUtils.DownloadAsync(h.Products.BaseUrl + "prods/Common/CyvemexProductDataVersion.txt", saved);
+                    Assert.Equal(0, WebUtils.DownloadResult);
+                    Assert.Equal(h.Products["prods/Common/CyvemexProductDataVersion.txt"], File.ReadAllBytes(saved));
+                    await WebUtils.DownloadAsync(h.Products.BaseUrl + "prods/none.txt", saved);
+                    Assert.Equal(-1, WebUtils.DownloadResult);
+                    Assert.Empty(File.ReadAllBytes(saved));
+
+                    string zip = Path.Combine(folder, "files.zip");
+                    using (var z = new ZipOutputStream(File.Create(zip)))
+                    {
+                        z.PutNextEntry(new ZipEntry("sub/"));
+                        z.PutNextEntry(new ZipEntry("sub/inner/a.txt"));
+                        z.Write(new byte[] { 1, 2, 3 }, 0, 3);
+                    }
+                    WebUtils.UnZip(zip, Path.Combine(folder, "out"));
+                    Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(folder, "out", "sub", "inner", "a.txt")));
                 }
                 finally
                 {

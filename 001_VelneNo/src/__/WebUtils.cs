@@ -156,10 +156,13 @@ namespace VelneNo
                     {
                         DownloadResult = 0;
 
-                        using (Stream contentStream = await (await httpClient.SendAsync(request)).Content.ReadAsStreamAsync())
+                        HttpResponseMessage response = await httpClient.SendAsync(request);
+                        using (Stream contentStream = await response.Content.ReadAsStreamAsync())
                         {
                             using (Stream savedStream = new FileStream(filename, FileMode.Create, FileAccess.Write, FileShare.None, LargeBufferSize, true))
                             {
+                                //錯誤狀態時不存回應內容, 檔案留空
+                                response.EnsureSuccessStatusCode();
                                 await CopyToStreamAsync(contentStream, savedStream, LargeBufferSize);
                             }
                         }
@@ -198,6 +201,8 @@ namespace VelneNo
                         {
                             continue;
                         }
+                        Directory.CreateDirectory(Path.GetDirectoryName(pathToZip));
+                        if (theEntry.IsDirectory) continue;
                         using (FileStream streamWriter = File.Create(pathToZip))
                         {
                             int size = 2048;
