@@ -48,7 +48,10 @@ namespace Example
             }
 
             if (api.Connect(args[0], int.Parse(args[1])) != 0 || !connected.WaitOne(5000))
+            {
+                api.Disconnect();
                 return 1;
+            }
             api.LoginTrade(args[2], args[3], "", "");
             if (!loggedIn.WaitOne(5000))
             {

@@ -62,9 +62,10 @@ namespace VelneNo
             Disconnect(false);
             FroceToDisconnect = false;
             Status = CONNECTION_STATUS.CS_CONNECTING;
+            TcpClient tcp = null;
             try
             {
-                TcpClient tcp = new TcpClient();
+                tcp = new TcpClient();
                 tcp.NoDelay = true;
                 tcp.Connect(host, port);
                 _tcp = tcp;
@@ -73,6 +74,7 @@ namespace VelneNo
             }
             catch (Exception ex)
             {
+                if (tcp != null) tcp.Close();
                 Status = CONNECTION_STATUS.CS_DISCONNECTED;
                 Log("[M]連線失敗:" + ex.Message);
                 RaiseStatus(MESSAGE_TYPE.CONNECT_FAIL, Encoding.UTF8.GetBytes("[M]連線失敗:" + ex.Message));
