@@ -236,6 +236,7 @@ namespace PriraLia
             orderNo = "";
             priceFlag = PRICEFLAG.LIMIT;
             offSet = POSITION_EFFECT.OPEN;
+            priceFlag = PRICEFLAG.LIMIT;
             timeInForce = TIME_IN_FORCE.ROD;
         }
 
