@@ -239,10 +239,7 @@ namespace PriraLia
                 bw.Write(ASCIIEncoder.GetBytes(ErrCode.PadRight(5, ' ')));
                 bw.Write(ASCIIEncoder.GetBytes(MsgLen.PadRight(3, ' ')));
                 msgLength = Convert.ToInt32(this.MsgLen);
-                byte[] msgBytes = UTF8Encoder.GetBytes(Msg);
-                bw.Write(msgBytes);
-                for (int ix = msgBytes.Length; ix < msgLength; ix++)
-                    bw.Write((byte)' ');
+                bw.Write(UTF8Encoder.GetBytes(Msg.PadRight(msgLength, ' ')), 0, msgLength);
                 //ETX
                 bw.Write(ETX);
                 
