@@ -50,7 +50,7 @@ namespace BackEnd.Tests
             }
 
             // The stand-in's 125 (the name 王小明 takes 9 of its 21 bytes); 123 has the same layout.
-            MB125 mb125 = new MB125(src), again = new MB125(Src(mb125.toBytes()));
+            MB125 mb125 = new MB125(src), again = new MB125(TradeHarness.Src(mb125.toBytes()));
             Assert.Equal(src.Length + 4, mb125.toBytes().Length);
             Assert.Equal(src.Length + 4, new MB123(src).toBytes().Length);
             // the length field counts the body alone, as in the frame received
@@ -62,8 +62,8 @@ namespace BackEnd.Tests
                 .U16(255).Char('A').Char('1').Char('Y').Char('Y').Raw(new byte[17]).U16(1)
                 .Char('F').Ascii("F02", 4).Ascii("F0201", 5).Ascii("0000123", 7).Ascii("", 7).Ascii("", 5)
                 .Ascii("N1YNYNNN", 8).Char('M').Char('N').Raw(new byte[11]).ToArray());
-            MB101 mb101 = new MB101(Src(frame101));
-            MB101 again101 = new MB101(Src(mb101.toBytes()));
+            MB101 mb101 = new MB101(TradeHarness.Src(frame101));
+            MB101 again101 = new MB101(TradeHarness.Src(mb101.toBytes()));
             Assert.Equal(frame101.Length, mb101.toBytes().Length);
             Assert.Equal(BitConverter.ToUInt16(frame101, 20), BitConverter.ToUInt16(mb101.toBytes(), 20));
             Assert.Equal(new object[] { "王小明", 'Y', 'M', 'N' },
@@ -71,16 +71,10 @@ namespace BackEnd.Tests
 
             byte[] frame105 = Frame.Build(105, "Login.Sv", new BodyWriter().U16(0).Ascii("A123456789", 12, '\0').Utf8("王小明", 21, '\0')
                 .Char('1').Char('A').Ascii("07", 2).Raw(new byte[5]).ToArray());
-            MB105 mb105 = new MB105(Src(frame105));
+            MB105 mb105 = new MB105(TradeHarness.Src(frame105));
             Assert.Equal(frame105.Length, mb105.toBytes().Length);
             Assert.Equal(BitConverter.ToUInt16(frame105, 20), BitConverter.ToUInt16(mb105.toBytes(), 20));
-            Assert.Equal("07", new MB105(Src(mb105.toBytes())).OrderNo);
-        }
-
-        /// <summary>A frame as the parsers get it: STX and dataType stripped.</summary>
-        private static byte[] Src(byte[] frame)
-        {
-            return frame.Skip(3).ToArray();
+            Assert.Equal("07", new MB105(TradeHarness.Src(mb105.toBytes())).OrderNo);
         }
 
         [Fact]
@@ -133,7 +127,7 @@ namespace BackEnd.Tests
                     // its text 帳號於他處登入 is 21 bytes: toBytes keeps that width
                     Assert.Equal(3 + 19 + 5 + 2 + 21 + 1, mb113.toBytes().Length);
                     Assert.Equal(5 + 2 + 21, BitConverter.ToUInt16(mb113.toBytes(), 20));
-                    Assert.Equal("帳號於他處登入", new MB113(Src(mb113.toBytes())).err_msg);
+                    Assert.Equal("帳號於他處登入", new MB113(TradeHarness.Src(mb113.toBytes())).err_msg);
                     h.WaitStatus(MESSAGE_TYPE.CONNECT_FAIL);
                     Assert.False(h.Api.LoginOK);
                     Assert.Equal(CONNECTION_STATUS.CS_DISCONNECTED, h.Api.Status);

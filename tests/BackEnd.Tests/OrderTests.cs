@@ -69,10 +69,9 @@ namespace BackEnd.Tests
             var d = new Store.DealRec { Order = o, DealNo = "00000001", Price = 19050m, Qty = 1, Time = o.Time };
             byte[] order = Reports.FuturesOrder(o, 'I', 1, 0, false, "E0001", "委託失敗");
             byte[] deal = Reports.FuturesDeal(d, false), deal2 = Reports.FuturesDeal(d, true);
-            Func<byte[], byte[]> src = body => new byte[19].Concat(body).ToArray();
 
-            foreach (var (body, msg) in new (byte[], MomBase)[] { (order, new MB201(src(order))), (order, new MB205(src(order))),
-                (deal, new MB202(src(deal))), (deal, new MB206(src(deal))), (deal2, new MB208(src(deal2))), (deal2, new MB212(src(deal2))) })
+            foreach (var (body, msg) in new (byte[], MomBase)[] { (order, new MB201(TradeHarness.Frame(order))), (order, new MB205(TradeHarness.Frame(order))),
+                (deal, new MB202(TradeHarness.Frame(deal))), (deal, new MB206(TradeHarness.Frame(deal))), (deal2, new MB208(TradeHarness.Frame(deal2))), (deal2, new MB212(TradeHarness.Frame(deal2))) })
             {
                 byte[] frame = msg.toBytes();
                 Assert.True(Frame.Read(new System.IO.MemoryStream(frame), out ushort dataType, out string topic, out byte[] read), msg.GetType().Name);
@@ -100,10 +99,10 @@ namespace BackEnd.Tests
                 MB242 deal = h.WaitData<MB242>();
                 byte[] frame = deal.toBytes();
                 Assert.Equal((1 + 2 + 16 + 1 + 2 + 140 + 1, 140), (frame.Length, (int)BitConverter.ToUInt16(frame, 20)));
-                MB242 again = new MB242(frame.Skip(3).ToArray());
+                MB242 again = new MB242(TradeHarness.Src(frame));
                 Assert.Equal((deal.OrderNo, "TXFL6", "19050", "2", "0"), (again.OrderNo, again.Symbol, again.DealPrice, again.DealQty, again.LeaveQty));
 
-                MB230 sent = new MB230(new byte[19].Concat(o.mb230.toBytes()).ToArray());
+                MB230 sent = new MB230(TradeHarness.Frame(o.mb230.toBytes()));
                 Assert.Equal(("W01", 'S', "web1"), (sent.OrgWebID, sent.SysID, sent.UserDef));
             }
 
@@ -118,7 +117,7 @@ namespace BackEnd.Tests
             var mb253 = (MB253)Activator.CreateInstance(typeof(MB253), true);
             mb253.Source = "API"; mb253.ID = TradeHarness.UserId; mb253.Branch_id = "F02"; mb253.Account = "0000123"; mb253.ApplySource = '1';
             mb253.SendDT = 230; mb253.SendTopic = "FOrder.Sv"; mb253.Plantxt = "text"; mb253.SignedData = "signed";
-            MB253 read = new MB253(new byte[19].Concat(mb253.toBytes()).ToArray());
+            MB253 read = new MB253(TradeHarness.Frame(mb253.toBytes()));
             Assert.Equal(((ushort)230, "FOrder.Sv", "F02", "0000123", "text", "signed"), (read.SendDT, read.SendTopic, read.Branch_id, read.Account, read.Plantxt, read.SignedData));
         }
 
@@ -176,11 +175,7 @@ namespace BackEnd.Tests
                 // the reports' toBytes give whole frames that parse back the same
                 foreach ((MomBase report, Func<byte[], MomBase> parse) in new (MomBase, Func<byte[], MomBase>)[] {
                     (order, b => new MB501(b)), (refused, b => new MB501(b)), (deal, b => new MB502(b)) })
-                {
-                    byte[] frame = report.toBytes();
-                    Assert.Equal(frame.Length - 23, BitConverter.ToUInt16(frame, 20));
-                    Assert.Equal(report.toLog(), parse(frame.Skip(3).ToArray()).toLog());
-                }
+                    TradeHarness.SameAfterToBytes(report, parse);
             }
         }
 

@@ -252,7 +252,7 @@ namespace BackEnd.Tests
                 // the 106 request parses back (query type included) to the same bytes
                 var request = new MB106(h.Api.VersionRec) { user_no = h.Api.UserNo, id = TradeHarness.UserId, channel = "API", queryType = "01" };
                 byte[] body = request.toBytes();
-                Assert.Equal(body, new MB106(new byte[19].Concat(body).ToArray()).toBytes());
+                Assert.Equal(body, new MB106(TradeHarness.Frame(body)).toBytes());
             }
         }
 

@@ -53,13 +53,6 @@ namespace BackEnd.Tests
             return first;
         }
 
-        /// <summary>A reply written back by its toBytes as a whole frame: the length field is the body's, parsed again it is the same.</summary>
-        private static void SameAfterToBytes(MomBase reply, Func<byte[], MomBase> parse)
-        {
-            byte[] frame = reply.toBytes();
-            Assert.Equal(frame.Length - 23, BitConverter.ToUInt16(frame, 20));
-            Assert.Equal(reply.toLog(), parse(frame.Skip(3).ToArray()).toLog());
-        }
 
         [Fact]
         public void StockInventoryBalanceAndCredit_MatchTheDeals()
@@ -74,13 +67,13 @@ namespace BackEnd.Tests
                 var tsmc = inv.Items.Single(i => i.Symbol == "2330");
                 Assert.Equal(new[] { "5000", "5000", "1000", "1000", "4000" }, new[] { tsmc.ORDQtyDEB, tsmc.MatchQtyDEB, tsmc.ORDQtyDES, tsmc.MatchQtyDES, tsmc.LaveDeposit });
                 Assert.Equal("2000", inv.Items.Single(i => i.Symbol == "2317").LaveCredit);
-                SameAfterToBytes(inv, b => new MB411(b));
+                TradeHarness.SameAfterToBytes(inv, b => new MB411(b));
 
                 h.Api.RetrieveBalanceStock(Br, Ac, Sub);
                 MB413 bal = h.WaitData<MB413>();
                 Assert.Equal(4, bal.Rows);
                 Assert.Equal(new[] { "1500000", "2137", "520000", "1560" }, new[] { bal.Items[0].DealAmt, bal.Items[0].Fee, bal.Items[2].DealAmt, bal.Items[2].TAX });
-                SameAfterToBytes(bal, b => new MB413(b));
+                TradeHarness.SameAfterToBytes(bal, b => new MB413(b));
 
                 h.Api.RetrieveMB416(Br, Ac, Sub);
                 MB417 pos = h.WaitData<MB417>();
@@ -107,7 +100,7 @@ namespace BackEnd.Tests
                 MB435 keep = h.WaitData<MB435>();
                 Assert.Equal("2317", keep.Items.Single().Symbol);
                 Assert.Equal("120000", keep.AllUseCrAmt);
-                SameAfterToBytes(keep, b => new MB435(b));
+                TradeHarness.SameAfterToBytes(keep, b => new MB435(b));
 
                 h.Api.RetrieveMB438(Br, Ac, Sub);
                 MB439 settle = h.WaitData<MB439>();
@@ -172,7 +165,7 @@ namespace BackEnd.Tests
                 MB437 warn = h.WaitData<MB437>();
                 Assert.Equal(new[] { "2330:A1", "3008:" }, warn.Items.Select(i => i.Symbol + ":" + i.SingleWarn));
                 Assert.Equal("台積電", warn.Items[0].SymbolName);
-                SameAfterToBytes(warn, b => new MB437(b));
+                TradeHarness.SameAfterToBytes(warn, b => new MB437(b));
 
                 Assert.Equal(0, h.Api.RetrieveNotice("20240101", "20240228"));
                 MB103 notices = h.WaitData<MB103>();

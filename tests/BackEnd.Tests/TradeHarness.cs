@@ -87,7 +87,26 @@ namespace BackEnd.Tests
         /// <summary>A reply as the parsers take it: topic, reserved byte and length (left zero), then the body.</summary>
         public static byte[] Frame(BodyWriter body)
         {
-            return new byte[19].Concat(body.ToArray()).ToArray();
+            return Frame(body.ToArray());
+        }
+
+        public static byte[] Frame(byte[] body)
+        {
+            return new byte[19].Concat(body).ToArray();
+        }
+
+        /// <summary>A frame as the parsers get it: STX and dataType stripped.</summary>
+        public static byte[] Src(byte[] frame)
+        {
+            return frame.Skip(3).ToArray();
+        }
+
+        /// <summary>A reply written back by its toBytes as a whole frame: the length field is the body's, parsed again it is the same.</summary>
+        public static void SameAfterToBytes(MomBase reply, Func<byte[], MomBase> parse)
+        {
+            byte[] frame = reply.toBytes();
+            Assert.Equal(frame.Length - 23, BitConverter.ToUInt16(frame, 20));
+            Assert.Equal(reply.toLog(), parse(Src(frame)).toLog());
         }
 
         public RECOVER_STATUS WaitRecover()
