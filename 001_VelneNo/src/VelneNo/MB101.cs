@@ -55,7 +55,7 @@ namespace VelneNo {
         public MB101(byte[] src) {
             dataType = DT;
             length = 0;
-            int pos = 19;
+            int pos = momBodyStart;
 
             code = BitConverter.ToUInt16(src, pos);
             pos += 2;
@@ -135,7 +135,7 @@ namespace VelneNo {
             } else {
                 accounts = new Account[0];
             }
-            length = (ushort)(pos - 19);
+            length = (ushort)(pos - momBodyStart);
         }
 
         /// <summary>

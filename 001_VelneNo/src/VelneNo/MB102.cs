@@ -46,7 +46,7 @@ namespace VelneNo
             dataType = DT;
             length = LEN;
 
-            int index = 19;
+            int index = momBodyStart;
 
             user_no = BitConverter.ToUInt16(src, index);
             index += 2;

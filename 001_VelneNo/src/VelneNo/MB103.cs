@@ -28,7 +28,7 @@ namespace VelneNo
     public MB103(byte[] src)
     {
       dataType = DT; length = 0;
-      Int32 i = 19;
+      Int32 i = momBodyStart;
       code = BitConverter.ToUInt16(src, i); i += 2;
       rows = BitConverter.ToUInt16(src, i); i += 2;
       notices = new List<NoticeMsg>();

@@ -47,7 +47,7 @@ namespace VelneNo
             dataType = DT;
             length = 0;
 
-            int index = 19;
+            int index = momBodyStart;
 
             code = BitConverter.ToUInt16(src, index);
             index += 2;
@@ -71,7 +71,7 @@ namespace VelneNo
             Array.Copy(src, index, temp, 0, 5);
             index += 5;
 
-            length = (ushort)(index - 19);
+            length = (ushort)(index - momBodyStart);
         }
         #endregion
         #region toLog

@@ -29,7 +29,7 @@ namespace VelneNo
             dataType = DT;
             length = 0;
 
-            int index = 19;
+            int index = momBodyStart;
 
             err_code = ASCIIEncoder.GetString(src, index, 5).Trim("\0".ToArray());
             index += 5;
@@ -40,7 +40,7 @@ namespace VelneNo
             err_msg = UTF8Encoder.GetString(src, index, err_length).Trim("\0".ToArray());
             index += err_length;
 
-            length = (ushort)(index - 19);
+            length = (ushort)(index - momBodyStart);
         }
         #endregion
 

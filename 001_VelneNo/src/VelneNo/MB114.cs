@@ -17,7 +17,7 @@ namespace VelneNo
     public MB114(byte[] src)
     {
       dataType = DT; length = 0;
-      Int32 i = 19;
+      Int32 i = momBodyStart;
       type = (char)src[i]; i++;
       content_len = BitConverter.ToUInt16(src, i); i += 2;
       content = UTF8Encoder.GetString(src, i, content_len).Trim("\0".ToArray());

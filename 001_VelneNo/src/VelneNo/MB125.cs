@@ -57,7 +57,7 @@ namespace VelneNo
             dataType = DT;
             length = 0;
 
-            int index = 19;
+            int index = momBodyStart;
 
             code = BitConverter.ToUInt16(src, index);
             index += 2;
@@ -176,7 +176,7 @@ namespace VelneNo
             else
                 accounts = new Account[0];
 
-            length = (ushort)(index - 19);
+            length = (ushort)(index - momBodyStart);
         }
         #endregion
 

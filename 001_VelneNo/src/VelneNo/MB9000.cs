@@ -14,7 +14,7 @@ namespace VelneNo
     public MB9000(byte[] src)
     {
       dataType = DT; length = 0;
-      Int32 i = 19;
+      Int32 i = momBodyStart;
       MarketType = (char)src[i]; i++;
       Session = BitConverter.ToUInt16(src, i); i += 2;
       Group = BitConverter.ToUInt16(src, i); i += 2;
