@@ -7,7 +7,7 @@ using System.IO;
 namespace VelneNo
 {
     /// <summary>
-    /// 緊急資訊
+    /// 興櫃商品
     /// </summary>
     public class EmerProducts
     {
@@ -73,8 +73,8 @@ namespace VelneNo
                 int CreateYMD, TotalCount;
                 for (int i = 0; i < 16; i++)
                 {
-                    byte digt = head[i];
-                    if (digt < '0' || digt > '9')
+                    byte digit = head[i];
+                    if (digit < '0' || digit > '9')
                     {
                         fs.Close(); fs = null; br = null;
                         return -2;   // File Header not digit
@@ -88,7 +88,7 @@ namespace VelneNo
                     TotalCount = TotalCount * 10 + head[i] - '0';
                 //
                 size -= 16;
-                size -= TotalCount * s001_Len;
+                size -= TotalCount * r001_Len;
                 if (size != 0)      
                 {
                     fs.Close(); fs = null; br = null;
@@ -105,7 +105,7 @@ namespace VelneNo
 
                 for (int i = 0; i < TotalCount; i++)
                 {
-                    byte[] packet = br.ReadBytes(s001_Len);
+                    byte[] packet = br.ReadBytes(r001_Len);
                     int offset = 0;
                     //
                     PUSH_r001 ele = new PUSH_r001();
@@ -117,7 +117,7 @@ namespace VelneNo
                     ele.english_name = Encoding.ASCII.GetString(packet, offset, 16).Trim().TrimEnd('\0', '?', '@').Trim(); offset += 16;
                     ele.factory_kind = Encoding.ASCII.GetString(packet, offset, 2).Trim(); offset += 2;
                     ele.stock_valumes = BitConverter.ToInt64(packet, offset); offset += 8;
-                    ele.last_ave_price = (decimal)BitConverter.ToInt64(packet, offset) / 10000;	offset += 8;
+                    ele.last_ave_price = (decimal)BitConverter.ToInt64(packet, offset) / MOMPublicVar.StkPriceDecimal;	offset += 8;
                     ele.index_mark = (char)packet[offset]; offset += 1;
                     ele.trade_status = (char)packet[offset]; offset += 1;
                     ele.status_date = BitConverter.ToInt32(packet, offset); offset += 4;
@@ -135,6 +135,6 @@ namespace VelneNo
         }
 
         public Dictionary<string, PUSH_r001> products = new Dictionary<string, PUSH_r001>();
-        private const int s001_Len = 87;
+        private const int r001_Len = 87;
     }
 }

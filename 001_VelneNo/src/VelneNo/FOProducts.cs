@@ -61,7 +61,7 @@ namespace VelneNo
                     fd.Close();
                     return -1;
                 }
-                int i, first_of_10 = -1, second_of_10 = -1, first_of_13 = -1;
+                int i, first_of_10 = -1, second_of_10 = -1, third_of_10 = -1;
                 int len1;
                 for (i = 0; i < 16; i++)
                 {
@@ -74,9 +74,9 @@ namespace VelneNo
                         {
                             second_of_10 = i;
                         }
-                        else if (first_of_13 < 0)
+                        else if (third_of_10 < 0)
                         {
-                            first_of_13 = i;
+                            third_of_10 = i;
                             break;
                         }
                     }
@@ -89,7 +89,7 @@ namespace VelneNo
                         }
                     }
                 }
-                if (first_of_10 < 0 || second_of_10 < 0 || first_of_13 < 0)
+                if (first_of_10 < 0 || second_of_10 < 0 || third_of_10 < 0)
                 {
                     fd.Close();
                     return -2;
@@ -110,9 +110,9 @@ namespace VelneNo
                     n2 = n2 * 10 + (bf[i] - 48);
 
                 n3 = 0;
-                for (i = second_of_10 + 1; i < first_of_13; i++)
+                for (i = second_of_10 + 1; i < third_of_10; i++)
                     n3 = n3 * 10 + (bf[i] - 48);
-                fd_Length = fd_Length - first_of_13 - 1;
+                fd_Length = fd_Length - third_of_10 - 1;
                 fd_Length = fd_Length - n1 * i011Len;
                 fd_Length = fd_Length - n2 * i010Len;
                 fd_Length = fd_Length - n3 * i012Len;
@@ -127,7 +127,7 @@ namespace VelneNo
                     return 0;
                 }
 
-                fh.BaseStream.Position = first_of_13 + 1;
+                fh.BaseStream.Position = third_of_10 + 1;
 
                 _kinds.Clear();
                 _kindsIdx.Clear();
@@ -292,7 +292,7 @@ namespace VelneNo
                     fd.Close();
                     return -1;
                 }
-                int i, first_of_10 = -1, second_of_10 = -1, first_of_13 = -1;
+                int i, first_of_10 = -1, second_of_10 = -1, third_of_10 = -1;
                 int len1;
                 for (i = 0; i < 16; i++)
                 {
@@ -305,9 +305,9 @@ namespace VelneNo
                         {
                             second_of_10 = i;
                         }
-                        else if (first_of_13 < 0)
+                        else if (third_of_10 < 0)
                         {
-                            first_of_13 = i;
+                            third_of_10 = i;
                             break;
                         }
                     }
@@ -320,7 +320,7 @@ namespace VelneNo
                         }
                     }
                 }
-                if (first_of_10 < 0 || second_of_10 < 0 || first_of_13 < 0)
+                if (first_of_10 < 0 || second_of_10 < 0 || third_of_10 < 0)
                 {
                     fd.Close();
                     return -2;
@@ -341,9 +341,9 @@ namespace VelneNo
                     n2 = n2 * 10 + (bf[i] - 48);
 
                 n3 = 0;
-                for (i = second_of_10 + 1; i < first_of_13; i++)
+                for (i = second_of_10 + 1; i < third_of_10; i++)
                     n3 = n3 * 10 + (bf[i] - 48);
-                fd_Length = fd_Length - first_of_13 - 1;
+                fd_Length = fd_Length - third_of_10 - 1;
                 fd_Length = fd_Length - n1 * i011Len;
                 fd_Length = fd_Length - n2 * i010Len;
                 fd_Length = fd_Length - n3 * i012Len;
@@ -358,7 +358,7 @@ namespace VelneNo
                     return 0;
                 }
 
-                fh.BaseStream.Position = first_of_13 + 1;
+                fh.BaseStream.Position = third_of_10 + 1;
 
                 int ss = _kinds.Count;
                 for (i = 0; i < n1; i++)
@@ -423,7 +423,7 @@ namespace VelneNo
 
                     if (_productsIdx.ContainsKey(ppi010.ProdID))
                     {
-                        PushI010 l = _products.ElementAt((int)_productsIdx[ppi010.ProdID]);
+                        PushI010 l = _products.ElementAt(_productsIdx[ppi010.ProdID]);
                         l.ReferencePrice = ppi010.ReferencePrice;
 
                         continue;
@@ -563,39 +563,39 @@ namespace VelneNo
             {
                 return null;
             }
-            var p13 = _products.ElementAt((int)idx);
+            var product = _products.ElementAt(idx);
             var l = new PRODUCT_DETAIL();
-            l.MarketType = p13.MarketType;
-            l.ProdID = p13.ProdID;
-            l.ReferencePrice = p13.ReferencePrice;
-            l.EndDate = p13.EndDate;
-            l.DeviveryDate = p13.DeviveryDate;
-            l.UpLimitLevel = p13.UpLimitLevel;
-            l.DownLimitLevel = p13.DownLimitLevel;
-            l.IsHot = p13.IsHot;
-            l.KindIdx = p13.KindIdx;
-            if (p13.MaxUpLimitCount > 1)
-                l.UpLimitPriceMax = p13.UpLimitLevels[p13.MaxUpLimitCount - 1].Price;
+            l.MarketType = product.MarketType;
+            l.ProdID = product.ProdID;
+            l.ReferencePrice = product.ReferencePrice;
+            l.EndDate = product.EndDate;
+            l.DeviveryDate = product.DeviveryDate;
+            l.UpLimitLevel = product.UpLimitLevel;
+            l.DownLimitLevel = product.DownLimitLevel;
+            l.IsHot = product.IsHot;
+            l.KindIdx = product.KindIdx;
+            if (product.MaxUpLimitCount > 1)
+                l.UpLimitPriceMax = product.UpLimitLevels[product.MaxUpLimitCount - 1].Price;
             else
-                l.UpLimitPriceMax = p13.UpLimitLevels[0].Price;
+                l.UpLimitPriceMax = product.UpLimitLevels[0].Price;
 
-            if (p13.MaxDnLimitCount > 1)
-                l.DownLimitPriceMax = p13.DnLimitLevels[p13.MaxDnLimitCount - 1].Price;
+            if (product.MaxDnLimitCount > 1)
+                l.DownLimitPriceMax = product.DnLimitLevels[product.MaxDnLimitCount - 1].Price;
             else
-                l.DownLimitPriceMax = p13.DnLimitLevels[0].Price;
+                l.DownLimitPriceMax = product.DnLimitLevels[0].Price;
 
-            for (int i = 0; i < p13.UpLimitLevels.Count(); i++)
+            for (int i = 0; i < product.UpLimitLevels.Count(); i++)
             {
                 if (i >= l.UpLimitLevels.Length) break;
-                l.UpLimitLevels[i] = p13.UpLimitLevels[i].Price;
+                l.UpLimitLevels[i] = product.UpLimitLevels[i].Price;
             }
-            for (int i = 0; i < p13.DnLimitLevels.Count(); i++)
+            for (int i = 0; i < product.DnLimitLevels.Count(); i++)
             {
                 if (i >= l.DownLimitLevels.Length) break;
-                l.DownLimitLevels[i] = p13.DnLimitLevels[i].Price;
+                l.DownLimitLevels[i] = product.DnLimitLevels[i].Price;
             }
 
-            var k = _kinds.ElementAt(p13.KindIdx);
+            var k = _kinds.ElementAt(product.KindIdx);
             l.KindID = k.KindID;
             l.Name = k.Name;
             l.StockID = k.StockID;
@@ -604,7 +604,7 @@ namespace VelneNo
             l.StatusCode = k.StatusCode;
             l.Currency = k.Currency;
             l.DecimalLocate = k.DecimalLocate;
-            l.StrikePriceDecimalLocate = p13.StrikePriceDecimalLocate;
+            l.StrikePriceDecimalLocate = product.StrikePriceDecimalLocate;
 
             return l;
         }
@@ -733,8 +733,8 @@ namespace VelneNo
             public bool IsHot { get; set; }
             public int MaxUpLimitCount { get; set; }
             public int MaxDnLimitCount { get; set; }
-            public PushI012Level[] UpLimitLevels { get; set; } = new PushI012Level[20];
-            public PushI012Level[] DnLimitLevels { get; set; } = new PushI012Level[20];
+            public PushI012Level[] UpLimitLevels { get; set; } = new PushI012Level[LevelMax];
+            public PushI012Level[] DnLimitLevels { get; set; } = new PushI012Level[LevelMax];
         }
 
         private class PushI011

@@ -68,7 +68,7 @@ namespace VelneNo
             get { return products.Count; }
         }
 
-        private int TSEProduceFilter(string s_id)
+        private int TSEProductFilter(string s_id)
         {
             if( s_id.Length==4) return 0;
             if (  s_id.Length == 5 && s_id[4] >= 'A' && s_id[4] <= 'E')
@@ -79,7 +79,7 @@ namespace VelneNo
                 return 2;
             return -1;
         }
-        private int OTCProduceFilter(string s_id)
+        private int OTCProductFilter(string s_id)
         {
             if (s_id.Length == 4) return 0;
             if (s_id.Length == 5 && s_id[4] >= 'A' && s_id[4] <= 'E')
@@ -123,8 +123,8 @@ namespace VelneNo
                 int CreateYMD, TotalCount;
                 for (int i = 0; i < 16; i++)
                 {
-                    byte digt = head[i];
-                    if (digt < '0' || digt > '9')
+                    byte digit = head[i];
+                    if (digit < '0' || digit > '9')
                     {
                         fs.Close(); fs = null; br = null;
                         return -2;   // File Header not digit
@@ -162,9 +162,9 @@ namespace VelneNo
                         products.RemoveAt(k);
                 products_idx.Clear();
                 if (group == STOCK_GROUP.TSE)
-                    filter_fun = TSEProduceFilter;
+                    filter_fun = TSEProductFilter;
                 else
-                    filter_fun = OTCProduceFilter;
+                    filter_fun = OTCProductFilter;
 
                 for (int i = 0; i < TotalCount; i++)
                 {
@@ -221,12 +221,12 @@ namespace VelneNo
                     }
                     products.Add(ele);
                 }
-                int k2 = 0;
-                foreach (PUSH_s001 var in products)
+                int idx = 0;
+                foreach (PUSH_s001 product in products)
                 {
-                    var.index = k2;
-                    products_idx.Add(var.stock_id.Trim(), k2);
-                    k2++;
+                    product.index = idx;
+                    products_idx.Add(product.stock_id.Trim(), idx);
+                    idx++;
                 }
                 fs.Close(); fs = null; br = null;
 

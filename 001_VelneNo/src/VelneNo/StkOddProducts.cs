@@ -45,8 +45,8 @@ namespace VelneNo
                 int CreateYMD, TotalCount;
                 for (int i = 0; i < 16; i++)
                 {
-                    byte digt = head[i];
-                    if (digt < '0' || digt > '9')
+                    byte digit = head[i];
+                    if (digit < '0' || digit > '9')
                     {
                         fs.Close(); fs = null; br = null;
                         return -2;   // File Header not digit
@@ -167,9 +167,9 @@ namespace VelneNo
                 this.stock_name = (Encoding.UTF8.GetString(src, offset, 32)).TrimEnd('\0').Trim(); offset += 32;
                 this.s_note = Encoding.ASCII.GetString(src, offset, 2).Trim(); offset += 2;
                 this.na_note = BitConverter.ToInt32(src, offset); offset += 4;
-                this.reference_price = (decimal)BitConverter.ToInt64(src, offset) / (decimal)10000; offset += 8;
-                this.up_limit_price = (decimal)BitConverter.ToInt64(src, offset) / (decimal)10000; offset += 8;
-                this.down_limit_price = (decimal)BitConverter.ToInt64(src, offset) / (decimal)10000; offset += 8;
+                this.reference_price = (decimal)BitConverter.ToInt64(src, offset) / StkPriceDecimal; offset += 8;
+                this.up_limit_price = (decimal)BitConverter.ToInt64(src, offset) / StkPriceDecimal; offset += 8;
+                this.down_limit_price = (decimal)BitConverter.ToInt64(src, offset) / StkPriceDecimal; offset += 8;
                 this.day_trade = (char)src[offset]; ++offset;
                 this.cycle_sec = BitConverter.ToInt32(src, offset); offset += 4;
                 this.trade_unit = BitConverter.ToInt32(src, offset); offset += 4;
