@@ -11,8 +11,8 @@ namespace VelneNo
         private volatile Thread _WriterThread;
         private volatile bool _terminated;
         private FileStream _file_stream;
-        private volatile AutoResetEvent triger = new AutoResetEvent(false);
-        private volatile Queue Q1 = new Queue(1000);
+        private volatile AutoResetEvent _trigger = new AutoResetEvent(false);
+        private volatile Queue _queue = new Queue(1000);
 
         public LogWriter(string file_name)
         {
@@ -45,35 +45,35 @@ namespace VelneNo
         {
             while (true)
             {
-                lock (Q1)
+                lock (_queue)
                 {
-                    while (Q1.Count > 0)
+                    while (_queue.Count > 0)
                     {
-                        string msg = (string)Q1.Dequeue() + Environment.NewLine;
+                        string msg = (string)_queue.Dequeue() + Environment.NewLine;
                         byte[] bs = UTF8Encoding.UTF8.GetBytes(msg);
                         _file_stream.Write(bs, 0, bs.Length);
                         _file_stream.Flush();
                     }
                 }
                 if (_terminated) break;
-                try { triger.WaitOne(); }
-                catch { Q1.Clear(); _terminated = true; }
+                try { _trigger.WaitOne(); }
+                catch { _queue.Clear(); _terminated = true; }
             }
         }
 
         public void Add(string msg)
         {
             msg = "[" + DateTime.Now.ToString("HH:mm:ss:fff") + "] " + msg;
-            lock (Q1)
+            lock (_queue)
             {
-                Q1.Enqueue(msg);
+                _queue.Enqueue(msg);
             }
-            triger.Set();
+            _trigger.Set();
         }
 
         public void Terminate()
         {
-            _terminated = true; triger.Set();
+            _terminated = true; _trigger.Set();
         }
     }
 }

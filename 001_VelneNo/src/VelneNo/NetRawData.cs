@@ -2,7 +2,7 @@ using System;
 
 namespace VelneNo
 {
-    #region MomBase
+    #region NetRawData
     public struct NetRawData
     {
         /// <summary>

@@ -12,8 +12,7 @@ namespace VelneNo
         /// <returns></returns>
         public static String GetApplicationPath()
         {
-            string path = "";
-            path = Assembly.GetExecutingAssembly().GetName().CodeBase;
+            string path = Assembly.GetExecutingAssembly().GetName().CodeBase;
             path = path.Replace("file:///", "");
             path = Path.GetDirectoryName(path);
             return path;
@@ -27,8 +26,7 @@ namespace VelneNo
         /// <returns></returns>
         public static decimal StrToDecimal(string source, int number)
         {
-            decimal value;
-            value = 0;
+            decimal value = 0;
             try
             {
                 source = source.Trim();
