@@ -205,7 +205,7 @@ namespace PriraLia
                     if (!isDup)
                     {
                         extra_accounts.Add(retMB125);
-                        #region part3 insert account
+                        #region insert account
                         if (retMB125.login_type == 'C')
                         {
                             _hasFutureAccount = true;
@@ -787,7 +787,7 @@ namespace PriraLia
             }
         }
 
-        #region 20160622 FUNCTION IMPLEMENTATION
+        #region Order from separate fields
         public ORDER_RETURN_CODE Order(
             FUNCTION orderType,
             MARKET marketFlag,
