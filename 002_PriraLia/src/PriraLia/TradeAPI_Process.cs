@@ -75,9 +75,9 @@ namespace PriraLia
                         {
                             var item = user_accounts.accounts[i];
                             //add...important!!
-                            string test = item.branch_code.Trim() + item.account_id.Trim() + item.subaccount_id.Trim();
+                            string key = item.branch_code.Trim() + item.account_id.Trim() + item.subaccount_id.Trim();
 
-                            if (!accounts.ContainsKey(test))
+                            if (!accounts.ContainsKey(key))
                             {
                                 accounts.Add(item.branch_code.Trim() + item.account_id.Trim() + item.subaccount_id.Trim(), item);
 
@@ -121,14 +121,14 @@ namespace PriraLia
                     #region ca mobile
                     isCertValid = doCheckCertTwoWay(_login_id, null);
                     //query cert
-                    string tiaUserBirthday = "";
-                    string tiaAcctBirthday = "";
+                    string userBirthday = "";
+                    string subAccount = "";
                     if (user_accounts.acc_count != 0)
                     {
-                        tiaUserBirthday = user_accounts.accounts[0].Birthday;
-                        tiaAcctBirthday = user_accounts.accounts[0].subaccount_id;  //買賣交易帳號
+                        userBirthday = user_accounts.accounts[0].Birthday;
+                        subAccount = user_accounts.accounts[0].subaccount_id;  //買賣交易帳號
                     }
-                    if (CABirthdayCheckResult(isCertValid, _login_id, tiaUserBirthday, certNo, tiaAcctBirthday, user_accounts.LoginDT, false))
+                    if (CABirthdayCheckResult(isCertValid, _login_id, userBirthday, certNo, subAccount, user_accounts.LoginDT, false))
                     {
                         #region Login Successfully
                         LogAndPrompt("[T1100]登入成功!!", MESSAGE_TYPE.LOGIN_SUCCESS);
@@ -138,8 +138,8 @@ namespace PriraLia
                             RecoverReportForFF(RECOVER_TYPE.MORNING, user_accounts.accounts);
                             for (int i = 0; i < user_accounts.acc_count; i++)
                             {
-                                var letAct = user_accounts.accounts[i];
-                                RecoverReportForS(RECOVER_TYPE.MORNING, letAct);
+                                var acc = user_accounts.accounts[i];
+                                RecoverReportForS(RECOVER_TYPE.MORNING, acc);
                             }
                         }
 
@@ -149,16 +149,16 @@ namespace PriraLia
                             autoSubReportFF(user_accounts.accounts);
                             for (int i = 0; i < user_accounts.acc_count; i++)
                             {
-                                var letAct = user_accounts.accounts[i];
-                                if (letAct.account_type == 'S')
+                                var acc = user_accounts.accounts[i];
+                                if (acc.account_type == 'S')
                                 {
-                                    Subscribe(letAct.Sub_topic, false);
+                                    Subscribe(acc.Sub_topic, false);
                                 }
 
                                 //是否啟用ca憑證
                                 if (isCertValid)
                                 {
-                                    letAct.ca_cert_no = certNo;
+                                    acc.ca_cert_no = certNo;
                                 }
                             }
                         }
@@ -218,9 +218,9 @@ namespace PriraLia
                             {
                                 var item = retMB125.accounts[i];
                                 //add...important!!
-                                string test = item.branch_code.Trim() + item.account_id.Trim() + item.subaccount_id.Trim();
+                                string key = item.branch_code.Trim() + item.account_id.Trim() + item.subaccount_id.Trim();
 
-                                if (!accounts.ContainsKey(test))
+                                if (!accounts.ContainsKey(key))
                                 {
                                     accounts.Add(item.branch_code.Trim() + item.account_id.Trim() + item.subaccount_id.Trim(), item);
 
@@ -262,15 +262,15 @@ namespace PriraLia
                         }
                         #endregion
                         #region ca mobile
-                        string tiaUserBirthday = "";
-                        string tiaAcctBirthday = "";
+                        string userBirthday = "";
+                        string subAccount = "";
                         if (retMB125.acc_count != 0)
                         {
-                            tiaUserBirthday = retMB125.accounts[0].Birthday;
-                            tiaAcctBirthday = retMB125.accounts[0].subaccount_id;  //買賣交易帳號
+                            userBirthday = retMB125.accounts[0].Birthday;
+                            subAccount = retMB125.accounts[0].subaccount_id;  //買賣交易帳號
                         }
                         isCertValid = doCheckCertTwoWay(retMB125.id, retMB125);
-                        if (CABirthdayCheckResult(isCertValid, retMB125.id, tiaUserBirthday, certNo, tiaAcctBirthday, retMB125.LoginDT, true))
+                        if (CABirthdayCheckResult(isCertValid, retMB125.id, userBirthday, certNo, subAccount, retMB125.LoginDT, true))
                         {
                             if (_extraloginOK)
                             {
@@ -281,8 +281,8 @@ namespace PriraLia
                                     recoverReportForFF(RECOVER_TYPE.MORNING, retMB125.accounts);
                                     for (int i = 0; i < retMB125.acc_count; i++)
                                     {
-                                        var letAct = retMB125.accounts[i];
-                                        RecoverReportForS(RECOVER_TYPE.MORNING, letAct);
+                                        var acc = retMB125.accounts[i];
+                                        RecoverReportForS(RECOVER_TYPE.MORNING, acc);
                                     }
                                 }
 
@@ -292,16 +292,16 @@ namespace PriraLia
                                     autoSubReportFF(retMB125.accounts);
                                     for (int i = 0; i < retMB125.acc_count; i++)
                                     {
-                                        var letAct = retMB125.accounts[i];
-                                        if (letAct.account_type == 'S' && letAct.Sub_topic != null)
+                                        var acc = retMB125.accounts[i];
+                                        if (acc.account_type == 'S' && acc.Sub_topic != null)
                                         {
-                                            Subscribe(letAct.Sub_topic, false);
+                                            Subscribe(acc.Sub_topic, false);
                                         }
 
                                         //是否啟用ca憑證
                                         if (isCertValid && retMB125.accounts[0] != null)
                                         {
-                                            letAct.ca_cert_no = retMB125.accounts[0].ca_cert_no;
+                                            acc.ca_cert_no = retMB125.accounts[0].ca_cert_no;
                                         }
                                     }
                                 }
