@@ -174,11 +174,11 @@ namespace PriraLia
 
                         for (int di = 0; di < pData.DownLimitLevels.Length; di++)
                         {
-                            pt1802.DownLimitLevels[di] = new decimal((int)pData.DownLimitLevels[di], 0, 0, false, (byte)pData.DecimalLocate);
+                            pt1802.DownLimitLevels[di] = new decimal(pData.DownLimitLevels[di], 0, 0, false, (byte)pData.DecimalLocate);
                         }
                         for (int ui = 0; ui < pData.UpLimitLevels.Length; ui++)
                         {
-                            pt1802.UpLimitLevels[ui] = new decimal((int)pData.UpLimitLevels[ui], 0, 0, false, (byte)pData.DecimalLocate);
+                            pt1802.UpLimitLevels[ui] = new decimal(pData.UpLimitLevels[ui], 0, 0, false, (byte)pData.DecimalLocate);
                         }
 
                         list.Add(pt1802);
@@ -209,11 +209,11 @@ namespace PriraLia
 
                             for (int di = 0; di < pData.DownLimitLevels.Length; di++)
                             {
-                                pt1802.DownLimitLevels[di] = new decimal((int)pData.DownLimitLevels[di], 0, 0, false, (byte)pData.DecimalLocate);
+                                pt1802.DownLimitLevels[di] = new decimal(pData.DownLimitLevels[di], 0, 0, false, (byte)pData.DecimalLocate);
                             }
                             for (int ui = 0; ui < pData.UpLimitLevels.Length; ui++)
                             {
-                                pt1802.UpLimitLevels[ui] = new decimal((int)pData.UpLimitLevels[ui], 0, 0, false, (byte)pData.DecimalLocate);
+                                pt1802.UpLimitLevels[ui] = new decimal(pData.UpLimitLevels[ui], 0, 0, false, (byte)pData.DecimalLocate);
                             }
 
                             list.Add(pt1802);

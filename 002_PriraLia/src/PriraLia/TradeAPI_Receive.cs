@@ -1717,7 +1717,7 @@ namespace PriraLia
                                         mbObj.Rows += mb515.Rows;
 
                                         var dtlObj = ((MB515)mp.MBdata).item.ToList<MB515item>();
-                                        dtlObj.AddRange(((MB515)mb515).item.ToList<MB515item>());
+                                        dtlObj.AddRange(mb515.item.ToList<MB515item>());
                                         mbObj.item = dtlObj.ToArray();
                                         mp.UpdateTick = QueueUpdateTick;
                                     }
@@ -1791,7 +1791,7 @@ namespace PriraLia
                                         mbObj.Rows += mb517.Rows;
 
                                         var dtlObj = ((MB517)mp.MBdata).item.ToList<MB517item>();
-                                        dtlObj.AddRange(((MB517)mb517).item.ToList<MB517item>());
+                                        dtlObj.AddRange(mb517.item.ToList<MB517item>());
                                         mbObj.item = dtlObj.ToArray();
                                         mp.UpdateTick = QueueUpdateTick;
                                     }
