@@ -513,8 +513,7 @@ namespace PriraLia
         //取消訂閱
         public new int Unsubscribe(string topic)
         {
-            int status = base.Unsubscribe(topic);
-            return status;
+            return base.Unsubscribe(topic);
         }
 
         /// <summary>
@@ -540,8 +539,7 @@ namespace PriraLia
             }
 
             Log("SubQuote:[" + topic + "]");
-            int status = base.Subscribe(topic, true);
-            return (status);
+            return (base.Subscribe(topic, true));
         }
 
         /// <summary>
