@@ -174,11 +174,11 @@ namespace PriraLia
 
                         for (int di = 0; di < pData.DownLimitLevels.Length; di++)
                         {
-                            pt1802.DownLimitLevels[di] = new decimal((int)pData.DownLimitLevels[di], 0, 0, false, (byte)pData.DecimalLocate);
+                            pt1802.DownLimitLevels[di] = new decimal(pData.DownLimitLevels[di], 0, 0, false, (byte)pData.DecimalLocate);
                         }
                         for (int ui = 0; ui < pData.UpLimitLevels.Length; ui++)
                         {
-                            pt1802.UpLimitLevels[ui] = new decimal((int)pData.UpLimitLevels[ui], 0, 0, false, (byte)pData.DecimalLocate);
+                            pt1802.UpLimitLevels[ui] = new decimal(pData.UpLimitLevels[ui], 0, 0, false, (byte)pData.DecimalLocate);
                         }
 
                         list.Add(pt1802);
@@ -209,11 +209,11 @@ namespace PriraLia
 
                             for (int di = 0; di < pData.DownLimitLevels.Length; di++)
                             {
-                                pt1802.DownLimitLevels[di] = new decimal((int)pData.DownLimitLevels[di], 0, 0, false, (byte)pData.DecimalLocate);
+                                pt1802.DownLimitLevels[di] = new decimal(pData.DownLimitLevels[di], 0, 0, false, (byte)pData.DecimalLocate);
                             }
                             for (int ui = 0; ui < pData.UpLimitLevels.Length; ui++)
                             {
-                                pt1802.UpLimitLevels[ui] = new decimal((int)pData.UpLimitLevels[ui], 0, 0, false, (byte)pData.DecimalLocate);
+                                pt1802.UpLimitLevels[ui] = new decimal(pData.UpLimitLevels[ui], 0, 0, false, (byte)pData.DecimalLocate);
                             }
 
                             list.Add(pt1802);
@@ -513,8 +513,7 @@ namespace PriraLia
         //取消訂閱
         public new int Unsubscribe(string topic)
         {
-            int status = base.Unsubscribe(topic);
-            return status;
+            return base.Unsubscribe(topic);
         }
 
         /// <summary>
@@ -540,8 +539,7 @@ namespace PriraLia
             }
 
             Log("SubQuote:[" + topic + "]");
-            int status = base.Subscribe(topic, true);
-            return (status);
+            return (base.Subscribe(topic, true));
         }
 
         /// <summary>
