@@ -532,11 +532,11 @@ namespace PriraLia
                 if (dlg.pMTBoxLoginID.Text.Trim() != "" && dlg.pMTBoxPassword.Text.Trim() != "")
                 {
 
-                    string account = dlg.pMTBoxLoginID.Text.Trim();
-                    if (account.IndexOf('@') >= 0)
+                    string loginId = dlg.pMTBoxLoginID.Text.Trim();
+                    if (loginId.IndexOf('@') >= 0)
                     {
-                        loginAccount = account.Substring(0, account.IndexOf('@')).Trim();
-                        loginBranch = account.Substring(account.IndexOf('@') + 1).Trim();
+                        loginAccount = loginId.Substring(0, loginId.IndexOf('@')).Trim();
+                        loginBranch = loginId.Substring(loginId.IndexOf('@') + 1).Trim();
 
                         if (loginAccount.IndexOf('_') > 0)
                         {
@@ -546,7 +546,7 @@ namespace PriraLia
                     }
                     else
                     {
-                        loginBranch = account;
+                        loginBranch = loginId;
                     }
                     LoginTrade(loginBranch, dlg.pMTBoxPassword.Text.Trim(), loginAccount, loginCustGroup);
                 }
