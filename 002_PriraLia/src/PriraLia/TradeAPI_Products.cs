@@ -750,7 +750,7 @@ namespace PriraLia
                     List<String> list_groups = new List<String>();
                     foreach (string group in stk_products.industry_map.Keys)
                     {
-                        string industry = (group.ToString()) + "," + stk_products.industry_map[group];
+                        string industry = group + "," + stk_products.industry_map[group];
                         list_groups.Add(industry);
                     }
                     return list_groups;
@@ -921,14 +921,14 @@ namespace PriraLia
             catch (Exception ec)
             {
                 if (ec.Message == "")
-                    return "數值轉換錯誤!(" + ym.ToString() + ")";
+                    return "數值轉換錯誤!(" + ym + ")";
                 else
                     return ec.Message;
             }
-            int year = (int)(ymInt / 100);
+            int year = ymInt / 100;
             int mon = ymInt % 100;
             if (mon < 1 || mon > 12)
-                return "月份資料錯誤!(" + ym.ToString() + ")";
+                return "月份資料錯誤!(" + ym + ")";
             return "";
         }
     }

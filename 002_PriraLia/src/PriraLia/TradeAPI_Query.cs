@@ -394,7 +394,7 @@ namespace PriraLia
                 dateEnd = date.ToString("yyyyMMdd");
             }
 
-            if (dateStart.ToString().Length != 8 || dateEnd.ToString().Length != 8)
+            if (dateStart.Length != 8 || dateEnd.Length != 8)
             {
 
                 this.LogAndPrompt(String.Format("[T]外期交易紀錄彙總查詢: 日期格式錯誤({0})({1})", dateStart, dateEnd), MESSAGE_TYPE.SYSTEM);

@@ -132,7 +132,7 @@ namespace PriraLia
         /// <returns>錯誤訊息</returns>
         public ORDER_RETURN_CODE RetrieveMB430(string brokerId, string account, string subaccount, string tradeDate, string orderNo, string symbol, decimal costPrice, string user_def = "")
         {
-            if (tradeDate.ToString().Length != 8)
+            if (tradeDate.Length != 8)
             {
                 LogAndPrompt(String.Format("[T]證券自訂成本設定: 成交日期格式錯誤({0})", tradeDate), MESSAGE_TYPE.ERROR);
                 return ORDER_RETURN_CODE.SYSTEM_TIRMINATE_DATE_ERR;
