@@ -783,8 +783,7 @@ namespace PriraLia
         private string GetRetrieveQueueIdx(string prefix)
         {
             MultiQueryCnt++;
-            string qid = prefix + (MultiQueryCnt % 100000).ToString().PadLeft(5, '0');
-            return qid;
+            return prefix + (MultiQueryCnt % 100000).ToString().PadLeft(5, '0');
         }
 
         /// <summary>

@@ -750,8 +750,7 @@ namespace PriraLia
                     List<String> list_groups = new List<String>();
                     foreach (string group in stk_products.industry_map.Keys)
                     {
-                        string industry = group + "," + stk_products.industry_map[group];
-                        list_groups.Add(industry);
+                        list_groups.Add(group + "," + stk_products.industry_map[group]);
                     }
                     return list_groups;
                 }

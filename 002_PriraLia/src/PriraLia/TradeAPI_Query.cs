@@ -574,15 +574,13 @@ namespace PriraLia
                     {
                         PRODUCT_KIND_DETAIL k = this.fut_products.ProductKindDetail(i);
 
-                        String str = k.kind_id + "," + k.name;
-                        Result.Add(str);
+                        Result.Add(k.kind_id + "," + k.name);
                     }
                     for (int i = 0; i < this.opt_products.KindCount; i++)
                     {
                         PRODUCT_KIND_DETAIL k = this.opt_products.ProductKindDetail(i);
 
-                        String str = k.kind_id + "," + k.name;
-                        Result.Add(str);
+                        Result.Add(k.kind_id + "," + k.name);
                     }
 
                     return Result;
