@@ -394,7 +394,7 @@ namespace PriraLia
                 dateEnd = date.ToString("yyyyMMdd");
             }
 
-            if (dateStart.ToString().Length != 8 || dateEnd.ToString().Length != 8)
+            if (dateStart.Length != 8 || dateEnd.Length != 8)
             {
 
                 this.LogAndPrompt(String.Format("[T]外期交易紀錄彙總查詢: 日期格式錯誤({0})({1})", dateStart, dateEnd), MESSAGE_TYPE.SYSTEM);
@@ -532,11 +532,11 @@ namespace PriraLia
                 if (dlg.pMTBoxLoginID.Text.Trim() != "" && dlg.pMTBoxPassword.Text.Trim() != "")
                 {
 
-                    string account = dlg.pMTBoxLoginID.Text.Trim();
-                    if (account.IndexOf('@') >= 0)
+                    string loginId = dlg.pMTBoxLoginID.Text.Trim();
+                    if (loginId.IndexOf('@') >= 0)
                     {
-                        loginAccount = account.Substring(0, account.IndexOf('@')).Trim();
-                        loginBranch = account.Substring(account.IndexOf('@') + 1).Trim();
+                        loginAccount = loginId.Substring(0, loginId.IndexOf('@')).Trim();
+                        loginBranch = loginId.Substring(loginId.IndexOf('@') + 1).Trim();
 
                         if (loginAccount.IndexOf('_') > 0)
                         {
@@ -546,7 +546,7 @@ namespace PriraLia
                     }
                     else
                     {
-                        loginBranch = account;
+                        loginBranch = loginId;
                     }
                     LoginTrade(loginBranch, dlg.pMTBoxPassword.Text.Trim(), loginAccount, loginCustGroup);
                 }
@@ -574,15 +574,13 @@ namespace PriraLia
                     {
                         PRODUCT_KIND_DETAIL k = this.fut_products.ProductKindDetail(i);
 
-                        String str = k.kind_id + "," + k.name;
-                        Result.Add(str);
+                        Result.Add(k.kind_id + "," + k.name);
                     }
                     for (int i = 0; i < this.opt_products.KindCount; i++)
                     {
                         PRODUCT_KIND_DETAIL k = this.opt_products.ProductKindDetail(i);
 
-                        String str = k.kind_id + "," + k.name;
-                        Result.Add(str);
+                        Result.Add(k.kind_id + "," + k.name);
                     }
 
                     return Result;
