@@ -15,7 +15,7 @@ namespace PriraLia
             this.dataType = DT;
             this.length = LEN;
 
-            int pt = 19;
+            int pt = momBodyStart;
             this.UserDef = ASCIIEncoder.GetString(src, pt, 12).Trim(); pt += 12;
             this.FuncCode = ((char)src[pt]); pt++; 
             this.BrokerID = ASCIIEncoder.GetString(src, pt, 3).Trim(); pt += 3;

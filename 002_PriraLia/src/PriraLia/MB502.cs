@@ -43,7 +43,7 @@ namespace PriraLia
             this.dataType = DT;
             this.length = LEN;
 
-            int startingIdx = 19;
+            int startingIdx = momBodyStart;
 
             UserDef = new String(ASCIIEncoder.GetString(src, startingIdx, 12).Trim().ToCharArray());
             startingIdx += 12;

@@ -52,7 +52,7 @@ namespace PriraLia
         {
             this.dataType = DT;
             this.length = LEN;
-            int startingIdx = 19;
+            int startingIdx = momBodyStart;
 
             this.user_no = BitConverter.ToUInt16(src, startingIdx);
             startingIdx += 2;

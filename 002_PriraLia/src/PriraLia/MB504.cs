@@ -15,7 +15,7 @@ namespace PriraLia
             this.dataType = DT;
             this.length = LEN;
 
-            int pt = 19;
+            int pt = momBodyStart;
                     
             this.on_off = ((src[pt] == ((byte)0)) ? '0' : '1'); pt++;
             this.broker_id = ASCIIEncoder.GetString(src, pt, 3).Trim(); pt += 3;

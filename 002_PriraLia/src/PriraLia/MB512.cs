@@ -22,7 +22,7 @@ namespace PriraLia
         {
             this.dataType = DT;
             this.length = LEN;
-            int pt = 19;
+            int pt = momBodyStart;
             this.UserNo = BitConverter.ToUInt16(src, pt); pt += 2;
             this.BranchCode = ASCIIEncoder.GetString(src, pt, 3).Trim(); pt += 3;
             this.Account = ASCIIEncoder.GetString(src, pt, 7).Trim(); pt += 7;

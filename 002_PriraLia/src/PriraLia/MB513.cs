@@ -32,7 +32,7 @@ namespace PriraLia
         {
             this.dataType = DT;
             this.length = LEN;
-            int pt = 19;
+            int pt = momBodyStart;
             this.Code = BitConverter.ToUInt16(src, pt); pt += 2;
             this.Rows = BitConverter.ToUInt16(src, pt); pt += 2;
             this.TotalCount = BitConverter.ToUInt16(src, pt); pt += 2;

@@ -35,7 +35,7 @@ namespace PriraLia
             this.dataType = DT;
             this.length = LEN;
 
-            int readCount = 19;
+            int readCount = momBodyStart;
 
             Code = BitConverter.ToUInt16(src, readCount);
             readCount += 2;

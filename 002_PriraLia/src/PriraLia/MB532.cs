@@ -28,7 +28,7 @@ namespace PriraLia
             this.dataType = DT;
             this.length = 0;
 
-            int readCount = 19;
+            int readCount = momBodyStart;
 
             Code = BitConverter.ToUInt16(src, readCount);
             readCount += 2;

@@ -16,7 +16,7 @@ namespace PriraLia {
             dataType = DT;
             length = 0;
             /// = == parsing == ///
-            int ptr = 19;
+            int ptr = momBodyStart;
             Code = BitConverter.ToUInt16(src, ptr); ptr += 2;
             UserDef = ASCIIEncoder.GetString(src, ptr, 12).Trim(); ptr += 12;
             BrokerId = ASCIIEncoder.GetString(src, ptr, 3).Trim(); ptr += 3;

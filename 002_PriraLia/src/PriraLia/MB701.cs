@@ -68,7 +68,7 @@ namespace PriraLia
         public MB701(byte[] src)
             : this()
         {
-            int index = 19;
+            int index = momBodyStart;
 
             Code = BitConverter.ToUInt16(src, index); index = index + 2;
             Channel = UTF8Encoder.GetString(src, index, 5).Trim(); index = index + 5;

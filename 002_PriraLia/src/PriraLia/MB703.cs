@@ -46,7 +46,7 @@ namespace PriraLia
 
         public MB703(byte[] src) : this()
         {
-            int index = 19;
+            int index = momBodyStart;
 
             Code = BitConverter.ToUInt16(src, index); index = index + 2;
             Rows = BitConverter.ToUInt16(src, index); index = index + 2;

@@ -22,7 +22,7 @@ namespace PriraLia {
         public MB519(byte[] src) {
             dataType = DT; 
             length = LEN;
-            int pos = 19;
+            int pos = momBodyStart;
             Code = BitConverter.ToUInt16(src, pos); pos += 2;
             Rows = BitConverter.ToUInt16(src, pos); pos += 2;
             TotalCount = BitConverter.ToUInt16(src, pos); pos += 2;
@@ -222,7 +222,7 @@ namespace PriraLia {
         public MB521(byte[] src) {
             base.dataType = DT;
             base.length = LEN;
-            int pos = 19;
+            int pos = momBodyStart;
             Code = BitConverter.ToUInt16(src, pos); pos += 2;
             Rows = BitConverter.ToUInt16(src, pos); pos += 2;
             UserDef = ASCIIEncoder.GetString(src, pos, 12).Trim(); pos += 12;
