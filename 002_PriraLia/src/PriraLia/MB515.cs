@@ -47,38 +47,38 @@ namespace PriraLia
             this.dataType = DT;
             this.length = LEN;
 
-            int ei = momBodyStart;
-            this.Code = BitConverter.ToUInt16(src, ei); ei += 2;
-            this.Rows = BitConverter.ToUInt16(src, ei); ei += 2;
-            this.TotalCount = BitConverter.ToUInt16(src, ei); ei += 2;
-            this.nowCount = BitConverter.ToUInt16(src, ei); ei += 2;
-            this.UserDef = ASCIIEncoder.GetString(src, ei, 12).Trim(); ei += 12;
+            int index = momBodyStart;
+            this.Code = BitConverter.ToUInt16(src, index); index += 2;
+            this.Rows = BitConverter.ToUInt16(src, index); index += 2;
+            this.TotalCount = BitConverter.ToUInt16(src, index); index += 2;
+            this.nowCount = BitConverter.ToUInt16(src, index); index += 2;
+            this.UserDef = ASCIIEncoder.GetString(src, index, 12).Trim(); index += 12;
 
             this.item = new MB515item[Rows];
             for (int i = 0; i < Rows; i++)
             {
                 item[i] = new MB515item();
-                item[i].BrokerId = ASCIIEncoder.GetString(src, ei, 3).Trim(); ei += 3;
-                item[i].Account = ASCIIEncoder.GetString(src, ei, 7).Trim(); ei += 7;
-                item[i].Department = ASCIIEncoder.GetString(src, ei, 4).Trim(); ei += 4;
-                item[i].SubAccount = ASCIIEncoder.GetString(src, ei, 7).Trim(); ei += 7;
-                item[i].Exchange = ASCIIEncoder.GetString(src, ei, 8).Trim(); ei += 8;
-                item[i].Currency = ASCIIEncoder.GetString(src, ei, 3).Trim(); ei += 3;
-                item[i].ComType = (char)src[ei]; ei += 1;
-                item[i].BS = (char)src[ei]; ei += 1;
-                item[i].ComID = ASCIIEncoder.GetString(src, ei, 7).Trim(); ei += 7;
-                item[i].ComYM = ASCIIEncoder.GetString(src, ei, 6).Trim(); ei += 6;
-                item[i].CP = (char)src[ei]; ei += 1;
-                item[i].StrikePrice = decimal.Parse(ASCIIEncoder.GetString(src, ei, 13).Trim()) / 1000000m; ei += 13;
-                item[i].Qty = int.Parse(ASCIIEncoder.GetString(src, ei, 4).Trim()); ei += 4;
-                item[i].DealPrice = decimal.Parse(ASCIIEncoder.GetString(src, ei, 13).Trim()) / 1000000m; ei += 13;
-                item[i].PRTLOS = decimal.Parse(ASCIIEncoder.GetString(src, ei, 16).Trim()); ei += 16;
-                item[i].TradeDate = ASCIIEncoder.GetString(src, ei, 8).Trim(); ei += 8;
-                item[i].OrderNo = ASCIIEncoder.GetString(src, ei, 8).Trim(); ei += 8;
-                item[i].InitialMargin = decimal.Parse(ASCIIEncoder.GetString(src, ei, 15).Trim()); ei += 15;
-                item[i].MTMargin = decimal.Parse(ASCIIEncoder.GetString(src, ei, 15).Trim()); ei += 15;
-                item[i].MKPrice = decimal.Parse(ASCIIEncoder.GetString(src, ei, 13).Trim()) / 1000000m; ei += 13;
-                item[i].SeqNo = ASCIIEncoder.GetString(src, ei, 6).Trim(); ei += 6;
+                item[i].BrokerId = ASCIIEncoder.GetString(src, index, 3).Trim(); index += 3;
+                item[i].Account = ASCIIEncoder.GetString(src, index, 7).Trim(); index += 7;
+                item[i].Department = ASCIIEncoder.GetString(src, index, 4).Trim(); index += 4;
+                item[i].SubAccount = ASCIIEncoder.GetString(src, index, 7).Trim(); index += 7;
+                item[i].Exchange = ASCIIEncoder.GetString(src, index, 8).Trim(); index += 8;
+                item[i].Currency = ASCIIEncoder.GetString(src, index, 3).Trim(); index += 3;
+                item[i].ComType = (char)src[index]; index += 1;
+                item[i].BS = (char)src[index]; index += 1;
+                item[i].ComID = ASCIIEncoder.GetString(src, index, 7).Trim(); index += 7;
+                item[i].ComYM = ASCIIEncoder.GetString(src, index, 6).Trim(); index += 6;
+                item[i].CP = (char)src[index]; index += 1;
+                item[i].StrikePrice = decimal.Parse(ASCIIEncoder.GetString(src, index, 13).Trim()) / 1000000m; index += 13;
+                item[i].Qty = int.Parse(ASCIIEncoder.GetString(src, index, 4).Trim()); index += 4;
+                item[i].DealPrice = decimal.Parse(ASCIIEncoder.GetString(src, index, 13).Trim()) / 1000000m; index += 13;
+                item[i].PRTLOS = decimal.Parse(ASCIIEncoder.GetString(src, index, 16).Trim()); index += 16;
+                item[i].TradeDate = ASCIIEncoder.GetString(src, index, 8).Trim(); index += 8;
+                item[i].OrderNo = ASCIIEncoder.GetString(src, index, 8).Trim(); index += 8;
+                item[i].InitialMargin = decimal.Parse(ASCIIEncoder.GetString(src, index, 15).Trim()); index += 15;
+                item[i].MTMargin = decimal.Parse(ASCIIEncoder.GetString(src, index, 15).Trim()); index += 15;
+                item[i].MKPrice = decimal.Parse(ASCIIEncoder.GetString(src, index, 13).Trim()) / 1000000m; index += 13;
+                item[i].SeqNo = ASCIIEncoder.GetString(src, index, 6).Trim(); index += 6;
             }
         }
 

@@ -56,48 +56,48 @@ namespace PriraLia
             this.dataType = DT;
             this.length = LEN;
 
-            int ei = momBodyStart;
-            this.Code = BitConverter.ToUInt16(src, ei); ei += 2;
-            this.Rows = BitConverter.ToUInt16(src, ei); ei += 2;
-            this.TotalCount = BitConverter.ToUInt16(src, ei); ei += 2;
-            this.nowCount = BitConverter.ToUInt16(src, ei); ei += 2;
-            this.UserDef = ASCIIEncoder.GetString(src, ei, 12).Trim(); ei += 12;
+            int index = momBodyStart;
+            this.Code = BitConverter.ToUInt16(src, index); index += 2;
+            this.Rows = BitConverter.ToUInt16(src, index); index += 2;
+            this.TotalCount = BitConverter.ToUInt16(src, index); index += 2;
+            this.nowCount = BitConverter.ToUInt16(src, index); index += 2;
+            this.UserDef = ASCIIEncoder.GetString(src, index, 12).Trim(); index += 12;
 
             this.item = new MB517item[Rows];
             for (int i = 0; i < Rows; i++)
             {
                 item[i] = new MB517item();
-                item[i].BrokerId = ASCIIEncoder.GetString(src, ei, 3).Trim(); ei += 3;
-                item[i].Account = ASCIIEncoder.GetString(src, ei, 7).Trim(); ei += 7;
-                item[i].Department = ASCIIEncoder.GetString(src, ei, 4).Trim(); ei += 4;
-                item[i].SubAccount = ASCIIEncoder.GetString(src, ei, 7).Trim(); ei += 7;
-                item[i].Exchange = ASCIIEncoder.GetString(src, ei, 8).Trim(); ei += 8;
-                item[i].Currency = ASCIIEncoder.GetString(src, ei, 3).Trim(); ei += 3;
+                item[i].BrokerId = ASCIIEncoder.GetString(src, index, 3).Trim(); index += 3;
+                item[i].Account = ASCIIEncoder.GetString(src, index, 7).Trim(); index += 7;
+                item[i].Department = ASCIIEncoder.GetString(src, index, 4).Trim(); index += 4;
+                item[i].SubAccount = ASCIIEncoder.GetString(src, index, 7).Trim(); index += 7;
+                item[i].Exchange = ASCIIEncoder.GetString(src, index, 8).Trim(); index += 8;
+                item[i].Currency = ASCIIEncoder.GetString(src, index, 3).Trim(); index += 3;
 
-                item[i].SeqNo = ASCIIEncoder.GetString(src, ei, 6).Trim(); ei += 6;
-                item[i].OrdNo = ASCIIEncoder.GetString(src, ei, 8).Trim(); ei += 8;
-                item[i].TradeDate = ASCIIEncoder.GetString(src, ei, 8).Trim(); ei += 8;
-                item[i].ComID = ASCIIEncoder.GetString(src, ei, 7).Trim(); ei += 7;
-                item[i].ComYM = ASCIIEncoder.GetString(src, ei, 6).Trim(); ei += 6;
+                item[i].SeqNo = ASCIIEncoder.GetString(src, index, 6).Trim(); index += 6;
+                item[i].OrdNo = ASCIIEncoder.GetString(src, index, 8).Trim(); index += 8;
+                item[i].TradeDate = ASCIIEncoder.GetString(src, index, 8).Trim(); index += 8;
+                item[i].ComID = ASCIIEncoder.GetString(src, index, 7).Trim(); index += 7;
+                item[i].ComYM = ASCIIEncoder.GetString(src, index, 6).Trim(); index += 6;
 
-                item[i].BS = (char)src[ei]; ei++;
-                item[i].ComType = (char)src[ei]; ei++;
-                item[i].CP = (char)src[ei]; ei++;
+                item[i].BS = (char)src[index]; index++;
+                item[i].ComType = (char)src[index]; index++;
+                item[i].CP = (char)src[index]; index++;
 
-                item[i].StrikePrice = decimal.Parse(ASCIIEncoder.GetString(src, ei, 13).Trim()) / 1000000m; ei += 13;
-                item[i].Price = decimal.Parse(ASCIIEncoder.GetString(src, ei, 13).Trim()) / 1000000M; ei += 13;
-                item[i].Qty = int.Parse(ASCIIEncoder.GetString(src, ei, 4).Trim()); ei += 4;
+                item[i].StrikePrice = decimal.Parse(ASCIIEncoder.GetString(src, index, 13).Trim()) / 1000000m; index += 13;
+                item[i].Price = decimal.Parse(ASCIIEncoder.GetString(src, index, 13).Trim()) / 1000000M; index += 13;
+                item[i].Qty = int.Parse(ASCIIEncoder.GetString(src, index, 4).Trim()); index += 4;
 
-                item[i].OSTradeDate = ASCIIEncoder.GetString(src, ei, 8).Trim(); ei += 8;
-                item[i].OSOrderNo = ASCIIEncoder.GetString(src, ei, 8).Trim(); ei += 8;
+                item[i].OSTradeDate = ASCIIEncoder.GetString(src, index, 8).Trim(); index += 8;
+                item[i].OSOrderNo = ASCIIEncoder.GetString(src, index, 8).Trim(); index += 8;
 
-                item[i].OSPrice = decimal.Parse(ASCIIEncoder.GetString(src, ei, 13).Trim()) / 1000000M; ei += 13;
+                item[i].OSPrice = decimal.Parse(ASCIIEncoder.GetString(src, index, 13).Trim()) / 1000000M; index += 13;
 
-                item[i].PRTLOS = decimal.Parse(ASCIIEncoder.GetString(src, ei, 16).Trim()); ei += 16;
-                item[i].Rate = decimal.Parse(ASCIIEncoder.GetString(src, ei, 10).Trim()); ei += 10;
-                item[i].FEE = decimal.Parse(ASCIIEncoder.GetString(src, ei, 16).Trim()); ei += 16;
+                item[i].PRTLOS = decimal.Parse(ASCIIEncoder.GetString(src, index, 16).Trim()); index += 16;
+                item[i].Rate = decimal.Parse(ASCIIEncoder.GetString(src, index, 10).Trim()); index += 10;
+                item[i].FEE = decimal.Parse(ASCIIEncoder.GetString(src, index, 16).Trim()); index += 16;
 
-                item[i].OSPrtlos = decimal.Parse(ASCIIEncoder.GetString(src, ei, 16).Trim()); ei += 16;
+                item[i].OSPrtlos = decimal.Parse(ASCIIEncoder.GetString(src, index, 16).Trim()); index += 16;
             }
         }
 

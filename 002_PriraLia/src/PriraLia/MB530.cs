@@ -35,27 +35,27 @@ namespace PriraLia
             this.dataType = DT;
             this.length = LEN;
 
-            int readCount = momBodyStart;
+            int index = momBodyStart;
 
-            Code = BitConverter.ToUInt16(src, readCount);
-            readCount += 2;
+            Code = BitConverter.ToUInt16(src, index);
+            index += 2;
 
-            UserDef = ASCIIEncoder.GetString(src, readCount, 12).Trim();
-            readCount += 12;
+            UserDef = ASCIIEncoder.GetString(src, index, 12).Trim();
+            index += 12;
 
-            BranchID = ASCIIEncoder.GetString(src, readCount, 3).Trim();
-            readCount += 3;
+            BranchID = ASCIIEncoder.GetString(src, index, 3).Trim();
+            index += 3;
 
-            Account = ASCIIEncoder.GetString(src, readCount, 7).Trim();
-            readCount += 7;
+            Account = ASCIIEncoder.GetString(src, index, 7).Trim();
+            index += 7;
 
-            ErrCode = ASCIIEncoder.GetString(src, readCount, 5).Trim();
-            readCount += 5;
+            ErrCode = ASCIIEncoder.GetString(src, index, 5).Trim();
+            index += 5;
 
-            ErrMsgLen = ASCIIEncoder.GetString(src, readCount, 3).Trim();
-            readCount += 3;
+            ErrMsgLen = ASCIIEncoder.GetString(src, index, 3).Trim();
+            index += 3;
 
-            ErrMsg = UTF8Encoder.GetString(src, readCount, Convert.ToInt32(ErrMsgLen));
+            ErrMsg = UTF8Encoder.GetString(src, index, Convert.ToInt32(ErrMsgLen));
         }
 
         public override string toLog()

@@ -28,127 +28,127 @@ namespace PriraLia
             this.dataType = DT;
             this.length = 0;
 
-            int readCount = momBodyStart;
+            int index = momBodyStart;
 
-            Code = BitConverter.ToUInt16(src, readCount);
-            readCount += 2;
+            Code = BitConverter.ToUInt16(src, index);
+            index += 2;
 
-            Rows = BitConverter.ToUInt16(src, readCount);
-            readCount += 2;
+            Rows = BitConverter.ToUInt16(src, index);
+            index += 2;
 
-            TotalCnt = BitConverter.ToUInt16(src, readCount);
-            readCount += 2;
+            TotalCnt = BitConverter.ToUInt16(src, index);
+            index += 2;
 
-            NowCnt = BitConverter.ToUInt16(src, readCount);
-            readCount += 2;
+            NowCnt = BitConverter.ToUInt16(src, index);
+            index += 2;
 
-            UserDef = ASCIIEncoder.GetString(src, readCount, Convert.ToInt32(12)).Trim();
-            readCount += 12;
+            UserDef = ASCIIEncoder.GetString(src, index, Convert.ToInt32(12)).Trim();
+            index += 12;
 
             for (int i = 0; i < Rows; i++)
             {
                 var detail = new MB532Detail();
 
-                detail.FCode = (char)src[readCount];
-                readCount++;
+                detail.FCode = (char)src[index];
+                index++;
 
-                detail.BrokerID = ASCIIEncoder.GetString(src, readCount, Convert.ToInt32(3)).Trim("\0".ToArray()).Trim();
-                readCount += 3;
+                detail.BrokerID = ASCIIEncoder.GetString(src, index, Convert.ToInt32(3)).Trim("\0".ToArray()).Trim();
+                index += 3;
 
-                detail.Account = ASCIIEncoder.GetString(src, readCount, Convert.ToInt32(7)).Trim("\0".ToArray());
-                readCount += 7;
+                detail.Account = ASCIIEncoder.GetString(src, index, Convert.ToInt32(7)).Trim("\0".ToArray());
+                index += 7;
 
-                detail.Department = ASCIIEncoder.GetString(src, readCount, Convert.ToInt32(4)).Trim("\0".ToArray());
-                readCount += 4;
+                detail.Department = ASCIIEncoder.GetString(src, index, Convert.ToInt32(4)).Trim("\0".ToArray());
+                index += 4;
 
-                detail.SubAccount = ASCIIEncoder.GetString(src, readCount, Convert.ToInt32(7)).Trim("\0".ToArray()).Trim();
-                readCount += 7;
+                detail.SubAccount = ASCIIEncoder.GetString(src, index, Convert.ToInt32(7)).Trim("\0".ToArray()).Trim();
+                index += 7;
 
-                detail.Exchange = ASCIIEncoder.GetString(src, readCount, Convert.ToInt32(8)).Trim("\0".ToArray()).Trim();
-                readCount += 8;
+                detail.Exchange = ASCIIEncoder.GetString(src, index, Convert.ToInt32(8)).Trim("\0".ToArray()).Trim();
+                index += 8;
 
-                detail.BS = (char)src[readCount];
-                readCount++;
+                detail.BS = (char)src[index];
+                index++;
 
-                detail.BS2 = (char)src[readCount];
-                readCount++;
+                detail.BS2 = (char)src[index];
+                index++;
 
-                detail.Commodity = ASCIIEncoder.GetString(src, readCount, Convert.ToInt32(7)).Trim("\0".ToArray());
-                readCount += 7;
+                detail.Commodity = ASCIIEncoder.GetString(src, index, Convert.ToInt32(7)).Trim("\0".ToArray());
+                index += 7;
 
-                detail.CommodityYM = ASCIIEncoder.GetString(src, readCount, Convert.ToInt32(6)).Trim("\0".ToArray()).Trim();
-                readCount += 6;
+                detail.CommodityYM = ASCIIEncoder.GetString(src, index, Convert.ToInt32(6)).Trim("\0".ToArray()).Trim();
+                index += 6;
 
-                detail.CommodityYM2 = ASCIIEncoder.GetString(src, readCount, Convert.ToInt32(6)).Trim("\0".ToArray()).Trim();
-                readCount += 6;
+                detail.CommodityYM2 = ASCIIEncoder.GetString(src, index, Convert.ToInt32(6)).Trim("\0".ToArray()).Trim();
+                index += 6;
 
-                detail.StrikePrice = ASCIIEncoder.GetString(src, readCount, Convert.ToInt32(13)).Trim("\0".ToArray());
-                readCount += 13;
+                detail.StrikePrice = ASCIIEncoder.GetString(src, index, Convert.ToInt32(13)).Trim("\0".ToArray());
+                index += 13;
 
-                detail.CP = (char)src[readCount];
-                readCount++;
+                detail.CP = (char)src[index];
+                index++;
 
-                detail.Qty = ASCIIEncoder.GetString(src, readCount, Convert.ToInt32(4)).Trim("\0".ToArray());
-                readCount += 4;
+                detail.Qty = ASCIIEncoder.GetString(src, index, Convert.ToInt32(4)).Trim("\0".ToArray());
+                index += 4;
 
-                detail.StrategyPrice = ASCIIEncoder.GetString(src, readCount, Convert.ToInt32(13)).Trim("\0".ToArray());
-                readCount += 13;
+                detail.StrategyPrice = ASCIIEncoder.GetString(src, index, Convert.ToInt32(13)).Trim("\0".ToArray());
+                index += 13;
 
-                detail.Qty2 = ASCIIEncoder.GetString(src, readCount, Convert.ToInt32(4)).Trim("\0".ToArray());
-                readCount += 4;
+                detail.Qty2 = ASCIIEncoder.GetString(src, index, Convert.ToInt32(4)).Trim("\0".ToArray());
+                index += 4;
 
-                detail.StrategyPrice2 = ASCIIEncoder.GetString(src, readCount, Convert.ToInt32(13)).Trim("\0".ToArray());
-                readCount += 13;
+                detail.StrategyPrice2 = ASCIIEncoder.GetString(src, index, Convert.ToInt32(13)).Trim("\0".ToArray());
+                index += 13;
 
-                detail.PriceType = (char)src[readCount];
-                readCount++;
+                detail.PriceType = (char)src[index];
+                index++;
 
-                detail.PriceType2 = (char)src[readCount];
-                readCount++;
+                detail.PriceType2 = (char)src[index];
+                index++;
 
-                detail.TimeInForce = (char)src[readCount];
-                readCount++;
+                detail.TimeInForce = (char)src[index];
+                index++;
 
-                detail.OpenClose = (char)src[readCount];
-                readCount++;
+                detail.OpenClose = (char)src[index];
+                index++;
 
-                detail.DayTrade = (char)src[readCount];
-                readCount++;
+                detail.DayTrade = (char)src[index];
+                index++;
 
-                detail.OrderDate = ASCIIEncoder.GetString(src, readCount, Convert.ToInt32(8)).Trim("\0".ToArray());
-                readCount += 8;
+                detail.OrderDate = ASCIIEncoder.GetString(src, index, Convert.ToInt32(8)).Trim("\0".ToArray());
+                index += 8;
 
-                detail.OrderTime = ASCIIEncoder.GetString(src, readCount, Convert.ToInt32(9)).Trim("\0".ToArray());
-                readCount += 9;
+                detail.OrderTime = ASCIIEncoder.GetString(src, index, Convert.ToInt32(9)).Trim("\0".ToArray());
+                index += 9;
 
-                detail.SeriesNo = ASCIIEncoder.GetString(src, readCount, Convert.ToInt32(10)).Trim("\0".ToArray()).Trim();
-                readCount += 10;
+                detail.SeriesNo = ASCIIEncoder.GetString(src, index, Convert.ToInt32(10)).Trim("\0".ToArray()).Trim();
+                index += 10;
 
-                detail.TriggerType = (char)src[readCount];
-                readCount++;
+                detail.TriggerType = (char)src[index];
+                index++;
 
-                detail.TriggerType2 = (char)src[readCount];
-                readCount++;
+                detail.TriggerType2 = (char)src[index];
+                index++;
 
-                detail.TriggerKind = (char)src[readCount];
-                readCount++;
+                detail.TriggerKind = (char)src[index];
+                index++;
 
-                detail.TriggerTicks = ASCIIEncoder.GetString(src, readCount, Convert.ToInt32(4)).Trim("\0".ToArray()).Trim();
-                readCount += 4;
+                detail.TriggerTicks = ASCIIEncoder.GetString(src, index, Convert.ToInt32(4)).Trim("\0".ToArray()).Trim();
+                index += 4;
 
-                detail.WorkAble = (char)src[readCount];
-                readCount++;
+                detail.WorkAble = (char)src[index];
+                index++;
 
-                detail.ErrCode = ASCIIEncoder.GetString(src, readCount, Convert.ToInt32(5)).Trim("\0".ToArray()).Trim();
-                readCount += 5;
+                detail.ErrCode = ASCIIEncoder.GetString(src, index, Convert.ToInt32(5)).Trim("\0".ToArray()).Trim();
+                index += 5;
 
-                string msg_len = ASCIIEncoder.GetString(src, readCount, Convert.ToInt32(3)).Trim("\0".ToArray());
-                readCount += 3;
+                string msg_len = ASCIIEncoder.GetString(src, index, Convert.ToInt32(3)).Trim("\0".ToArray());
+                index += 3;
 
                 detail.MsgLen = int.Parse(msg_len);
 
-                detail.Msg = ASCIIEncoder.GetString(src, readCount, Convert.ToInt32(detail.MsgLen)).Trim("\0".ToArray());
-                readCount += detail.MsgLen;
+                detail.Msg = ASCIIEncoder.GetString(src, index, Convert.ToInt32(detail.MsgLen)).Trim("\0".ToArray());
+                index += detail.MsgLen;
 
                 this.DetailList.Add(detail);
             }

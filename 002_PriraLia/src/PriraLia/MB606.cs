@@ -27,19 +27,19 @@ namespace PriraLia
             dataType = DT;
             length = 0;
 
-            int e = momBodyStart;
+            int index = momBodyStart;
 
-            Code = BitConverter.ToUInt16(src, e);
-            e += 2;
+            Code = BitConverter.ToUInt16(src, index);
+            index += 2;
 
-            UserDef = ASCIIEncoder.GetString(src, e, 12).Trim();
-            e += 12;
+            UserDef = ASCIIEncoder.GetString(src, index, 12).Trim();
+            index += 12;
 
-            int.TryParse(ASCIIEncoder.GetString(src, e, 2).Trim(), out MsgLen);
+            int.TryParse(ASCIIEncoder.GetString(src, index, 2).Trim(), out MsgLen);
 
-            e += 2;
+            index += 2;
 
-            ErrorMessage = UTF8Encoder.GetString(src, e, MsgLen).Trim();
+            ErrorMessage = UTF8Encoder.GetString(src, index, MsgLen).Trim();
         }
         #endregion
 
