@@ -52,20 +52,20 @@ namespace PriraLia
         {
             this.dataType = DT;
             this.length = LEN;
-            int startingIdx = momBodyStart;
+            int index = momBodyStart;
 
-            this.user_no = BitConverter.ToUInt16(src, startingIdx);
-            startingIdx += 2;
-            this.recover_type = (char)src[startingIdx];
-            startingIdx += 1;
-            this.broker_id = new String(ASCIIEncoder.GetString(src, startingIdx, 3).Trim().ToCharArray());
-            startingIdx += 3;
-            this.account = new String(ASCIIEncoder.GetString(src, startingIdx, 7).Trim().ToCharArray());
-            startingIdx += 7;
-            this.Department = new String(ASCIIEncoder.GetString(src, startingIdx, 4).Trim().ToCharArray());
-            startingIdx += 4;
-            this.SubAcc = new String(ASCIIEncoder.GetString(src, startingIdx, 7).Trim().ToCharArray());
-            startingIdx += 7;
+            this.user_no = BitConverter.ToUInt16(src, index);
+            index += 2;
+            this.recover_type = (char)src[index];
+            index += 1;
+            this.broker_id = new String(ASCIIEncoder.GetString(src, index, 3).Trim().ToCharArray());
+            index += 3;
+            this.account = new String(ASCIIEncoder.GetString(src, index, 7).Trim().ToCharArray());
+            index += 7;
+            this.Department = new String(ASCIIEncoder.GetString(src, index, 4).Trim().ToCharArray());
+            index += 4;
+            this.SubAcc = new String(ASCIIEncoder.GetString(src, index, 7).Trim().ToCharArray());
+            index += 7;
         }
 
         public override string toLog()
