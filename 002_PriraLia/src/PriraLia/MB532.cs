@@ -42,7 +42,7 @@ namespace PriraLia
             NowCnt = BitConverter.ToUInt16(src, index);
             index += 2;
 
-            UserDef = ASCIIEncoder.GetString(src, index, Convert.ToInt32(12)).Trim();
+            UserDef = ASCIIEncoder.GetString(src, index, 12).Trim();
             index += 12;
 
             for (int i = 0; i < Rows; i++)
@@ -52,19 +52,19 @@ namespace PriraLia
                 detail.FCode = (char)src[index];
                 index++;
 
-                detail.BrokerID = ASCIIEncoder.GetString(src, index, Convert.ToInt32(3)).Trim("\0".ToArray()).Trim();
+                detail.BrokerID = ASCIIEncoder.GetString(src, index, 3).Trim("\0".ToArray()).Trim();
                 index += 3;
 
-                detail.Account = ASCIIEncoder.GetString(src, index, Convert.ToInt32(7)).Trim("\0".ToArray());
+                detail.Account = ASCIIEncoder.GetString(src, index, 7).Trim("\0".ToArray());
                 index += 7;
 
-                detail.Department = ASCIIEncoder.GetString(src, index, Convert.ToInt32(4)).Trim("\0".ToArray());
+                detail.Department = ASCIIEncoder.GetString(src, index, 4).Trim("\0".ToArray());
                 index += 4;
 
-                detail.SubAccount = ASCIIEncoder.GetString(src, index, Convert.ToInt32(7)).Trim("\0".ToArray()).Trim();
+                detail.SubAccount = ASCIIEncoder.GetString(src, index, 7).Trim("\0".ToArray()).Trim();
                 index += 7;
 
-                detail.Exchange = ASCIIEncoder.GetString(src, index, Convert.ToInt32(8)).Trim("\0".ToArray()).Trim();
+                detail.Exchange = ASCIIEncoder.GetString(src, index, 8).Trim("\0".ToArray()).Trim();
                 index += 8;
 
                 detail.BS = (char)src[index];
@@ -73,31 +73,31 @@ namespace PriraLia
                 detail.BS2 = (char)src[index];
                 index++;
 
-                detail.Commodity = ASCIIEncoder.GetString(src, index, Convert.ToInt32(7)).Trim("\0".ToArray());
+                detail.Commodity = ASCIIEncoder.GetString(src, index, 7).Trim("\0".ToArray());
                 index += 7;
 
-                detail.CommodityYM = ASCIIEncoder.GetString(src, index, Convert.ToInt32(6)).Trim("\0".ToArray()).Trim();
+                detail.CommodityYM = ASCIIEncoder.GetString(src, index, 6).Trim("\0".ToArray()).Trim();
                 index += 6;
 
-                detail.CommodityYM2 = ASCIIEncoder.GetString(src, index, Convert.ToInt32(6)).Trim("\0".ToArray()).Trim();
+                detail.CommodityYM2 = ASCIIEncoder.GetString(src, index, 6).Trim("\0".ToArray()).Trim();
                 index += 6;
 
-                detail.StrikePrice = ASCIIEncoder.GetString(src, index, Convert.ToInt32(13)).Trim("\0".ToArray());
+                detail.StrikePrice = ASCIIEncoder.GetString(src, index, 13).Trim("\0".ToArray());
                 index += 13;
 
                 detail.CP = (char)src[index];
                 index++;
 
-                detail.Qty = ASCIIEncoder.GetString(src, index, Convert.ToInt32(4)).Trim("\0".ToArray());
+                detail.Qty = ASCIIEncoder.GetString(src, index, 4).Trim("\0".ToArray());
                 index += 4;
 
-                detail.StrategyPrice = ASCIIEncoder.GetString(src, index, Convert.ToInt32(13)).Trim("\0".ToArray());
+                detail.StrategyPrice = ASCIIEncoder.GetString(src, index, 13).Trim("\0".ToArray());
                 index += 13;
 
-                detail.Qty2 = ASCIIEncoder.GetString(src, index, Convert.ToInt32(4)).Trim("\0".ToArray());
+                detail.Qty2 = ASCIIEncoder.GetString(src, index, 4).Trim("\0".ToArray());
                 index += 4;
 
-                detail.StrategyPrice2 = ASCIIEncoder.GetString(src, index, Convert.ToInt32(13)).Trim("\0".ToArray());
+                detail.StrategyPrice2 = ASCIIEncoder.GetString(src, index, 13).Trim("\0".ToArray());
                 index += 13;
 
                 detail.PriceType = (char)src[index];
@@ -115,13 +115,13 @@ namespace PriraLia
                 detail.DayTrade = (char)src[index];
                 index++;
 
-                detail.OrderDate = ASCIIEncoder.GetString(src, index, Convert.ToInt32(8)).Trim("\0".ToArray());
+                detail.OrderDate = ASCIIEncoder.GetString(src, index, 8).Trim("\0".ToArray());
                 index += 8;
 
-                detail.OrderTime = ASCIIEncoder.GetString(src, index, Convert.ToInt32(9)).Trim("\0".ToArray());
+                detail.OrderTime = ASCIIEncoder.GetString(src, index, 9).Trim("\0".ToArray());
                 index += 9;
 
-                detail.SeriesNo = ASCIIEncoder.GetString(src, index, Convert.ToInt32(10)).Trim("\0".ToArray()).Trim();
+                detail.SeriesNo = ASCIIEncoder.GetString(src, index, 10).Trim("\0".ToArray()).Trim();
                 index += 10;
 
                 detail.TriggerType = (char)src[index];
@@ -133,21 +133,21 @@ namespace PriraLia
                 detail.TriggerKind = (char)src[index];
                 index++;
 
-                detail.TriggerTicks = ASCIIEncoder.GetString(src, index, Convert.ToInt32(4)).Trim("\0".ToArray()).Trim();
+                detail.TriggerTicks = ASCIIEncoder.GetString(src, index, 4).Trim("\0".ToArray()).Trim();
                 index += 4;
 
                 detail.WorkAble = (char)src[index];
                 index++;
 
-                detail.ErrCode = ASCIIEncoder.GetString(src, index, Convert.ToInt32(5)).Trim("\0".ToArray()).Trim();
+                detail.ErrCode = ASCIIEncoder.GetString(src, index, 5).Trim("\0".ToArray()).Trim();
                 index += 5;
 
-                string msg_len = ASCIIEncoder.GetString(src, index, Convert.ToInt32(3)).Trim("\0".ToArray());
+                string msg_len = ASCIIEncoder.GetString(src, index, 3).Trim("\0".ToArray());
                 index += 3;
 
                 detail.MsgLen = int.Parse(msg_len);
 
-                detail.Msg = ASCIIEncoder.GetString(src, index, Convert.ToInt32(detail.MsgLen)).Trim("\0".ToArray());
+                detail.Msg = ASCIIEncoder.GetString(src, index, detail.MsgLen).Trim("\0".ToArray());
                 index += detail.MsgLen;
 
                 this.DetailList.Add(detail);
