@@ -58,13 +58,13 @@ namespace PriraLia
             index += 2;
             this.recover_type = (char)src[index];
             index += 1;
-            this.broker_id = new String(ASCIIEncoder.GetString(src, index, 3).Trim().ToCharArray());
+            this.broker_id = ASCIIEncoder.GetString(src, index, 3).Trim();
             index += 3;
-            this.account = new String(ASCIIEncoder.GetString(src, index, 7).Trim().ToCharArray());
+            this.account = ASCIIEncoder.GetString(src, index, 7).Trim();
             index += 7;
-            this.Department = new String(ASCIIEncoder.GetString(src, index, 4).Trim().ToCharArray());
+            this.Department = ASCIIEncoder.GetString(src, index, 4).Trim();
             index += 4;
-            this.SubAcc = new String(ASCIIEncoder.GetString(src, index, 7).Trim().ToCharArray());
+            this.SubAcc = ASCIIEncoder.GetString(src, index, 7).Trim();
             index += 7;
         }
 
