@@ -51,8 +51,8 @@ namespace PriraLia
             this.SysID = ASCIIEncoder.GetString(src, pt, 3).Trim(); pt += 3;
             this.ErrCode = ASCIIEncoder.GetString(src, pt, 5).Trim(); pt += 5;
             this.MsgLen = ASCIIEncoder.GetString(src, pt, 3).Trim(); pt += 3;
-            int MsgLen = Convert.ToInt32(this.MsgLen);
-            this.Msg = UTF8Encoder.GetString(src, pt, MsgLen).Trim(); pt += MsgLen;
+            int msgLen = Convert.ToInt32(this.MsgLen);
+            this.Msg = UTF8Encoder.GetString(src, pt, msgLen).Trim(); pt += msgLen;
 
             this.length = (ushort)(pt - momBodyStart);
         }

@@ -68,7 +68,7 @@ namespace PriraLia
 
             MemoryStream ms = new MemoryStream();
             BinaryWriter bw = new BinaryWriter(ms);
-            byte[] bEmpty = null;
+            byte[] buf = null;
             try
             {
                 bw.Write(BitConverter.GetBytes(UserNo), 0, 2);
@@ -81,7 +81,7 @@ namespace PriraLia
                 bw.Write(ASCIIEncoder.GetBytes(EndDate.PadRight(8, ' ')));
                 bw.Write(ASCIIEncoder.GetBytes(UserDef.PadRight(12, ' ')));
 
-                bEmpty = ms.ToArray();
+                buf = ms.ToArray();
             }
             finally
             {
@@ -90,7 +90,7 @@ namespace PriraLia
                 bw = null;
                 ms = null;
             }
-            return bEmpty;
+            return buf;
         }
     }
     #endregion
