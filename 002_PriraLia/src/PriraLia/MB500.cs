@@ -59,10 +59,10 @@ namespace PriraLia
             DateTime dt = DateTime.Now;
             OrderDate = dt.ToString(@"yyyyMMdd");
             OrderTime = dt.ToString(@"HHmmssfff");
-            StringBuilder b = new StringBuilder();
-            b.Append(dataType).Append('|')
+            StringBuilder sb = new StringBuilder();
+            sb.Append(dataType).Append('|')
                 .Append(UserDefine).Append('|');
-            b.Append(UserNo).Append('|')
+            sb.Append(UserNo).Append('|')
                 .Append(IP[0]).Append('.').Append(IP[1]).Append('.').Append(IP[2]).Append('.').Append(IP[3]).Append('|')
                 .Append(Source).Append('|')
                 .Append(ID).Append('|')
@@ -93,7 +93,7 @@ namespace PriraLia
                 .Append(OrderTime).Append('|')
                 .Append(OrderNo).Append('|')
                 .Append(UserDefine);
-            return b.ToString();
+            return sb.ToString();
         }
 
         public override string ToString()
@@ -109,29 +109,29 @@ namespace PriraLia
                 return "0".PadLeft(integerLength + decimalLength, '0');
             }
             oldPrice = value.ToString(CultureInfo.InvariantCulture);
-            string[] t = (string.IsNullOrWhiteSpace(oldPrice) ? String.Empty : oldPrice).Split('.');
-            if (t.Length == 0)
+            string[] priceSplit = (string.IsNullOrWhiteSpace(oldPrice) ? String.Empty : oldPrice).Split('.');
+            if (priceSplit.Length == 0)
             {
                 return "0".PadLeft(integerLength + decimalLength, '0');
             }
-            if (t[0].Length > integerLength)
+            if (priceSplit[0].Length > integerLength)
             {
                 return "0".PadLeft(integerLength + decimalLength, '0');
             }
-            if (t.Length == 1)
+            if (priceSplit.Length == 1)
             {
                 if (value< 0)
-                    return $"{t[0].PadLeft(integerLength, ' ')}{String.Empty.PadRight(decimalLength, '0')}";
-                return $"{t[0].PadLeft(integerLength, '0')}{String.Empty.PadRight(decimalLength, '0')}";
+                    return $"{priceSplit[0].PadLeft(integerLength, ' ')}{String.Empty.PadRight(decimalLength, '0')}";
+                return $"{priceSplit[0].PadLeft(integerLength, '0')}{String.Empty.PadRight(decimalLength, '0')}";
             }
 
-            if (t[1].Length > decimalLength)
+            if (priceSplit[1].Length > decimalLength)
             {
                 return "0".PadLeft(integerLength + decimalLength, '0');
             }
             if (value < 0)
-                return $"{t[0].PadLeft(integerLength, ' ')}{t[1].PadRight(decimalLength, '0')}";
-            return $"{t[0].PadLeft(integerLength, '0')}{t[1].PadRight(decimalLength, '0')}";
+                return $"{priceSplit[0].PadLeft(integerLength, ' ')}{priceSplit[1].PadRight(decimalLength, '0')}";
+            return $"{priceSplit[0].PadLeft(integerLength, '0')}{priceSplit[1].PadRight(decimalLength, '0')}";
         }
 
         public override byte[] toBytes()
