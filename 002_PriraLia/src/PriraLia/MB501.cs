@@ -15,7 +15,7 @@ namespace PriraLia
             this.dataType = DT;
             this.length = LEN;
 
-            int pt = 19;
+            int pt = momBodyStart;
             this.UserDef = ASCIIEncoder.GetString(src, pt, 12).Trim(); pt += 12;
             this.FuncCode = ((char)src[pt]); pt++; 
             this.BrokerID = ASCIIEncoder.GetString(src, pt, 3).Trim(); pt += 3;
@@ -51,8 +51,8 @@ namespace PriraLia
             this.SysID = ASCIIEncoder.GetString(src, pt, 3).Trim(); pt += 3;
             this.ErrCode = ASCIIEncoder.GetString(src, pt, 5).Trim(); pt += 5;
             this.MsgLen = ASCIIEncoder.GetString(src, pt, 3).Trim(); pt += 3;
-            int MsgLen = Convert.ToInt32(this.MsgLen);
-            this.Msg = UTF8Encoder.GetString(src, pt, MsgLen).Trim(); pt += MsgLen;
+            int msgLen = Convert.ToInt32(this.MsgLen);
+            this.Msg = UTF8Encoder.GetString(src, pt, msgLen).Trim(); pt += msgLen;
 
             this.length = (ushort)(pt - momBodyStart);
         }
