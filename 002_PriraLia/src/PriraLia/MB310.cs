@@ -46,7 +46,7 @@ namespace PriraLia
         {
             dataType = DT;
             length = 0;
-            int e = 19;
+            int e = momBodyStart;
             Code = BitConverter.ToUInt16(src, e); e += 2;
             Rows = BitConverter.ToUInt16(src, e); e += 2;
             Total_cnt = BitConverter.ToUInt16(src, e); e += 2;

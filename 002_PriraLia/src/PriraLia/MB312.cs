@@ -52,7 +52,7 @@ namespace PriraLia
             this.length = 0;
 
             //偏移量
-            int offset = 19;
+            int offset = momBodyStart;
 
             Code = BitConverter.ToUInt16(src, offset); offset += 2;
             Rows = BitConverter.ToUInt16(src, offset); offset += 2;

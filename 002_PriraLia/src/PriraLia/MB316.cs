@@ -157,7 +157,7 @@ namespace PriraLia
         {
             dataType = DT;
             length = 0;
-            int offset = 19;
+            int offset = momBodyStart;
             //内层解取
             Code = BitConverter.ToUInt16(src, offset);
             offset += 2;

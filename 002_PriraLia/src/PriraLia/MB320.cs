@@ -52,7 +52,7 @@ namespace PriraLia
         {
             dataType = DT;
             length = LEN;
-            int offset = 0x13;
+            int offset = momBodyStart;
             Code = BitConverter.ToUInt16(src, offset);
             offset += 2;
             Rows = BitConverter.ToUInt16(src, offset);

@@ -105,7 +105,7 @@ namespace PriraLia
         {
             dataType = DT;
             length = 0;
-            int offset = 0x13;
+            int offset = momBodyStart;
             Code = BitConverter.ToUInt16(src, offset);
             offset += 2;
             Rows = BitConverter.ToUInt16(src, offset);

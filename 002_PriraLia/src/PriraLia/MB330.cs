@@ -47,7 +47,7 @@ namespace PriraLia
             this.dataType = DT;
             this.length = (ushort)0; // 這是Response不需要此欄位
 
-            int index = 19;
+            int index = momBodyStart;
             Code = BitConverter.ToUInt16(src, index);
             index += 2;
             Rows = BitConverter.ToUInt16(src, index);

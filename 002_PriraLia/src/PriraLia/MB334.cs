@@ -24,7 +24,7 @@ namespace PriraLia
         {
             this.dataType = DT;
             this.length = (ushort)0; // 這是Response不需要此欄位
-            int index = 19;
+            int index = momBodyStart;
 
             Code = BitConverter.ToUInt16(src, index);
             index += 2;

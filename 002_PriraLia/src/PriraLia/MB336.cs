@@ -123,7 +123,7 @@ namespace PriraLia
             dataType = DT;
             length = 0;             /* 已用不到此欄位機制，歸0 */
 
-            int cursor = 19;
+            int cursor = momBodyStart;
             Code = BitConverter.ToUInt16(src, cursor);
             cursor += 2;
             QueryType = (char)src[cursor];

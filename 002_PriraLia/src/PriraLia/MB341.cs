@@ -75,7 +75,7 @@ namespace PriraLia
         {
             dataType = DT;
             length = 0;
-            int p = 19;
+            int p = momBodyStart;
 
             Code = BitConverter.ToUInt16(src, p);
             p += 2;

@@ -39,7 +39,7 @@ namespace PriraLia
             base.dataType = DT;      //通訊協定的代碼
             base.length = LEN;   //本身資料格式長度
 
-            int pos = 19;
+            int pos = momBodyStart;
             UserDef = ASCIIEncoder.GetString(src, pos, 12).Trim();
             pos += 12;
             ExecType = (char)src[pos];

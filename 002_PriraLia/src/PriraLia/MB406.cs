@@ -54,7 +54,7 @@ namespace PriraLia
         {
             dataType = DT;
             length = LEN;
-            int p = 19;
+            int p = momBodyStart;
 
             UserDef = ASCIIEncoder.GetString(src, p, 12).Trim();
             p += 12;

@@ -34,7 +34,7 @@ namespace PriraLia
             base.dataType = DT;      //通訊協定的代碼
             base.length = LEN;   //本身資料格式長度
 
-            int pos = 19;
+            int pos = momBodyStart;
 
             UserNo = BitConverter.ToUInt16(src, pos);
             pos += 2;

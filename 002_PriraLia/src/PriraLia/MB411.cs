@@ -57,7 +57,7 @@ namespace PriraLia
             dataType = DT;     // 資料類別
             length = LEN;      // 設定此MOM封包內容長度
 
-            int index = 19; // 從Content開始
+            int index = momBodyStart; // 從Content開始
 
             Code = BitConverter.ToUInt16(src, index);
             index += 2;
@@ -134,7 +134,7 @@ namespace PriraLia
                 Items[x].LaveDepositOdd = ASCIIEncoder.GetString(src, index, 6).Trim();
                 index += 6;
             }
-            length = (ushort)(index - 19);   // 實際內容長度
+            length = (ushort)(index - momBodyStart);   // 實際內容長度
 
         }
 

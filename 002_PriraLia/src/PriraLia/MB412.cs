@@ -32,7 +32,7 @@ namespace PriraLia
             dataType = DT;     // 資料類別
             length = LEN;      // 設定此MOM封包內容長度
 
-            int index = 19; // 從Content開始
+            int index = momBodyStart; // 從Content開始
             
             UserNo = BitConverter.ToUInt16(src, index);
             index += 2;

@@ -28,7 +28,7 @@ namespace PriraLia
             this.dataType = DT;
             this.length = LEN;
 
-            int ei = 19;
+            int ei = momBodyStart;
             this.UserNo = BitConverter.ToUInt16(src, ei); ei += 2;
             this.BranchCode = ASCIIEncoder.GetString(src, ei, 4).Trim(); ei += 4;
             this.Account = ASCIIEncoder.GetString(src, ei, 7).Trim(); ei += 7;

@@ -25,7 +25,7 @@ namespace PriraLia
             this.dataType = DT;
             this.length = LEN;
 
-            int ei = 19;
+            int ei = momBodyStart;
             this.UserNo = BitConverter.ToUInt16(src, ei); ei += 2;
             this.UserDef = ASCIIEncoder.GetString(src, ei, 12).Trim(); ei += 12;
         }

@@ -28,7 +28,7 @@ namespace PriraLia
             this.dataType = DT;
             this.length = LEN;
 
-            int ei = 19;
+            int ei = momBodyStart;
             this.Code = BitConverter.ToUInt16(src, ei); ei += 2;
             this.Rows = BitConverter.ToUInt16(src, ei); ei += 2;
             this.TotalCount = BitConverter.ToUInt16(src, ei); ei += 2;

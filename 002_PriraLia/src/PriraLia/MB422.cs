@@ -21,7 +21,7 @@ namespace PriraLia
         {
           base.dataType = this.DT;
           base.length = this.LEN;
-          int offset = 19;
+          int offset = momBodyStart;
           this.UserNo = BitConverter.ToUInt16(src, offset);
           offset += 2;
           this.BranchCode = ASCIIEncoder.GetString(src, offset, 4).Trim();

@@ -25,7 +25,7 @@ namespace PriraLia
         {
           base.dataType = this.DT;
           base.length = this.LEN;
-          int offset = 19;
+          int offset = momBodyStart;
           this.Code = BitConverter.ToUInt16(src, offset);
           offset += 2;
           this.Rows = BitConverter.ToUInt16(src, offset);

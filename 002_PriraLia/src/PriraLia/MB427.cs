@@ -28,7 +28,7 @@ namespace PriraLia
         {
           base.dataType = this.DT;
           base.length = this.LEN;
-          int index = 19;
+          int index = momBodyStart;
           this.Code = BitConverter.ToUInt16(src, index);
           index += 2;
           this.Rows = BitConverter.ToUInt16(src, index);

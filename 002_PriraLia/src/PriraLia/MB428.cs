@@ -67,7 +67,7 @@ namespace PriraLia
             this.dataType = DT;
             this.length = LEN;
 
-            int index = 19;
+            int index = momBodyStart;
 
             UserNo = BitConverter.ToUInt16(src, index); index += 2;
             BranchCode = ASCIIEncoder.GetString(src, index, 4).Trim(); index += 4;

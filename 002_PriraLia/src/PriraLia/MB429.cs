@@ -92,7 +92,7 @@ namespace PriraLia
             this.dataType = DT;
             this.length = LEN;
 
-            int index = 19;
+            int index = momBodyStart;
 
             Code = BitConverter.ToUInt16(src, index); index += 2;
             Rows = BitConverter.ToUInt16(src, index); index += 2;

@@ -23,7 +23,7 @@ namespace PriraLia
         {
             this.dataType = DT;
             this.length = LEN;
-            int index = 19;
+            int index = momBodyStart;
             Code = BitConverter.ToUInt16(src, index); index += 2;
             UserDef = ASCIIEncoder.GetString(src, index, 12).Trim(); index += 12;
         }

@@ -49,7 +49,7 @@ namespace PriraLia
         {
             dataType = DT;
             length = LEN;
-            int p = 19;
+            int p = momBodyStart;
             UserNo = BitConverter.ToUInt16(src, p);
             p += 2;
             BranchCode = ASCIIEncoder.GetString(src, p, 4).Trim();

@@ -18,7 +18,7 @@ namespace PriraLia
         {
             dataType = DT;
             length = LEN;
-            int p = 19;
+            int p = momBodyStart;
             Code = BitConverter.ToUInt16(src, p);
             p += 2;
             BrokerId = ASCIIEncoder.GetString(src, p, 4).Trim();

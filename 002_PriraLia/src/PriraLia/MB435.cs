@@ -57,7 +57,7 @@ namespace PriraLia
             this.length = LEN;
 
             //偏移量
-            int offset = 19;
+            int offset = momBodyStart;
 
             Code = BitConverter.ToUInt16(src, offset); offset += 2;
             Rows = BitConverter.ToUInt16(src, offset); offset += 2;
@@ -99,7 +99,7 @@ namespace PriraLia
                 Items[i].MarginCallAmt = ASCIIEncoder.GetString(src, offset, 16).Trim(); offset += 16;
                 Items[i].KeepRate = ASCIIEncoder.GetString(src, offset, 10).Trim(); offset += 10;
             }
-            this.length = (ushort)(offset - 19);
+            this.length = (ushort)(offset - momBodyStart);
         }
 
         public override string toLog()

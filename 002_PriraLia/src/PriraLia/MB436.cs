@@ -37,7 +37,7 @@ namespace PriraLia
         {
             dataType = DT;
             length = LEN;
-            int p = 19;
+            int p = momBodyStart;
             UserNo = BitConverter.ToUInt16(src, p);
             p += 2;
             UserDef = ASCIIEncoder.GetString(src, p, 12).Trim();

@@ -17,7 +17,7 @@ namespace PriraLia
         {
             dataType = DT;
             length = LEN;
-            int p = 19;
+            int p = momBodyStart;
             Code = BitConverter.ToUInt16(src, p);
             p += 2;
             Rows = BitConverter.ToUInt16(src, p);
@@ -44,7 +44,7 @@ namespace PriraLia
                 Items[i].MultWarn = ASCIIEncoder.GetString(src, p, 13).Trim();
                 p += 13;
             }
-            length = (UInt16)(p - 19);
+            length = (UInt16)(p - momBodyStart);
         }
         public UInt16 Code { get; set; }
 

@@ -28,7 +28,7 @@ namespace PriraLia
         {
             dataType = DT;
             length = LEN;
-            int b = 19;
+            int b = momBodyStart;
             UserNo = BitConverter.ToUInt16(src, b);
             b += sizeof(UInt16);
             BrokerId = ASCIIEncoder.GetString(src, b, 4).Trim();
@@ -102,7 +102,7 @@ namespace PriraLia
             dataType = DT;
             length = LEN;
 
-            int b = 19;
+            int b = momBodyStart;
             Code = BitConverter.ToUInt16(src, b);
             b += sizeof(UInt16);
             BranchID = ASCIIEncoder.GetString(src, b, 4).Trim();
@@ -267,7 +267,7 @@ namespace PriraLia
             dataType = DT;
             length = LEN;
 
-            int b = 19;
+            int b = momBodyStart;
             Code = BitConverter.ToUInt16(src, b);
             b += sizeof(UInt16);
             Rows = BitConverter.ToUInt16(src, b);
@@ -529,7 +529,7 @@ namespace PriraLia
             dataType = DT;
             length = LEN;
 
-            int b = 19;
+            int b = momBodyStart;
             Code = BitConverter.ToUInt16(src, b);
             b += sizeof(UInt16);
             Rows = BitConverter.ToUInt16(src, b);
