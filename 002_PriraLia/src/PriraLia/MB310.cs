@@ -46,71 +46,71 @@ namespace PriraLia
         {
             dataType = DT;
             length = 0;
-            int e = momBodyStart;
-            Code = BitConverter.ToUInt16(src, e); e += 2;
-            Rows = BitConverter.ToUInt16(src, e); e += 2;
-            Total_cnt = BitConverter.ToUInt16(src, e); e += 2;
-            Now_cnt = BitConverter.ToUInt16(src, e); e += 2;
-            User_def = ASCIIEncoder.GetString(src, e, 12).Trim(); e += 12;
+            int index = momBodyStart;
+            Code = BitConverter.ToUInt16(src, index); index += 2;
+            Rows = BitConverter.ToUInt16(src, index); index += 2;
+            Total_cnt = BitConverter.ToUInt16(src, index); index += 2;
+            Now_cnt = BitConverter.ToUInt16(src, index); index += 2;
+            User_def = ASCIIEncoder.GetString(src, index, 12).Trim(); index += 12;
             if (Rows > 0)
             {
                 position_sums = new List<PositionSumEx>();
                 for (int i = 0; i < Rows; i++)
                 {
                     PositionSumEx sum = new PositionSumEx();
-                    sum.Branch = ASCIIEncoder.GetString(src, e, 7).Trim("\0".ToArray()).Trim(); e += 7;
-                    sum.Account = ASCIIEncoder.GetString(src, e, 7).Trim("\0".ToArray()); e += 7;
-                    sum.CustGroup = ASCIIEncoder.GetString(src, e, 3).Trim("\0".ToArray()).Trim(); e += 3;
-                    sum.TraderNo = ASCIIEncoder.GetString(src, e, 6).Trim("\0".ToArray()); e += 6;
-                    sum.Com_id = ASCIIEncoder.GetString(src, e, 7).Trim("\0".ToArray()).Trim(); e += 7;
-                    sum.Com_id1 = ASCIIEncoder.GetString(src, e, 7).Trim("\0".ToArray()).Trim(); e += 7;
-                    sum.BS1 = (char)src[e]; e += 1;
-                    sum.Com_type1 = (char)src[e]; e += 1;
-                    sum.CP1 = (char)src[e]; e += 1;
-                    string StrikePrice1 = ASCIIEncoder.GetString(src, e, 13).Trim("\0".ToArray()); e += 13;
+                    sum.Branch = ASCIIEncoder.GetString(src, index, 7).Trim("\0".ToArray()).Trim(); index += 7;
+                    sum.Account = ASCIIEncoder.GetString(src, index, 7).Trim("\0".ToArray()); index += 7;
+                    sum.CustGroup = ASCIIEncoder.GetString(src, index, 3).Trim("\0".ToArray()).Trim(); index += 3;
+                    sum.TraderNo = ASCIIEncoder.GetString(src, index, 6).Trim("\0".ToArray()); index += 6;
+                    sum.Com_id = ASCIIEncoder.GetString(src, index, 7).Trim("\0".ToArray()).Trim(); index += 7;
+                    sum.Com_id1 = ASCIIEncoder.GetString(src, index, 7).Trim("\0".ToArray()).Trim(); index += 7;
+                    sum.BS1 = (char)src[index]; index += 1;
+                    sum.Com_type1 = (char)src[index]; index += 1;
+                    sum.CP1 = (char)src[index]; index += 1;
+                    string StrikePrice1 = ASCIIEncoder.GetString(src, index, 13).Trim("\0".ToArray()); index += 13;
                     sum.StrikePrice1 = VelneNoLib.StrikePriceToStr(StrikePrice1, 6);
-                    sum.ComYM1 = ASCIIEncoder.GetString(src, e, 6).Trim("\0".ToArray()); e += 6;
-                    string qty1 = ASCIIEncoder.GetString(src, e, 5).Trim("\0".ToArray()); e += 5;
+                    sum.ComYM1 = ASCIIEncoder.GetString(src, index, 6).Trim("\0".ToArray()); index += 6;
+                    string qty1 = ASCIIEncoder.GetString(src, index, 5).Trim("\0".ToArray()); index += 5;
                     sum.Qty1 = Convert.ToInt32(qty1);
-                    sum.Currency1 = ASCIIEncoder.GetString(src, e, 3).Trim("\0".ToArray()); e += 3;
-                    string price1 = ASCIIEncoder.GetString(src, e, 14).Trim("\0".ToArray()); e += 14;
+                    sum.Currency1 = ASCIIEncoder.GetString(src, index, 3).Trim("\0".ToArray()); index += 3;
+                    string price1 = ASCIIEncoder.GetString(src, index, 14).Trim("\0".ToArray()); index += 14;
                     sum.DealPrice1 = VelneNoLib.StrToDecimal(price1, 6);
-                    string loss1 = ASCIIEncoder.GetString(src, e, 14).Trim("\0".ToArray()); e += 14;
+                    string loss1 = ASCIIEncoder.GetString(src, index, 14).Trim("\0".ToArray()); index += 14;
                     sum.PRTLOS1 = VelneNoLib.StrToDecimal(loss1, 2);
-                    string mprice1 = ASCIIEncoder.GetString(src, e, 13).Trim("\0".ToArray()); e += 13;
+                    string mprice1 = ASCIIEncoder.GetString(src, index, 13).Trim("\0".ToArray()); index += 13;
                     if (mprice1.Trim().Equals(""))
                         sum.Mprice1 = 0;
                     else
                         sum.Mprice1 = VelneNoLib.StrToDecimal(mprice1, 6);
-                    sum.Com_id2 = ASCIIEncoder.GetString(src, e, 7).Trim("\0".ToArray()).Trim(); e += 7;
-                    sum.BS2 = (char)src[e]; e += 1;
-                    sum.Com_type2 = (char)src[e]; e += 1;
-                    sum.CP2 = (char)src[e]; e += 1;
-                    string StrikePrice2 = ASCIIEncoder.GetString(src, e, 13).Trim("\0".ToArray()); e += 13;
+                    sum.Com_id2 = ASCIIEncoder.GetString(src, index, 7).Trim("\0".ToArray()).Trim(); index += 7;
+                    sum.BS2 = (char)src[index]; index += 1;
+                    sum.Com_type2 = (char)src[index]; index += 1;
+                    sum.CP2 = (char)src[index]; index += 1;
+                    string StrikePrice2 = ASCIIEncoder.GetString(src, index, 13).Trim("\0".ToArray()); index += 13;
                     sum.StrikePrice2 = VelneNoLib.StrikePriceToStr(StrikePrice2, 6);
-                    sum.ComYM2 = ASCIIEncoder.GetString(src, e, 6).Trim("\0".ToArray()); e += 6;
-                    string qty2 = ASCIIEncoder.GetString(src, e, 5).Trim("\0".ToArray()); e += 5;
+                    sum.ComYM2 = ASCIIEncoder.GetString(src, index, 6).Trim("\0".ToArray()); index += 6;
+                    string qty2 = ASCIIEncoder.GetString(src, index, 5).Trim("\0".ToArray()); index += 5;
                     if (qty2.Trim().Equals(""))
                         sum.Qty2 = 0;
                     else
                         sum.Qty2 = Convert.ToInt32(qty2);
-                    sum.Currency2 = ASCIIEncoder.GetString(src, e, 3).Trim("\0".ToArray()); e += 3;
-                    string price2 = ASCIIEncoder.GetString(src, e, 14).Trim("\0".ToArray()); e += 14;
+                    sum.Currency2 = ASCIIEncoder.GetString(src, index, 3).Trim("\0".ToArray()); index += 3;
+                    string price2 = ASCIIEncoder.GetString(src, index, 14).Trim("\0".ToArray()); index += 14;
                     if (price2.Trim().Equals(""))
                         sum.DealPrice2 = 0;
                     else
                         sum.DealPrice2 = VelneNoLib.StrToDecimal(price2, 6);
-                    string loss2 = ASCIIEncoder.GetString(src, e, 14).Trim("\0".ToArray()); e += 14;
+                    string loss2 = ASCIIEncoder.GetString(src, index, 14).Trim("\0".ToArray()); index += 14;
                     if (loss2.Trim().Equals(""))
                         sum.PRTLOS2 = 0;
                     else
                         sum.PRTLOS2 = VelneNoLib.StrToDecimal(loss2, 2);
-                    string mprice2 = ASCIIEncoder.GetString(src, e, 13).Trim("\0".ToArray()); e += 13;
+                    string mprice2 = ASCIIEncoder.GetString(src, index, 13).Trim("\0".ToArray()); index += 13;
                     if (mprice2.Trim().Equals(""))
                         sum.Mprice2 = 0;
                     else
                         sum.Mprice2 = VelneNoLib.StrToDecimal(mprice2, 6);
-                    sum.Temp = ASCIIEncoder.GetString(src, e, 30).Trim("\0".ToArray()); e += 30;
+                    sum.Temp = ASCIIEncoder.GetString(src, index, 30).Trim("\0".ToArray()); index += 30;
                     this.position_sums.Add(sum);
                 }
             }

@@ -71,18 +71,18 @@ namespace PriraLia
             this.dataType = DT;
             this.length = LEN;
 
-            int ei = momBodyStart;
-            this.Code = BitConverter.ToUInt16(src, ei); ei += 2;
-            this.Rows = BitConverter.ToUInt16(src, ei); ei += 2;
+            int index = momBodyStart;
+            this.Code = BitConverter.ToUInt16(src, index); index += 2;
+            this.Rows = BitConverter.ToUInt16(src, index); index += 2;
 
-            this.TotalCount = BitConverter.ToUInt16(src, ei); ei += 2;
-            this.NowCount = BitConverter.ToUInt16(src, ei); ei += 2;
+            this.TotalCount = BitConverter.ToUInt16(src, index); index += 2;
+            this.NowCount = BitConverter.ToUInt16(src, index); index += 2;
 
-            this.BrokerId = ASCIIEncoder.GetString(src, ei, 4).Trim(); ei += 4;
-            this.Account = ASCIIEncoder.GetString(src, ei, 7).Trim(); ei += 7;
+            this.BrokerId = ASCIIEncoder.GetString(src, index, 4).Trim(); index += 4;
+            this.Account = ASCIIEncoder.GetString(src, index, 7).Trim(); index += 7;
 
-            this.SubAccount = ASCIIEncoder.GetString(src, ei, 7).Trim(); ei += 7;
-            this.UserDef = ASCIIEncoder.GetString(src, ei, 12).Trim(); ei += 12;
+            this.SubAccount = ASCIIEncoder.GetString(src, index, 7).Trim(); index += 7;
+            this.UserDef = ASCIIEncoder.GetString(src, index, 12).Trim(); index += 12;
 
 
             this.Items = new MB417Item[Rows];
@@ -90,44 +90,44 @@ namespace PriraLia
             {
                 this.Items[i] = new MB417Item();
 
-                Items[i].Symbol = ASCIIEncoder.GetString(src, ei, 6).Trim(); ei += 6;
-                Items[i].SymbolName = Encoding.UTF8.GetString(src, ei, 30).Trim(); ei += 30;
+                Items[i].Symbol = ASCIIEncoder.GetString(src, index, 6).Trim(); index += 6;
+                Items[i].SymbolName = Encoding.UTF8.GetString(src, index, 30).Trim(); index += 30;
 
-                Items[i].NorBalQty = long.Parse(ASCIIEncoder.GetString(src, ei, 7).Trim()); ei += 7;
-                Items[i].NorBuyQty = long.Parse(ASCIIEncoder.GetString(src, ei, 7).Trim()); ei += 7;
+                Items[i].NorBalQty = long.Parse(ASCIIEncoder.GetString(src, index, 7).Trim()); index += 7;
+                Items[i].NorBuyQty = long.Parse(ASCIIEncoder.GetString(src, index, 7).Trim()); index += 7;
 
-                Items[i].NorBuyQtyMat = long.Parse(ASCIIEncoder.GetString(src, ei, 7).Trim()); ei += 7;
-                Items[i].NorSellQty = long.Parse(ASCIIEncoder.GetString(src, ei, 7).Trim()); ei += 7;
-                Items[i].NorSellQtyMat = long.Parse(ASCIIEncoder.GetString(src, ei, 7).Trim()); ei += 7;
+                Items[i].NorBuyQtyMat = long.Parse(ASCIIEncoder.GetString(src, index, 7).Trim()); index += 7;
+                Items[i].NorSellQty = long.Parse(ASCIIEncoder.GetString(src, index, 7).Trim()); index += 7;
+                Items[i].NorSellQtyMat = long.Parse(ASCIIEncoder.GetString(src, index, 7).Trim()); index += 7;
 
-                Items[i].NorDTBuyBalQty = long.Parse(ASCIIEncoder.GetString(src, ei, 7).Trim()); ei += 7;
-                Items[i].NorDTSellBalQty = long.Parse(ASCIIEncoder.GetString(src, ei, 7).Trim()); ei += 7;
+                Items[i].NorDTBuyBalQty = long.Parse(ASCIIEncoder.GetString(src, index, 7).Trim()); index += 7;
+                Items[i].NorDTSellBalQty = long.Parse(ASCIIEncoder.GetString(src, index, 7).Trim()); index += 7;
 
-                Items[i].CrBalQty = long.Parse(ASCIIEncoder.GetString(src, ei, 7).Trim()); ei += 7;
+                Items[i].CrBalQty = long.Parse(ASCIIEncoder.GetString(src, index, 7).Trim()); index += 7;
 
-                Items[i].CrBuyQty = long.Parse(ASCIIEncoder.GetString(src, ei, 7).Trim()); ei += 7;
+                Items[i].CrBuyQty = long.Parse(ASCIIEncoder.GetString(src, index, 7).Trim()); index += 7;
 
-                Items[i].CrBuyQtyMat = long.Parse(ASCIIEncoder.GetString(src, ei, 7).Trim()); ei += 7;
-                Items[i].CrSellQty = long.Parse(ASCIIEncoder.GetString(src, ei, 7).Trim()); ei += 7;
-                Items[i].CrSellQtyMat = long.Parse(ASCIIEncoder.GetString(src, ei, 7).Trim()); ei += 7;
-                Items[i].CrLastBalQty = long.Parse(ASCIIEncoder.GetString(src, ei, 7).Trim()); ei += 7;
+                Items[i].CrBuyQtyMat = long.Parse(ASCIIEncoder.GetString(src, index, 7).Trim()); index += 7;
+                Items[i].CrSellQty = long.Parse(ASCIIEncoder.GetString(src, index, 7).Trim()); index += 7;
+                Items[i].CrSellQtyMat = long.Parse(ASCIIEncoder.GetString(src, index, 7).Trim()); index += 7;
+                Items[i].CrLastBalQty = long.Parse(ASCIIEncoder.GetString(src, index, 7).Trim()); index += 7;
 
-                Items[i].DbBalQty = long.Parse(ASCIIEncoder.GetString(src, ei, 7).Trim()); ei += 7;
+                Items[i].DbBalQty = long.Parse(ASCIIEncoder.GetString(src, index, 7).Trim()); index += 7;
 
-                Items[i].DbBuyQty = long.Parse(ASCIIEncoder.GetString(src, ei, 7).Trim()); ei += 7;
+                Items[i].DbBuyQty = long.Parse(ASCIIEncoder.GetString(src, index, 7).Trim()); index += 7;
 
-                Items[i].DbBuyQtyMat = long.Parse(ASCIIEncoder.GetString(src, ei, 7).Trim()); ei += 7;
-                Items[i].DbSellQty = long.Parse(ASCIIEncoder.GetString(src, ei, 7).Trim()); ei += 7;
-                Items[i].DbSellQtyMat = long.Parse(ASCIIEncoder.GetString(src, ei, 7).Trim()); ei += 7;
-                Items[i].DbLastBalQty = long.Parse(ASCIIEncoder.GetString(src, ei, 7).Trim()); ei += 7;
+                Items[i].DbBuyQtyMat = long.Parse(ASCIIEncoder.GetString(src, index, 7).Trim()); index += 7;
+                Items[i].DbSellQty = long.Parse(ASCIIEncoder.GetString(src, index, 7).Trim()); index += 7;
+                Items[i].DbSellQtyMat = long.Parse(ASCIIEncoder.GetString(src, index, 7).Trim()); index += 7;
+                Items[i].DbLastBalQty = long.Parse(ASCIIEncoder.GetString(src, index, 7).Trim()); index += 7;
 
-                Items[i].OddBalQty = long.Parse(ASCIIEncoder.GetString(src, ei, 6).Trim()); ei += 6;
-                Items[i].OddBuyQty = long.Parse(ASCIIEncoder.GetString(src, ei, 6).Trim()); ei += 6;
+                Items[i].OddBalQty = long.Parse(ASCIIEncoder.GetString(src, index, 6).Trim()); index += 6;
+                Items[i].OddBuyQty = long.Parse(ASCIIEncoder.GetString(src, index, 6).Trim()); index += 6;
 
-                Items[i].OddBuyQtyMat = long.Parse(ASCIIEncoder.GetString(src, ei, 6).Trim()); ei += 6;
-                Items[i].OddSellQty = long.Parse(ASCIIEncoder.GetString(src, ei, 6).Trim()); ei += 6;
-                Items[i].OddSellQtyMat = long.Parse(ASCIIEncoder.GetString(src, ei, 6).Trim()); ei += 6;
-                Items[i].OddLastBalQty = long.Parse(ASCIIEncoder.GetString(src, ei, 6).Trim()); ei += 6;
+                Items[i].OddBuyQtyMat = long.Parse(ASCIIEncoder.GetString(src, index, 6).Trim()); index += 6;
+                Items[i].OddSellQty = long.Parse(ASCIIEncoder.GetString(src, index, 6).Trim()); index += 6;
+                Items[i].OddSellQtyMat = long.Parse(ASCIIEncoder.GetString(src, index, 6).Trim()); index += 6;
+                Items[i].OddLastBalQty = long.Parse(ASCIIEncoder.GetString(src, index, 6).Trim()); index += 6;
 
 
             }

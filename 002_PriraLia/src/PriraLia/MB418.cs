@@ -25,9 +25,9 @@ namespace PriraLia
             this.dataType = DT;
             this.length = LEN;
 
-            int ei = momBodyStart;
-            this.UserNo = BitConverter.ToUInt16(src, ei); ei += 2;
-            this.UserDef = ASCIIEncoder.GetString(src, ei, 12).Trim(); ei += 12;
+            int index = momBodyStart;
+            this.UserNo = BitConverter.ToUInt16(src, index); index += 2;
+            this.UserDef = ASCIIEncoder.GetString(src, index, 12).Trim(); index += 12;
         }
         public override string toLog()
         {

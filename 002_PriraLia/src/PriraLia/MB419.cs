@@ -28,20 +28,20 @@ namespace PriraLia
             this.dataType = DT;
             this.length = LEN;
 
-            int ei = momBodyStart;
-            this.Code = BitConverter.ToUInt16(src, ei); ei += 2;
-            this.Rows = BitConverter.ToUInt16(src, ei); ei += 2;
-            this.TotalCount = BitConverter.ToUInt16(src, ei); ei += 2;
-            this.NowCount = BitConverter.ToUInt16(src, ei); ei += 2;
-            this.UserDef = ASCIIEncoder.GetString(src, ei, 12).Trim(); ei += 12;
+            int index = momBodyStart;
+            this.Code = BitConverter.ToUInt16(src, index); index += 2;
+            this.Rows = BitConverter.ToUInt16(src, index); index += 2;
+            this.TotalCount = BitConverter.ToUInt16(src, index); index += 2;
+            this.NowCount = BitConverter.ToUInt16(src, index); index += 2;
+            this.UserDef = ASCIIEncoder.GetString(src, index, 12).Trim(); index += 12;
 
             this.Items = new MB419Item[Rows];
             for (int i = 0; i < Rows; i++)
             {
                 this.Items[i] = new MB419Item();
 
-                this.Items[i].Symbol = ASCIIEncoder.GetString(src, ei, 6).Trim(); ei += 6;
-                this.Items[i].SymbolName = Encoding.UTF8.GetString(src, ei, 30).Trim(); ei += 30;
+                this.Items[i].Symbol = ASCIIEncoder.GetString(src, index, 6).Trim(); index += 6;
+                this.Items[i].SymbolName = Encoding.UTF8.GetString(src, index, 30).Trim(); index += 30;
             }
 
         }

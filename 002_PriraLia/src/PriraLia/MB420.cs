@@ -30,14 +30,14 @@ namespace PriraLia
             this.dataType = DT;
             this.length = LEN;
 
-            int ei = momBodyStart;
-            this.UserNo = BitConverter.ToUInt16(src, ei); ei += 2;
-            this.BranchCode = ASCIIEncoder.GetString(src, ei, 4).Trim(); ei += 4;
-            this.Account = ASCIIEncoder.GetString(src, ei, 7).Trim(); ei += 7;
-            this.SubAccount = ASCIIEncoder.GetString(src, ei, 7).Trim(); ei += 7;
-            this.DateStart = ASCIIEncoder.GetString(src, ei, 8).Trim(); ei += 8;
-            this.DateEnd = ASCIIEncoder.GetString(src, ei, 8).Trim(); ei += 8;
-            this.UserDef = ASCIIEncoder.GetString(src, ei, 12).Trim(); ei += 12;
+            int index = momBodyStart;
+            this.UserNo = BitConverter.ToUInt16(src, index); index += 2;
+            this.BranchCode = ASCIIEncoder.GetString(src, index, 4).Trim(); index += 4;
+            this.Account = ASCIIEncoder.GetString(src, index, 7).Trim(); index += 7;
+            this.SubAccount = ASCIIEncoder.GetString(src, index, 7).Trim(); index += 7;
+            this.DateStart = ASCIIEncoder.GetString(src, index, 8).Trim(); index += 8;
+            this.DateEnd = ASCIIEncoder.GetString(src, index, 8).Trim(); index += 8;
+            this.UserDef = ASCIIEncoder.GetString(src, index, 12).Trim(); index += 12;
         }
         public override string toLog()
         {
