@@ -28,17 +28,17 @@ namespace PriraLia
         {
             dataType = DT;
             length = LEN;
-            int b = momBodyStart;
-            UserNo = BitConverter.ToUInt16(src, b);
-            b += sizeof(UInt16);
-            BrokerId = ASCIIEncoder.GetString(src, b, 4).Trim();
-            b += 4;
-            Account = ASCIIEncoder.GetString(src, b, 7).Trim();
-            b += 7;
-            SubAccount = ASCIIEncoder.GetString(src, b, 7).Trim();
-            b += 7;
-            UserDef = ASCIIEncoder.GetString(src, b, 12).Trim();
-            b += 12;
+            int index = momBodyStart;
+            UserNo = BitConverter.ToUInt16(src, index);
+            index += sizeof(UInt16);
+            BrokerId = ASCIIEncoder.GetString(src, index, 4).Trim();
+            index += 4;
+            Account = ASCIIEncoder.GetString(src, index, 7).Trim();
+            index += 7;
+            SubAccount = ASCIIEncoder.GetString(src, index, 7).Trim();
+            index += 7;
+            UserDef = ASCIIEncoder.GetString(src, index, 12).Trim();
+            index += 12;
         }
 
         override public string toLog()
@@ -102,35 +102,35 @@ namespace PriraLia
             dataType = DT;
             length = LEN;
 
-            int b = momBodyStart;
-            Code = BitConverter.ToUInt16(src, b);
-            b += sizeof(UInt16);
-            BranchID = ASCIIEncoder.GetString(src, b, 4).Trim();
-            b += 4;
-            AccountNo = ASCIIEncoder.GetString(src, b, 7).Trim();
-            b += 7;
-            SubAccountNo = ASCIIEncoder.GetString(src, b, 7).Trim();
-            b += 7;
-            StockDate = ASCIIEncoder.GetString(src, b, 8).Trim();
-            b += 8;
-            StockType = ASCIIEncoder.GetString(src, b, 1).Trim();
-            b++;
-            Amt = ASCIIEncoder.GetString(src, b, 16).Trim();
-            b  += 16;
-            StockDate1 = ASCIIEncoder.GetString(src, b, 8).Trim();
-            b += 8;
-            StockType1 = ASCIIEncoder.GetString(src, b, 1).Trim();
-            b++;
-            Amt1 = ASCIIEncoder.GetString(src, b, 16).Trim();
-            b += 16;
-            StockDate2 = ASCIIEncoder.GetString(src, b, 8).Trim();
-            b += 8;
-            StockType2 = ASCIIEncoder.GetString(src, b, 1).Trim();
-            b++;
-            Amt2 = ASCIIEncoder.GetString(src, b, 16).Trim();
-            b += 16; ;
-            UserDef = ASCIIEncoder.GetString(src, b, 12).Trim();
-            b += 12;
+            int index = momBodyStart;
+            Code = BitConverter.ToUInt16(src, index);
+            index += sizeof(UInt16);
+            BranchID = ASCIIEncoder.GetString(src, index, 4).Trim();
+            index += 4;
+            AccountNo = ASCIIEncoder.GetString(src, index, 7).Trim();
+            index += 7;
+            SubAccountNo = ASCIIEncoder.GetString(src, index, 7).Trim();
+            index += 7;
+            StockDate = ASCIIEncoder.GetString(src, index, 8).Trim();
+            index += 8;
+            StockType = ASCIIEncoder.GetString(src, index, 1).Trim();
+            index++;
+            Amt = ASCIIEncoder.GetString(src, index, 16).Trim();
+            index  += 16;
+            StockDate1 = ASCIIEncoder.GetString(src, index, 8).Trim();
+            index += 8;
+            StockType1 = ASCIIEncoder.GetString(src, index, 1).Trim();
+            index++;
+            Amt1 = ASCIIEncoder.GetString(src, index, 16).Trim();
+            index += 16;
+            StockDate2 = ASCIIEncoder.GetString(src, index, 8).Trim();
+            index += 8;
+            StockType2 = ASCIIEncoder.GetString(src, index, 1).Trim();
+            index++;
+            Amt2 = ASCIIEncoder.GetString(src, index, 16).Trim();
+            index += 16; ;
+            UserDef = ASCIIEncoder.GetString(src, index, 12).Trim();
+            index += 12;
         }
 
         override public string toLog()
@@ -267,27 +267,27 @@ namespace PriraLia
             dataType = DT;
             length = LEN;
 
-            int b = momBodyStart;
-            Code = BitConverter.ToUInt16(src, b);
-            b += sizeof(UInt16);
-            Rows = BitConverter.ToUInt16(src, b);
-            b += sizeof(UInt16);
-            Total_cnt = BitConverter.ToUInt16(src, b);
-            b += sizeof(UInt16);
-            Now_cnt = BitConverter.ToUInt16(src, b);
-            b += sizeof(UInt16);
-            BrokerId = ASCIIEncoder.GetString(src, b, 4).Trim();
-            b += 4;
-            Account = ASCIIEncoder.GetString(src, b, 7).Trim();
-            b += 7;
-            ErrCode = BitConverter.ToUInt16(src, b);
-            b += 5;
-            ErrMsg = Encoding.UTF8.GetString(src, b, 30).Trim();
-            b += 30;
-            UserDef = ASCIIEncoder.GetString(src, b, 12).Trim();
-            b += 12;
+            int index = momBodyStart;
+            Code = BitConverter.ToUInt16(src, index);
+            index += sizeof(UInt16);
+            Rows = BitConverter.ToUInt16(src, index);
+            index += sizeof(UInt16);
+            Total_cnt = BitConverter.ToUInt16(src, index);
+            index += sizeof(UInt16);
+            Now_cnt = BitConverter.ToUInt16(src, index);
+            index += sizeof(UInt16);
+            BrokerId = ASCIIEncoder.GetString(src, index, 4).Trim();
+            index += 4;
+            Account = ASCIIEncoder.GetString(src, index, 7).Trim();
+            index += 7;
+            ErrCode = BitConverter.ToUInt16(src, index);
+            index += 5;
+            ErrMsg = Encoding.UTF8.GetString(src, index, 30).Trim();
+            index += 30;
+            UserDef = ASCIIEncoder.GetString(src, index, 12).Trim();
+            index += 12;
 
-            int avail = src.Length - b;
+            int avail = src.Length - index;
             int fit = avail < 234 ? 0 : (avail - 234) / 235 + 1;
             if (Rows > fit)
                 Rows = (ushort)fit;
@@ -299,39 +299,39 @@ namespace PriraLia
                 for (int i = 0; i < Rows; i++)
                 {
                     Item[i] = new MB451Item();
-                    Item[i].Omkt=(char)src[b]; b++;
-                    Item[i].Mktt = (char)src[b]; b++;
-                    Item[i].Statusc =(char)src[b]; b++;
-                    Item[i].TsCode = BitConverter.ToUInt16(src, b); b += sizeof(UInt16);
-                    Item[i].brokerId = ASCIIEncoder.GetString(src, b, 4).Trim(); b += 4;
-                    Item[i].account = ASCIIEncoder.GetString(src, b, 7).Trim(); b += 7;
-                    Item[i].Symbol = ASCIIEncoder.GetString(src, b, 6).Trim(); b += 6;
-                    Item[i].SymbName = Encoding.UTF8.GetString(src, b, 30).Trim(); b += 30;
-                    Item[i].Okind = (char)src[b]; b++;
-                    Item[i].Otype = (char)src[b]; b++;
-                    Item[i].Bscode = (char)src[b]; b++;
-                    Item[i].Sbuys = Encoding.UTF8.GetString(src, b, 30).Trim(); b += 30;
-                    Item[i].Pritype = (char)src[b]; b++;
-                    Item[i].Oprc = Encoding.UTF8.GetString(src, b, 10).Trim();b += 10;
-                    Item[i].Oqty = int.Parse(ASCIIEncoder.GetString(src, b, 10).Trim());b += 10;
-                    Item[i].WorkQty = int.Parse(ASCIIEncoder.GetString(src, b, 10).Trim());b += 10;
-                    Item[i].KillQty = int.Parse(ASCIIEncoder.GetString(src, b, 10).Trim());b += 10;
-                    Item[i].DealQty = int.Parse(ASCIIEncoder.GetString(src, b, 10).Trim());b += 10;
-                    Item[i].OrderNo = ASCIIEncoder.GetString(src, b, 5).Trim(); b += 5;
-                    Item[i].Tdate = ASCIIEncoder.GetString(src, b, 8).Trim(); b += 8;
-                    Item[i].Odate = ASCIIEncoder.GetString(src, b, 8).Trim(); b += 8;
-                    Item[i].Otime = ASCIIEncoder.GetString(src, b, 6).Trim(); b += 6;
-                    Item[i].Osrc = (char)src[b]; b++;
-                    Item[i].Olin = (char)src[b]; b++;
-                    Item[i].AdPrc = decimal.Parse(ASCIIEncoder.GetString(src, b, 10).Trim());b += 10;
-                    Item[i].Oseq = ASCIIEncoder.GetString(src, b, 6).Trim();b += 6;
-                    Item[i].Ecod = ASCIIEncoder.GetString(src, b, 4).Trim(); b += 4;
-                    Item[i].Emsg = Encoding.UTF8.GetString(src, b, 30).Trim();b += 30;
-                    Item[i].Rtime = ASCIIEncoder.GetString(src, b, 6).Trim(); b += 6;
-                    Item[i].Dflag = (char)src[b]; b++;
-                    Item[i].Ordcond = (char)src[b]; b++;
-                    Item[i].TuStatus = Encoding.UTF8.GetString(src, b, 10).Trim(); b += 10;
-                    Item[i].Trantype =  src[b]; b += 2;
+                    Item[i].Omkt=(char)src[index]; index++;
+                    Item[i].Mktt = (char)src[index]; index++;
+                    Item[i].Statusc =(char)src[index]; index++;
+                    Item[i].TsCode = BitConverter.ToUInt16(src, index); index += sizeof(UInt16);
+                    Item[i].brokerId = ASCIIEncoder.GetString(src, index, 4).Trim(); index += 4;
+                    Item[i].account = ASCIIEncoder.GetString(src, index, 7).Trim(); index += 7;
+                    Item[i].Symbol = ASCIIEncoder.GetString(src, index, 6).Trim(); index += 6;
+                    Item[i].SymbName = Encoding.UTF8.GetString(src, index, 30).Trim(); index += 30;
+                    Item[i].Okind = (char)src[index]; index++;
+                    Item[i].Otype = (char)src[index]; index++;
+                    Item[i].Bscode = (char)src[index]; index++;
+                    Item[i].Sbuys = Encoding.UTF8.GetString(src, index, 30).Trim(); index += 30;
+                    Item[i].Pritype = (char)src[index]; index++;
+                    Item[i].Oprc = Encoding.UTF8.GetString(src, index, 10).Trim();index += 10;
+                    Item[i].Oqty = int.Parse(ASCIIEncoder.GetString(src, index, 10).Trim());index += 10;
+                    Item[i].WorkQty = int.Parse(ASCIIEncoder.GetString(src, index, 10).Trim());index += 10;
+                    Item[i].KillQty = int.Parse(ASCIIEncoder.GetString(src, index, 10).Trim());index += 10;
+                    Item[i].DealQty = int.Parse(ASCIIEncoder.GetString(src, index, 10).Trim());index += 10;
+                    Item[i].OrderNo = ASCIIEncoder.GetString(src, index, 5).Trim(); index += 5;
+                    Item[i].Tdate = ASCIIEncoder.GetString(src, index, 8).Trim(); index += 8;
+                    Item[i].Odate = ASCIIEncoder.GetString(src, index, 8).Trim(); index += 8;
+                    Item[i].Otime = ASCIIEncoder.GetString(src, index, 6).Trim(); index += 6;
+                    Item[i].Osrc = (char)src[index]; index++;
+                    Item[i].Olin = (char)src[index]; index++;
+                    Item[i].AdPrc = decimal.Parse(ASCIIEncoder.GetString(src, index, 10).Trim());index += 10;
+                    Item[i].Oseq = ASCIIEncoder.GetString(src, index, 6).Trim();index += 6;
+                    Item[i].Ecod = ASCIIEncoder.GetString(src, index, 4).Trim(); index += 4;
+                    Item[i].Emsg = Encoding.UTF8.GetString(src, index, 30).Trim();index += 30;
+                    Item[i].Rtime = ASCIIEncoder.GetString(src, index, 6).Trim(); index += 6;
+                    Item[i].Dflag = (char)src[index]; index++;
+                    Item[i].Ordcond = (char)src[index]; index++;
+                    Item[i].TuStatus = Encoding.UTF8.GetString(src, index, 10).Trim(); index += 10;
+                    Item[i].Trantype =  src[index]; index += 2;
                 }
             }
         }
@@ -529,27 +529,27 @@ namespace PriraLia
             dataType = DT;
             length = LEN;
 
-            int b = momBodyStart;
-            Code = BitConverter.ToUInt16(src, b);
-            b += sizeof(UInt16);
-            Rows = BitConverter.ToUInt16(src, b);
-            b += sizeof(UInt16);
-            Total_cnt = BitConverter.ToUInt16(src, b);
-            b += sizeof(UInt16);
-            Now_cnt = BitConverter.ToUInt16(src, b);
-            b += sizeof(UInt16);
-            BrokerId = ASCIIEncoder.GetString(src, b, 4).Trim();
-            b += 4;
-            Account = ASCIIEncoder.GetString(src, b, 7).Trim();
-            b += 7;
-            ErrCode = BitConverter.ToUInt16(src, b);
-            b += 5;
-            ErrMsg = Encoding.UTF8.GetString(src, b, 30).Trim();
-            b += 30;
-            UserDef = ASCIIEncoder.GetString(src, b, 12).Trim();
-            b += 12;
+            int index = momBodyStart;
+            Code = BitConverter.ToUInt16(src, index);
+            index += sizeof(UInt16);
+            Rows = BitConverter.ToUInt16(src, index);
+            index += sizeof(UInt16);
+            Total_cnt = BitConverter.ToUInt16(src, index);
+            index += sizeof(UInt16);
+            Now_cnt = BitConverter.ToUInt16(src, index);
+            index += sizeof(UInt16);
+            BrokerId = ASCIIEncoder.GetString(src, index, 4).Trim();
+            index += 4;
+            Account = ASCIIEncoder.GetString(src, index, 7).Trim();
+            index += 7;
+            ErrCode = BitConverter.ToUInt16(src, index);
+            index += 5;
+            ErrMsg = Encoding.UTF8.GetString(src, index, 30).Trim();
+            index += 30;
+            UserDef = ASCIIEncoder.GetString(src, index, 12).Trim();
+            index += 12;
 
-            int fit = Math.Max(0, (src.Length - b) / 119);
+            int fit = Math.Max(0, (src.Length - index) / 119);
             if (Rows > fit)
                 Rows = (ushort)fit;
 
@@ -560,25 +560,25 @@ namespace PriraLia
                 for (int i = 0; i < Rows; i++)
                 {
                     Item[i] = new MB453Item();
-                    Item[i].Omkt = (char)src[b]; b++;
-                    Item[i].brokerId = ASCIIEncoder.GetString(src, b, 4).Trim(); b += 4;
-                    Item[i].account = ASCIIEncoder.GetString(src, b, 7).Trim(); b += 7;
-                    Item[i].Symbol = ASCIIEncoder.GetString(src, b, 6).Trim(); b += 6;
-                    Item[i].SymbName = Encoding.UTF8.GetString(src, b, 30).Trim(); b += 30;
-                    Item[i].Okind = (char)src[b]; b++;
-                    Item[i].Otype = (char)src[b]; b++;
-                    Item[i].Bscode = (char)src[b]; b++;
-                    Item[i].Oprc = decimal.Parse(ASCIIEncoder.GetString(src, b, 10).Trim());b += 10;
-                    Item[i].Oqty = int.Parse(ASCIIEncoder.GetString(src, b, 10).Trim());b += 10;
-                    Item[i].DealQty = int.Parse(ASCIIEncoder.GetString(src, b, 10).Trim());b += 10;
-                    Item[i].OrderNo = ASCIIEncoder.GetString(src, b, 5).Trim(); b += 5;
-                    Item[i].Tdate = ASCIIEncoder.GetString(src, b, 8).Trim(); b += 8;
-                    Item[i].Otime = ASCIIEncoder.GetString(src, b, 6).Trim(); b += 6;
-                    Item[i].Osrc = (char)src[b]; b++;
-                    Item[i].Olin = (char)src[b]; b++;
-                    Item[i].AdPrc = decimal.Parse(ASCIIEncoder.GetString(src, b, 10).Trim());b += 10;
-                    Item[i].Oseq = ASCIIEncoder.GetString(src, b, 6).Trim();b += 6;
-                    Item[i].Ordcond = (char)src[b]; b++;
+                    Item[i].Omkt = (char)src[index]; index++;
+                    Item[i].brokerId = ASCIIEncoder.GetString(src, index, 4).Trim(); index += 4;
+                    Item[i].account = ASCIIEncoder.GetString(src, index, 7).Trim(); index += 7;
+                    Item[i].Symbol = ASCIIEncoder.GetString(src, index, 6).Trim(); index += 6;
+                    Item[i].SymbName = Encoding.UTF8.GetString(src, index, 30).Trim(); index += 30;
+                    Item[i].Okind = (char)src[index]; index++;
+                    Item[i].Otype = (char)src[index]; index++;
+                    Item[i].Bscode = (char)src[index]; index++;
+                    Item[i].Oprc = decimal.Parse(ASCIIEncoder.GetString(src, index, 10).Trim());index += 10;
+                    Item[i].Oqty = int.Parse(ASCIIEncoder.GetString(src, index, 10).Trim());index += 10;
+                    Item[i].DealQty = int.Parse(ASCIIEncoder.GetString(src, index, 10).Trim());index += 10;
+                    Item[i].OrderNo = ASCIIEncoder.GetString(src, index, 5).Trim(); index += 5;
+                    Item[i].Tdate = ASCIIEncoder.GetString(src, index, 8).Trim(); index += 8;
+                    Item[i].Otime = ASCIIEncoder.GetString(src, index, 6).Trim(); index += 6;
+                    Item[i].Osrc = (char)src[index]; index++;
+                    Item[i].Olin = (char)src[index]; index++;
+                    Item[i].AdPrc = decimal.Parse(ASCIIEncoder.GetString(src, index, 10).Trim());index += 10;
+                    Item[i].Oseq = ASCIIEncoder.GetString(src, index, 6).Trim();index += 6;
+                    Item[i].Ordcond = (char)src[index]; index++;
                 }
             }
         }
