@@ -53,7 +53,7 @@ namespace PriraLia
         {
             MemoryStream ms = new MemoryStream();
             BinaryWriter bw = new BinaryWriter(ms);
-            byte[] bEmpty = null;
+            byte[] bytes = null;
             try
             {
 
@@ -64,7 +64,7 @@ namespace PriraLia
                 bw.Write(ASCIIEncoder.GetBytes(SubAccount.PadRight(7, ' ')));
                 bw.Write(ASCIIEncoder.GetBytes(UserDef.PadRight(12, ' ')));
 
-                bEmpty = ms.ToArray();
+                bytes = ms.ToArray();
             }
             finally
             {
@@ -73,7 +73,7 @@ namespace PriraLia
                 bw = null;
                 ms = null;
             }
-            return bEmpty;
+            return bytes;
         }
 
 

@@ -47,7 +47,7 @@ namespace PriraLia
         {
             MemoryStream ms = new MemoryStream();
             BinaryWriter bw = new BinaryWriter(ms);
-            byte[] bEmpty = null;
+            byte[] bytes = null;
             try
             {
 
@@ -55,7 +55,7 @@ namespace PriraLia
 
                 bw.Write(ASCIIEncoder.GetBytes(UserDef.PadRight(12, ' ')));
 
-                bEmpty = ms.ToArray();
+                bytes = ms.ToArray();
             }
             finally
             {
@@ -64,7 +64,7 @@ namespace PriraLia
                 bw = null;
                 ms = null;
             }
-            return bEmpty;
+            return bytes;
         }
 
 

@@ -57,7 +57,7 @@ namespace PriraLia
         {
             MemoryStream ms = new MemoryStream();
             BinaryWriter bw = new BinaryWriter(ms);
-            byte[] bEmpty = null;
+            byte[] bytes = null;
             try
             {
 
@@ -70,7 +70,7 @@ namespace PriraLia
                 bw.Write(ASCIIEncoder.GetBytes(DateEnd.PadRight(8, ' ')));
                 bw.Write(ASCIIEncoder.GetBytes(UserDef.PadRight(12, ' ')));
 
-                bEmpty = ms.ToArray();
+                bytes = ms.ToArray();
             }
             finally
             {
@@ -79,7 +79,7 @@ namespace PriraLia
                 bw = null;
                 ms = null;
             }
-            return bEmpty;
+            return bytes;
         }
 
 
