@@ -40,51 +40,51 @@ namespace PriraLia
                 position_details = new List<MB312Item>();
                 for (int i = 0; i < Rows; i++)
                 {
-                    MB312Item datail = new MB312Item();
-                    datail.Branch = ASCIIEncoder.GetString(src, index, 7).Trim(new char[] { '\0' }).Trim(); index += 7;
-                    datail.Account = ASCIIEncoder.GetString(src, index, 7).Trim(new char[] { '\0' }); index += 7;
-                    datail.CustGroup = ASCIIEncoder.GetString(src, index, 3).Trim(new char[] { '\0' }).Trim(); index += 3;
-                    datail.TraderNo = ASCIIEncoder.GetString(src, index, 6).Trim(new char[] { '\0' }).Trim(); index += 6;
-                    datail.OrdNo = ASCIIEncoder.GetString(src, index, 6).Trim(new char[] { '\0' }).Trim(); index += 6;
-                    datail.TradeDate = ASCIIEncoder.GetString(src, index, 8).Trim(new char[] { '\0' }); index += 8;
-                    datail.ComID = ASCIIEncoder.GetString(src, index, 7).Trim(new char[] { '\0' }).Trim(); index += 7;
-                    datail.BS = (char)src[index]; index++;
-                    datail.ComType = (char)src[index]; index++;
-                    datail.CP = (char)src[index]; index++;
+                    MB312Item detail = new MB312Item();
+                    detail.Branch = ASCIIEncoder.GetString(src, index, 7).Trim(new char[] { '\0' }).Trim(); index += 7;
+                    detail.Account = ASCIIEncoder.GetString(src, index, 7).Trim(new char[] { '\0' }); index += 7;
+                    detail.CustGroup = ASCIIEncoder.GetString(src, index, 3).Trim(new char[] { '\0' }).Trim(); index += 3;
+                    detail.TraderNo = ASCIIEncoder.GetString(src, index, 6).Trim(new char[] { '\0' }).Trim(); index += 6;
+                    detail.OrdNo = ASCIIEncoder.GetString(src, index, 6).Trim(new char[] { '\0' }).Trim(); index += 6;
+                    detail.TradeDate = ASCIIEncoder.GetString(src, index, 8).Trim(new char[] { '\0' }); index += 8;
+                    detail.ComID = ASCIIEncoder.GetString(src, index, 7).Trim(new char[] { '\0' }).Trim(); index += 7;
+                    detail.BS = (char)src[index]; index++;
+                    detail.ComType = (char)src[index]; index++;
+                    detail.CP = (char)src[index]; index++;
 
                     string temp = ASCIIEncoder.GetString(src, index, 13).Trim(new char[] { '\0' }); index += 13;
-                    datail.StrikePrice = VelneNoLib.StrikePriceToStr(temp, 6);
+                    detail.StrikePrice = VelneNoLib.StrikePriceToStr(temp, 6);
 
-                    datail.ComYM = ASCIIEncoder.GetString(src, index, 6).Trim(new char[] { '\0' }); index += 6;
+                    detail.ComYM = ASCIIEncoder.GetString(src, index, 6).Trim(new char[] { '\0' }); index += 6;
 
                     temp = ASCIIEncoder.GetString(src, index, 5).Trim(new char[] { '\0' }); index += 5;
-                    datail.Qty = Convert.ToInt32(temp);
+                    detail.Qty = Convert.ToInt32(temp);
 
-                    datail.Currency = ASCIIEncoder.GetString(src, index, 3).Trim(new char[] { '\0' }); index += 3;
-
-                    temp = ASCIIEncoder.GetString(src, index, 14).Trim(new char[] { '\0' }); index += 14;
-                    datail.DealPrice = VelneNoLib.StrToDecimal(temp, 6);
+                    detail.Currency = ASCIIEncoder.GetString(src, index, 3).Trim(new char[] { '\0' }); index += 3;
 
                     temp = ASCIIEncoder.GetString(src, index, 14).Trim(new char[] { '\0' }); index += 14;
-                    datail.PRTLOS = VelneNoLib.StrToDecimal(temp, 2);
+                    detail.DealPrice = VelneNoLib.StrToDecimal(temp, 6);
+
+                    temp = ASCIIEncoder.GetString(src, index, 14).Trim(new char[] { '\0' }); index += 14;
+                    detail.PRTLOS = VelneNoLib.StrToDecimal(temp, 2);
 
                     temp = ASCIIEncoder.GetString(src, index, 13).Trim(new char[] { '\0' }); index += 13;
-                    datail.InitialMargin = VelneNoLib.StrToDecimal(temp, 2);
+                    detail.InitialMargin = VelneNoLib.StrToDecimal(temp, 2);
 
                     temp = ASCIIEncoder.GetString(src, index, 13).Trim(new char[] { '\0' }); index += 13;
-                    datail.MTMargin = VelneNoLib.StrToDecimal(temp, 2);
+                    detail.MTMargin = VelneNoLib.StrToDecimal(temp, 2);
 
-                    datail.ClearingMargin = ASCIIEncoder.GetString(src, index, 13).Trim(new char[] { '\0' }); index += 13;
-                    datail.MatchSeq = ASCIIEncoder.GetString(src, index, 10).Trim(new char[] { '\0' }); index += 10;
+                    detail.ClearingMargin = ASCIIEncoder.GetString(src, index, 13).Trim(new char[] { '\0' }); index += 13;
+                    detail.MatchSeq = ASCIIEncoder.GetString(src, index, 10).Trim(new char[] { '\0' }); index += 10;
 
                     temp = ASCIIEncoder.GetString(src, index, 13).Trim(new char[] { '\0' }); index += 13;
-                    datail.MarketPrice = VelneNoLib.StrToDecimal(temp, 6);
+                    detail.MarketPrice = VelneNoLib.StrToDecimal(temp, 6);
 
-                    datail.OrderNoSeq = ASCIIEncoder.GetString(src, index, 3).Trim(new char[] { '\0' }); index += 3;
+                    detail.OrderNoSeq = ASCIIEncoder.GetString(src, index, 3).Trim(new char[] { '\0' }); index += 3;
 
-                    datail.Temp = ASCIIEncoder.GetString(src, index, 24).Trim(new char[] { '\0' }).Trim(); index += 24;
+                    detail.Temp = ASCIIEncoder.GetString(src, index, 24).Trim(new char[] { '\0' }).Trim(); index += 24;
 
-                    position_details.Add(datail);
+                    position_details.Add(detail);
                 }
             }
         }
