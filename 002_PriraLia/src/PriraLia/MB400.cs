@@ -103,8 +103,7 @@ namespace PriraLia
                 sw.Write(FunctionCode);
                 sw.Write(ASCIIEncoder.GetBytes(BranchID.PadRight(4, ' ')));
                 sw.Write(ASCIIEncoder.GetBytes(AccountNo.PadRight(7, ' ')));
-                string tmpStr = SubAccountNo.PadRight(7, ' ').Substring(0, 7);
-                sw.Write(ASCIIEncoder.GetBytes(tmpStr.PadRight(7, ' ')));
+                sw.Write(ASCIIEncoder.GetBytes(SubAccountNo.PadRight(7, ' ').Substring(0, 7).PadRight(7, ' ')));
                 sw.Write(OrderMarket);
                 if(null != OrderNo)
                 {
@@ -171,8 +170,7 @@ namespace PriraLia
                 sw.Write(FunctionCode);
                 sw.Write(ASCIIEncoder.GetBytes(BranchID.PadRight(4, ' ')));
                 sw.Write(ASCIIEncoder.GetBytes(AccountNo.PadRight(7, ' ')));
-                string tmpStr = SubAccountNo.PadRight(7, ' ').Substring(0, 7);
-                sw.Write(ASCIIEncoder.GetBytes(tmpStr.PadRight(7, ' ')));
+                sw.Write(ASCIIEncoder.GetBytes(SubAccountNo.PadRight(7, ' ').Substring(0, 7).PadRight(7, ' ')));
                 sw.Write(OrderMarket);
                 if (null != OrderNo)
                 {
@@ -223,8 +221,7 @@ namespace PriraLia
                 sw.Write(FunctionCode);
                 sw.Write(ASCIIEncoder.GetBytes(BranchID.PadRight(4, ' ')));
                 sw.Write(ASCIIEncoder.GetBytes(AccountNo.PadRight(7, ' ')));
-                string tmpStr = SubAccountNo.PadRight(7, ' ').Substring(0, 7);
-                sw.Write(ASCIIEncoder.GetBytes(tmpStr.PadRight(7, ' ')));
+                sw.Write(ASCIIEncoder.GetBytes(SubAccountNo.PadRight(7, ' ').Substring(0, 7).PadRight(7, ' ')));
                 sw.Write(OrderMarket);
                 if (null != OrderNo)
                 {
