@@ -25,9 +25,9 @@ namespace PriraLia
             this.dataType = DT;
             this.length = LEN;
 
-            int ei = 19;
-            this.UserNo = BitConverter.ToUInt16(src, ei); ei += 2;
-            this.UserDef = ASCIIEncoder.GetString(src, ei, 12).Trim(); ei += 12;
+            int index = momBodyStart;
+            this.UserNo = BitConverter.ToUInt16(src, index); index += 2;
+            this.UserDef = ASCIIEncoder.GetString(src, index, 12).Trim(); index += 12;
         }
         public override string toLog()
         {
@@ -47,7 +47,7 @@ namespace PriraLia
         {
             MemoryStream ms = new MemoryStream();
             BinaryWriter bw = new BinaryWriter(ms);
-            byte[] bEmpty = null;
+            byte[] bytes = null;
             try
             {
 
@@ -55,7 +55,7 @@ namespace PriraLia
 
                 bw.Write(ASCIIEncoder.GetBytes(UserDef.PadRight(12, ' ')));
 
-                bEmpty = ms.ToArray();
+                bytes = ms.ToArray();
             }
             finally
             {
@@ -64,7 +64,7 @@ namespace PriraLia
                 bw = null;
                 ms = null;
             }
-            return bEmpty;
+            return bytes;
         }
 
 
