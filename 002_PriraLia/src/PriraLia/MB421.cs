@@ -7,7 +7,7 @@ namespace PriraLia
     public class MB421 : MomBase
     {
         public ushort Code;
-        private readonly ushort DT = 0x1a5;
+        private readonly ushort DT = 421;
         private readonly ushort LEN = 120;
         public MB421Item[] Items;
         public ushort NowCount;

@@ -7,7 +7,7 @@ namespace PriraLia
 
     public class MB422 : MomBase
     {
-        private readonly ushort DT = 0x1a6;
+        private readonly ushort DT = 422;
         private readonly ushort LEN = 13;
 
         public MB422()

@@ -9,7 +9,7 @@ namespace PriraLia
         public String Account;
         public String BrokerId;
         public ushort Code;
-        private readonly ushort DT = 0x1a7;
+        private readonly ushort DT = 423;
         private readonly ushort LEN = 120;
         public MB423Item[] Items;
         public String NetAmtIn;

@@ -7,7 +7,7 @@ namespace PriraLia
 
     public class MB424 : MomBase
     {
-        private readonly ushort DT = 0x1a8;
+        private readonly ushort DT = 424;
         private readonly ushort LEN = 13;
 
         public MB424()

@@ -9,7 +9,7 @@ namespace PriraLia
         public String Account;
         public String BrokerId;
         public ushort Code;
-        private readonly ushort DT = 0x1a9;
+        private readonly ushort DT = 425;
         private readonly ushort LEN = 120;
         public MB425Item[] Items;
         public ushort NowCount;

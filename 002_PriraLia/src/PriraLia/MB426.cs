@@ -7,7 +7,7 @@ namespace PriraLia
 
     public class MB426 : MomBase
     {
-        private readonly ushort DT = 0x1aa;
+        private readonly ushort DT = 426;
         private readonly ushort LEN = 13;
 
         public MB426()

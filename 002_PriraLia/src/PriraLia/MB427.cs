@@ -7,7 +7,7 @@ namespace PriraLia
     public class MB427 : MomBase
     {
         public ushort Code;
-        private readonly ushort DT = 0x1ab;
+        private readonly ushort DT = 427;
         private readonly ushort LEN = 120;
         public String Account;
         public String AllAmt;
