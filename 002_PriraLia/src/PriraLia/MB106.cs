@@ -42,7 +42,7 @@ namespace PriraLia
             dataType = DT;
             length = LEN;
 
-            int e = 19;
+            int e = momBodyStart;
 
             user_no = BitConverter.ToUInt16(src, e);
             e += 2;

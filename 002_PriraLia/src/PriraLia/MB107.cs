@@ -38,7 +38,7 @@ namespace PriraLia
             dataType = DT;
             length = LEN;
 
-            int e = 19;
+            int e = momBodyStart;
 
             Code = BitConverter.ToUInt16(src, e);
             e += 2;

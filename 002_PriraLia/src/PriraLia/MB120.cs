@@ -63,7 +63,7 @@ namespace PriraLia
             dataType = DT;
             length = LEN;
 
-            int e = 19;
+            int e = momBodyStart;
 
             UserNo = BitConverter.ToUInt16(src, e);
             e += 2;

@@ -37,7 +37,7 @@ namespace PriraLia
             dataType = DT;
             length = LEN;
 
-            int p = 19;
+            int p = momBodyStart;
             Code = BitConverter.ToUInt16(src, p); p += 2;
             UserNo = BitConverter.ToUInt16(src, p); p += 2;
             ID = ASCIIEncoder.GetString(src, p, 30).Trim("\0".ToArray()); p += 30;

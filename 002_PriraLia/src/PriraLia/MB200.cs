@@ -51,7 +51,7 @@ namespace PriraLia
             dataType = DT;
             length = LEN;
 
-            int p = 19;
+            int p = momBodyStart;
             user_no = BitConverter.ToUInt16(src, p); p += 2;
 
             ip[0] = src[p]; p++;

@@ -38,7 +38,7 @@ namespace PriraLia
             this.dataType = DT;
             this.length = LEN;
 
-            int index = 19;
+            int index = momBodyStart;
             user_def = ASCIIEncoder.GetString(src, index, 12).Trim();
             index += 12;
             fcode = (char)src[index];
@@ -85,7 +85,7 @@ namespace PriraLia
             err_msg = UTF8Encoder.GetString(src, index, _len).Trim();
             index += _len;
 
-            this.length = (UInt16)(index - 19);
+            this.length = (UInt16)(index - momBodyStart);
         }
 
         public override string toLog()

@@ -36,7 +36,7 @@ namespace PriraLia
             this.dataType = DT;
             this.length = LEN;
 
-            int index = 19;
+            int index = momBodyStart;
             user_def = ASCIIEncoder.GetString(src, index, 12).Trim();
             index += 12;
             fcode = (char)src[index];

@@ -33,7 +33,7 @@ namespace PriraLia
             this.dataType = DT;
             this.length = LEN;
 
-            int index = 19;
+            int index = momBodyStart;
             user_no = BitConverter.ToUInt16(src, index);
             index += 2;
             recover_type = (char)src[index];

@@ -20,7 +20,7 @@ namespace PriraLia
             this.dataType = DT;
             this.length = LEN;
 
-            int index = 19;
+            int index = momBodyStart;
             if(src[index]==(byte)0x00)
             {
                 on_off = '0';

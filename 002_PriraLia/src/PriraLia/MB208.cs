@@ -39,7 +39,7 @@ namespace PriraLia
             dataType = DT;
             length = LEN;
 
-            int p = 19;
+            int p = momBodyStart;
             UserDef = ASCIIEncoder.GetString(src, p, 12).Trim(); p += 12;
             FCode = (char)src[p]; p++;
             OrderNo = ASCIIEncoder.GetString(src, p, 5).Trim(); p += 5;

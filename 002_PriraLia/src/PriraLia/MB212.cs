@@ -38,7 +38,7 @@ namespace PriraLia
             dataType = DT;
             length = LEN;
 
-            int pos = 19;
+            int pos = momBodyStart;
             UserDef = ASCIIEncoder.GetString(src, pos, 12).Trim(); pos += 12;
             FCode = (char)src[pos]; pos++;
             OrderNo = ASCIIEncoder.GetString(src, pos, 5).Trim(); pos += 5;

@@ -26,7 +26,7 @@ namespace PriraLia
             length = 0;
 
             //寫入1-19結束
-            Int32 pos = 19;
+            Int32 pos = momBodyStart;
             BrokerId = ASCIIEncoder.GetString(src, pos, 3).Trim();
             pos += 3;
             Account = ASCIIEncoder.GetString(src, pos, 7).Trim();

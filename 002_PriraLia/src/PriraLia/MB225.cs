@@ -45,7 +45,7 @@ namespace PriraLia
         {
             this.dataType = DT;
             this.length = 0;
-            int i = 19;
+            int i = momBodyStart;
             Code = BitConverter.ToUInt16(src, i);
             i += 2;
             Rows = BitConverter.ToUInt16(src, i);

@@ -38,7 +38,7 @@ namespace PriraLia
         {
             this.dataType = DT;
             this.length = 0;
-            int i = 19;
+            int i = momBodyStart;
             BrokerId = ASCIIEncoder.GetString(src, i, 3).Trim();
             i += 3;
             Account = ASCIIEncoder.GetString(src, i,7).Trim();

@@ -66,7 +66,7 @@ namespace PriraLia
             base.dataType = DT;
             base.length = LEN;
 
-            Int32 _begin = 19;
+            Int32 _begin = momBodyStart;
             #region Header
             //2
             this.UserNo = BitConverter.ToUInt16(src, _begin);_begin += 2;

@@ -46,7 +46,7 @@ namespace PriraLia
             base.dataType = DT;
             base.length = LEN;
 
-            Int32 _begin = 19;
+            Int32 _begin = momBodyStart;
             //12 自定义
             this.UserDef = ASCIIEncoder.GetString(src, _begin, 12).Trim(); _begin += 12;
             //1 , "F"

@@ -37,7 +37,7 @@ namespace PriraLia
             base.length = LEN;
 
             #region plaintextAll + Checksum
-            Int32 _begin = 19;
+            Int32 _begin = momBodyStart;
             //12 自定义
             this.UserDef = ASCIIEncoder.GetString(src, _begin, 12).Trim(); _begin += 12;
             //1 , "F"

@@ -42,7 +42,7 @@ namespace PriraLia
             this.dataType = DT;
             this.length = 0;
 
-            int index = 19;
+            int index = momBodyStart;
 
             user_no = BitConverter.ToUInt16(src, index);
             index += 2;

@@ -43,7 +43,7 @@ namespace PriraLia
             base.dataType = DT;
             base.length = LEN;
 
-            Int32 _begin = 19;
+            Int32 _begin = momBodyStart;
             //2
             this.User_no = BitConverter.ToUInt16(src, _begin);_begin += 2;
             //4

@@ -21,7 +21,7 @@ namespace PriraLia
             this.dataType = DT;
             this.length = 0;
 
-            int startingIdx = 19;
+            int startingIdx = momBodyStart;
             Code = BitConverter.ToUInt16(src, startingIdx);
             startingIdx += 2;
 

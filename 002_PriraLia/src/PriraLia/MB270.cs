@@ -47,7 +47,7 @@ namespace PriraLia
         {
             this.dataType = DT;
             this.length = 0;
-            int offset = 19;
+            int offset = momBodyStart;
             this.Code = BitConverter.ToUInt16(src, offset);
             offset += 2;
             //申請日期

@@ -31,7 +31,7 @@ namespace PriraLia
             dataType = DT;
             length = 0;
 
-            int index = 19;
+            int index = momBodyStart;
 
             Code = BitConverter.ToUInt16(src, index); index = index + 2;
             Rows = BitConverter.ToUInt16(src, index); index = index + 2;

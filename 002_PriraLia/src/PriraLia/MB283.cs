@@ -40,7 +40,7 @@ namespace PriraLia
             base.dataType = DT;
             base.length = LEN;
 
-            Int32 _begin = 19;
+            Int32 _begin = momBodyStart;
 
             User_no = BitConverter.ToUInt16(src, _begin);
             _begin += 2;

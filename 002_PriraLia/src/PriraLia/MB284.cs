@@ -28,7 +28,7 @@ namespace PriraLia
             base.dataType = DT;
             base.length = LEN;
 
-            Int32 _begin = 19;
+            Int32 _begin = momBodyStart;
 
             if (src[_begin] == 0x00)
             {

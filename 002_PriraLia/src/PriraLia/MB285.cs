@@ -182,7 +182,7 @@ namespace PriraLia
             dataType = DT;
             length = LEN;
 
-            int cursor = 19;
+            int cursor = momBodyStart;
             UserDef = ASCIIEncoder.GetString(src, cursor, 12).Trim();
             cursor += 12;
             Fcode = (char)src[cursor];
