@@ -42,33 +42,33 @@ namespace PriraLia
             dataType = DT;
             length = LEN;
 
-            int e = momBodyStart;
+            int index = momBodyStart;
 
-            user_no = BitConverter.ToUInt16(src, e);
-            e += 2;
+            user_no = BitConverter.ToUInt16(src, index);
+            index += 2;
 
-            id = ASCIIEncoder.GetString(src, e, 12).Trim("\0".ToArray());
-            e += 12;
+            id = ASCIIEncoder.GetString(src, index, 12).Trim("\0".ToArray());
+            index += 12;
 
-            channel = ASCIIEncoder.GetString(src, e, 3).Trim("\0".ToArray());
-            e += 3;
+            channel = ASCIIEncoder.GetString(src, index, 3).Trim("\0".ToArray());
+            index += 3;
 
-            version = BitConverter.ToInt32(src, e);
-            e += 4;
+            version = BitConverter.ToInt32(src, index);
+            index += 4;
 
-            ip[0] = src[e];
-            e++;
-            ip[1] = src[e];
-            e++;
-            ip[2] = src[e];
-            e++;
-            ip[3] = src[e];
-            e++;
+            ip[0] = src[index];
+            index++;
+            ip[1] = src[index];
+            index++;
+            ip[2] = src[index];
+            index++;
+            ip[3] = src[index];
+            index++;
 
-            queryType = ASCIIEncoder.GetString(src, e, 2).Trim("\0".ToArray());
-            e += 2;
+            queryType = ASCIIEncoder.GetString(src, index, 2).Trim("\0".ToArray());
+            index += 2;
 
-            Array.Copy(src, e, temp, 0, 5);
+            Array.Copy(src, index, temp, 0, 5);
 
         }
         #endregion

@@ -38,40 +38,40 @@ namespace PriraLia
             dataType = DT;
             length = LEN;
 
-            int e = momBodyStart;
+            int index = momBodyStart;
 
-            Code = BitConverter.ToUInt16(src, e);
-            e += 2;
+            Code = BitConverter.ToUInt16(src, index);
+            index += 2;
 
-            QueryType = ASCIIEncoder.GetString(src, e, 2).Trim();
-            e += 2;
+            QueryType = ASCIIEncoder.GetString(src, index, 2).Trim();
+            index += 2;
 
-            Temp = ASCIIEncoder.GetString(src, e, 17).Trim();
-            e += 17;
+            Temp = ASCIIEncoder.GetString(src, index, 17).Trim();
+            index += 17;
             
-            Rows = BitConverter.ToUInt16(src, e);
-            e += 2;
+            Rows = BitConverter.ToUInt16(src, index);
+            index += 2;
 
             item = new MB107item[Rows];
 
             for (int i = 0; i < Rows; i++)
             {
                 item[i] = new MB107item();
-                item[i].Kind = ASCIIEncoder.GetString(src, e, 2).Trim();
-                e += 2;
-                item[i].Id = ASCIIEncoder.GetString(src, e, 12).Trim();
-                e += 12;
-                item[i].Foreign = (char)src[e];
-                e += 1;                
-                item[i].Exchange = ASCIIEncoder.GetString(src, e, 20).Trim();
-                e += 20;
+                item[i].Kind = ASCIIEncoder.GetString(src, index, 2).Trim();
+                index += 2;
+                item[i].Id = ASCIIEncoder.GetString(src, index, 12).Trim();
+                index += 12;
+                item[i].Foreign = (char)src[index];
+                index += 1;                
+                item[i].Exchange = ASCIIEncoder.GetString(src, index, 20).Trim();
+                index += 20;
                 
-                item[i].ComIDLength = BitConverter.ToUInt16(src, e);
+                item[i].ComIDLength = BitConverter.ToUInt16(src, index);
                 
                 int Length = Convert.ToInt32(item[i].ComIDLength);
-                e += 2;
-                item[i].ComID = UTF8Encoder.GetString(src, e, Length).Trim();
-                e += Length;
+                index += 2;
+                item[i].ComID = UTF8Encoder.GetString(src, index, Length).Trim();
+                index += Length;
             }
         }
         #endregion

@@ -63,54 +63,54 @@ namespace PriraLia
             dataType = DT;
             length = LEN;
 
-            int e = momBodyStart;
+            int index = momBodyStart;
 
-            UserNo = BitConverter.ToUInt16(src, e);
-            e += 2;
+            UserNo = BitConverter.ToUInt16(src, index);
+            index += 2;
 
-            ID = ASCIIEncoder.GetString(src, e, 30).Trim("\0".ToArray());
-            e += 30;
+            ID = ASCIIEncoder.GetString(src, index, 30).Trim("\0".ToArray());
+            index += 30;
 
-            SendDateTime = ASCIIEncoder.GetString(src, e, 14).Trim("\0".ToArray());
-            e += 14;
+            SendDateTime = ASCIIEncoder.GetString(src, index, 14).Trim("\0".ToArray());
+            index += 14;
 
-            LoginType = (char)src[e];
-            e += 1;
+            LoginType = (char)src[index];
+            index += 1;
 
-            Channel = ASCIIEncoder.GetString(src, e, 3).Trim("\0".ToArray());
-            e += 3;
+            Channel = ASCIIEncoder.GetString(src, index, 3).Trim("\0".ToArray());
+            index += 3;
 
-            Version = BitConverter.ToInt32(src, e);
-            e += 4;
+            Version = BitConverter.ToInt32(src, index);
+            index += 4;
 
-            ip[0] = src[e];
-            e++;
-            ip[1] = src[e];
-            e++;
-            ip[2] = src[e];
-            e++;
-            ip[3] = src[e];
-            e++;
+            ip[0] = src[index];
+            index++;
+            ip[1] = src[index];
+            index++;
+            ip[2] = src[index];
+            index++;
+            ip[3] = src[index];
+            index++;
 
-            SubAccount = ASCIIEncoder.GetString(src, e, 7).Trim("\0".ToArray());
-            e += 7;
+            SubAccount = ASCIIEncoder.GetString(src, index, 7).Trim("\0".ToArray());
+            index += 7;
 
-            APVersion = BitConverter.ToInt32(src, e);
-            e += 4;
+            APVersion = BitConverter.ToInt32(src, index);
+            index += 4;
 
-            SubDept = ASCIIEncoder.GetString(src, e, 4).Trim("\0".ToArray());
-            e += 4;
+            SubDept = ASCIIEncoder.GetString(src, index, 4).Trim("\0".ToArray());
+            index += 4;
 
-            FactorData = ASCIIEncoder.GetString(src, e, 128).Trim("\0".ToArray());
-            e += 128;
+            FactorData = ASCIIEncoder.GetString(src, index, 128).Trim("\0".ToArray());
+            index += 128;
 
-            LoginDT = ASCIIEncoder.GetString(src, e, 20).Trim("\0".ToArray());
-            e += 20;
+            LoginDT = ASCIIEncoder.GetString(src, index, 20).Trim("\0".ToArray());
+            index += 20;
 
-            ResultCode = ASCIIEncoder.GetString(src, e, 5).Trim("\0".ToArray());
-            e += 5;
+            ResultCode = ASCIIEncoder.GetString(src, index, 5).Trim("\0".ToArray());
+            index += 5;
 
-            Array.Copy(src, e, temp, 0, 256);
+            Array.Copy(src, index, temp, 0, 256);
         }
         #endregion
 
