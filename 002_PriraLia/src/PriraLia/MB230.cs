@@ -66,66 +66,66 @@ namespace PriraLia
             base.dataType = DT;
             base.length = LEN;
 
-            Int32 _begin = momBodyStart;
+            Int32 index = momBodyStart;
             #region Header
             //2
-            this.UserNo = BitConverter.ToUInt16(src, _begin);_begin += 2;
+            this.UserNo = BitConverter.ToUInt16(src, index);index += 2;
             //4
-            IP[0] = src[_begin]; _begin += 1;
-            IP[1] = src[_begin]; _begin += 1;
-            IP[2] = src[_begin]; _begin += 1;
-            IP[3] = src[_begin]; _begin += 1;
+            IP[0] = src[index]; index += 1;
+            IP[1] = src[index]; index += 1;
+            IP[2] = src[index]; index += 1;
+            IP[3] = src[index]; index += 1;
             //3
-            this.Source = ASCIIEncoder.GetString(src, _begin, 3).Trim();_begin += 3;
+            this.Source = ASCIIEncoder.GetString(src, index, 3).Trim();index += 3;
             //12
-            this.ID = ASCIIEncoder.GetString(src, _begin, 12).Trim();_begin += 12;
+            this.ID = ASCIIEncoder.GetString(src, index, 12).Trim();index += 12;
             //32
-            this.CertNo = ASCIIEncoder.GetString(src, _begin, 32).Trim();_begin += 32;
+            this.CertNo = ASCIIEncoder.GetString(src, index, 32).Trim();index += 32;
             //2
-            this.DT = BitConverter.ToUInt16(src, _begin); _begin += 2;
+            this.DT = BitConverter.ToUInt16(src, index); index += 2;
             //2
-            this.plaintextLen = BitConverter.ToUInt16(src, _begin); _begin += 2;
+            this.plaintextLen = BitConverter.ToUInt16(src, index); index += 2;
             #endregion
             //3
-            this.OrderMod = ASCIIEncoder.GetString(src, _begin, 3).Trim();_begin += 3;
+            this.OrderMod = ASCIIEncoder.GetString(src, index, 3).Trim();index += 3;
             //1
-            this.Fcode = (Char)src[_begin]; _begin += 1;
+            this.Fcode = (Char)src[index]; index += 1;
             //5
-            this.OrderNo = ASCIIEncoder.GetString(src, _begin, 5).Trim();_begin += 5;
+            this.OrderNo = ASCIIEncoder.GetString(src, index, 5).Trim();index += 5;
             //3
-            this.BranchID = ASCIIEncoder.GetString(src, _begin, 3).Trim();_begin += 3;
+            this.BranchID = ASCIIEncoder.GetString(src, index, 3).Trim();index += 3;
             //7
-            this.AcNo = ASCIIEncoder.GetString(src, _begin, 7).Trim();_begin += 7;
+            this.AcNo = ASCIIEncoder.GetString(src, index, 7).Trim();index += 7;
             //1
-            this.AcNoFlag = (Char)src[_begin]; _begin += 1;
+            this.AcNoFlag = (Char)src[index]; index += 1;
             //7
-            this.SubAcNo = ASCIIEncoder.GetString(src, _begin, 7).Trim();_begin += 7;
+            this.SubAcNo = ASCIIEncoder.GetString(src, index, 7).Trim();index += 7;
             //1
-            this.Omkt = (Char)src[_begin]; _begin += 1;
+            this.Omkt = (Char)src[index]; index += 1;
             //20
-            this.Symbol = ASCIIEncoder.GetString(src, _begin, 20).Trim();_begin += 20;
+            this.Symbol = ASCIIEncoder.GetString(src, index, 20).Trim();index += 20;
             //8
-            this.SeqNo = ASCIIEncoder.GetString(src, _begin, 8).Trim();_begin += 8;
+            this.SeqNo = ASCIIEncoder.GetString(src, index, 8).Trim();index += 8;
             //1
-            this.BScode = (Char)src[_begin]; _begin += 1;
+            this.BScode = (Char)src[index]; index += 1;
             //5
-            this.Qty = ASCIIEncoder.GetString(src, _begin, 5).Trim();_begin += 5;
+            this.Qty = ASCIIEncoder.GetString(src, index, 5).Trim();index += 5;
             //1
-            this.PriceFlag = (Char)src[_begin]; _begin += 1;
+            this.PriceFlag = (Char)src[index]; index += 1;
             //10
-            this.Price = ASCIIEncoder.GetString(src, _begin, 10).Trim();_begin += 10;
+            this.Price = ASCIIEncoder.GetString(src, index, 10).Trim();index += 10;
             //1
-            this.TimeInForce = (Char)src[_begin]; _begin += 1;
+            this.TimeInForce = (Char)src[index]; index += 1;
             //1
-            this.OffSet = (Char)src[_begin]; _begin += 1;
+            this.OffSet = (Char)src[index]; index += 1;
             //3
-            this.OrgWebID = ASCIIEncoder.GetString(src, _begin, 3).Trim();_begin += 3;
+            this.OrgWebID = ASCIIEncoder.GetString(src, index, 3).Trim();index += 3;
             //1
-            this.MarketType = (Char)src[_begin]; _begin += 1;
+            this.MarketType = (Char)src[index]; index += 1;
             //1
-            this.SysID = (Char)src[_begin]; _begin += 1;
+            this.SysID = (Char)src[index]; index += 1;
             //12
-            this.UserDef = ASCIIEncoder.GetString(src, _begin, 12).Trim();_begin += 12;
+            this.UserDef = ASCIIEncoder.GetString(src, index, 12).Trim();index += 12;
         }
         #endregion
 

@@ -46,61 +46,61 @@ namespace PriraLia
             base.dataType = DT;
             base.length = LEN;
 
-            Int32 _begin = momBodyStart;
+            Int32 index = momBodyStart;
             //12 自定义
-            this.UserDef = ASCIIEncoder.GetString(src, _begin, 12).Trim(); _begin += 12;
+            this.UserDef = ASCIIEncoder.GetString(src, index, 12).Trim(); index += 12;
             //1 , "F"
-            this.Fcode = (Char)src[_begin]; _begin += 1;
+            this.Fcode = (Char)src[index]; index += 1;
             //5 单号
-            this.OrderNo = ASCIIEncoder.GetString(src, _begin, 5).Trim(); _begin += 5;
+            this.OrderNo = ASCIIEncoder.GetString(src, index, 5).Trim(); index += 5;
             //3 分公司
-            this.BranchID = ASCIIEncoder.GetString(src, _begin, 3).Trim(); _begin += 3;
+            this.BranchID = ASCIIEncoder.GetString(src, index, 3).Trim(); index += 3;
             //7 账号
-            this.AcNo = ASCIIEncoder.GetString(src, _begin, 7).Trim(); _begin += 7;
+            this.AcNo = ASCIIEncoder.GetString(src, index, 7).Trim(); index += 7;
             //7 子账
-            this.SubAcNo = ASCIIEncoder.GetString(src, _begin, 7).Trim(); _begin += 7;
+            this.SubAcNo = ASCIIEncoder.GetString(src, index, 7).Trim(); index += 7;
             //8 单序
-            this.SeqNo = ASCIIEncoder.GetString(src, _begin, 8).Trim(); _begin += 8;
+            this.SeqNo = ASCIIEncoder.GetString(src, index, 8).Trim(); index += 8;
             //9 时间
-            this.RTime = ASCIIEncoder.GetString(src, _begin, 9).Trim(); _begin += 9;
+            this.RTime = ASCIIEncoder.GetString(src, index, 9).Trim(); index += 9;
             //1 市场
-            this.Omkt = (Char)src[_begin]; _begin += 1;
+            this.Omkt = (Char)src[index]; index += 1;
             //20 商品
-            this.Symbol = ASCIIEncoder.GetString(src, _begin, 20).Trim(); _begin += 20;
+            this.Symbol = ASCIIEncoder.GetString(src, index, 20).Trim(); index += 20;
             //1 买卖
-            this.BSCode = (Char)src[_begin]; _begin += 1;
+            this.BSCode = (Char)src[index]; index += 1;
             //1 时效 T包当日有效G不定日期有效
-            this.TimeInForce = (Char)src[_begin]; _begin += 1;
+            this.TimeInForce = (Char)src[index]; index += 1;
             //1 开平
-            this.OffSet = (Char)src[_begin]; _begin += 1;
+            this.OffSet = (Char)src[index]; index += 1;
             //8 交易日期
-            this.TDate = ASCIIEncoder.GetString(src, _begin, 8).Trim(); _begin += 8;
+            this.TDate = ASCIIEncoder.GetString(src, index, 8).Trim(); index += 8;
             //1 下单价格类别
-            this.PriceFlag = (Char)src[_begin]; _begin += 1;
+            this.PriceFlag = (Char)src[index]; index += 1;
             //10 下单价
-            this.Price = ASCIIEncoder.GetString(src, _begin, 10).Trim(); _begin += 10;
+            this.Price = ASCIIEncoder.GetString(src, index, 10).Trim(); index += 10;
             //5 通道
-            this.Channel = ASCIIEncoder.GetString(src, _begin, 5).Trim(); _begin += 5;
+            this.Channel = ASCIIEncoder.GetString(src, index, 5).Trim(); index += 5;
             //5 修改前数量
-            this.BeforeQty = ASCIIEncoder.GetString(src, _begin, 5).Trim(); _begin += 5;
+            this.BeforeQty = ASCIIEncoder.GetString(src, index, 5).Trim(); index += 5;
             //5 修改后数量
-            this.AfterQty = ASCIIEncoder.GetString(src, _begin, 5).Trim(); _begin += 5;
+            this.AfterQty = ASCIIEncoder.GetString(src, index, 5).Trim(); index += 5;
             //3 原委托BranchID
-            this.OrgWebID = ASCIIEncoder.GetString(src, _begin, 3).Trim(); _begin += 3;
+            this.OrgWebID = ASCIIEncoder.GetString(src, index, 3).Trim(); index += 3;
             //8 原委托请求识别码
-            this.OrgReqID = ASCIIEncoder.GetString(src, _begin, 8).Trim(); _begin += 8;
+            this.OrgReqID = ASCIIEncoder.GetString(src, index, 8).Trim(); index += 8;
             //8 预约审核批次号
-            this.PreOrderSeqNo = ASCIIEncoder.GetString(src, _begin, 8).Trim(); _begin += 8;
+            this.PreOrderSeqNo = ASCIIEncoder.GetString(src, index, 8).Trim(); index += 8;
             //1 委託方式
-            this.SysID = (Char)src[_begin]; _begin += 1;
+            this.SysID = (Char)src[index]; index += 1;
             //7 Err Code
-            this.ErrCode = ASCIIEncoder.GetString(src, _begin, 7).Trim(); _begin += 7;
+            this.ErrCode = ASCIIEncoder.GetString(src, index, 7).Trim(); index += 7;
             //4 Err Msg Length
-            this.ErrLength = ASCIIEncoder.GetString(src, _begin, 4).Trim(); _begin += 4;
+            this.ErrLength = ASCIIEncoder.GetString(src, index, 4).Trim(); index += 4;
             Int32 tmp_ErrMsgLen = Convert.ToInt32(ErrLength);
             //rest is Err Msg
-            this.ErrMsg = UTF8Encoder.GetString(src, _begin, tmp_ErrMsgLen).Trim(); _begin += tmp_ErrMsgLen;
-            this.length = (ushort)_begin;
+            this.ErrMsg = UTF8Encoder.GetString(src, index, tmp_ErrMsgLen).Trim(); index += tmp_ErrMsgLen;
+            this.length = (ushort)index;
         }
         #endregion
 

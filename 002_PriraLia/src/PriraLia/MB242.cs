@@ -37,50 +37,50 @@ namespace PriraLia
             base.length = LEN;
 
             #region plaintextAll + Checksum
-            Int32 _begin = momBodyStart;
+            Int32 index = momBodyStart;
             //12 自定义
-            this.UserDef = ASCIIEncoder.GetString(src, _begin, 12).Trim(); _begin += 12;
+            this.UserDef = ASCIIEncoder.GetString(src, index, 12).Trim(); index += 12;
             //1 , "F"
-            this.FCode = (Char)src[_begin]; _begin += 1;
+            this.FCode = (Char)src[index]; index += 1;
             //5 单号
-            this.OrderNo = ASCIIEncoder.GetString(src, _begin, 5).Trim(); _begin += 5;
+            this.OrderNo = ASCIIEncoder.GetString(src, index, 5).Trim(); index += 5;
             //3 分公司
-            this.BranchID = ASCIIEncoder.GetString(src, _begin, 3).Trim(); _begin += 3;
+            this.BranchID = ASCIIEncoder.GetString(src, index, 3).Trim(); index += 3;
             //7 账号
-            this.ActNo = ASCIIEncoder.GetString(src, _begin, 7).Trim(); _begin += 7;
+            this.ActNo = ASCIIEncoder.GetString(src, index, 7).Trim(); index += 7;
             //7 子账
-            this.SubActNo = ASCIIEncoder.GetString(src, _begin, 7).Trim(); _begin += 7;
+            this.SubActNo = ASCIIEncoder.GetString(src, index, 7).Trim(); index += 7;
             //8 单序
-            this.OrdSeqNo = ASCIIEncoder.GetString(src, _begin, 8).Trim(); _begin += 8;
+            this.OrdSeqNo = ASCIIEncoder.GetString(src, index, 8).Trim(); index += 8;
             //9 Mtime
-            this.MTime = ASCIIEncoder.GetString(src, _begin, 9).Trim(); _begin += 9;
+            this.MTime = ASCIIEncoder.GetString(src, index, 9).Trim(); index += 9;
             //10 MarketNo
-            this.MarketNo = ASCIIEncoder.GetString(src, _begin, 10).Trim(); _begin += 10;
+            this.MarketNo = ASCIIEncoder.GetString(src, index, 10).Trim(); index += 10;
             //1 市场
-            this.Omkt = (Char)src[_begin]; _begin += 1;
+            this.Omkt = (Char)src[index]; index += 1;
             //20 商品
-            this.Symbol = ASCIIEncoder.GetString(src, _begin, 20).Trim(); _begin += 20;
+            this.Symbol = ASCIIEncoder.GetString(src, index, 20).Trim(); index += 20;
             //1 买卖
-            this.BScode = (Char)src[_begin]; _begin += 1;
+            this.BScode = (Char)src[index]; index += 1;
             //1 时效 T包当日有效G不定日期有效
-            this.TimeInForce = (Char)src[_begin]; _begin += 1;
+            this.TimeInForce = (Char)src[index]; index += 1;
             //1 开平
-            this.Offset = (Char)src[_begin]; _begin += 1;
+            this.Offset = (Char)src[index]; index += 1;
             //8 交易日期
-            this.TDate = ASCIIEncoder.GetString(src, _begin, 8).Trim(); _begin += 8;
-            this.Cmbf = (Char)src[_begin]; _begin += 1;
+            this.TDate = ASCIIEncoder.GetString(src, index, 8).Trim(); index += 8;
+            this.Cmbf = (Char)src[index]; index += 1;
             //10 成交价
-            this.DealPrice = ASCIIEncoder.GetString(src, _begin, 10).Trim(); _begin += 10;
+            this.DealPrice = ASCIIEncoder.GetString(src, index, 10).Trim(); index += 10;
             //5 Deal Qty
-            this.DealQty = ASCIIEncoder.GetString(src, _begin, 5).Trim(); _begin += 5;
+            this.DealQty = ASCIIEncoder.GetString(src, index, 5).Trim(); index += 5;
             //5 累计成交数量
-            this.CumQty = ASCIIEncoder.GetString(src, _begin, 5).Trim(); _begin += 5;
+            this.CumQty = ASCIIEncoder.GetString(src, index, 5).Trim(); index += 5;
             //5 剩余数量
-            this.LeaveQty = ASCIIEncoder.GetString(src, _begin, 5).Trim(); _begin += 5;
+            this.LeaveQty = ASCIIEncoder.GetString(src, index, 5).Trim(); index += 5;
             //10 Deal_price1
-            this.DealPrice1 = ASCIIEncoder.GetString(src, _begin, 10).Trim(); _begin += 10;
+            this.DealPrice1 = ASCIIEncoder.GetString(src, index, 10).Trim(); index += 10;
             //10 Deal_price2
-            this.DealPrice2 = ASCIIEncoder.GetString(src, _begin, 10).Trim();
+            this.DealPrice2 = ASCIIEncoder.GetString(src, index, 10).Trim();
             #endregion
         }
         #region toString

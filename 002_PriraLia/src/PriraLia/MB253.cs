@@ -43,44 +43,44 @@ namespace PriraLia
             base.dataType = DT;
             base.length = LEN;
 
-            Int32 _begin = momBodyStart;
+            Int32 index = momBodyStart;
             //2
-            this.User_no = BitConverter.ToUInt16(src, _begin);_begin += 2;
+            this.User_no = BitConverter.ToUInt16(src, index);index += 2;
             //4
-            IP[0] = src[_begin]; _begin += 1;
-            IP[1] = src[_begin]; _begin += 1;
-            IP[2] = src[_begin]; _begin += 1;
-            IP[3] = src[_begin]; _begin += 1;
+            IP[0] = src[index]; index += 1;
+            IP[1] = src[index]; index += 1;
+            IP[2] = src[index]; index += 1;
+            IP[3] = src[index]; index += 1;
             //3
-            this.Source = ASCIIEncoder.GetString(src, _begin, 3).Trim();_begin += 3;
+            this.Source = ASCIIEncoder.GetString(src, index, 3).Trim();index += 3;
             //12
-            this.ID = ASCIIEncoder.GetString(src, _begin, 12).Trim();_begin += 12;
+            this.ID = ASCIIEncoder.GetString(src, index, 12).Trim();index += 12;
             //7
-            this.Branch_id = ASCIIEncoder.GetString(src, _begin, 7).Trim();_begin += 7;
+            this.Branch_id = ASCIIEncoder.GetString(src, index, 7).Trim();index += 7;
             //7
-            this.Account = ASCIIEncoder.GetString(src, _begin, 7).Trim();_begin += 7;
+            this.Account = ASCIIEncoder.GetString(src, index, 7).Trim();index += 7;
             //1
-            this.ApplySource = (Char)src[_begin]; _begin += 1;
+            this.ApplySource = (Char)src[index]; index += 1;
             //256
-            this.Cert_no = ASCIIEncoder.GetString(src, _begin, 256).Trim();_begin += 256;
+            this.Cert_no = ASCIIEncoder.GetString(src, index, 256).Trim();index += 256;
             //2
-            this.SendDT = BitConverter.ToUInt16(src, _begin); _begin += 2;
+            this.SendDT = BitConverter.ToUInt16(src, index); index += 2;
             //128
-            this.SendTopic = ASCIIEncoder.GetString(src, _begin, 128).Trim();_begin += 128;
+            this.SendTopic = ASCIIEncoder.GetString(src, index, 128).Trim();index += 128;
             //256
-            this.Keep = ASCIIEncoder.GetString(src, _begin, 256).Trim();_begin += 256;
+            this.Keep = ASCIIEncoder.GetString(src, index, 256).Trim();index += 256;
             //2 CAType
-            _begin += 2;
+            index += 2;
             //2
-            this.PlantxtLen = BitConverter.ToUInt16(src, _begin);
-            _begin += 2;
-            this.Plantxt = ASCIIEncoder.GetString(src, _begin, PlantxtLen).Trim();
-            _begin += PlantxtLen;
-            this.SignedDataLen = BitConverter.ToUInt16(src, _begin);
-            _begin += 2;
-            this.SignedData = ASCIIEncoder.GetString(src, _begin, SignedDataLen).Trim();
-            _begin += SignedDataLen;
-            this.length = (ushort)_begin;
+            this.PlantxtLen = BitConverter.ToUInt16(src, index);
+            index += 2;
+            this.Plantxt = ASCIIEncoder.GetString(src, index, PlantxtLen).Trim();
+            index += PlantxtLen;
+            this.SignedDataLen = BitConverter.ToUInt16(src, index);
+            index += 2;
+            this.SignedData = ASCIIEncoder.GetString(src, index, SignedDataLen).Trim();
+            index += SignedDataLen;
+            this.length = (ushort)index;
         }
         #endregion
 

@@ -40,13 +40,13 @@ namespace PriraLia
             base.dataType = DT;
             base.length = LEN;
 
-            Int32 _begin = momBodyStart;
+            Int32 index = momBodyStart;
 
-            User_no = BitConverter.ToUInt16(src, _begin);
-            _begin += 2;
-            Recover_type = (Char)src[_begin]; _begin += 1;
-            Broker_id = ASCIIEncoder.GetString(src, _begin, 3).Trim();_begin += 3;
-            Account = ASCIIEncoder.GetString(src, _begin, 7).Trim();_begin += 7;
+            User_no = BitConverter.ToUInt16(src, index);
+            index += 2;
+            Recover_type = (Char)src[index]; index += 1;
+            Broker_id = ASCIIEncoder.GetString(src, index, 3).Trim();index += 3;
+            Account = ASCIIEncoder.GetString(src, index, 7).Trim();index += 7;
         }
         #endregion
 

@@ -28,9 +28,9 @@ namespace PriraLia
             base.dataType = DT;
             base.length = LEN;
 
-            Int32 _begin = momBodyStart;
+            Int32 index = momBodyStart;
 
-            if (src[_begin] == 0x00)
+            if (src[index] == 0x00)
             {
                 On_off = '0';
             }
@@ -38,9 +38,9 @@ namespace PriraLia
             {
                 On_off = '1';
             }
-            _begin += 1;
-            Broker_id = ASCIIEncoder.GetString(src, _begin, 3).Trim();_begin += 3;
-            Account = ASCIIEncoder.GetString(src, _begin, 7).Trim();_begin += 7;
+            index += 1;
+            Broker_id = ASCIIEncoder.GetString(src, index, 3).Trim();index += 3;
+            Account = ASCIIEncoder.GetString(src, index, 7).Trim();index += 7;
         }
         #endregion
 
