@@ -45,90 +45,90 @@ namespace PriraLia
         {
             this.dataType = DT;
             this.length = 0;
-            int i = momBodyStart;
-            Code = BitConverter.ToUInt16(src, i);
-            i += 2;
-            Rows = BitConverter.ToUInt16(src, i);
+            int index = momBodyStart;
+            Code = BitConverter.ToUInt16(src, index);
+            index += 2;
+            Rows = BitConverter.ToUInt16(src, index);
 
-            i += 2;
-            Total_cnt = BitConverter.ToUInt16(src, i);
-            i += 2;
-            Now_cnt = BitConverter.ToUInt16(src, i);
-            i += 2;
-            user_def = ASCIIEncoder.GetString(src, i,12).Trim();
-            i += 12;
+            index += 2;
+            Total_cnt = BitConverter.ToUInt16(src, index);
+            index += 2;
+            Now_cnt = BitConverter.ToUInt16(src, index);
+            index += 2;
+            user_def = ASCIIEncoder.GetString(src, index,12).Trim();
+            index += 12;
             if (Rows > 0)
             {
                 position_details = new List<MB312Item>();
                 for (int j = 0; j < Rows; j++)
                 {
                     MB312Item temp = new MB312Item();
-                    temp.Branch = ASCIIEncoder.GetString(src, i, 7).Trim("\0".ToArray()).Trim();
-                    i += 7;
-                    temp.Account = ASCIIEncoder.GetString(src, i, 7).Trim("\0".ToArray());
-                    i += 7;
-                    temp.CustGroup = ASCIIEncoder.GetString(src, i, 3).Trim("\0".ToArray()).Trim();
-                    i += 3;
-                    temp.TraderNo = ASCIIEncoder.GetString(src, i, 6).Trim("\0".ToArray()).Trim();
-                    i += 6;
-                    temp.OrdNo = ASCIIEncoder.GetString(src, i, 6).Trim("\0".ToArray()).Trim();
-                    i += 6;
-                    temp.TradeDate = ASCIIEncoder.GetString(src, i, 8).Trim("\0".ToArray());
-                    i += 8;
-                    temp.ComID = ASCIIEncoder.GetString(src, i,7).Trim("\0".ToArray()).Trim();
-                    i += 7;
+                    temp.Branch = ASCIIEncoder.GetString(src, index, 7).Trim("\0".ToArray()).Trim();
+                    index += 7;
+                    temp.Account = ASCIIEncoder.GetString(src, index, 7).Trim("\0".ToArray());
+                    index += 7;
+                    temp.CustGroup = ASCIIEncoder.GetString(src, index, 3).Trim("\0".ToArray()).Trim();
+                    index += 3;
+                    temp.TraderNo = ASCIIEncoder.GetString(src, index, 6).Trim("\0".ToArray()).Trim();
+                    index += 6;
+                    temp.OrdNo = ASCIIEncoder.GetString(src, index, 6).Trim("\0".ToArray()).Trim();
+                    index += 6;
+                    temp.TradeDate = ASCIIEncoder.GetString(src, index, 8).Trim("\0".ToArray());
+                    index += 8;
+                    temp.ComID = ASCIIEncoder.GetString(src, index,7).Trim("\0".ToArray()).Trim();
+                    index += 7;
 
-                    temp.BS = (char)src[i];
-                    i += 1;
-                    temp.ComType = (char)src[i];
-                    i += 1;
-                    temp.CP = (char)src[i];
-                    i += 1;
+                    temp.BS = (char)src[index];
+                    index += 1;
+                    temp.ComType = (char)src[index];
+                    index += 1;
+                    temp.CP = (char)src[index];
+                    index += 1;
 
-                    temp.StrikePrice = ASCIIEncoder.GetString(src, i, 13).Trim("\0".ToArray());
-                    i += 13;
+                    temp.StrikePrice = ASCIIEncoder.GetString(src, index, 13).Trim("\0".ToArray());
+                    index += 13;
 
-                    temp.ComYM = ASCIIEncoder.GetString(src, i, 6).Trim("\0".ToArray());
-                    i += 6;
-                    string Qty = ASCIIEncoder.GetString(src, i, 5).Trim("\0".ToArray());
+                    temp.ComYM = ASCIIEncoder.GetString(src, index, 6).Trim("\0".ToArray());
+                    index += 6;
+                    string Qty = ASCIIEncoder.GetString(src, index, 5).Trim("\0".ToArray());
                     
-                    i += 5;
+                    index += 5;
                     temp.Qty = Convert.ToInt32(Qty);
-                    temp.Currency = ASCIIEncoder.GetString(src, i, 3).Trim("\0".ToArray());
-                    i += 3;
-                    string DealPrice = ASCIIEncoder.GetString(src, i, 14).Trim("\0".ToArray());
-                    i += 14;
+                    temp.Currency = ASCIIEncoder.GetString(src, index, 3).Trim("\0".ToArray());
+                    index += 3;
+                    string DealPrice = ASCIIEncoder.GetString(src, index, 14).Trim("\0".ToArray());
+                    index += 14;
 
                     temp.DealPrice = VelneNo.VelneNoLib.StrToDecimal(DealPrice, 6);
-                    string PRTLOS = ASCIIEncoder.GetString(src, i, 14).Trim("\0".ToArray());
-                    i += 14;
+                    string PRTLOS = ASCIIEncoder.GetString(src, index, 14).Trim("\0".ToArray());
+                    index += 14;
                     
                     temp.PRTLOS = VelneNo.VelneNoLib.StrToDecimal(PRTLOS, 2);
 
-                    string InitialMargin = ASCIIEncoder.GetString(src, i, 13).Trim("\0".ToArray());
-                    i += 13;
+                    string InitialMargin = ASCIIEncoder.GetString(src, index, 13).Trim("\0".ToArray());
+                    index += 13;
                     
                     temp.InitialMargin = VelneNo.VelneNoLib.StrToDecimal(InitialMargin, 2);
 
-                    string MTMargin = ASCIIEncoder.GetString(src, i, 13).Trim("\0".ToArray());
-                    i += 13;
+                    string MTMargin = ASCIIEncoder.GetString(src, index, 13).Trim("\0".ToArray());
+                    index += 13;
                     
                     temp.MTMargin = VelneNo.VelneNoLib.StrToDecimal(MTMargin, 2);
 
-                    temp.ClearingMargin = ASCIIEncoder.GetString(src, i, 13).Trim("\0".ToArray());
-                    i += 13;
-                    temp.MatchSeq = ASCIIEncoder.GetString(src, i, 10).Trim("\0".ToArray());
-                    i += 10;
+                    temp.ClearingMargin = ASCIIEncoder.GetString(src, index, 13).Trim("\0".ToArray());
+                    index += 13;
+                    temp.MatchSeq = ASCIIEncoder.GetString(src, index, 10).Trim("\0".ToArray());
+                    index += 10;
 
-                    string MarketPrice = ASCIIEncoder.GetString(src, i, 13).Trim("\0".ToArray()); ;
-                    i += 13;
+                    string MarketPrice = ASCIIEncoder.GetString(src, index, 13).Trim("\0".ToArray()); ;
+                    index += 13;
                     
                     temp.MarketPrice = VelneNo.VelneNoLib.StrToDecimal(MarketPrice, 6);
 
-                    temp.OrderNoSeq = ASCIIEncoder.GetString(src, i, 3).Trim("\0".ToArray());
-                    i += 3;
-                    temp.Temp = ASCIIEncoder.GetString(src, i, 24).Trim("\0".ToArray()).Trim();
-                    i += 24;
+                    temp.OrderNoSeq = ASCIIEncoder.GetString(src, index, 3).Trim("\0".ToArray());
+                    index += 3;
+                    temp.Temp = ASCIIEncoder.GetString(src, index, 24).Trim("\0".ToArray()).Trim();
+                    index += 24;
                     position_details.Add(temp);
                 }
             }

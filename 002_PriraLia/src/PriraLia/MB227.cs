@@ -38,16 +38,16 @@ namespace PriraLia
         {
             this.dataType = DT;
             this.length = 0;
-            int i = momBodyStart;
-            BrokerId = ASCIIEncoder.GetString(src, i, 3).Trim();
-            i += 3;
-            Account = ASCIIEncoder.GetString(src, i,7).Trim();
-            i += 7;
-            ErrorCode = src[i];
-            i += 1;
-            ErrorMsg = Encoding.UTF8.GetString(src, i, 100).Trim();
-            i += 100;
-            UserDef = ASCIIEncoder.GetString(src, i, 12).Trim();
+            int index = momBodyStart;
+            BrokerId = ASCIIEncoder.GetString(src, index, 3).Trim();
+            index += 3;
+            Account = ASCIIEncoder.GetString(src, index,7).Trim();
+            index += 7;
+            ErrorCode = src[index];
+            index += 1;
+            ErrorMsg = Encoding.UTF8.GetString(src, index, 100).Trim();
+            index += 100;
+            UserDef = ASCIIEncoder.GetString(src, index, 12).Trim();
 
         }
 

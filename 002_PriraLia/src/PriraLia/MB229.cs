@@ -46,127 +46,127 @@ namespace PriraLia
             {
                 this.dataType = DT;
                 this.length = 0;
-                int i = momBodyStart;
-                Code = BitConverter.ToUInt16(src, i);
-                i += 2;
-                Rows = BitConverter.ToUInt16(src, i);
+                int index = momBodyStart;
+                Code = BitConverter.ToUInt16(src, index);
+                index += 2;
+                Rows = BitConverter.ToUInt16(src, index);
 
-                i += 2;
-                Total_cnt = BitConverter.ToUInt16(src, i);
-                i += 2;
-                Now_cnt = BitConverter.ToUInt16(src, i);
-                i += 2;
-                User_def = ASCIIEncoder.GetString(src, i, 12).Trim();
-                i += 12;
+                index += 2;
+                Total_cnt = BitConverter.ToUInt16(src, index);
+                index += 2;
+                Now_cnt = BitConverter.ToUInt16(src, index);
+                index += 2;
+                User_def = ASCIIEncoder.GetString(src, index, 12).Trim();
+                index += 12;
                 if (Rows > 0)
                 {
                     position_sums = new List<PositionSumEx>();
                     for (int j = 0; j < Rows; j++)
                     {
                         PositionSumEx temp = new PositionSumEx();
-                        temp.Branch = ASCIIEncoder.GetString(src, i, 7).Trim("\0".ToArray()).Trim();
-                        i += 7;
-                        temp.Account = ASCIIEncoder.GetString(src, i, 7).Trim("\0".ToArray());
-                        i += 7;
-                        temp.CustGroup = ASCIIEncoder.GetString(src, i, 3).Trim("\0".ToArray()).Trim();
-                        i += 3;
-                        temp.TraderNo = ASCIIEncoder.GetString(src, i, 6).Trim("\0".ToArray());
-                        i += 6;
-                        temp.Com_id = ASCIIEncoder.GetString(src, i, 7).Trim("\0".ToArray()).Trim();
-                        i += 7;
-                        temp.Com_id1 = ASCIIEncoder.GetString(src, i, 7).Trim("\0".ToArray()).Trim();
-                        i += 7;
+                        temp.Branch = ASCIIEncoder.GetString(src, index, 7).Trim("\0".ToArray()).Trim();
+                        index += 7;
+                        temp.Account = ASCIIEncoder.GetString(src, index, 7).Trim("\0".ToArray());
+                        index += 7;
+                        temp.CustGroup = ASCIIEncoder.GetString(src, index, 3).Trim("\0".ToArray()).Trim();
+                        index += 3;
+                        temp.TraderNo = ASCIIEncoder.GetString(src, index, 6).Trim("\0".ToArray());
+                        index += 6;
+                        temp.Com_id = ASCIIEncoder.GetString(src, index, 7).Trim("\0".ToArray()).Trim();
+                        index += 7;
+                        temp.Com_id1 = ASCIIEncoder.GetString(src, index, 7).Trim("\0".ToArray()).Trim();
+                        index += 7;
 
-                        temp.BS1 = (char)src[i];
-                        i += 1;
-                        temp.Com_type1 = (char)src[i];
-                        i += 1;
-                        temp.CP1 = (char)src[i];
-                        i += 1;
+                        temp.BS1 = (char)src[index];
+                        index += 1;
+                        temp.Com_type1 = (char)src[index];
+                        index += 1;
+                        temp.CP1 = (char)src[index];
+                        index += 1;
 
-                        string StrikePrice = ASCIIEncoder.GetString(src, i, 13).Trim("\0".ToArray());
-                        i += 13;
+                        string StrikePrice = ASCIIEncoder.GetString(src, index, 13).Trim("\0".ToArray());
+                        index += 13;
                         temp.StrikePrice1 = VelneNo.VelneNoLib.StrikePriceToStr(StrikePrice, 6);
 
-                        temp.ComYM1 = ASCIIEncoder.GetString(src, i, 6).Trim("\0".ToArray());
-                        i += 6;
+                        temp.ComYM1 = ASCIIEncoder.GetString(src, index, 6).Trim("\0".ToArray());
+                        index += 6;
 
-                        string Qty1 = ASCIIEncoder.GetString(src, i, 5).Trim("\0".ToArray());
-                        i += 5;
+                        string Qty1 = ASCIIEncoder.GetString(src, index, 5).Trim("\0".ToArray());
+                        index += 5;
                         temp.Qty1 = Convert.ToInt32(Qty1);
 
-                        temp.Currency1 = ASCIIEncoder.GetString(src, i, 3).Trim("\0".ToArray());
-                        i += 3;
+                        temp.Currency1 = ASCIIEncoder.GetString(src, index, 3).Trim("\0".ToArray());
+                        index += 3;
 
 
-                        string DealPrice1 = ASCIIEncoder.GetString(src, i, 14).Trim("\0".ToArray());
-                        i += 14;
+                        string DealPrice1 = ASCIIEncoder.GetString(src, index, 14).Trim("\0".ToArray());
+                        index += 14;
                         temp.DealPrice1 = VelneNo.VelneNoLib.StrToDecimal(DealPrice1, 6);
 
-                        string PRTLOS1 = ASCIIEncoder.GetString(src, i, 14).Trim("\0".ToArray());
-                        i += 14;
+                        string PRTLOS1 = ASCIIEncoder.GetString(src, index, 14).Trim("\0".ToArray());
+                        index += 14;
                         temp.PRTLOS1 = VelneNo.VelneNoLib.StrToDecimal(PRTLOS1, 2);
 
-                        string Mprice1 = ASCIIEncoder.GetString(src, i, 13).Trim("\0".ToArray());
-                        i += 13;
+                        string Mprice1 = ASCIIEncoder.GetString(src, index, 13).Trim("\0".ToArray());
+                        index += 13;
                         if (Mprice1.Trim().Equals(""))
                             temp.Mprice1 = 0;
                         else
                             temp.Mprice1 = VelneNo.VelneNoLib.StrToDecimal(Mprice1, 6);
                         
 
-                        temp.Com_id2 = ASCIIEncoder.GetString(src, i, 7).Trim("\0".ToArray()).Trim();
-                        i += 7;
+                        temp.Com_id2 = ASCIIEncoder.GetString(src, index, 7).Trim("\0".ToArray()).Trim();
+                        index += 7;
 
-                        temp.BS2 = (char)src[i];
-                        i += 1;
-                        temp.Com_type2 = (char)src[i];
-                        i += 1;
-                        temp.CP2 = (char)src[i];
-                        i += 1;
+                        temp.BS2 = (char)src[index];
+                        index += 1;
+                        temp.Com_type2 = (char)src[index];
+                        index += 1;
+                        temp.CP2 = (char)src[index];
+                        index += 1;
 
-                        string StrikePrice2 = ASCIIEncoder.GetString(src, i, 13).Trim("\0".ToArray());
-                        i += 13;
+                        string StrikePrice2 = ASCIIEncoder.GetString(src, index, 13).Trim("\0".ToArray());
+                        index += 13;
                         temp.StrikePrice2 = VelneNo.VelneNoLib.StrikePriceToStr(StrikePrice2, 6);
 
-                        temp.ComYM2 = ASCIIEncoder.GetString(src, i, 6).Trim("\0".ToArray());
-                        i += 6;
+                        temp.ComYM2 = ASCIIEncoder.GetString(src, index, 6).Trim("\0".ToArray());
+                        index += 6;
 
-                        string Qty2 = ASCIIEncoder.GetString(src, i, 5).Trim("\0".ToArray());
+                        string Qty2 = ASCIIEncoder.GetString(src, index, 5).Trim("\0".ToArray());
                         if (Qty2.Trim().Equals(""))
                             temp.Qty2 = 0;
                         else
                             temp.Qty2 = Convert.ToInt32(Qty2);
-                        i += 5;
-                        temp.Currency2 = ASCIIEncoder.GetString(src, i, 3).Trim("\0".ToArray());
+                        index += 5;
+                        temp.Currency2 = ASCIIEncoder.GetString(src, index, 3).Trim("\0".ToArray());
 
-                        i += 3;
-                        string DealPrice2 = ASCIIEncoder.GetString(src, i, 14).Trim("\0".ToArray());
-                        i += 14;
+                        index += 3;
+                        string DealPrice2 = ASCIIEncoder.GetString(src, index, 14).Trim("\0".ToArray());
+                        index += 14;
                         if (DealPrice2.Trim().Equals(""))
                             temp.DealPrice2 = 0;
                         else
                             temp.DealPrice2 = VelneNo.VelneNoLib.StrToDecimal(DealPrice2, 6);
 
-                        string PRTLOS2 = ASCIIEncoder.GetString(src, i, 14).Trim("\0".ToArray());
-                        i += 14;
+                        string PRTLOS2 = ASCIIEncoder.GetString(src, index, 14).Trim("\0".ToArray());
+                        index += 14;
                         if (PRTLOS2.Trim().Equals(""))
                             temp.PRTLOS2 = 0;
                         else
                             temp.PRTLOS2 = VelneNo.VelneNoLib.StrToDecimal(PRTLOS2, 2);
 
-                        string Mprice2 = ASCIIEncoder.GetString(src, i, 13).Trim("\0".ToArray());
-                        i += 13;
+                        string Mprice2 = ASCIIEncoder.GetString(src, index, 13).Trim("\0".ToArray());
+                        index += 13;
                         if (Mprice2.Trim().Equals(""))
                             temp.Mprice2 = 0;
                         else
                             temp.Mprice2 = VelneNo.VelneNoLib.StrToDecimal(Mprice2, 6);
 
-                        temp.CombineType = (char)src[i];
-                        i += 1;
+                        temp.CombineType = (char)src[index];
+                        index += 1;
 
-                        temp.Temp = ASCIIEncoder.GetString(src, i, 29).Trim("\0".ToArray());
-                        i += 29;
+                        temp.Temp = ASCIIEncoder.GetString(src, index, 29).Trim("\0".ToArray());
+                        index += 29;
                         ConverToSymbol(temp);
                         position_sums.Add(temp);
                     }
