@@ -24,25 +24,25 @@ namespace PriraLia
             this.dataType = DT;
             this.length = 0;
 
-            int startingIdx = momBodyStart;
-            Code = BitConverter.ToUInt16(src, startingIdx);
-            startingIdx += 2;
-            Kind = (char)src[startingIdx];
-            startingIdx += 1;
-            BrokerId = new String(ASCIIEncoder.GetString(src, startingIdx, 7).Trim().ToCharArray());
-            startingIdx += 7;
-            Account = new String(ASCIIEncoder.GetString(src, startingIdx, 7).Trim().ToCharArray());
-            startingIdx += 7;
+            int index = momBodyStart;
+            Code = BitConverter.ToUInt16(src, index);
+            index += 2;
+            Kind = (char)src[index];
+            index += 1;
+            BrokerId = new String(ASCIIEncoder.GetString(src, index, 7).Trim().ToCharArray());
+            index += 7;
+            Account = new String(ASCIIEncoder.GetString(src, index, 7).Trim().ToCharArray());
+            index += 7;
 
-            string strRows = ASCIIEncoder.GetString(src, startingIdx, 7).Trim('\0');
-            startingIdx += 7;
+            string strRows = ASCIIEncoder.GetString(src, index, 7).Trim('\0');
+            index += 7;
             if (!string.IsNullOrWhiteSpace(strRows))
                 Rows = (Convert.ToInt32(strRows));
             else
                 Rows = 0;
 
-            UserDef = ASCIIEncoder.GetString(src, startingIdx, 12).Trim('\0');
-            startingIdx += 12;
+            UserDef = ASCIIEncoder.GetString(src, index, 12).Trim('\0');
+            index += 12;
 
             //明細
             if(Rows > 0)
@@ -52,27 +52,27 @@ namespace PriraLia
                 {
                     MB262Detail row = new MB262Detail();
 
-                    row.Account = ASCIIEncoder.GetString(src, startingIdx, 7).Trim('\0');
-                    startingIdx += 7;
+                    row.Account = ASCIIEncoder.GetString(src, index, 7).Trim('\0');
+                    index += 7;
 
-                    row.Currency = ASCIIEncoder.GetString(src, startingIdx, 3).Trim('\0');
-                    startingIdx += 3;
+                    row.Currency = ASCIIEncoder.GetString(src, index, 3).Trim('\0');
+                    index += 3;
 
-                    row.FunctionType = (char)src[startingIdx];
-                    startingIdx += 1;
+                    row.FunctionType = (char)src[index];
+                    index += 1;
 
-                    row.LocalType = (char)src[startingIdx];
-                    startingIdx += 1;
+                    row.LocalType = (char)src[index];
+                    index += 1;
 
-                    row.BankMark = ASCIIEncoder.GetString(src, startingIdx, 7).Trim('\0');
-                    startingIdx += 7;
+                    row.BankMark = ASCIIEncoder.GetString(src, index, 7).Trim('\0');
+                    index += 7;
 
-                    row.BankAccount = ASCIIEncoder.GetString(src, startingIdx, 20).Trim('\0');
-                    startingIdx += 20;
+                    row.BankAccount = ASCIIEncoder.GetString(src, index, 20).Trim('\0');
+                    index += 20;
 
-                    string strFreeMargin = ASCIIEncoder.GetString(src, startingIdx, 13).Trim('\0');
+                    string strFreeMargin = ASCIIEncoder.GetString(src, index, 13).Trim('\0');
                     row.FreeMargin = VelneNoLib.StrToDecimal(strFreeMargin, 2);
-                    startingIdx += 13;
+                    index += 13;
 
                     DetailCollection.Add(row);
                 }

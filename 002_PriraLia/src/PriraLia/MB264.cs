@@ -21,19 +21,19 @@ namespace PriraLia
             this.dataType = DT;
             this.length = 0;
 
-            int startingIdx = momBodyStart;
-            Code = BitConverter.ToUInt16(src, startingIdx);
-            startingIdx += 2;
+            int index = momBodyStart;
+            Code = BitConverter.ToUInt16(src, index);
+            index += 2;
 
-            string strRows = ASCIIEncoder.GetString(src, startingIdx, 7).Trim('\0');
-            startingIdx += 7;
+            string strRows = ASCIIEncoder.GetString(src, index, 7).Trim('\0');
+            index += 7;
             if (!string.IsNullOrWhiteSpace(strRows))
                 Rows = Convert.ToInt32(strRows);
             else
                 Rows = 0;
 
-            UserDef = new string(ASCIIEncoder.GetString(src, startingIdx, 12).Trim().ToCharArray());
-            startingIdx += 12;
+            UserDef = new string(ASCIIEncoder.GetString(src, index, 12).Trim().ToCharArray());
+            index += 12;
 
             //明細
             if (Rows > 0)
@@ -42,67 +42,67 @@ namespace PriraLia
                 {
                     MB264Detail row = new MB264Detail();
 
-                    row.BrokerId = ASCIIEncoder.GetString(src, startingIdx, 7).Trim('\0').Trim();
-                    startingIdx += 7;
+                    row.BrokerId = ASCIIEncoder.GetString(src, index, 7).Trim('\0').Trim();
+                    index += 7;
 
-                    row.Account = ASCIIEncoder.GetString(src, startingIdx, 7).Trim('\0');
-                    startingIdx += 7;
+                    row.Account = ASCIIEncoder.GetString(src, index, 7).Trim('\0');
+                    index += 7;
 
-                    row.AmountDate = ASCIIEncoder.GetString(src, startingIdx, 10).Trim('\0');
-                    startingIdx += 10;
+                    row.AmountDate = ASCIIEncoder.GetString(src, index, 10).Trim('\0');
+                    index += 10;
 
-                    row.BankID_In = ASCIIEncoder.GetString(src, startingIdx, 7).Trim('\0');
-                    startingIdx += 7;
+                    row.BankID_In = ASCIIEncoder.GetString(src, index, 7).Trim('\0');
+                    index += 7;
 
-                    row.BankAccount_In = ASCIIEncoder.GetString(src, startingIdx, 25).Trim('\0');
-                    startingIdx += 25;
+                    row.BankAccount_In = ASCIIEncoder.GetString(src, index, 25).Trim('\0');
+                    index += 25;
 
-                    row.BankID_Out = ASCIIEncoder.GetString(src, startingIdx, 7).Trim('\0');
-                    startingIdx += 7;
+                    row.BankID_Out = ASCIIEncoder.GetString(src, index, 7).Trim('\0');
+                    index += 7;
 
-                    row.BankAccount_Out = ASCIIEncoder.GetString(src, startingIdx, 25).Trim('\0');
-                    startingIdx += 25;
+                    row.BankAccount_Out = ASCIIEncoder.GetString(src, index, 25).Trim('\0');
+                    index += 25;
 
-                    row.AmountType = (char)src[startingIdx];
-                    startingIdx += 1;
+                    row.AmountType = (char)src[index];
+                    index += 1;
 
-                    row.Currency = ASCIIEncoder.GetString(src, startingIdx, 3).Trim('\0');
-                    startingIdx += 3;
+                    row.Currency = ASCIIEncoder.GetString(src, index, 3).Trim('\0');
+                    index += 3;
 
-                    string strAmountOrigin = ASCIIEncoder.GetString(src, startingIdx, 14).Trim('\0');
-                    startingIdx += 14;
+                    string strAmountOrigin = ASCIIEncoder.GetString(src, index, 14).Trim('\0');
+                    index += 14;
                     row.Amount_Origin = VelneNoLib.StrToDecimal(strAmountOrigin, 2);
 
-                    string strAmountTWD = ASCIIEncoder.GetString(src, startingIdx, 14).Trim('\0');
-                    startingIdx += 14;
+                    string strAmountTWD = ASCIIEncoder.GetString(src, index, 14).Trim('\0');
+                    index += 14;
                     row.Amount_TWD = VelneNoLib.StrToDecimal(strAmountTWD, 2);
 
-                    row.WithdrawApplyID = ASCIIEncoder.GetString(src, startingIdx, 3).Trim('\0');
-                    startingIdx += 3;
+                    row.WithdrawApplyID = ASCIIEncoder.GetString(src, index, 3).Trim('\0');
+                    index += 3;
 
-                    row.WithdrawApplySeq = ASCIIEncoder.GetString(src, startingIdx, 6).Trim('\0');
-                    startingIdx += 6;
+                    row.WithdrawApplySeq = ASCIIEncoder.GetString(src, index, 6).Trim('\0');
+                    index += 6;
 
-                    row.WithdrawCancelID = ASCIIEncoder.GetString(src, startingIdx, 3).Trim('\0');
-                    startingIdx += 3;
+                    row.WithdrawCancelID = ASCIIEncoder.GetString(src, index, 3).Trim('\0');
+                    index += 3;
 
-                    row.WithdrawCancelSeq = ASCIIEncoder.GetString(src, startingIdx, 6).Trim('\0');
-                    startingIdx += 6;
+                    row.WithdrawCancelSeq = ASCIIEncoder.GetString(src, index, 6).Trim('\0');
+                    index += 6;
 
-                    row.Status = (char)src[startingIdx];
-                    startingIdx += 1;
+                    row.Status = (char)src[index];
+                    index += 1;
 
-                    row.CancelableFlag = (char)src[startingIdx];
-                    startingIdx += 1;
+                    row.CancelableFlag = (char)src[index];
+                    index += 1;
 
-                    row.ApplyDate = ASCIIEncoder.GetString(src, startingIdx, 10).Trim('\0');
-                    startingIdx += 10;
+                    row.ApplyDate = ASCIIEncoder.GetString(src, index, 10).Trim('\0');
+                    index += 10;
 
-                    row.ApplyTime = ASCIIEncoder.GetString(src, startingIdx, 6).Trim('\0');
-                    startingIdx += 6;
+                    row.ApplyTime = ASCIIEncoder.GetString(src, index, 6).Trim('\0');
+                    index += 6;
 
-                    row.Source = (char)src[startingIdx];
-                    startingIdx += 1;
+                    row.Source = (char)src[index];
+                    index += 1;
 
                     DetailCollection.Add(row);
                 }
