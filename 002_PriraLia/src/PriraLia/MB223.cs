@@ -60,8 +60,8 @@ namespace PriraLia
         #region converter
         public override byte[] toBytes()
         {
-            byte[] PlantxtBase64 = ASCIIEncoder.GetBytes(PlaintextBase64ToString());
-            PlantxtBase64Len = (ushort)PlantxtBase64.Length;
+            byte[] plantxtBase64Arr = ASCIIEncoder.GetBytes(PlaintextBase64ToString());
+            PlantxtBase64Len = (ushort)plantxtBase64Arr.Length;
             byte[] SignedDataBase64 = ASCIIEncoder.GetBytes(SignedData);
             SignedDataLen = (ushort)SignedDataBase64.Length;
             MemoryStream ms = new MemoryStream();
@@ -99,7 +99,7 @@ namespace PriraLia
                 bw.Write(CAFlag);
                 bw.Write(ASCIIEncoder.GetBytes("".PadRight(25, ' ')));
                 bw.Write(ASCIIEncoder.GetBytes(PlantxtBase64Len.ToString().PadRight(4, ' ')));
-                bw.Write(PlantxtBase64);
+                bw.Write(plantxtBase64Arr);
                 bw.Write(ASCIIEncoder.GetBytes(SignedDataLen.ToString().PadRight(4, ' ')));
                 bw.Write(SignedDataBase64);
 
