@@ -254,7 +254,7 @@ namespace PriraLia
             //===Variables===
             System.IO.MemoryStream _ms = new System.IO.MemoryStream();
             System.IO.BinaryWriter _bw = new System.IO.BinaryWriter(_ms);
-            string _result_array = null;
+            string _result = null;
             try
             {
                 #region Plaintext
@@ -284,7 +284,7 @@ namespace PriraLia
                 _bw.Write(ASCIIEncoder.GetBytes(UserDef.PadRight(12, ' ')));
 
                 #endregion
-                _result_array = ASCIIEncoder.GetString(_ms.ToArray());
+                _result = ASCIIEncoder.GetString(_ms.ToArray());
             }
             finally
             {
@@ -292,7 +292,7 @@ namespace PriraLia
                 _ms.Close();
             }
 
-            return _result_array;
+            return _result;
         }
 
         public string PlaintextBase64ToString()
@@ -300,7 +300,7 @@ namespace PriraLia
             //===Variables===
             System.IO.MemoryStream _ms = new System.IO.MemoryStream();
             System.IO.BinaryWriter _bw = new System.IO.BinaryWriter(_ms);
-            string _result_array = null;
+            string _result = null;
             try
             {
                 #region Plaintext
@@ -329,7 +329,7 @@ namespace PriraLia
                 _bw.Write(ASCIIEncoder.GetBytes(UserDef.PadRight(12, ' ')));
 
                 #endregion
-                _result_array = Convert.ToBase64String(_ms.ToArray());
+                _result = Convert.ToBase64String(_ms.ToArray());
             }
             finally
             {
@@ -337,7 +337,7 @@ namespace PriraLia
                 _ms.Close();
             }
 
-            return _result_array;
+            return _result;
         }
         #endregion
         public void SetForSpeedyAlternative()

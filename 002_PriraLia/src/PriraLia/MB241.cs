@@ -97,9 +97,9 @@ namespace PriraLia
             this.ErrCode = ASCIIEncoder.GetString(src, index, 7).Trim(); index += 7;
             //4 Err Msg Length
             this.ErrLength = ASCIIEncoder.GetString(src, index, 4).Trim(); index += 4;
-            Int32 tmp_ErrMsgLen = Convert.ToInt32(ErrLength);
+            Int32 errMsgLen = Convert.ToInt32(ErrLength);
             //rest is Err Msg
-            this.ErrMsg = UTF8Encoder.GetString(src, index, tmp_ErrMsgLen).Trim(); index += tmp_ErrMsgLen;
+            this.ErrMsg = UTF8Encoder.GetString(src, index, errMsgLen).Trim(); index += errMsgLen;
             this.length = (ushort)index;
         }
         #endregion
