@@ -53,22 +53,22 @@ namespace PriraLia
         public override byte[] toBytes()
         {
             var ms = new MemoryStream();
-            var br = new BinaryWriter(ms);
+            var bw = new BinaryWriter(ms);
             byte[] bData = null;
 
             try
             {
-                br.Write(BitConverter.GetBytes(UserNo), 0, 2);
-                br.Write(Kind);
-                br.Write(ASCIIEncoder.GetBytes(BrokerId.PadRight(7, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(Account.PadRight(7, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(UserDef.PadRight(12, ' ')));
+                bw.Write(BitConverter.GetBytes(UserNo), 0, 2);
+                bw.Write(Kind);
+                bw.Write(ASCIIEncoder.GetBytes(BrokerId.PadRight(7, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(Account.PadRight(7, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(UserDef.PadRight(12, ' ')));
 
                 bData = ms.ToArray();
             }
             finally
             {
-                br.Close();
+                bw.Close();
                 ms.Close();
             }
 
