@@ -192,7 +192,7 @@ namespace PriraLia
             }
 
             var ms = new MemoryStream();
-            var br = new BinaryWriter(ms);
+            var bw = new BinaryWriter(ms);
             byte[] bData = null;
 
             try
@@ -202,80 +202,80 @@ namespace PriraLia
                 byte[] signatureArray = ASCIIEncoder.GetBytes(this.Signature);
                 SignatureLen = (ushort)signatureArray.Length;
 
-                br.Write(BitConverter.GetBytes(UserNo), 0, 2);
-                br.Write(IP);
-                br.Write(ASCIIEncoder.GetBytes(Source.PadRight(3, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(ID.PadRight(12, ' ')));
+                bw.Write(BitConverter.GetBytes(UserNo), 0, 2);
+                bw.Write(IP);
+                bw.Write(ASCIIEncoder.GetBytes(Source.PadRight(3, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(ID.PadRight(12, ' ')));
                 if (string.IsNullOrWhiteSpace(CertNo))
                     CertNo = "NoCert";
-                br.Write(ASCIIEncoder.GetBytes(CertNo.PadRight(32, ' ')));
-                br.Write(BitConverter.GetBytes(this.dataType), 0, 2);
-                br.Write(BitConverter.GetBytes(PlaintextLen), 0, 2);
-                br.Write(Fcode);
-                br.Write(ASCIIEncoder.GetBytes(BranchID.PadRight(3, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(AccountNo.PadRight(7, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(Department.PadRight(4, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(SubAccountNo.PadRight(7, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(Exchange.PadRight(8, ' ')));
-                br.Write(BS);
+                bw.Write(ASCIIEncoder.GetBytes(CertNo.PadRight(32, ' ')));
+                bw.Write(BitConverter.GetBytes(this.dataType), 0, 2);
+                bw.Write(BitConverter.GetBytes(PlaintextLen), 0, 2);
+                bw.Write(Fcode);
+                bw.Write(ASCIIEncoder.GetBytes(BranchID.PadRight(3, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(AccountNo.PadRight(7, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(Department.PadRight(4, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(SubAccountNo.PadRight(7, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(Exchange.PadRight(8, ' ')));
+                bw.Write(BS);
 
                 if (BS2 == default(char))
-                    br.Write(ASCIIEncoder.GetBytes(new string(' ', 1)));
+                    bw.Write(ASCIIEncoder.GetBytes(new string(' ', 1)));
                 else
-                    br.Write(BS2);
-                br.Write(ASCIIEncoder.GetBytes(Commodity.PadRight(7, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(CommodityYM.PadRight(6, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(CommodityYM2.PadRight(6, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(GetPrice(StrikePrice, 7, 6)));
-                br.Write(CP);
-                br.Write(ASCIIEncoder.GetBytes(Qty.PadLeft(4, '0')));
-                br.Write(ASCIIEncoder.GetBytes(GetPrice(StrategyPrice, 7, 6)));
+                    bw.Write(BS2);
+                bw.Write(ASCIIEncoder.GetBytes(Commodity.PadRight(7, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(CommodityYM.PadRight(6, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(CommodityYM2.PadRight(6, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(GetPrice(StrikePrice, 7, 6)));
+                bw.Write(CP);
+                bw.Write(ASCIIEncoder.GetBytes(Qty.PadLeft(4, '0')));
+                bw.Write(ASCIIEncoder.GetBytes(GetPrice(StrategyPrice, 7, 6)));
 
                 if (!string.IsNullOrWhiteSpace(Qty2))
-                    br.Write(ASCIIEncoder.GetBytes(Qty2.PadLeft(4, '0')));
+                    bw.Write(ASCIIEncoder.GetBytes(Qty2.PadLeft(4, '0')));
                 else
-                    br.Write(ASCIIEncoder.GetBytes(new string(' ', 4)));
+                    bw.Write(ASCIIEncoder.GetBytes(new string(' ', 4)));
 
-                br.Write(ASCIIEncoder.GetBytes(GetPrice(StrategyPrice2, 7, 6)));
-                br.Write(PriceType);
+                bw.Write(ASCIIEncoder.GetBytes(GetPrice(StrategyPrice2, 7, 6)));
+                bw.Write(PriceType);
 
                 if (PriceType2 == default(char))
-                    br.Write(ASCIIEncoder.GetBytes(new string(' ', 1)));
+                    bw.Write(ASCIIEncoder.GetBytes(new string(' ', 1)));
                 else
-                    br.Write(PriceType2);
-                br.Write(TimeInForce);
-                br.Write(OpenClose);
-                br.Write(DayTrade);
-                br.Write(ASCIIEncoder.GetBytes(OrderDate.PadRight(8, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(OrderTime.PadRight(9, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(SeriesNo.PadRight(10, ' ')));
-                br.Write(TriggerType);
+                    bw.Write(PriceType2);
+                bw.Write(TimeInForce);
+                bw.Write(OpenClose);
+                bw.Write(DayTrade);
+                bw.Write(ASCIIEncoder.GetBytes(OrderDate.PadRight(8, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(OrderTime.PadRight(9, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(SeriesNo.PadRight(10, ' ')));
+                bw.Write(TriggerType);
 
                 if (TriggerType2 == default(char))
-                    br.Write(ASCIIEncoder.GetBytes(new string(' ', 1)));
+                    bw.Write(ASCIIEncoder.GetBytes(new string(' ', 1)));
                 else
-                    br.Write(TriggerType2);
+                    bw.Write(TriggerType2);
 
                 if (TriggerKind == default(char))
-                    br.Write(ASCIIEncoder.GetBytes(new string(' ', 1)));
+                    bw.Write(ASCIIEncoder.GetBytes(new string(' ', 1)));
                 else
-                    br.Write(TriggerKind);
+                    bw.Write(TriggerKind);
 
                 if (!string.IsNullOrWhiteSpace(TriggerTicks))
-                    br.Write(ASCIIEncoder.GetBytes(TriggerTicks.PadLeft(4, ' ')));
+                    bw.Write(ASCIIEncoder.GetBytes(TriggerTicks.PadLeft(4, ' ')));
                 else
-                    br.Write(ASCIIEncoder.GetBytes(new string(' ', 4)));
-                br.Write(ASCIIEncoder.GetBytes(_temp.PadRight(8, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(UserDefine.PadRight(12, ' ')));
+                    bw.Write(ASCIIEncoder.GetBytes(new string(' ', 4)));
+                bw.Write(ASCIIEncoder.GetBytes(_temp.PadRight(8, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(UserDefine.PadRight(12, ' ')));
 
-                br.Write(BitConverter.GetBytes(SignatureLen), 0, 2);
-                br.Write(ASCIIEncoder.GetBytes(Signature.PadRight(Convert.ToInt32(SignatureLen), ' ')));
+                bw.Write(BitConverter.GetBytes(SignatureLen), 0, 2);
+                bw.Write(ASCIIEncoder.GetBytes(Signature.PadRight(Convert.ToInt32(SignatureLen), ' ')));
 
                 bData = ms.ToArray();
             }
             finally
             {
-                br.Close();
+                bw.Close();
                 ms.Close();
             }
 
@@ -289,74 +289,74 @@ namespace PriraLia
             OrderTime = time.ToString("HHmmssfff");
 
             var ms = new MemoryStream();
-            var br = new BinaryWriter(ms);
+            var bw = new BinaryWriter(ms);
             string returnPlaintext;
 
             try
             {
-                br.Write(Fcode);
-                br.Write(ASCIIEncoder.GetBytes(BranchID.PadRight(3, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(AccountNo.PadRight(7, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(Department.PadRight(4, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(SubAccountNo.PadRight(7, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(Exchange.PadRight(8, ' ')));
-                br.Write(BS);
+                bw.Write(Fcode);
+                bw.Write(ASCIIEncoder.GetBytes(BranchID.PadRight(3, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(AccountNo.PadRight(7, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(Department.PadRight(4, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(SubAccountNo.PadRight(7, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(Exchange.PadRight(8, ' ')));
+                bw.Write(BS);
 
                 if (BS2 == default(char))
-                    br.Write(ASCIIEncoder.GetBytes(new string(' ', 1)));
+                    bw.Write(ASCIIEncoder.GetBytes(new string(' ', 1)));
                 else
-                    br.Write(BS2);
-                br.Write(ASCIIEncoder.GetBytes(Commodity.PadRight(7, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(CommodityYM.PadRight(6, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(CommodityYM2.PadRight(6, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(GetPrice(StrikePrice, 7, 6)));
-                br.Write(CP);
-                br.Write(ASCIIEncoder.GetBytes(Qty.PadLeft(4, '0')));
-                br.Write(ASCIIEncoder.GetBytes(GetPrice(StrategyPrice, 7, 6)));
+                    bw.Write(BS2);
+                bw.Write(ASCIIEncoder.GetBytes(Commodity.PadRight(7, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(CommodityYM.PadRight(6, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(CommodityYM2.PadRight(6, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(GetPrice(StrikePrice, 7, 6)));
+                bw.Write(CP);
+                bw.Write(ASCIIEncoder.GetBytes(Qty.PadLeft(4, '0')));
+                bw.Write(ASCIIEncoder.GetBytes(GetPrice(StrategyPrice, 7, 6)));
 
                 if (!string.IsNullOrWhiteSpace(Qty2))
-                    br.Write(ASCIIEncoder.GetBytes(Qty2.PadLeft(4, '0')));
+                    bw.Write(ASCIIEncoder.GetBytes(Qty2.PadLeft(4, '0')));
                 else
-                    br.Write(ASCIIEncoder.GetBytes(new string(' ', 4)));
+                    bw.Write(ASCIIEncoder.GetBytes(new string(' ', 4)));
 
-                br.Write(ASCIIEncoder.GetBytes(GetPrice(StrategyPrice2, 7, 6)));
-                br.Write(PriceType);
+                bw.Write(ASCIIEncoder.GetBytes(GetPrice(StrategyPrice2, 7, 6)));
+                bw.Write(PriceType);
 
                 if (PriceType2 == default(char))
-                    br.Write(ASCIIEncoder.GetBytes(new string(' ', 1)));
+                    bw.Write(ASCIIEncoder.GetBytes(new string(' ', 1)));
                 else
-                    br.Write(PriceType2);
-                br.Write(TimeInForce);
-                br.Write(OpenClose);
-                br.Write(DayTrade);
-                br.Write(ASCIIEncoder.GetBytes(OrderDate.PadRight(8, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(OrderTime.PadRight(9, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(SeriesNo.PadRight(10, ' ')));
-                br.Write(TriggerType);
+                    bw.Write(PriceType2);
+                bw.Write(TimeInForce);
+                bw.Write(OpenClose);
+                bw.Write(DayTrade);
+                bw.Write(ASCIIEncoder.GetBytes(OrderDate.PadRight(8, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(OrderTime.PadRight(9, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(SeriesNo.PadRight(10, ' ')));
+                bw.Write(TriggerType);
 
                 if (TriggerType2 == default(char))
-                    br.Write(ASCIIEncoder.GetBytes(new string(' ', 1)));
+                    bw.Write(ASCIIEncoder.GetBytes(new string(' ', 1)));
                 else
-                    br.Write(TriggerType2);
+                    bw.Write(TriggerType2);
 
                 if (TriggerKind == default(char))
-                    br.Write(ASCIIEncoder.GetBytes(new string(' ', 1)));
+                    bw.Write(ASCIIEncoder.GetBytes(new string(' ', 1)));
                 else
-                    br.Write(TriggerKind);
+                    bw.Write(TriggerKind);
 
                 if (!string.IsNullOrWhiteSpace(TriggerTicks))
-                    br.Write(ASCIIEncoder.GetBytes(TriggerTicks.PadLeft(4, ' ')));
+                    bw.Write(ASCIIEncoder.GetBytes(TriggerTicks.PadLeft(4, ' ')));
                 else
-                    br.Write(ASCIIEncoder.GetBytes(new string(' ', 4)));
-                br.Write(ASCIIEncoder.GetBytes(_temp.PadRight(8, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(UserDefine.PadRight(12, ' ')));
+                    bw.Write(ASCIIEncoder.GetBytes(new string(' ', 4)));
+                bw.Write(ASCIIEncoder.GetBytes(_temp.PadRight(8, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(UserDefine.PadRight(12, ' ')));
 
                 returnPlaintext = ASCIIEncoder.GetString(ms.ToArray());
                 this.Plaintext = returnPlaintext;
             }
             finally
             {
-                br.Close();
+                bw.Close();
                 ms.Close();
             }
 

@@ -73,26 +73,26 @@ namespace PriraLia
         public override byte[] toBytes()
         {
             var ms = new MemoryStream();
-            var br = new BinaryWriter(ms);
+            var bw = new BinaryWriter(ms);
             byte[] bData = null;
 
             try
             {
-                br.Write(BitConverter.GetBytes(UserNo), 0, 2);
-                br.Write(ASCIIEncoder.GetBytes(BrokerId.PadRight(3, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(Account.PadRight(7, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(Department.PadRight(4, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(SubAccount.PadRight(7, ' ')));
-                br.Write(Type);
-                br.Write(ASCIIEncoder.GetBytes(StartDate.PadRight(8, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(EndDate.PadRight(8, ' ')));
-                br.Write(ASCIIEncoder.GetBytes(UserDef.PadRight(12, ' ')));
+                bw.Write(BitConverter.GetBytes(UserNo), 0, 2);
+                bw.Write(ASCIIEncoder.GetBytes(BrokerId.PadRight(3, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(Account.PadRight(7, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(Department.PadRight(4, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(SubAccount.PadRight(7, ' ')));
+                bw.Write(Type);
+                bw.Write(ASCIIEncoder.GetBytes(StartDate.PadRight(8, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(EndDate.PadRight(8, ' ')));
+                bw.Write(ASCIIEncoder.GetBytes(UserDef.PadRight(12, ' ')));
 
                 bData = ms.ToArray();
             }
             finally
             {
-                br.Close();
+                bw.Close();
                 ms.Close();
             }
 
