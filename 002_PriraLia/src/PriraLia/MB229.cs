@@ -167,7 +167,7 @@ namespace PriraLia
 
                         temp.Temp = ASCIIEncoder.GetString(src, index, 29).Trim("\0".ToArray());
                         index += 29;
-                        ConverToSymbol(temp);
+                        ConvertToSymbol(temp);
                         position_sums.Add(temp);
                     }
                 }
@@ -231,7 +231,7 @@ namespace PriraLia
         /// <summary>
         /// 依商品代號、契約類型及到期月份來產生組合商品代號
         /// </summary>
-        private void ConverToSymbol(PositionSumEx ps)
+        private void ConvertToSymbol(PositionSumEx ps)
         {
             #region 定義月份表
             char[] CallMonth = new char[12] { 'A', 'B', 'C', 'D', 'E', 'F', 'G', 'H', 'I', 'J', 'K', 'L' };

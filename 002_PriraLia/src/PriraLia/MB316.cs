@@ -260,12 +260,12 @@ namespace PriraLia
                     offset += 1;
                     position_sum.Temp = ASCIIEncoder.GetString(src, offset, 29).Trim(new char[] { '\0' });
                     offset += 29;
-                    ConverToSymbol(position_sum);
+                    ConvertToSymbol(position_sum);
                     position_sums.Add(position_sum);
                 }
             }
         }
-        private void ConverToSymbol(PositionSumEx positionSum)
+        private void ConvertToSymbol(PositionSumEx positionSum)
         {
             Char[] A_L = { 'A', 'B', 'C', 'D', 'E', 'F', 'G', 'H', 'I', 'J', 'K', 'L' };
             Char[] M_X = { 'M', 'N', 'O', 'P', 'Q', 'R', 'S', 'T', 'U', 'V', 'W', 'X' };

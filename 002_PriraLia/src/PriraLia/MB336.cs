@@ -268,7 +268,7 @@ namespace PriraLia
                     detail.OptionPremium2 = ASCIIEncoder.GetString(src, cursor, 14).Trim('\0');
                     cursor += 14;
 
-                    ConverToSymbol(detail);
+                    ConvertToSymbol(detail);
                     PositionDetails.Add(detail);
                 }
             }
@@ -348,56 +348,56 @@ namespace PriraLia
             throw new NotImplementedException();
         }
 
-        private void ConverToSymbol(MB336Detail positionSum)
+        private void ConvertToSymbol(MB336Detail detail)
         {
             char[] calls = { 'A', 'B', 'C', 'D', 'E', 'F', 'G', 'H', 'I', 'J', 'K', 'L' };
             char[] puts = { 'M', 'N', 'O', 'P', 'Q', 'R', 'S', 'T', 'U', 'V', 'W', 'X' };
-            string symbol = positionSum.ComID;
-            string realMonthIndex = positionSum.ComYM.Substring(4, 2);
-            string realMonth = positionSum.CP == 'C' ? calls[(Convert.ToInt32(realMonthIndex) - 1)].ToString() : puts[(Convert.ToInt32(realMonthIndex) - 1)].ToString();
+            string symbol = detail.ComID;
+            string realMonthIndex = detail.ComYM.Substring(4, 2);
+            string realMonth = detail.CP == 'C' ? calls[(Convert.ToInt32(realMonthIndex) - 1)].ToString() : puts[(Convert.ToInt32(realMonthIndex) - 1)].ToString();
 
-            string Year = (positionSum.ComYM.Substring(3, 1));
+            string Year = (detail.ComYM.Substring(3, 1));
 
             #region -- 複式單前綴 -----
-            switch (positionSum.CombineType)
+            switch (detail.CombineType)
             {
                 case '1':
-                    if (positionSum.StrikePrice == positionSum.StrikePrice2)
+                    if (detail.StrikePrice == detail.StrikePrice2)
                     {
-                        string realMonthIndex2 = positionSum.ComYM2.Substring(4, 2);
-                        string realMonth2 = positionSum.CP2 == 'C' ? calls[(Convert.ToInt32(realMonthIndex2) - 1)].ToString() : puts[(Convert.ToInt32(realMonthIndex2) - 1)].ToString();
-                        string Year2 = positionSum.ComYM2.Substring(3, 1);
-                        symbol = symbol + (VelneNo.VelneNoLib.StrToDecimal(positionSum.StrikePrice, 6)).ToString("#0") + realMonth + Year + "/" + realMonth2 + Year2;
+                        string realMonthIndex2 = detail.ComYM2.Substring(4, 2);
+                        string realMonth2 = detail.CP2 == 'C' ? calls[(Convert.ToInt32(realMonthIndex2) - 1)].ToString() : puts[(Convert.ToInt32(realMonthIndex2) - 1)].ToString();
+                        string Year2 = detail.ComYM2.Substring(3, 1);
+                        symbol = symbol + (VelneNo.VelneNoLib.StrToDecimal(detail.StrikePrice, 6)).ToString("#0") + realMonth + Year + "/" + realMonth2 + Year2;
                     }
                     else
                     {
-                        symbol = symbol + (VelneNo.VelneNoLib.StrToDecimal(positionSum.StrikePrice, 6)).ToString("#0") + "/" + (VelneNo.VelneNoLib.StrToDecimal(positionSum.StrikePrice2, 6)).ToString("#0") + realMonth + Year;
+                        symbol = symbol + (VelneNo.VelneNoLib.StrToDecimal(detail.StrikePrice, 6)).ToString("#0") + "/" + (VelneNo.VelneNoLib.StrToDecimal(detail.StrikePrice2, 6)).ToString("#0") + realMonth + Year;
                     }
                     break;
                 case '2':
-                    string realMonthIndex2a = positionSum.ComYM2.Substring(4, 2);
-                    string realMonth2a = positionSum.CP2 == 'C' ? calls[(Convert.ToInt32(realMonthIndex2a) - 1)].ToString() : puts[(Convert.ToInt32(realMonthIndex2a) - 1)].ToString();
-                    string Year2a = positionSum.ComYM2.Substring(3, 1);
+                    string realMonthIndex2a = detail.ComYM2.Substring(4, 2);
+                    string realMonth2a = detail.CP2 == 'C' ? calls[(Convert.ToInt32(realMonthIndex2a) - 1)].ToString() : puts[(Convert.ToInt32(realMonthIndex2a) - 1)].ToString();
+                    string Year2a = detail.ComYM2.Substring(3, 1);
 
-                    if (positionSum.StrikePrice == positionSum.StrikePrice2)
+                    if (detail.StrikePrice == detail.StrikePrice2)
                     {
-                        symbol = symbol + (VelneNo.VelneNoLib.StrToDecimal(positionSum.StrikePrice, 6)).ToString("#0") + realMonth + Year + ":" + realMonth2a + Year2a;
+                        symbol = symbol + (VelneNo.VelneNoLib.StrToDecimal(detail.StrikePrice, 6)).ToString("#0") + realMonth + Year + ":" + realMonth2a + Year2a;
                     }
                     else
                     {
-                        symbol = symbol + (VelneNo.VelneNoLib.StrToDecimal(positionSum.StrikePrice, 6)).ToString("#0") + realMonth + Year + ":" + (VelneNo.VelneNoLib.StrToDecimal(positionSum.StrikePrice2, 6)).ToString("#0") + realMonth2a + Year2a;
+                        symbol = symbol + (VelneNo.VelneNoLib.StrToDecimal(detail.StrikePrice, 6)).ToString("#0") + realMonth + Year + ":" + (VelneNo.VelneNoLib.StrToDecimal(detail.StrikePrice2, 6)).ToString("#0") + realMonth2a + Year2a;
                     }
                     break;
                 case '3':
-                    string realMonthIndex2b = positionSum.ComYM2.Substring(4, 2);
-                    string realMonth2b = positionSum.CP2 == 'C' ? calls[(Convert.ToInt32(realMonthIndex2b) - 1)].ToString() : puts[(Convert.ToInt32(realMonthIndex2b) - 1)].ToString();
-                    string Year2b = positionSum.ComYM2.Substring(3, 1);
+                    string realMonthIndex2b = detail.ComYM2.Substring(4, 2);
+                    string realMonth2b = detail.CP2 == 'C' ? calls[(Convert.ToInt32(realMonthIndex2b) - 1)].ToString() : puts[(Convert.ToInt32(realMonthIndex2b) - 1)].ToString();
+                    string Year2b = detail.ComYM2.Substring(3, 1);
 
-                    symbol = symbol + (VelneNo.VelneNoLib.StrToDecimal(positionSum.StrikePrice, 6)).ToString("#0") + realMonth + Year + "-" + realMonth2b + Year2b;
+                    symbol = symbol + (VelneNo.VelneNoLib.StrToDecimal(detail.StrikePrice, 6)).ToString("#0") + realMonth + Year + "-" + realMonth2b + Year2b;
                     break;
             }
             #endregion
-            positionSum.ComID = symbol;
+            detail.ComID = symbol;
         }
 
     }
