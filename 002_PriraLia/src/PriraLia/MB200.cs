@@ -119,9 +119,7 @@ namespace PriraLia
         }
         public override string ToString()
         {
-            string strMessage = toLog();
-
-            return strMessage;
+            return toLog();
         }
 
         /// <summary>

@@ -124,7 +124,6 @@ namespace PriraLia
 
         public override byte[] toBytes()
         {
-            System.Text.ASCIIEncoding ascii = new System.Text.ASCIIEncoding();
             var ms = new MemoryStream();
             BinaryWriter bw = new BinaryWriter(ms);
             byte[] bytes = null;
@@ -165,7 +164,6 @@ namespace PriraLia
             }
             finally
             {
-                ascii = null;
                 bw.Close();
                 ms.Close();
                 bw = null;

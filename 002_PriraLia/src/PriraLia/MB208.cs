@@ -95,9 +95,7 @@ namespace PriraLia
         }
         public override string ToString()
         {
-            string strMessage = toLog();
-
-            return strMessage;
+            return toLog();
         }
 
         public override byte[] toBytes()
