@@ -3,7 +3,7 @@ namespace PriraLia
     using System;
     using System.Collections.Concurrent;
     using System.Collections.Generic;
-    using PKG = VelneNo;
+    using VelneNo;
 
 
     public partial class TradeAPI : VelneNo.MomClient
@@ -31,105 +31,105 @@ namespace PriraLia
         /// 			  VelneNo.ORDER_RETURN_CODE.RESULT_FAID_OTHER_ERROR = 委託錯誤
         /// 			</para>
         /// 			</returns>
-        public PKG.ORDER_RETURN_CODE Order_Stock(PKG.FUNCTION_STOCK orderFunc
-                         , PKG.STOCK_ORDER_GROUP marketFlag
+        public ORDER_RETURN_CODE Order_Stock(FUNCTION_STOCK orderFunc
+                         , STOCK_ORDER_GROUP marketFlag
                          , string userDefineId
                          , string brokerId
                          , string account
                          , string subAccount
                          , string symbol
                          , string salesId
-                         , PKG.SIDE side
-                         , PKG.PRICEFLAG_STOCK priceFlag
+                         , SIDE side
+                         , PRICEFLAG_STOCK priceFlag
                          , decimal price
-                         , PKG.STOCK_TRADE_SEGMENT segMkt
+                         , STOCK_TRADE_SEGMENT segMkt
                          , int qty
-                         , PKG.STOCK_ORDER_TYPE ot
+                         , STOCK_ORDER_TYPE ot
                          , string orderNo
                          , string SequenceNo
                          , string orderDate
-                 , PKG.TIME_IN_FORCE timeinfoce)
+                 , TIME_IN_FORCE timeinfoce)
         {
             OrderObject_Stock newOrder = new OrderObject_Stock();
             string actNumber = brokerId.Trim() + account.Trim() + subAccount.Trim();
             if (accounts.ContainsKey(actNumber))
             {
                 // is_stock_account
-                PKG.Account acInfo = accounts[actNumber];
+                Account acInfo = accounts[actNumber];
                 if ((acInfo.is_speed_act != 'Y') && (acInfo.account_type != 'S'))
-                    return PKG.ORDER_RETURN_CODE.RESULT_FAID_TRADE_RESTRICTED;
+                    return ORDER_RETURN_CODE.RESULT_FAID_TRADE_RESTRICTED;
                 else
                 if (acInfo.actKind == 'D')
                 {
-                    LogAndPrompt("[T]部門帳號不可下單", PKG.MESSAGE_TYPE.LOG_PROMPT_ERROR);
-                    return PKG.ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
+                    LogAndPrompt("[T]部門帳號不可下單", MESSAGE_TYPE.LOG_PROMPT_ERROR);
+                    return ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
                 }
                 else
                 if ((symbol == null) || (symbol.Length < 4 || symbol.Length > 6))
-                    return PKG.ORDER_RETURN_CODE.RESULT_FAID_INVALID_SYMBOL;
+                    return ORDER_RETURN_CODE.RESULT_FAID_INVALID_SYMBOL;
                 else if (price < 0)
                 {
-                    return PKG.ORDER_RETURN_CODE.RESULT_FAID_PRICE_ERROR;
+                    return ORDER_RETURN_CODE.RESULT_FAID_PRICE_ERROR;
                 }
                 else
                 {
                     switch (priceFlag)
                     {
-                        case PKG.PRICEFLAG_STOCK.STOCK_PRICE_TYP_LMT:    //限價
+                        case PRICEFLAG_STOCK.STOCK_PRICE_TYP_LMT:    //限價
                             if (price == 0)
                             {
-                                return PKG.ORDER_RETURN_CODE.RESULT_FAID_PRICE_ERROR;
+                                return ORDER_RETURN_CODE.RESULT_FAID_PRICE_ERROR;
                             }
                             break;
-                        case PKG.PRICEFLAG_STOCK.STOCK_PRICE_TYP_MKT:    //市價
+                        case PRICEFLAG_STOCK.STOCK_PRICE_TYP_MKT:    //市價
                             price = 0;
                             break;
-                        case PKG.PRICEFLAG_STOCK.STOCK_PRICE_TYP_OWN:  //委託價
+                        case PRICEFLAG_STOCK.STOCK_PRICE_TYP_OWN:  //委託價
                             price = 0;
                             break;
-                        case PKG.PRICEFLAG_STOCK.STOCK_PRICE_TYP_STAGE:  //暫不送出
+                        case PRICEFLAG_STOCK.STOCK_PRICE_TYP_STAGE:  //暫不送出
                             price = 0;
                             break;
-                        case PKG.PRICEFLAG_STOCK.STOCK_PRICE_TYP_HOLD:  //暫不送出
+                        case PRICEFLAG_STOCK.STOCK_PRICE_TYP_HOLD:  //暫不送出
                             price = 0;
                             break;
                         default:
                             break;
                     }
-                    if (orderFunc != PKG.FUNCTION_STOCK.F_NEW)
+                    if (orderFunc != FUNCTION_STOCK.F_NEW)
                     {
                         if (string.IsNullOrWhiteSpace(SequenceNo))
                         {
-                            LogAndPrompt(string.Format("[T]請輸入原委託書號{0}", SequenceNo), PKG.MESSAGE_TYPE.LOG_PROMPT_ERROR);
-                            return PKG.ORDER_RETURN_CODE.RESULT_FAID_SEQUENCE_ERROR;
+                            LogAndPrompt(string.Format("[T]請輸入原委託書號{0}", SequenceNo), MESSAGE_TYPE.LOG_PROMPT_ERROR);
+                            return ORDER_RETURN_CODE.RESULT_FAID_SEQUENCE_ERROR;
                         }
                         if (string.IsNullOrWhiteSpace(orderNo))
-                            return PKG.ORDER_RETURN_CODE.RESULT_FAID_ORDERNO_ERROR;
+                            return ORDER_RETURN_CODE.RESULT_FAID_ORDERNO_ERROR;
                         if ((orderNo.Length != 5) && (orderNo.Length != 3))
-                            return PKG.ORDER_RETURN_CODE.RESULT_FAID_ORDERNO_ERROR;
+                            return ORDER_RETURN_CODE.RESULT_FAID_ORDERNO_ERROR;
                     }
                     else
                     {
                         if (!string.IsNullOrEmpty(orderNo))
                         {
-                            LogAndPrompt(string.Format("[T]新單，請勿輸入委託書號{0}", orderNo), PKG.MESSAGE_TYPE.LOG_PROMPT_ERROR);
-                            return PKG.ORDER_RETURN_CODE.RESULT_FAID_ORDERNO_NOT_ALLOWED;
+                            LogAndPrompt(string.Format("[T]新單，請勿輸入委託書號{0}", orderNo), MESSAGE_TYPE.LOG_PROMPT_ERROR);
+                            return ORDER_RETURN_CODE.RESULT_FAID_ORDERNO_NOT_ALLOWED;
                         }
                         if (qty <= 0)
                         {
-                            LogAndPrompt(string.Format("[T]新單，委託數量錯誤{0}", qty), PKG.MESSAGE_TYPE.LOG_PROMPT_ERROR);
-                            return PKG.ORDER_RETURN_CODE.RESULT_FAID_QTY_INVALID;
+                            LogAndPrompt(string.Format("[T]新單，委託數量錯誤{0}", qty), MESSAGE_TYPE.LOG_PROMPT_ERROR);
+                            return ORDER_RETURN_CODE.RESULT_FAID_QTY_INVALID;
                         }
                         else if (qty > 499000)
                         {
-                            LogAndPrompt(string.Format("[T]新單，委託數量錯誤{0}, 超過499張", qty), PKG.MESSAGE_TYPE.LOG_PROMPT_ERROR);
-                            return PKG.ORDER_RETURN_CODE.RESULT_FAID_QTY_INVALID;
+                            LogAndPrompt(string.Format("[T]新單，委託數量錯誤{0}, 超過499張", qty), MESSAGE_TYPE.LOG_PROMPT_ERROR);
+                            return ORDER_RETURN_CODE.RESULT_FAID_QTY_INVALID;
                         }
                     }
                     if (string.IsNullOrWhiteSpace(orderDate) || (orderDate.Length != 8))
                     {
-                        LogAndPrompt(string.Format("[T]委託日期錯誤{0}", orderDate), PKG.MESSAGE_TYPE.LOG_PROMPT_ERROR);
-                        return PKG.ORDER_RETURN_CODE.RESULT_FAID_DATE_ERR;
+                        LogAndPrompt(string.Format("[T]委託日期錯誤{0}", orderDate), MESSAGE_TYPE.LOG_PROMPT_ERROR);
+                        return ORDER_RETURN_CODE.RESULT_FAID_DATE_ERR;
                     }
                     else
                     {
@@ -157,7 +157,7 @@ namespace PriraLia
             else
             {
                 Log("[T](Order)查無帳號:[" + actNumber + "]");
-                return PKG.ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
+                return ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
             }
         }
 
@@ -167,7 +167,7 @@ namespace PriraLia
         /// <param name="id">當[營業員身分]為營業員，則填入該營業員的 id_no<br>當[營業員身分]為管理者，則填入該管理者的 id_no</param>
         /// <param name="queryType">查詢類別</param>
         /// <returns><see cref="TradeAPI.Order_Stock"/></returns>
-        public PKG.ORDER_RETURN_CODE OutOptionProductQuery(string id, string queryType)
+        public ORDER_RETURN_CODE OutOptionProductQuery(string id, string queryType)
         {
             _login_id = id;
 
@@ -184,13 +184,13 @@ namespace PriraLia
             catch (System.Exception ex)
             {
                 Log("無法預期的錯誤:{0}" + ex.ToString());
-                return PKG.ORDER_RETURN_CODE.RESULT_FAID_OTHER_ERROR;
+                return ORDER_RETURN_CODE.RESULT_FAID_OTHER_ERROR;
             }
 
-            return PKG.ORDER_RETURN_CODE.RESULT_CHK_OK;
+            return ORDER_RETURN_CODE.RESULT_CHK_OK;
         }
 
-        public PKG.ORDER_RETURN_CODE SendTwoWayCheckRec(char loginType, string loginidno, string subaccount, string factorData, string logindt, string resultcode)
+        public ORDER_RETURN_CODE SendTwoWayCheckRec(char loginType, string loginidno, string subaccount, string factorData, string logindt, string resultcode)
         {
 
             string subdept = "";
@@ -220,19 +220,19 @@ namespace PriraLia
             catch (System.Exception ex)
             {
                 Log("雙因子記錄傳送 無法預期的錯誤:{0}" + ex.Message);
-                return PKG.ORDER_RETURN_CODE.RESULT_FAID_OTHER_ERROR;
+                return ORDER_RETURN_CODE.RESULT_FAID_OTHER_ERROR;
             }
 
-            return PKG.ORDER_RETURN_CODE.RESULT_CHK_OK;
+            return ORDER_RETURN_CODE.RESULT_CHK_OK;
         }
         #region FUTURE
 
 
 
-        private int autoSubReportF(PKG.Account[] accounts)
+        private int autoSubReportF(Account[] accounts)
         {
-            List<PKG.Account> selectedAccounts = new List<PKG.Account>();
-            foreach (PKG.Account account in accounts)
+            List<Account> selectedAccounts = new List<Account>();
+            foreach (Account account in accounts)
             {
                 if (account.account_type == 'F')
                 {
@@ -245,7 +245,7 @@ namespace PriraLia
 
             if (!(selectedAccounts.Count > 0))
             {
-                foreach (PKG.Account account in accounts)
+                foreach (Account account in accounts)
                 {
                     if (account.account_type == 'F')
                     {
@@ -259,7 +259,7 @@ namespace PriraLia
 
             if (!(selectedAccounts.Count > 0))
             {
-                foreach (PKG.Account account in accounts)
+                foreach (Account account in accounts)
                 {
                     if (account.account_type == 'F' && account.actKind == 'S')
                     {
@@ -268,7 +268,7 @@ namespace PriraLia
                 }
             }
 
-            foreach (PKG.Account acc in selectedAccounts)
+            foreach (Account acc in selectedAccounts)
             {
                 if (acc.Sub_topic != null)
                 {
@@ -281,10 +281,10 @@ namespace PriraLia
 
         }
 
-        private int autoSubReportFF(PKG.Account[] accounts)
+        private int autoSubReportFF(Account[] accounts)
         {
-            List<PKG.Account> selectedAccounts = new List<PKG.Account>();
-            foreach (PKG.Account account in accounts)
+            List<Account> selectedAccounts = new List<Account>();
+            foreach (Account account in accounts)
             {
                 if (account.account_type == 'F' && account.is_foreign == 'Y')
                 {
@@ -297,7 +297,7 @@ namespace PriraLia
 
             if (!(selectedAccounts.Count > 0))
             {
-                foreach (PKG.Account account in accounts)
+                foreach (Account account in accounts)
                 {
                     if (account.account_type == 'F' && account.is_foreign == 'Y')
                     {
@@ -311,7 +311,7 @@ namespace PriraLia
 
             if (!(selectedAccounts.Count > 0))
             {
-                foreach (PKG.Account account in accounts)
+                foreach (Account account in accounts)
                 {
                     if (account.account_type == 'F' && account.is_foreign == 'Y')
                     {
@@ -323,21 +323,21 @@ namespace PriraLia
                 }
             }
 
-            foreach (PKG.Account acc in selectedAccounts)
+            foreach (Account acc in selectedAccounts)
             {
                 this.Subscribe(acc.Sub_topic, false);
             }
             return 0;
         }
 
-        private int recoverReport(PKG.RECOVER_TYPE recoverType, PKG.Account[] accounts)
+        private int recoverReport(RECOVER_TYPE recoverType, Account[] accounts)
         {
 
             if (!LoginOK) return -2; //來連線中?
             if (!_hasFutureAccount && !_hasStockAccount) return -2;
 
-            List<PKG.Account> selectedAccounts = new List<PKG.Account>();
-            foreach (PKG.Account account in accounts)
+            List<Account> selectedAccounts = new List<Account>();
+            foreach (Account account in accounts)
             {
                 if (account.account_type == 'F')
                 {
@@ -350,7 +350,7 @@ namespace PriraLia
 
             if (!(selectedAccounts.Count > 0))
             {
-                foreach (PKG.Account account in accounts)
+                foreach (Account account in accounts)
                 {
                     if (account.account_type == 'F')
                     {
@@ -364,7 +364,7 @@ namespace PriraLia
 
             if (!(selectedAccounts.Count > 0))
             {
-                foreach (PKG.Account account in accounts)
+                foreach (Account account in accounts)
                 {
                     if (account.account_type == 'F')
                     {
@@ -376,20 +376,20 @@ namespace PriraLia
                 }
             }
 
-            foreach (PKG.Account acc in selectedAccounts)
+            foreach (Account acc in selectedAccounts)
             {
                 string subaccount = acc.subaccount_id.Trim() == "" ? acc.account_id : acc.subaccount_id;
 
                 MB283 mb = new MB283();
                 mb.User_no = this.UserNo;
-                mb.Recover_type = recoverType == PKG.RECOVER_TYPE.Recover ? '0' : '1';
+                mb.Recover_type = recoverType == RECOVER_TYPE.Recover ? '0' : '1';
 
                 mb.Broker_id = acc.branch_code.Trim();
                 mb.Account = subaccount;
                 var data = mb.toBytes();
 
                 this.Publish(mb.Topic, mb.dataType, data);
-                if (recoverType == PKG.RECOVER_TYPE.Recover)
+                if (recoverType == RECOVER_TYPE.Recover)
                     recoverOrdDataCount = 0;
                 recoverRptDataCount = 0;
                 Log("[T]中菲內期回補回報:" + mb.toLog());
@@ -404,23 +404,23 @@ namespace PriraLia
         /// <param name="recoverType">recover type.</param>
         /// <returns></returns>
 
-        public int RecoverReport(PKG.RECOVER_TYPE recoverType)
+        public int RecoverReport(RECOVER_TYPE recoverType)
         {
             return recoverReport(recoverType, user_accounts.accounts);
         }
 
-        public int RecoverReport(PKG.RECOVER_TYPE recoverType, PKG.Account[] accounts)
+        public int RecoverReport(RECOVER_TYPE recoverType, Account[] accounts)
         {
             return recoverReport(recoverType, accounts);
         }
 
-        private int recoverReportForFF(PKG.RECOVER_TYPE recoverType, PKG.Account[] accounts)
+        private int recoverReportForFF(RECOVER_TYPE recoverType, Account[] accounts)
         {
             if (!LoginOK) return -2; //來連線中?
             if (!_hasFutureAccount && !_hasStockAccount) return -2;
 
-            List<PKG.Account> selectedAccounts = new List<PKG.Account>();
-            foreach (PKG.Account account in accounts)
+            List<Account> selectedAccounts = new List<Account>();
+            foreach (Account account in accounts)
             {
                 if (account.account_type == 'F' && account.is_foreign == 'Y')
                 {
@@ -433,7 +433,7 @@ namespace PriraLia
 
             if (!(selectedAccounts.Count > 0))
             {
-                foreach (PKG.Account account in accounts)
+                foreach (Account account in accounts)
                 {
                     if (account.account_type == 'F' && account.is_foreign == 'Y')
                     {
@@ -448,7 +448,7 @@ namespace PriraLia
 
             if (!(selectedAccounts.Count > 0))
             {
-                foreach (PKG.Account account in accounts)
+                foreach (Account account in accounts)
                 {
                     if (account.account_type == 'F' && account.is_foreign == 'Y')
                     {
@@ -461,11 +461,11 @@ namespace PriraLia
                 }
             }
 
-            foreach (PKG.Account acc in selectedAccounts)
+            foreach (Account acc in selectedAccounts)
             {
                 MB503 mb = new MB503();
                 mb.user_no = this.UserNo;
-                mb.recover_type = recoverType == PKG.RECOVER_TYPE.Recover ? '0' : '1';
+                mb.recover_type = recoverType == RECOVER_TYPE.Recover ? '0' : '1';
 
                 mb.broker_id = acc.branch_code.Trim();
                 mb.account = acc.account_id;
@@ -490,17 +490,17 @@ namespace PriraLia
             return 0;
         }
 
-        public int RecoverReportForFF(PKG.RECOVER_TYPE recoverType)
+        public int RecoverReportForFF(RECOVER_TYPE recoverType)
         {
             return recoverReportForFF(recoverType, user_accounts.accounts);
         }
 
-        public int RecoverReportForFF(PKG.RECOVER_TYPE recoverType, PKG.Account[] accounts)
+        public int RecoverReportForFF(RECOVER_TYPE recoverType, Account[] accounts)
         {
             return recoverReportForFF(recoverType, accounts);
         }
 
-        public int RecoverReportForS(PKG.RECOVER_TYPE recoverType, PKG.Account acc)
+        public int RecoverReportForS(RECOVER_TYPE recoverType, Account acc)
         {
             if (!LoginOK) return -2; //來連線中?
             if (!_hasFutureAccount && !_hasStockAccount) return -2;
@@ -511,7 +511,7 @@ namespace PriraLia
             {
                 MB403 mb = new MB403();
                 mb.user_no = UserNo;
-                mb.recover_type = recoverType == PKG.RECOVER_TYPE.Recover ? '0' : '1';
+                mb.recover_type = recoverType == RECOVER_TYPE.Recover ? '0' : '1';
 
                 mb.broker_id = acc.branch_code.Trim();
                 mb.account = subaccount;
@@ -536,12 +536,12 @@ namespace PriraLia
         /// <param name="sortingType">排序類別 0:成交日  1:組合編號 2:商品   </param>
         /// <param name="footType">十口合併選項 0:不拆解 1:拆解</param>
         /// <returns>VelneNo.ORDER_RETURN_CODE==0成功</returns>
-        public PKG.ORDER_RETURN_CODE OptionSeparate(string brokerId, string account, string subaccount, char queryType, char sortingType, char footType, string user_def)
+        public ORDER_RETURN_CODE OptionSeparate(string brokerId, string account, string subaccount, char queryType, char sortingType, char footType, string user_def)
         {
             string actNumber = brokerId.Trim() + account.Trim() + subaccount.Trim();
             if (accounts.ContainsKey(actNumber))
             {
-                PKG.Account acInfo = accounts[brokerId.Trim() + account.Trim() + subaccount.Trim()];
+                Account acInfo = accounts[brokerId.Trim() + account.Trim() + subaccount.Trim()];
 
                 string Department = "";
 
@@ -592,10 +592,10 @@ namespace PriraLia
             else
             {
                 Log("[T](OptionSeparate)查無帳號:" + actNumber);
-                return PKG.ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
+                return ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
             }
 
-            return PKG.ORDER_RETURN_CODE.RESULT_CHK_OK;
+            return ORDER_RETURN_CODE.RESULT_CHK_OK;
 
         }
 
@@ -606,12 +606,12 @@ namespace PriraLia
         /// <param name="account">帳號</param>
         /// <param name="subaccount">子帳號</param>
         /// <returns>VelneNo.ORDER_RETURN_CODE==0成功</returns>
-        public PKG.ORDER_RETURN_CODE RetrieveFMargin(string brokerId, string account, string subaccount, string user_def = "")
+        public ORDER_RETURN_CODE RetrieveFMargin(string brokerId, string account, string subaccount, string user_def = "")
         {
             string actNumber = brokerId.Trim() + account.Trim() + subaccount.Trim();
             if (accounts.ContainsKey(actNumber))
             {
-                PKG.Account acInfo = accounts[brokerId.Trim() + account.Trim() + subaccount.Trim()];
+                Account acInfo = accounts[brokerId.Trim() + account.Trim() + subaccount.Trim()];
 
                 string Department = "";
 
@@ -637,10 +637,10 @@ namespace PriraLia
             else
             {
                 Log("[T](RetrieveFMargin)查無帳號:" + actNumber);
-                return PKG.ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
+                return ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
             }
 
-            return PKG.ORDER_RETURN_CODE.RESULT_CHK_OK;
+            return ORDER_RETURN_CODE.RESULT_CHK_OK;
 
         }
 
@@ -651,17 +651,17 @@ namespace PriraLia
         /// <param name="account">帳號</param>
         /// <param name="subaccount">子帳號</param>
         /// <returns>VelneNo.ORDER_RETURN_CODE==0成功</returns>
-        public PKG.ORDER_RETURN_CODE RetrieveFVIPMargin(string brokerId, string account, string subaccount, string user_def = "")
+        public ORDER_RETURN_CODE RetrieveFVIPMargin(string brokerId, string account, string subaccount, string user_def = "")
         {
             string actNumber = brokerId.Trim() + account.Trim() + subaccount.Trim();
             if (accounts.ContainsKey(actNumber))
             {
-                PKG.Account acInfo = accounts[brokerId.Trim() + account.Trim() + subaccount.Trim()];
+                Account acInfo = accounts[brokerId.Trim() + account.Trim() + subaccount.Trim()];
 
                 if (acInfo.is_WLT != 'Y')
                 {
-                    LogAndPrompt("[T](RetrieveFVIPMargin)查無權限:" + actNumber, PKG.MESSAGE_TYPE.LOG_PROMPT_ERROR);
-                    return PKG.ORDER_RETURN_CODE.RESULT_FAID_TRADE_RESTRICTED;
+                    LogAndPrompt("[T](RetrieveFVIPMargin)查無權限:" + actNumber, MESSAGE_TYPE.LOG_PROMPT_ERROR);
+                    return ORDER_RETURN_CODE.RESULT_FAID_TRADE_RESTRICTED;
                 }
 
                 MB319 mreq = new MB319();
@@ -675,32 +675,32 @@ namespace PriraLia
 
                 var data = mreq.toBytes();
                 Publish(mreq.topic, mreq.dataType, data);
-                LogAndPrompt("[T]VIP權益數查詢:" + mreq.toLog(), PKG.MESSAGE_TYPE.LOG_OK);
+                LogAndPrompt("[T]VIP權益數查詢:" + mreq.toLog(), MESSAGE_TYPE.LOG_OK);
             }
             else
             {
-                LogAndPrompt("[T](RetrieveFVIPMargin)查無帳號:" + actNumber, PKG.MESSAGE_TYPE.LOG_PROMPT_ERROR);
-                return PKG.ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
+                LogAndPrompt("[T](RetrieveFVIPMargin)查無帳號:" + actNumber, MESSAGE_TYPE.LOG_PROMPT_ERROR);
+                return ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
             }
 
-            return PKG.ORDER_RETURN_CODE.RESULT_CHK_OK;
+            return ORDER_RETURN_CODE.RESULT_CHK_OK;
 
         }
 
         /// <summary>
         /// 查詢FF權益數
         /// </summary>
-        public PKG.ORDER_RETURN_CODE RetrieveFFMargin(string brokerId, string account, string subaccount, string department = "", string user_def = "")
+        public ORDER_RETURN_CODE RetrieveFFMargin(string brokerId, string account, string subaccount, string department = "", string user_def = "")
         {
             string actNumber = brokerId.Trim() + account.Trim() + subaccount.Trim();
             if (accounts.ContainsKey(actNumber))
             {
-                PKG.Account acInfo = accounts[brokerId.Trim() + account.Trim() + subaccount.Trim()];
+                Account acInfo = accounts[brokerId.Trim() + account.Trim() + subaccount.Trim()];
 
                 if (acInfo.is_foreign != 'Y')
                 {
-                    LogAndPrompt("[T](Order)查無權限:[" + actNumber + "]", PKG.MESSAGE_TYPE.LOG_PROMPT_ERROR);
-                    return PKG.ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
+                    LogAndPrompt("[T](Order)查無權限:[" + actNumber + "]", MESSAGE_TYPE.LOG_PROMPT_ERROR);
+                    return ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
                 }
 
                 MB510 mb = new MB510();
@@ -727,10 +727,10 @@ namespace PriraLia
             else
             {
                 Log("[T](RetrieveFMargin)查無帳號:" + actNumber);
-                return PKG.ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
+                return ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
             }
 
-            return PKG.ORDER_RETURN_CODE.RESULT_CHK_OK;
+            return ORDER_RETURN_CODE.RESULT_CHK_OK;
         }
 
         /// <summary>
@@ -740,12 +740,12 @@ namespace PriraLia
         /// <param name="account">帳號</param>
         /// <param name="subaccount">子帳號</param>
         /// <returns>VelneNo.ORDER_RETURN_CODE==0成功</returns>
-        public PKG.ORDER_RETURN_CODE RetrievePositionSumSingle(string brokerId, string account, string subaccount, string user_def = "")
+        public ORDER_RETURN_CODE RetrievePositionSumSingle(string brokerId, string account, string subaccount, string user_def = "")
         {
             string actNumber = brokerId.Trim() + account.Trim() + subaccount.Trim();
             if (accounts.ContainsKey(actNumber))
             {
-                PKG.Account acInfo = accounts[brokerId.Trim() + account.Trim() + subaccount.Trim()];
+                Account acInfo = accounts[brokerId.Trim() + account.Trim() + subaccount.Trim()];
 
                 string Department = "";
 
@@ -773,10 +773,10 @@ namespace PriraLia
             else
             {
                 Log("[T]客戶部位彙總查詢(單式)查無帳號:" + actNumber);
-                return PKG.ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
+                return ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
             }
 
-            return PKG.ORDER_RETURN_CODE.RESULT_CHK_OK;
+            return ORDER_RETURN_CODE.RESULT_CHK_OK;
 
         }
 
@@ -793,12 +793,12 @@ namespace PriraLia
         /// <param name="account">帳號</param>
         /// <param name="subaccount">子帳號</param>
         /// <returns>VelneNo.ORDER_RETURN_CODE==0成功</returns>
-        public PKG.ORDER_RETURN_CODE RetrievePositionDetail(string brokerId, string account, string subaccount, string user_def = "")
+        public ORDER_RETURN_CODE RetrievePositionDetail(string brokerId, string account, string subaccount, string user_def = "")
         {
             string actNumber = brokerId.Trim() + account.Trim() + subaccount.Trim();
             if (accounts.ContainsKey(actNumber))
             {
-                PKG.Account acInfo = accounts[brokerId.Trim() + account.Trim() + subaccount.Trim()];
+                Account acInfo = accounts[brokerId.Trim() + account.Trim() + subaccount.Trim()];
 
                 MB302 mb = new MB302();
                 mb.user_no = UserNo;
@@ -816,10 +816,10 @@ namespace PriraLia
             else
             {
                 Log("[T](RetrievePositionDetail)查無帳號:" + actNumber);
-                return PKG.ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
+                return ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
             }
 
-            return PKG.ORDER_RETURN_CODE.RESULT_CHK_OK;
+            return ORDER_RETURN_CODE.RESULT_CHK_OK;
 
         }
 
@@ -832,12 +832,12 @@ namespace PriraLia
         /// <param name="account">帳號</param>
         /// <param name="subaccount">子帳號</param>
         /// <returns>VelneNo.ORDER_RETURN_CODE==0成功</returns>
-        public PKG.ORDER_RETURN_CODE RetrievePositionDetailEx(string brokerId, string account, string subaccount, char querytype = '2')
+        public ORDER_RETURN_CODE RetrievePositionDetailEx(string brokerId, string account, string subaccount, char querytype = '2')
         {
             string actNumber = brokerId.Trim() + account.Trim() + subaccount.Trim();
             if (accounts.ContainsKey(actNumber))
             {
-                PKG.Account acInfo = accounts[actNumber];
+                Account acInfo = accounts[actNumber];
 
                 string Department = "";
 
@@ -883,10 +883,10 @@ namespace PriraLia
             else
             {
                 Log("[T](RetrievePositionDetailEx)查無帳號:" + actNumber);
-                return PKG.ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
+                return ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
             }
 
-            return PKG.ORDER_RETURN_CODE.RESULT_CHK_OK;
+            return ORDER_RETURN_CODE.RESULT_CHK_OK;
 
         }
 
@@ -896,12 +896,12 @@ namespace PriraLia
         /// <param name="brokerId">分公司.</param>
         /// <param name="account">帳號.</param>
         /// <param name="subaccount">子帳號.</param>
-        public PKG.ORDER_RETURN_CODE RetrievePositionDetailSingle(string brokerId, string account, string subaccount)
+        public ORDER_RETURN_CODE RetrievePositionDetailSingle(string brokerId, string account, string subaccount)
         {
             string actNumber = brokerId.Trim() + account.Trim() + subaccount.Trim();
             if (accounts.ContainsKey(actNumber))
             {
-                PKG.Account acInfo = accounts[actNumber];
+                Account acInfo = accounts[actNumber];
 
                 string Department = "";
 
@@ -947,10 +947,10 @@ namespace PriraLia
             else
             {
                 Log("[T](RetrievePositionDetailSingle)查無帳號:" + actNumber);
-                return PKG.ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
+                return ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
             }
 
-            return PKG.ORDER_RETURN_CODE.RESULT_CHK_OK;
+            return ORDER_RETURN_CODE.RESULT_CHK_OK;
 
         }
 
@@ -963,17 +963,17 @@ namespace PriraLia
         /// <param name="exchange">交易所代碼 Spot-IFF, Bullion-SFEG, OTC-其他（含店頭）</param>
         /// <param name="department">部門號</param>
         /// <returns>VelneNo.ORDER_RETURN_CODE==0成功</returns>
-        public PKG.ORDER_RETURN_CODE RetrieveFFPositionDetailEx(string brokerId, string account, string subaccount, string exchange, string department = "")
+        public ORDER_RETURN_CODE RetrieveFFPositionDetailEx(string brokerId, string account, string subaccount, string exchange, string department = "")
         {
             string actNumber = brokerId.Trim() + account.Trim() + subaccount.Trim();
             if (accounts.ContainsKey(actNumber))
             {
-                PKG.Account acInfo = accounts[brokerId.Trim() + account.Trim() + subaccount.Trim()];
+                Account acInfo = accounts[brokerId.Trim() + account.Trim() + subaccount.Trim()];
 
                 if (acInfo.is_foreign != 'Y')
                 {
-                    LogAndPrompt("[T](Order)查無權限:[" + brokerId.Trim() + account.Trim() + subaccount.Trim() + "]", PKG.MESSAGE_TYPE.LOG_PROMPT_ERROR);
-                    return PKG.ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
+                    LogAndPrompt("[T](Order)查無權限:[" + brokerId.Trim() + account.Trim() + subaccount.Trim() + "]", MESSAGE_TYPE.LOG_PROMPT_ERROR);
+                    return ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
                 }
 
                 MB514 req = new MB514();
@@ -1016,10 +1016,10 @@ namespace PriraLia
             else
             {
                 Log("[T](RetrievePositionDetailEx)查無帳號:" + actNumber);
-                return PKG.ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
+                return ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
             }
 
-            return PKG.ORDER_RETURN_CODE.RESULT_CHK_OK;
+            return ORDER_RETURN_CODE.RESULT_CHK_OK;
         }
 
         /// <summary>
@@ -1029,12 +1029,12 @@ namespace PriraLia
         /// <param name="account">帳號</param>
         /// <param name="subaccount">子帳號</param>
         /// <returns>VelneNo.ORDER_RETURN_CODE==0成功</returns>
-        public PKG.ORDER_RETURN_CODE RetrievePositionSumEx(string brokerId, string account, string subaccount)
+        public ORDER_RETURN_CODE RetrievePositionSumEx(string brokerId, string account, string subaccount)
         {
             string actNumber = brokerId.Trim() + account.Trim() + subaccount.Trim();
             if (accounts.ContainsKey(actNumber))
             {
-                PKG.Account acInfo = accounts[brokerId.Trim() + account.Trim() + subaccount.Trim()];
+                Account acInfo = accounts[brokerId.Trim() + account.Trim() + subaccount.Trim()];
                 string Department = "";
 
                 if (!string.IsNullOrWhiteSpace(subaccount) && subaccount.Trim().Length > 6)
@@ -1077,10 +1077,10 @@ namespace PriraLia
                 Log("[T]未平倉彙總查詢(M):" + subRequest.toLog());
             }
             else
-                return PKG.ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
+                return ORDER_RETURN_CODE.RESULT_FAID_NO_ACCOUNT;
 
 
-            return PKG.ORDER_RETURN_CODE.RESULT_CHK_OK;
+            return ORDER_RETURN_CODE.RESULT_CHK_OK;
         }
 
         #endregion
