@@ -137,34 +137,34 @@ namespace PriraLia
 
         public override string ToString()
         {
-            StringBuilder schema = new StringBuilder();
-            schema.Append(BrokerID).Append(',');
-            schema.Append(Account).Append(',');
-            schema.Append(SubAccount).Append(',');
-            schema.Append(FCode).Append(',');
-            schema.Append(OrderNo).Append(',');
-            schema.Append(Market).Append(',');
-            schema.Append(TradeDate).Append(',');
-            schema.Append(BS).Append(',');
-            schema.Append(Symbol).Append(',');
-            schema.Append(OrgSysID).Append(',');
-            schema.Append(OrgReqID).Append(',');
-            schema.Append(Price).Append(',');
-            schema.Append(PriType).Append(',');
-            schema.Append(TIF).Append(',');
-            schema.Append(OpenClose).Append(',');
-            schema.Append(Sales).Append(',');
-            schema.Append(OrderDate).Append(',');
-            schema.Append(OrderTime).Append(',');
-            schema.Append(OrgQty).Append(',');
-            schema.Append(AvailQty).Append(',');
-            schema.Append(SumDealQty).Append(',');
-            schema.Append(SumDealAmt).Append(',');
-            schema.Append(ErrorCode).Append(',');
-            schema.Append(MsgLen).Append(',');
-            schema.Append(Msg).Append(',');
+            StringBuilder sb = new StringBuilder();
+            sb.Append(BrokerID).Append(',');
+            sb.Append(Account).Append(',');
+            sb.Append(SubAccount).Append(',');
+            sb.Append(FCode).Append(',');
+            sb.Append(OrderNo).Append(',');
+            sb.Append(Market).Append(',');
+            sb.Append(TradeDate).Append(',');
+            sb.Append(BS).Append(',');
+            sb.Append(Symbol).Append(',');
+            sb.Append(OrgSysID).Append(',');
+            sb.Append(OrgReqID).Append(',');
+            sb.Append(Price).Append(',');
+            sb.Append(PriType).Append(',');
+            sb.Append(TIF).Append(',');
+            sb.Append(OpenClose).Append(',');
+            sb.Append(Sales).Append(',');
+            sb.Append(OrderDate).Append(',');
+            sb.Append(OrderTime).Append(',');
+            sb.Append(OrgQty).Append(',');
+            sb.Append(AvailQty).Append(',');
+            sb.Append(SumDealQty).Append(',');
+            sb.Append(SumDealAmt).Append(',');
+            sb.Append(ErrorCode).Append(',');
+            sb.Append(MsgLen).Append(',');
+            sb.Append(Msg).Append(',');
 
-            return schema.ToString();
+            return sb.ToString();
         }
 
         #endregion Methods
