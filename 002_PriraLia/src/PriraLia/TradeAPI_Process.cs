@@ -79,7 +79,7 @@ namespace PriraLia
 
                             if (!accounts.ContainsKey(key))
                             {
-                                accounts.Add(item.branch_code.Trim() + item.account_id.Trim() + item.subaccount_id.Trim(), item);
+                                accounts.Add(key, item);
 
 
                                 _hasFutureAccount = _hasFutureAccount || item.account_type == 'F';
@@ -222,7 +222,7 @@ namespace PriraLia
 
                                 if (!accounts.ContainsKey(key))
                                 {
-                                    accounts.Add(item.branch_code.Trim() + item.account_id.Trim() + item.subaccount_id.Trim(), item);
+                                    accounts.Add(key, item);
 
 
                                     _hasFutureAccount = _hasFutureAccount || item.account_type == 'F';
